@@ -34,6 +34,8 @@ namespace RalriZoInstaller {
    AppContext.SetSwitch("Switch.System.IO.BlockLongPaths", false);
    Arguments=args; DesktopLocale.Initialize(args); TestMode=Has("/INSTALLTEST=1"); Silent=Has("/VERYSILENT") || Has("--silent"); LogPath=Value("/LOG=");
    try {
+    // The installer carries the payload and shows its window; Uninstall.exe (no payload) goes on below.
+    if(Assembly.GetExecutingAssembly().GetManifestResourceInfo("RalriZo.Payload")!=null) { System.Windows.Forms.Application.EnableVisualStyles(); System.Windows.Forms.Application.Run(new InstallerForm(Value("/DIR=")??Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Programs","RalriZo"))); return InstallerForm.Result; }
     // A missing or stale PID is ignored, and uninstall goes ahead.
     if(Has("--uninstall-worker")) { int pid; if(int.TryParse(Value("--wait-pid="), out pid)) { try { Process.GetProcessById(pid).WaitForExit(15000); } catch(ArgumentException) { } } Uninstall(Value("--root=")); if(!Silent) System.Windows.Forms.MessageBox.Show(DesktopLocale.T("冰雪大作战已卸载。账号和角色资料仍保存在服务器。"), DesktopLocale.T("卸载完成"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information); return 0; }
     string root=Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); if(!Silent && System.Windows.Forms.MessageBox.Show(DesktopLocale.T("卸载冰雪大作战及已下载的游戏更新？\n\n账号、角色与资产保存在服务器，不会因卸载客户端被删除。"), DesktopLocale.T("卸载冰雪大作战"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question)!=System.Windows.Forms.DialogResult.Yes) return 0; StartUninstallWorker(root); return 0;
@@ -47,7 +49,7 @@ namespace RalriZoInstaller {
    string root=Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
    // Short paths and drive roots are refused. For example, "C:\Games" is 8 characters and passes,
    // while "D:\" is refused.
-   if(root.Length<8 || string.Equals(root+"\\", Path.GetPathRoot(root), StringComparison.OrdinalIgnoreCase)) throw new InvalidOperationException(DesktopLocale.T("请选择独立的游戏文件夹，不能使用磁盘根目录。"));
+   if(root.Length<8 || string.Equals(root+Path.DirectorySeparatorChar, Path.GetPathRoot(root), StringComparison.OrdinalIgnoreCase)) throw new InvalidOperationException(DesktopLocale.T("请选择独立的游戏文件夹，不能使用磁盘根目录。"));
    string[] blocked=new[]{Environment.GetFolderPath(Environment.SpecialFolder.Windows), Environment.GetFolderPath(Environment.SpecialFolder.System), Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Environment.GetFolderPath(Environment.SpecialFolder.Personal), Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86)};
    // Exact system and user folders are refused, but subfolders of them are allowed.
    if(blocked.Any(p=>!string.IsNullOrWhiteSpace(p) && string.Equals(root,p.TrimEnd('\\'),StringComparison.OrdinalIgnoreCase))) throw new InvalidOperationException(DesktopLocale.T("请选择独立的游戏文件夹。"));
@@ -67,7 +69,7 @@ namespace RalriZoInstaller {
    if(string.IsNullOrWhiteSpace(relative)||Path.IsPathRooted(relative)||relative.IndexOf(':')>=0||relative.IndexOf('\0')>=0) throw new InvalidDataException(DesktopLocale.T("安装包路径无效。"));
    // The trailing separator in the prefix test stops a sibling such as "root2" from matching
    // "root".
-   string path=Path.GetFullPath(Path.Combine(root, relative.Replace('/', Path.DirectorySeparatorChar))); if(!path.StartsWith(root.TrimEnd('\\')+"\\", StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException(DesktopLocale.T("安装包包含越界路径。")); AssertNoReparse(path); return path;
+   string path=Path.GetFullPath(Path.Combine(root, relative.Replace('/', Path.DirectorySeparatorChar))); if(!path.StartsWith(root.TrimEnd(Path.DirectorySeparatorChar)+Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException(DesktopLocale.T("安装包包含越界路径。")); AssertNoReparse(path); return path;
   }
   internal static string HashFile(string path) { using(var sha=SHA256.Create()) using(var stream=File.OpenRead(path)) return BitConverter.ToString(sha.ComputeHash(stream)).Replace("-","").ToLowerInvariant(); }
   internal static void CheckRunning(string root) {
@@ -77,7 +79,7 @@ namespace RalriZoInstaller {
    foreach(var process in Process.GetProcessesByName("RalriZoLauncher").Concat(Process.GetProcessesByName("IcePcTest"))) using(process) {
     // Processes whose module path cannot be read are skipped.
     string path=null; try { path=process.MainModule.FileName; } catch(Win32Exception) { } catch(InvalidOperationException) { }
-    if(path!=null && (path.StartsWith(root+"\\",StringComparison.OrdinalIgnoreCase)||path.StartsWith(launcherDir+"\\",StringComparison.OrdinalIgnoreCase))) throw new InvalidOperationException(DesktopLocale.T("请先退出游戏并关闭更新窗口，再安装或卸载。"));
+    if(path!=null && (path.StartsWith(root+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase)||path.StartsWith(launcherDir+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase))) throw new InvalidOperationException(DesktopLocale.T("请先退出游戏并关闭更新窗口，再安装或卸载。"));
    }
   }
   internal static void Progress(IProgress<InstallProgress> progress, int percent, string text) { if(progress!=null) progress.Report(new InstallProgress { percent=percent, text=text }); }
@@ -262,7 +264,7 @@ namespace RalriZoInstaller {
  internal static void DeleteOwnedTree(string root,string path) {
   // Deletion is limited to paths strictly below the root, and each file and folder is checked for
   // links before it is removed.
-  string full=Path.GetFullPath(path); if(!full.StartsWith(root+"\\",StringComparison.OrdinalIgnoreCase)) throw new InvalidOperationException(DesktopLocale.T("拒绝清理游戏目录之外的文件。"));
+  string full=Path.GetFullPath(path); if(!full.StartsWith(root+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase)) throw new InvalidOperationException(DesktopLocale.T("拒绝清理游戏目录之外的文件。"));
   AssertNoReparse(full); foreach(var file in Directory.GetFiles(full)) { AssertNoReparse(file); File.Delete(file); } foreach(var dir in Directory.GetDirectories(full)) DeleteOwnedTree(root,dir); Directory.Delete(full);
  }
  internal static void StartUninstallWorker(string root) {
@@ -271,7 +273,11 @@ namespace RalriZoInstaller {
   root=NormalizeRoot(root); CheckRunning(root); string tempRoot=Value("--worker-directory=")??Path.GetTempPath(); Directory.CreateDirectory(tempRoot); string worker=Path.Combine(tempRoot,"RalriZoUninstall-"+Guid.NewGuid().ToString("N")+".exe");
   // The worker gets this process ID and waits up to 15 seconds for it to exit, so the
   // uninstaller's own image is released first.
-  File.Copy(Assembly.GetExecutingAssembly().Location,worker); string args="--uninstall-worker --root=\""+root+"\" --wait-pid="+Process.GetCurrentProcess().Id+(Silent?" --silent":"")+(TestMode?" /INSTALLTEST=1":"")+(string.IsNullOrWhiteSpace(LogPath)?"":" /LOG=\""+LogPath+"\"");
+  File.Copy(Assembly.GetExecutingAssembly().Location,worker);
+  // Mono reads its dllmap from the exe's own .config and finds the win32 stand-in beside the exe, so
+  // the worker copy takes both along there (Windows has neither need).
+  string self=Assembly.GetExecutingAssembly().Location, stub=Path.Combine(Path.GetDirectoryName(self),"libwin32stub.so"); if(Path.DirectorySeparatorChar=='/' && File.Exists(self+".config")) { File.Copy(self+".config",worker+".config"); if(File.Exists(stub) && !File.Exists(Path.Combine(tempRoot,"libwin32stub.so"))) File.Copy(stub,Path.Combine(tempRoot,"libwin32stub.so")); }
+  string args="--uninstall-worker --root=\""+root+"\" --wait-pid="+Process.GetCurrentProcess().Id+(Silent?" --silent":"")+(TestMode?" /INSTALLTEST=1":"")+(string.IsNullOrWhiteSpace(LogPath)?"":" /LOG=\""+LogPath+"\"");
   Process.Start(new ProcessStartInfo(worker,args){ UseShellExecute=false, CreateNoWindow=true });
  }
  internal static void Uninstall(string requestedRoot) {
