@@ -125,7 +125,9 @@ namespace RalriZo
         {
             string full = NormalPath(path);
             // Adds the extended-length prefix back for actual IO, so paths longer than MAX_PATH
-            // still work.
+            // still work. Where '/' separates paths (Mono on Linux) the prefix means nothing and
+            // would be read as part of a relative name, so the plain full path is used.
+            if (Path.DirectorySeparatorChar == '/') return full;
             return full.StartsWith(@"\\", StringComparison.Ordinal) ? @"\\?\UNC\" + full.Substring(2) : @"\\?\" + full;
         }
         void SafePath(string path)
