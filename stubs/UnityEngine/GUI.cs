@@ -1,0 +1,154 @@
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin, Event): nothing is drawn and
+// there is no input device, so buttons return false, fields return the value given, and sizes come from the text.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12, ValidateCommand = 13, ExecuteCommand = 14, DragExited = 15, ContextClick = 16, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
+    [Flags] public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
+
+    public partial class Event
+    {
+        internal static Event s_Current;
+        public static Event current => s_Current;
+        public EventType type { get; set; }
+        public EventType rawType => type;
+        public Vector2 mousePosition { get; set; }
+        public Vector2 delta { get; set; }
+        public int button { get; set; }
+        public int clickCount { get; set; }
+        public KeyCode keyCode { get; set; }
+        public char character { get; set; }
+        public EventModifiers modifiers { get; set; }
+        public bool shift => (modifiers & EventModifiers.Shift) != 0;
+        public bool control => (modifiers & EventModifiers.Control) != 0;
+        public bool alt => (modifiers & EventModifiers.Alt) != 0;
+        public bool command => (modifiers & EventModifiers.Command) != 0;
+        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
+        public bool isMouse => type <= EventType.MouseDrag;
+        public string commandName { get; set; } = "";
+        public void Use() { type = EventType.Used; }
+    }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextClipping { Overflow, Clip }
+    public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
+    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+
+    public partial class GUIContent
+    {
+        public static GUIContent none => new GUIContent("");
+        public string text { get; set; } = "";
+        public Texture image { get; set; }
+        public string tooltip { get; set; } = "";
+        public GUIContent() { }
+        public GUIContent(string text) { this.text = text ?? ""; }
+        public GUIContent(string text, string tooltip) { this.text = text ?? ""; this.tooltip = tooltip ?? ""; }
+        public GUIContent(Texture image) { this.image = image; }
+        public GUIContent(string text, Texture image) { this.text = text ?? ""; this.image = image; }
+        public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
+    }
+
+    public partial class GUIStyleState { public Color textColor { get; set; } = Color.black; public Texture2D background { get; set; } public Texture2D[] scaledBackgrounds { get; set; } }
+
+    public partial class GUIStyle
+    {
+        public static GUIStyle none => new GUIStyle();
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other)
+        {
+            if (other == null) return;
+            name = other.name; font = other.font; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap; richText = other.richText; clipping = other.clipping;
+            fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight; contentOffset = other.contentOffset;
+            padding = Copy(other.padding); margin = Copy(other.margin); border = Copy(other.border); overflow = Copy(other.overflow); imagePosition = other.imagePosition;
+            normal = Copy(other.normal); hover = Copy(other.hover); active = Copy(other.active); focused = Copy(other.focused); onNormal = Copy(other.onNormal); onHover = Copy(other.onHover); onActive = Copy(other.onActive); onFocused = Copy(other.onFocused);
+        }
+        static RectOffset Copy(RectOffset o) => new RectOffset(o.left, o.right, o.top, o.bottom);
+        static GUIStyleState Copy(GUIStyleState s) => new GUIStyleState { textColor = s.textColor, background = s.background };
+        public string name { get; set; } = "";
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool wordWrap { get; set; }
+        public bool richText { get; set; } = true;
+        public TextClipping clipping { get; set; }
+        public ImagePosition imagePosition { get; set; }
+        public float fixedWidth { get; set; }
+        public float fixedHeight { get; set; }
+        public bool stretchWidth { get; set; } = true;
+        public bool stretchHeight { get; set; }
+        public Vector2 contentOffset { get; set; }
+        public RectOffset padding { get; set; } = new RectOffset();
+        public RectOffset margin { get; set; } = new RectOffset();
+        public RectOffset border { get; set; } = new RectOffset();
+        public RectOffset overflow { get; set; } = new RectOffset();
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public GUIStyleState hover { get; set; } = new GUIStyleState();
+        public GUIStyleState active { get; set; } = new GUIStyleState();
+        public GUIStyleState focused { get; set; } = new GUIStyleState();
+        public GUIStyleState onNormal { get; set; } = new GUIStyleState();
+        public GUIStyleState onHover { get; set; } = new GUIStyleState();
+        public GUIStyleState onActive { get; set; } = new GUIStyleState();
+        public GUIStyleState onFocused { get; set; } = new GUIStyleState();
+        public float lineHeight => (fontSize > 0 ? fontSize : 13) * 1.15f;
+        int Size => fontSize > 0 ? fontSize : 13;
+
+        /// <summary>Text size with every glyph as wide as half the font size (ASCII) or the full font size (others).</summary>
+        public Vector2 CalcSize(GUIContent content)
+        {
+            var lines = (content?.text ?? "").Split('\n');
+            float w = 0;
+            foreach (var l in lines) { float lw = 0; foreach (var ch in StripTags(l)) lw += ch < 128 ? Size * 0.5f : Size; w = Math.Max(w, lw); }
+            if (content?.image != null) w += content.image.width;
+            var h = lines.Length * lineHeight;
+            return new Vector2(fixedWidth > 0 ? fixedWidth : w + padding.horizontal, fixedHeight > 0 ? fixedHeight : h + padding.vertical);
+        }
+        public float CalcHeight(GUIContent content, float width)
+        {
+            if (fixedHeight > 0) return fixedHeight;
+            var size = CalcSize(content);
+            int lines = 0; var inner = Math.Max(1f, width - padding.horizontal);
+            foreach (var l in (content?.text ?? "").Split('\n')) { float lw = 0; foreach (var ch in StripTags(l)) lw += ch < 128 ? Size * 0.5f : Size; lines += wordWrap ? Math.Max(1, (int)Math.Ceiling(lw / inner)) : 1; }
+            return lines * lineHeight + padding.vertical;
+        }
+        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth) { minWidth = maxWidth = CalcSize(content).x; }
+        static string StripTags(string s) => richText_Strip.Replace(s, "");
+        static readonly System.Text.RegularExpressions.Regex richText_Strip = new System.Text.RegularExpressions.Regex("</?(b|i|size|color)(=[^>]*)?>");
+        public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
+        public void Draw(Rect position, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
+        public static implicit operator GUIStyle(string str) => GUI.skin.GetStyle(str);
+    }
+
+    public partial class GUISettings { public Color cursorColor { get; set; } = Color.white; public Color selectionColor { get; set; } = Color.cyan; public bool doubleClickSelectsWord { get; set; } = true; }
+
+    public partial class GUISkin : ScriptableObject
+    {
+        public Font font { get; set; }
+        public GUIStyle box { get; set; } = new GUIStyle { name = "box", padding = new RectOffset(4, 4, 4, 4), alignment = TextAnchor.UpperCenter };
+        public GUIStyle label { get; set; } = new GUIStyle { name = "label", wordWrap = true, padding = new RectOffset(2, 2, 1, 2) };
+        public GUIStyle button { get; set; } = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter, padding = new RectOffset(6, 6, 3, 3) };
+        public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle", padding = new RectOffset(15, 0, 3, 0) };
+        public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield", padding = new RectOffset(3, 3, 3, 3) };
+        public GUIStyle textArea { get; set; } = new GUIStyle { name = "textarea", wordWrap = true, padding = new RectOffset(3, 3, 3, 3) };
+        public GUIStyle window { get; set; } = new GUIStyle { name = "window", padding = new RectOffset(8, 8, 18, 8) };
+        public GUIStyle horizontalSlider { get; set; } = new GUIStyle { name = "horizontalslider" };
+        public GUIStyle horizontalSliderThumb { get; set; } = new GUIStyle { name = "horizontalsliderthumb" };
+        public GUIStyle verticalSlider { get; set; } = new GUIStyle { name = "verticalslider" };
+        public GUIStyle verticalSliderThumb { get; set; } = new GUIStyle { name = "verticalsliderthumb" };
+        public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle { name = "horizontalscrollbar" };
+        public GUIStyle verticalScrollbar { get; set; } = new GUIStyle { name = "verticalscrollbar" };
+        public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };
+        public GUISettings settings { get; } = new GUISettings();
+        public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
+        public GUIStyle GetStyle(string styleName) => FindStyle(styleName) ?? new GUIStyle { name = styleName };
+        public GUIStyle FindStyle(string styleName)
+        {
+            foreach (var s in new[] { box, label, button, toggle, textField, textArea, window, horizontalSlider, verticalSlider, scrollView })
+                if (string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
+            foreach (var s in customStyles) if (s != null && s.name == styleName) return s;
+            return null;
+        }
+    }
+}
