@@ -926,7 +926,7 @@ public sealed class IceTradePanel : MonoBehaviour
     }
     public static void BindLobby(Transform hall)
     {
-        var panel = hall.Find("Anchor_left/left_panel"), source = hall.Find("Anchor_left/left_panel/friend_btn");
+        Transform panel = hall.Find("Anchor_left/left_panel"), source = hall.Find("Anchor_left/left_panel/friend_btn");
         if (panel == null || source == null) return;
         // The existing button is reused when present so repeated binding does not add duplicates.
         var existing = panel.Find("pc_trade_btn"); var go = existing != null ? existing.gameObject : Instantiate(source.gameObject, panel, false);

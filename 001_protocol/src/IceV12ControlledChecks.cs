@@ -107,7 +107,7 @@ public static class IceV12ControlledChecks
             }
             if (f.phase == "chest" && !chest)
             {
-                var source = new Vector3(f.sourceX, 0f, f.sourceZ), box = new Vector3(f.boxX, 0f, f.boxZ);
+                Vector3 source = new Vector3(f.sourceX, 0f, f.sourceZ), box = new Vector3(f.boxX, 0f, f.boxZ);
                 if (viewKey != "chest") { viewKey = "chest"; viewDeadline = Time.realtimeSinceStartup + 5f; IceV12PresentationProbe.Watch(viewKey, source, box); }
                 var view = IceV12PresentationProbe.View(viewKey);
                 // Only an available drop counts, so a box already taken keeps the loop waiting.
@@ -151,7 +151,7 @@ public static class IceV12ControlledChecks
             if (f.phase == "ready" && f.sequence == completed + 1)
             {
                 var key = "shot-" + f.sequence;
-                var source = new Vector3(f.sourceX, 0f, f.sourceZ), target = new Vector3(f.targetX, 0f, f.targetZ);
+                Vector3 source = new Vector3(f.sourceX, 0f, f.sourceZ), target = new Vector3(f.targetX, 0f, f.targetZ);
                 if (viewKey != key) { viewKey = key; viewDeadline = Time.realtimeSinceStartup + 5f; IceV12PresentationProbe.Watch(viewKey, source, target); }
                 if (!IceV12PresentationProbe.ViewReady(IceV12PresentationProbe.View(viewKey), f.tick, source))
                 {

@@ -251,7 +251,7 @@ namespace UnityEngine
                 if (!t.LoadImage(File.ReadAllBytes(file))) return null;
                 return type == typeof(Sprite) ? Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f)) : (Object)t;
             }
-            if (type == typeof(TextAsset) || (type == typeof(Object) && (s_TextExt.Contains(ext) || !image && ext != ".prefab" && ext != ".asset")))
+            if (type == typeof(TextAsset) || (type == typeof(Object) && (s_TextExt.Contains(ext) || !image && ext != ".prefab" && ext != ".asset" && ext != ".wav" && ext != ".ogg" && ext != ".mp3" && ext != ".ttf" && ext != ".otf")))
                 return image ? null : new TextAsset(File.ReadAllBytes(file)) { name = name };
             if (ext == ".prefab" && (type == typeof(GameObject) || type == typeof(Object)))
             {
@@ -259,6 +259,7 @@ namespace UnityEngine
                 PlayerLoop.Unregister(g);
                 return g;
             }
+            if ((type == typeof(AudioClip) || type == typeof(Object)) && (ext == ".wav" || ext == ".ogg" || ext == ".mp3")) return new AudioClip { name = name };
             if ((type == typeof(Font)) && (ext == ".ttf" || ext == ".otf")) return new Font(name) { fontNames = new[] { name } };
             if (typeof(ScriptableObject).IsAssignableFrom(type) && (ext == ".asset" || ext == ".json"))
             {

@@ -94,7 +94,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         bool m_Active = true;
-        public Transform transform { get; }
+        internal Transform m_Transform;
+        public Transform transform => m_Transform;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool isStatic { get; set; }
@@ -106,7 +107,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            transform = CreateTransform(components);
+            m_Transform = CreateTransform(components);
             m_Components.Add(transform);
             transform.m_GameObject = this;
             PlayerLoop.Register(this);
@@ -132,6 +133,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (m_Destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed.");
+            if (typeof(UI.INeedsRectTransform).IsAssignableFrom(type) || typeof(Canvas).IsAssignableFrom(type)) EnsureRectTransform();
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);

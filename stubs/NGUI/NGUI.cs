@@ -1,0 +1,794 @@
+// Stand-in for the NGUI widget library (global namespace, as in NGUI): widgets keep their state and sizes, labels
+// measure their text, UIEventListener delegates run when their messages arrive; nothing is drawn.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>NGUI's growable array: buffer and size are public.</summary>
+public partial class BetterList<T> : IEnumerable<T>
+{
+    public T[] buffer;
+    public int size;
+    public T this[int i] { get => buffer[i]; set => buffer[i] = value; }
+    void Grow() { var n = buffer == null ? 32 : Math.Max(buffer.Length << 1, 32); Array.Resize(ref buffer, n); }
+    public void Add(T item) { if (buffer == null || size == buffer.Length) Grow(); buffer[size++] = item; }
+    public void Insert(int index, T item) { if (buffer == null || size == buffer.Length) Grow(); if (index < 0 || index >= size) { Add(item); return; } Array.Copy(buffer, index, buffer, index + 1, size - index); buffer[index] = item; size++; }
+    public bool Contains(T item) => IndexOf(item) >= 0;
+    public int IndexOf(T item) { for (int i = 0; i < size; i++) if (EqualityComparer<T>.Default.Equals(buffer[i], item)) return i; return -1; }
+    public bool Remove(T item) { var i = IndexOf(item); if (i < 0) return false; RemoveAt(i); return true; }
+    public void RemoveAt(int index) { if (index < 0 || index >= size) return; size--; buffer[index] = default; Array.Copy(buffer, index + 1, buffer, index, size - index); buffer[size] = default; }
+    public T Pop() { if (size == 0) return default; var v = buffer[--size]; buffer[size] = default; return v; }
+    public void Clear() { size = 0; }
+    public void Release() { size = 0; buffer = null; }
+    public T[] ToArray() { var a = new T[size]; if (size > 0) Array.Copy(buffer, a, size); return a; }
+    public void Sort(Comparison<T> comparer) { if (size > 1) Array.Sort(buffer, 0, size, Comparer<T>.Create(comparer)); }
+    public IEnumerator<T> GetEnumerator() { for (int i = 0; i < size; i++) yield return buffer[i]; }
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+}
+
+public static partial class NGUIText
+{
+    public enum Alignment { Automatic, Left, Center, Right, Justified }
+    public enum SymbolStyle { None, Normal, Colored, NoOutline }
+    static float Glyph(char ch, int size) => ch < 128 ? size * 0.5f : size;
+    /// <summary>Width of one line of text in a font of the given size (half the size per ASCII glyph, full size otherwise).</summary>
+    public static float CalculatePrintedWidth(Font font, int size, string text)
+    {
+        float w = 0; foreach (var ch in StripSymbols(text ?? "")) w += Glyph(ch, size > 0 ? size : font?.fontSize ?? 16); return w;
+    }
+    internal static Vector2 PrintedSize(string text, int size, float spacingY)
+    {
+        var lines = (text ?? "").Split('\n');
+        float w = lines.Max(l => l.Sum(ch => Glyph(ch, size)));
+        return new Vector2(w, lines.Length * size + (lines.Length - 1) * spacingY);
+    }
+    static readonly System.Text.RegularExpressions.Regex s_Symbols = new System.Text.RegularExpressions.Regex(@"\[(-|[0-9a-fA-F]{6}|[0-9a-fA-F]{8}|/?[biusc]|/?sub|/?sup|/?url(=[^\]]*)?)\]");
+    public static string StripSymbols(string text) => text == null ? null : s_Symbols.Replace(text, "");
+    public static string EncodeColor(Color c) { Color32 k = c; return k.r.ToString("X2") + k.g.ToString("X2") + k.b.ToString("X2"); }
+    public static string EncodeColor(string text, Color c) => "[" + EncodeColor(c) + "]" + text + "[-]";
+}
+
+public static partial class NGUITools
+{
+    /// <summary>The first enabled camera whose culling mask holds the layer.</summary>
+    public static Camera FindCameraForLayer(int layer)
+    {
+        int mask = 1 << layer;
+        foreach (var c in Camera.allCameras) if ((c.cullingMask & mask) != 0) return c;
+        return null;
+    }
+    public static GameObject AddChild(GameObject parent) => AddChild(parent, true);
+    public static GameObject AddChild(GameObject parent, bool undo)
+    {
+        var go = new GameObject();
+        if (parent != null) { go.transform.SetParent(parent.transform, false); go.layer = parent.layer; }
+        return go;
+    }
+    public static T AddChild<T>(GameObject parent) where T : Component { var go = AddChild(parent); go.name = typeof(T).Name; return go.AddComponent<T>(); }
+    public static void SetActive(GameObject go, bool state) { if (go != null) go.SetActive(state); }
+    public static bool GetActive(GameObject go) => go != null && go.activeInHierarchy;
+    public static bool GetActive(Behaviour mb) => mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
+    public static void Destroy(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.Destroy(obj is Transform t ? t.gameObject : obj); }
+    public static void DestroyImmediate(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.DestroyImmediate(obj); }
+    public static T FindInParents<T>(GameObject go) where T : Component => go == null ? null : go.GetComponentInParent<T>();
+    public static T FindInParents<T>(Transform trans) where T : Component => trans == null ? null : trans.GetComponentInParent<T>();
+    public static void MarkParentAsChanged(GameObject go) { foreach (var w in go.GetComponentsInChildren<UIRect>()) w.ParentHasChanged(); }
+    public static string GetHierarchy(GameObject obj) { var s = obj.name; for (var t = obj.transform.parent; t != null; t = t.parent) s = t.name + "\\" + s; return s; }
+    public static Vector2 screenSize => new Vector2(Screen.width, Screen.height);
+}
+
+/// <summary>Base of NGUI's rectangles: anchors and alpha.</summary>
+public abstract partial class UIRect : MonoBehaviour
+{
+    [Serializable]
+    public partial class AnchorPoint
+    {
+        public Transform target;
+        public float relative;
+        public int absolute;
+        public UIRect rect;
+        public Camera targetCam;
+        public AnchorPoint() { }
+        public AnchorPoint(float relative) { this.relative = relative; }
+        public void Set(float relative, float absolute) { this.relative = relative; this.absolute = Mathf.FloorToInt(absolute + 0.5f); }
+        public void Set(Transform target, float relative, float absolute) { this.target = target; Set(relative, absolute); }
+    }
+    public enum AnchorUpdate { OnEnable, OnUpdate, OnStart }
+    public AnchorPoint leftAnchor = new AnchorPoint();
+    public AnchorPoint rightAnchor = new AnchorPoint(1f);
+    public AnchorPoint bottomAnchor = new AnchorPoint();
+    public AnchorPoint topAnchor = new AnchorPoint(1f);
+    public AnchorUpdate updateAnchors = AnchorUpdate.OnUpdate;
+    public GameObject cachedGameObject => gameObject;
+    public Transform cachedTransform => transform;
+    public Camera anchorCamera => NGUITools.FindCameraForLayer(gameObject.layer);
+    public bool isFullyAnchored => leftAnchor.target && rightAnchor.target && topAnchor.target && bottomAnchor.target;
+    public virtual bool isAnchoredHorizontally => leftAnchor.target || rightAnchor.target;
+    public virtual bool isAnchoredVertically => bottomAnchor.target || topAnchor.target;
+    public UIRect parent => transform.parent == null ? null : transform.parent.GetComponentInParent<UIRect>();
+    public UIRoot root => GetComponentInParent<UIRoot>();
+    public bool isAnchored => isAnchoredHorizontally || isAnchoredVertically;
+    public abstract float alpha { get; set; }
+    public abstract float CalculateFinalAlpha(int frameID);
+    public float finalAlpha => CalculateFinalAlpha(Time.frameCount);
+    public abstract Vector3[] localCorners { get; }
+    public abstract Vector3[] worldCorners { get; }
+    public virtual void ParentHasChanged() { }
+    public virtual void Invalidate(bool includeChildren) { }
+    /// <summary>Anchors all four sides to the target (null clears the anchors).</summary>
+    public void SetAnchor(Transform t)
+    {
+        leftAnchor.target = rightAnchor.target = topAnchor.target = bottomAnchor.target = t;
+        if (t != null) { leftAnchor.Set(0, 0); rightAnchor.Set(1, 0); bottomAnchor.Set(0, 0); topAnchor.Set(1, 0); }
+        ResetAnchors();
+    }
+    public void ResetAnchors() { }
+    public void UpdateAnchors() { }
+}
+
+public partial class UIWidget : UIRect
+{
+    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+    public enum AspectRatioSource { Free, BasedOnWidth, BasedOnHeight }
+    public delegate void OnDimensionsChanged();
+    public delegate void OnPostFillCallback(UIWidget widget, int bufferOffset, BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color> cols);
+    public OnDimensionsChanged onChange;
+    public OnPostFillCallback onPostFill;
+    protected Color mColor = Color.white;
+    protected Pivot mPivot = Pivot.Center;
+    protected int mWidth = 100, mHeight = 100, mDepth;
+    public bool autoResizeBoxCollider;
+    public bool hideIfOffScreen;
+    public AspectRatioSource keepAspectRatio;
+    public float aspectRatio = 1;
+    public UIPanel panel;
+    public UIGeometry geometry = new UIGeometry();
+    public bool fillGeometry = true;
+
+    public Color color { get => mColor; set { if (mColor != value) { mColor = value; MarkAsChanged(); } } }
+    public override float alpha { get => mColor.a; set { var c = mColor; c.a = value; color = c; } }
+    public override float CalculateFinalAlpha(int frameID)
+    {
+        float a = mColor.a;
+        var p = parent;
+        if (p != null) a *= p.CalculateFinalAlpha(frameID);
+        else { var pan = GetComponentInParent<UIPanel>(); if (pan != null) a *= pan.alpha; }
+        return isActiveAndEnabled ? a : 0;
+    }
+    public Pivot pivot { get => mPivot; set { if (mPivot != value) { mPivot = value; MarkAsChanged(); } } }
+    public Vector2 pivotOffset => PivotOffset(mPivot);
+    internal static Vector2 PivotOffset(Pivot p)
+    {
+        float x = p == Pivot.TopLeft || p == Pivot.Left || p == Pivot.BottomLeft ? 0 : p == Pivot.TopRight || p == Pivot.Right || p == Pivot.BottomRight ? 1 : 0.5f;
+        float y = p == Pivot.TopLeft || p == Pivot.Top || p == Pivot.TopRight ? 1 : p == Pivot.BottomLeft || p == Pivot.Bottom || p == Pivot.BottomRight ? 0 : 0.5f;
+        return new Vector2(x, y);
+    }
+    public virtual int minWidth => 2;
+    public virtual int minHeight => 2;
+    public int width
+    {
+        get => mWidth;
+        set { var v = Math.Max(value, minWidth); if (mWidth != v) { mWidth = v; if (keepAspectRatio == AspectRatioSource.BasedOnWidth) mHeight = Mathf.RoundToInt(mWidth / aspectRatio); Changed(); } }
+    }
+    public int height
+    {
+        get => mHeight;
+        set { var v = Math.Max(value, minHeight); if (mHeight != v) { mHeight = v; if (keepAspectRatio == AspectRatioSource.BasedOnHeight) mWidth = Mathf.RoundToInt(mHeight * aspectRatio); Changed(); } }
+    }
+    public void SetDimensions(int w, int h) { mWidth = Math.Max(w, minWidth); mHeight = Math.Max(h, minHeight); Changed(); }
+    void Changed() { MarkAsChanged(); onChange?.Invoke(); }
+    public int depth { get => mDepth; set { if (mDepth != value) { mDepth = value; MarkAsChanged(); } } }
+    public int raycastDepth => mDepth;
+    public Vector2 localSize => new Vector2(mWidth, mHeight);
+    public virtual Vector4 drawingDimensions
+    {
+        get { var o = pivotOffset; float x0 = -o.x * mWidth, y0 = -o.y * mHeight; return new Vector4(x0, y0, x0 + mWidth, y0 + mHeight); }
+    }
+    public override Vector3[] localCorners
+    {
+        get { var d = drawingDimensions; return new[] { new Vector3(d.x, d.y), new Vector3(d.x, d.w), new Vector3(d.z, d.w), new Vector3(d.z, d.y) }; }
+    }
+    public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
+    public Vector3 localCenter { get { var d = drawingDimensions; return new Vector3((d.x + d.z) * 0.5f, (d.y + d.w) * 0.5f); } }
+    public bool isVisible => isActiveAndEnabled && finalAlpha > 0.001f;
+    public bool hasVertices => geometry != null && geometry.hasVertices;
+    public virtual Material material { get; set; }
+    public virtual Texture mainTexture { get => material?.mainTexture; set { } }
+    public virtual Shader shader { get => material?.shader; set { } }
+    public virtual Vector4 border { get => Vector4.zero; set { } }
+    public virtual void MarkAsChanged() { }
+    public void ResizeCollider() { }
+    public virtual void MakePixelPerfect() { }
+    public virtual void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color> cols) { }
+    public bool UpdateGeometry(int frame) => true;
+}
+
+/// <summary>The vertices a widget last filled (nothing is drawn from them here).</summary>
+public partial class UIGeometry
+{
+    public BetterList<Vector3> verts = new BetterList<Vector3>();
+    public BetterList<Vector2> uvs = new BetterList<Vector2>();
+    public BetterList<Color> cols = new BetterList<Color>();
+    public bool hasVertices => verts.size > 0;
+    public void Clear() { verts.Clear(); uvs.Clear(); cols.Clear(); }
+}
+
+public partial class UISpriteData
+{
+    public string name = "Sprite";
+    public int x, y, width, height;
+    public int borderLeft, borderRight, borderTop, borderBottom;
+    public int paddingLeft, paddingRight, paddingTop, paddingBottom;
+    public bool hasBorder => (borderLeft | borderRight | borderTop | borderBottom) != 0;
+    public bool hasPadding => (paddingLeft | paddingRight | paddingTop | paddingBottom) != 0;
+    public void SetRect(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+    public void CopyFrom(UISpriteData sd) { if (sd == null) return; name = sd.name; x = sd.x; y = sd.y; width = sd.width; height = sd.height; borderLeft = sd.borderLeft; borderRight = sd.borderRight; borderTop = sd.borderTop; borderBottom = sd.borderBottom; paddingLeft = sd.paddingLeft; paddingRight = sd.paddingRight; paddingTop = sd.paddingTop; paddingBottom = sd.paddingBottom; }
+}
+
+public partial class UIAtlas : MonoBehaviour
+{
+    public List<UISpriteData> spriteList { get; set; } = new List<UISpriteData>();
+    public Material spriteMaterial { get; set; }
+    public Texture texture => spriteMaterial?.mainTexture;
+    public float pixelSize { get; set; } = 1;
+    public UIAtlas replacement { get; set; }
+    public UISpriteData GetSprite(string name) => string.IsNullOrEmpty(name) ? null : (replacement != null ? replacement.GetSprite(name) : spriteList.FirstOrDefault(s => s.name == name));
+    public BetterList<string> GetListOfSprites() { var l = new BetterList<string>(); foreach (var s in spriteList) l.Add(s.name); return l; }
+    public void MarkAsChanged() { }
+}
+
+public abstract partial class UIBasicSprite : UIWidget
+{
+    public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
+    public enum FillDirection { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+    public enum AdvancedType { Invisible, Sliced, Tiled }
+    public enum Flip { Nothing, Horizontally, Vertically, Both }
+    protected Type mType = Type.Simple;
+    public virtual Type type { get => mType; set { if (mType != value) { mType = value; MarkAsChanged(); } } }
+    public Flip flip { get; set; }
+    public FillDirection fillDirection { get; set; } = FillDirection.Radial360;
+    float mFill = 1;
+    public float fillAmount { get => mFill; set { mFill = Mathf.Clamp01(value); MarkAsChanged(); } }
+    public bool invert { get; set; }
+    public bool centerType_Sliced => true;
+    public virtual float pixelSize => 1;
+}
+
+public partial class UISprite : UIBasicSprite
+{
+    UIAtlas mAtlas; string mSpriteName = "";
+    public UIAtlas atlas { get => mAtlas; set { if (mAtlas != value) { mAtlas = value; MarkAsChanged(); } } }
+    public string spriteName { get => mSpriteName; set { if (mSpriteName != value) { mSpriteName = value ?? ""; MarkAsChanged(); } } }
+    public bool isValid => GetAtlasSprite() != null;
+    public UISpriteData GetAtlasSprite() => mAtlas?.GetSprite(mSpriteName);
+    public override Material material { get => mAtlas?.spriteMaterial; set { } }
+    public override Texture mainTexture { get => mAtlas?.texture; set { } }
+    public override Vector4 border { get { var s = GetAtlasSprite(); return s == null ? Vector4.zero : new Vector4(s.borderLeft, s.borderBottom, s.borderRight, s.borderTop); } set { } }
+    public override void MakePixelPerfect() { var s = GetAtlasSprite(); if (s != null && (type == Type.Simple || type == Type.Filled)) SetDimensions(s.width + s.paddingLeft + s.paddingRight, s.height + s.paddingTop + s.paddingBottom); }
+}
+
+public partial class UITexture : UIBasicSprite
+{
+    Texture mTexture; Material mMat; Shader mShader;
+    public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
+    public override Texture mainTexture { get => mTexture ?? mMat?.mainTexture; set { if (mTexture != value) { mTexture = value; MarkAsChanged(); } } }
+    public override Material material { get => mMat; set => mMat = value; }
+    public override Shader shader { get => mShader ?? mMat?.shader; set => mShader = value; }
+    public override void MakePixelPerfect() { if (mainTexture != null) SetDimensions(mainTexture.width, mainTexture.height); }
+}
+
+public partial class UILabel : UIWidget
+{
+    public enum Effect { None, Shadow, Outline, Outline8 }
+    public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
+    public enum Crispness { Never, OnDesktop, Always }
+    public enum Modifier { None, ToUppercase, ToLowercase, Custom }
+    string mText = "";
+    Font mFont; int mFontSize = 16;
+    public string text { get => mText; set { var v = value ?? ""; if (mText != v) { mText = v; MarkAsChanged(); } } }
+    public Font trueTypeFont { get => mFont; set => mFont = value; }
+    public UnityEngine.Object ambigiousFont { get => mFont; set => mFont = value as Font; }
+    public int fontSize { get => mFontSize; set => mFontSize = Mathf.Clamp(value, 0, 256); }
+    public int defaultFontSize => mFontSize;
+    public FontStyle fontStyle { get; set; }
+    public NGUIText.Alignment alignment { get; set; } = NGUIText.Alignment.Automatic;
+    public Overflow overflowMethod { get; set; } = Overflow.ShrinkContent;
+    public Crispness keepCrispWhenShrunk { get; set; } = Crispness.OnDesktop;
+    public Effect effectStyle { get; set; }
+    public Color effectColor { get; set; } = Color.black;
+    public Vector2 effectDistance { get; set; } = Vector2.one;
+    public bool supportEncoding { get; set; } = true;
+    public NGUIText.SymbolStyle symbolStyle { get; set; } = NGUIText.SymbolStyle.Normal;
+    public int maxLineCount { get; set; }
+    public int spacingX { get; set; }
+    public int spacingY { get; set; }
+    public bool multiLine { get => maxLineCount != 1; set => maxLineCount = value ? 0 : 1; }
+    public bool applyGradient { get; set; }
+    public Color gradientTop { get; set; } = Color.white;
+    public Color gradientBottom { get; set; } = new Color(0.7f, 0.7f, 0.7f);
+    public Modifier modifier { get; set; }
+    public bool useFloatSpacing { get; set; }
+    public float floatSpacingX { get; set; }
+    public float floatSpacingY { get; set; }
+    public bool overflowEllipsis { get; set; }
+    public int overflowWidth { get; set; }
+
+    string Plain => supportEncoding ? NGUIText.StripSymbols(mText) : mText;
+    /// <summary>The text after wrapping to the widget's width (ResizeFreely never wraps).</summary>
+    public string processedText => Wrap(Plain, finalFontSize);
+    string Wrap(string text, int size)
+    {
+        if (overflowMethod == Overflow.ResizeFreely || size <= 0) return text;
+        var lines = new List<string>();
+        foreach (var raw in text.Split('\n'))
+        {
+            var line = "";
+            foreach (var ch in raw)
+            {
+                if (line.Length > 0 && NGUIText.CalculatePrintedWidth(mFont, size, line + ch) > mWidth) { lines.Add(line); line = ""; }
+                line += ch;
+            }
+            lines.Add(line);
+        }
+        if (maxLineCount > 0 && lines.Count > maxLineCount) lines.RemoveRange(maxLineCount, lines.Count - maxLineCount);
+        return string.Join("\n", lines);
+    }
+    /// <summary>ShrinkContent lowers the size until the wrapped text fits the widget's rect.</summary>
+    public int finalFontSize
+    {
+        get
+        {
+            if (overflowMethod != Overflow.ShrinkContent) return mFontSize;
+            for (int s = mFontSize; s > 1; s--)
+            {
+                var size = NGUIText.PrintedSize(Wrap(Plain, s), s, spacingY);
+                if (size.x <= mWidth + 0.01f && size.y <= mHeight + 0.01f) return s;
+            }
+            return 1;
+        }
+    }
+    public Vector2 printedSize => NGUIText.PrintedSize(processedText, finalFontSize, spacingY);
+    public override Vector2 localSizeOverride => localSize;
+    public void ProcessText() { if (overflowMethod == Overflow.ResizeFreely) { var s = printedSize; SetDimensions(Mathf.CeilToInt(s.x), Mathf.CeilToInt(s.y)); } else if (overflowMethod == Overflow.ResizeHeight) height = Mathf.CeilToInt(printedSize.y); }
+    public override void MarkAsChanged() { if (overflowMethod == Overflow.ResizeFreely || overflowMethod == Overflow.ResizeHeight) { var s = NGUIText.PrintedSize(processedText, mFontSize, spacingY); if (overflowMethod == Overflow.ResizeFreely) mWidth = Math.Max(minWidth, Mathf.CeilToInt(s.x)); mHeight = Math.Max(minHeight, Mathf.CeilToInt(s.y)); } }
+    public override void MakePixelPerfect() => ProcessText();
+    public override Material material { get => mFont?.material; set { } }
+}
+
+public partial class UIWidget
+{
+    public virtual Vector2 localSizeOverride => localSize;
+}
+
+public partial class UIPanel : UIRect
+{
+    public enum RenderQueue { Automatic, StartAt, Explicit }
+    public enum Clipping { None = 0, TextureMask = 1, SoftClip = 3, ConstrainButDontClip = 4 }
+    public static List<UIPanel> list = new List<UIPanel>();
+    float mAlpha = 1;
+    public override float alpha { get => mAlpha; set => mAlpha = Mathf.Clamp01(value); }
+    public override float CalculateFinalAlpha(int frameID) { var p = transform.parent == null ? null : transform.parent.GetComponentInParent<UIPanel>(); return mAlpha * (p != null ? p.CalculateFinalAlpha(frameID) : 1); }
+    public int depth { get; set; }
+    public int sortingOrder { get; set; }
+    public string sortingLayerName { get; set; }
+    public RenderQueue renderQueue { get; set; }
+    public int startingRenderQueue { get; set; } = 3000;
+    public Clipping clipping { get; set; }
+    public Vector4 baseClipRegion { get; set; }
+    public Vector2 clipOffset { get; set; }
+    public Vector2 clipSoftness { get; set; } = new Vector2(4, 4);
+    public bool hasClipping => clipping == Clipping.SoftClip || clipping == Clipping.TextureMask;
+    public bool hasCumulativeClipping => hasClipping;
+    public Vector4 finalClipRegion
+    {
+        get
+        {
+            if (clipping == Clipping.None) { var s = GetViewSize(); return new Vector4(clipOffset.x, clipOffset.y, s.x, s.y); }
+            return new Vector4(baseClipRegion.x + clipOffset.x, baseClipRegion.y + clipOffset.y, baseClipRegion.z, baseClipRegion.w);
+        }
+    }
+    public bool widgetsAreStatic { get; set; }
+    public bool cullWhileDragging { get; set; } = true;
+    public List<UIWidget> widgets => GetComponentsInChildren<UIWidget>().Where(w => w.GetComponentInParent<UIPanel>() == this).ToList();
+    public Vector2 GetViewSize() => clipping != Clipping.None ? new Vector2(baseClipRegion.z, baseClipRegion.w) : new Vector2(Screen.width, Screen.height);
+    public override Vector3[] localCorners { get { var r = finalClipRegion; float x0 = r.x - r.z * 0.5f, y0 = r.y - r.w * 0.5f, x1 = x0 + r.z, y1 = y0 + r.w; return new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) }; } }
+    public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
+    /// <summary>A widget is visible when clipping is off or its corners overlap the clip rect.</summary>
+    public bool IsVisible(UIWidget w)
+    {
+        if (w == null || !w.isActiveAndEnabled || w.finalAlpha < 0.001f) return false;
+        if (!hasClipping) return true;
+        var c = w.worldCorners.Select(p => transform.InverseTransformPoint(p)).ToArray();
+        var r = finalClipRegion; float x0 = r.x - r.z * 0.5f, y0 = r.y - r.w * 0.5f, x1 = x0 + r.z, y1 = y0 + r.w;
+        return c.Max(p => p.x) >= x0 && c.Min(p => p.x) <= x1 && c.Max(p => p.y) >= y0 && c.Min(p => p.y) <= y1;
+    }
+    public bool IsVisible(Vector3 worldPos) { var p = transform.InverseTransformPoint(worldPos); var r = finalClipRegion; return !hasClipping || (Math.Abs(p.x - r.x) <= r.z * 0.5f && Math.Abs(p.y - r.y) <= r.w * 0.5f); }
+    public void Refresh() { }
+    public void RebuildAllDrawCalls() { }
+    public void SetDirty() { }
+    protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
+    protected virtual void OnDisable() { list.Remove(this); }
+}
+
+public partial class UIRoot : MonoBehaviour
+{
+    public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
+    public static List<UIRoot> list = new List<UIRoot>();
+    public Scaling scalingStyle = Scaling.Flexible;
+    public int manualWidth = 1280, manualHeight = 720, minimumHeight = 320, maximumHeight = 1536;
+    public bool fitWidth, fitHeight = true, adjustByDPI, shrinkPortraitUI;
+    public int activeHeight
+    {
+        get
+        {
+            if (scalingStyle == Scaling.Flexible) return Mathf.Clamp(Screen.height, minimumHeight, maximumHeight);
+            float aspect = (float)Screen.width / Screen.height, initial = (float)manualWidth / manualHeight;
+            if (fitWidth && fitHeight) return aspect < initial ? Mathf.RoundToInt(manualWidth / aspect) : manualHeight;
+            if (fitWidth) return Mathf.RoundToInt(manualWidth / aspect);
+            return manualHeight;
+        }
+    }
+    public float pixelSizeAdjustment => GetPixelSizeAdjustment(Screen.height);
+    public float GetPixelSizeAdjustment(int h) => h <= 0 ? 1 : (float)activeHeight / h;
+    public static float GetPixelSizeAdjustment(GameObject go) { var r = go.GetComponentInParent<UIRoot>(); return r != null ? r.pixelSizeAdjustment : 1; }
+    protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
+    protected virtual void OnDisable() { list.Remove(this); }
+    public static void Broadcast(string funcName) { foreach (var r in list) if (r != null) r.BroadcastMessage(funcName, null, SendMessageOptions.DontRequireReceiver); }
+    public static void Broadcast(string funcName, object param) { foreach (var r in list) if (r != null) r.BroadcastMessage(funcName, param, SendMessageOptions.DontRequireReceiver); }
+}
+
+/// <summary>NGUI's event camera. No input device: it never raises events itself, and reports no hovered object.</summary>
+public partial class UICamera : MonoBehaviour
+{
+    public enum EventType { World_3D, UI_3D, World_2D, UI_2D }
+    public enum ControlScheme { Mouse, Touch, Controller }
+    public delegate void VoidDelegate(GameObject go);
+    public static List<UICamera> list = new List<UICamera>();
+    public EventType eventType = EventType.UI_3D;
+    public bool eventsGoToColliders;
+    public LayerMask eventReceiverMask = -1;
+    public bool useMouse = true, useTouch = true, allowMultiTouch = true, useKeyboard = true, useController = true;
+    public bool stickyTooltip = true;
+    public float tooltipDelay = 1f;
+    public static UICamera current;
+    public static Camera currentCamera;
+    public static ControlScheme currentScheme = ControlScheme.Mouse;
+    public static GameObject hoveredObject;
+    public static GameObject selectedObject { get; set; }
+    public static GameObject fallThrough;
+    public static Vector2 lastEventPosition;
+    public static Vector2 lastTouchPosition;
+    public static int currentTouchID = -100;
+    public static KeyCode currentKey = KeyCode.None;
+    public static bool inputHasFocus => false;
+    public static bool isOverUI => false;
+    public static int touchCount => 0;
+    public static bool disableController;
+    public Camera cachedCamera => GetComponent<Camera>();
+    public static Camera mainCamera => list.FirstOrDefault(c => c && c.isActiveAndEnabled)?.cachedCamera;
+    public static UICamera eventHandler => list.FirstOrDefault(c => c && c.isActiveAndEnabled);
+    public static bool IsPressed(GameObject go) => false;
+    public static bool Raycast(Vector3 inPos) => false;
+    public static UICamera FindCameraForLayer(int layer) => list.FirstOrDefault(c => c && (c.cachedCamera?.cullingMask & (1 << layer)) != 0);
+    public static void Notify(GameObject go, string funcName, object obj) { if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver); }
+    protected virtual void Awake() { if (!list.Contains(this)) list.Add(this); }
+    protected virtual void OnDestroy() { list.Remove(this); }
+}
+
+/// <summary>Turns NGUI's event messages (OnClick, OnPress, ...) on its object into delegate calls.</summary>
+public partial class UIEventListener : MonoBehaviour
+{
+    public delegate void VoidDelegate(GameObject go);
+    public delegate void BoolDelegate(GameObject go, bool state);
+    public delegate void FloatDelegate(GameObject go, float delta);
+    public delegate void VectorDelegate(GameObject go, Vector2 delta);
+    public delegate void ObjectDelegate(GameObject go, GameObject obj);
+    public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
+    public object parameter;
+    public VoidDelegate onSubmit, onClick, onDoubleClick, onDragStart, onDragEnd, onDragOver, onDragOut;
+    public BoolDelegate onHover, onPress, onSelect, onTooltip;
+    public FloatDelegate onScroll;
+    public VectorDelegate onDrag;
+    public ObjectDelegate onDrop;
+    public KeyCodeDelegate onKey;
+    public bool needsActiveCollider = true;
+    void OnSubmit() { onSubmit?.Invoke(gameObject); }
+    void OnClick() { onClick?.Invoke(gameObject); }
+    void OnDoubleClick() { onDoubleClick?.Invoke(gameObject); }
+    void OnHover(bool isOver) { onHover?.Invoke(gameObject, isOver); }
+    void OnPress(bool isPressed) { onPress?.Invoke(gameObject, isPressed); }
+    void OnSelect(bool selected) { onSelect?.Invoke(gameObject, selected); }
+    void OnScroll(float delta) { onScroll?.Invoke(gameObject, delta); }
+    void OnDragStart() { onDragStart?.Invoke(gameObject); }
+    void OnDrag(Vector2 delta) { onDrag?.Invoke(gameObject, delta); }
+    void OnDragOver() { onDragOver?.Invoke(gameObject); }
+    void OnDragOut() { onDragOut?.Invoke(gameObject); }
+    void OnDragEnd() { onDragEnd?.Invoke(gameObject); }
+    void OnDrop(GameObject go) { onDrop?.Invoke(gameObject, go); }
+    void OnKey(KeyCode key) { onKey?.Invoke(gameObject, key); }
+    void OnTooltip(bool show) { onTooltip?.Invoke(gameObject, show); }
+    public void Clear() { onSubmit = onClick = onDoubleClick = onDragStart = onDragEnd = onDragOver = onDragOut = null; onHover = onPress = onSelect = onTooltip = null; onScroll = null; onDrag = null; onDrop = null; onKey = null; }
+    public static UIEventListener Get(GameObject go) => go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>();
+}
+
+/// <summary>NGUI's callback reference: a delegate, or a target/method pair run by reflection.</summary>
+[Serializable]
+public partial class EventDelegate
+{
+    public delegate void Callback();
+    public MonoBehaviour target; public string methodName; public bool oneShot;
+    Callback mCached;
+    public static EventDelegate current;
+    public EventDelegate() { }
+    public EventDelegate(Callback call) { mCached = call; }
+    public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
+    public bool isValid => mCached != null || (target != null && !string.IsNullOrEmpty(methodName));
+    public bool Execute()
+    {
+        if (mCached != null) { mCached(); return true; }
+        if (target == null || string.IsNullOrEmpty(methodName)) return false;
+        target.SendMessage(methodName, null, SendMessageOptions.DontRequireReceiver); return true;
+    }
+    public static void Execute(List<EventDelegate> list)
+    {
+        if (list == null) return;
+        foreach (var d in list.ToArray()) { if (d == null) continue; var prev = current; current = d; try { d.Execute(); } catch (Exception e) { Debug.LogException(e); } current = prev; if (d.oneShot) list.Remove(d); }
+    }
+    public static EventDelegate Add(List<EventDelegate> list, Callback callback) => Add(list, callback, false);
+    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot) { var d = new EventDelegate(callback) { oneShot = oneShot }; list.Add(d); return d; }
+    public static void Set(List<EventDelegate> list, Callback callback) { list.Clear(); Add(list, callback); }
+    public static bool Remove(List<EventDelegate> list, Callback callback) => list.RemoveAll(d => d.mCached == callback) > 0;
+}
+
+/// <summary>An NGUI text field; no keyboard here, so value only changes when code sets it.</summary>
+public partial class UIInput : MonoBehaviour
+{
+    public enum InputType { Standard, AutoCorrect, Password }
+    public enum Validation { None, Integer, Float, Alphanumeric, Username, Name, Filename }
+    public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum OnReturnKey { Default, Submit, NewLine }
+    public delegate char OnValidate(string text, int charIndex, char addedChar);
+    public static UIInput current;
+    public static UIInput selection;
+    public UILabel label;
+    public InputType inputType = InputType.Standard;
+    public OnReturnKey onReturnKey = OnReturnKey.Default;
+    public KeyboardType keyboardType = KeyboardType.Default;
+    public bool hideInput;
+    public bool selectAllTextOnFocus = true;
+    public Validation validation = Validation.None;
+    public int characterLimit;
+    public string savedAs;
+    public Color activeTextColor = Color.white;
+    public Color caretColor = new Color(1f, 1f, 1f, 0.8f);
+    public Color selectionColor = new Color(1f, 0.875f, 0.55f, 0.5f);
+    public List<EventDelegate> onSubmit = new List<EventDelegate>();
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+    public OnValidate onValidate;
+    string mValue = "", mDefaultText = "";
+    public string defaultText { get => mDefaultText; set { mDefaultText = value ?? ""; UpdateLabel(); } }
+    public bool isSelected { get => selection == this; set { if (!value && selection == this) selection = null; else if (value) selection = this; } }
+    public bool selected { get => isSelected; set => isSelected = value; }
+    public int cursorPosition { get; set; }
+    /// <summary>Setting the value validates it, clips it to characterLimit, updates the label and runs onChange.</summary>
+    public string value
+    {
+        get => mValue;
+        set
+        {
+            var v = Validate(value ?? "");
+            if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+            if (v == mValue) { UpdateLabel(); return; }
+            mValue = v;
+            UpdateLabel();
+            var prev = current; current = this; EventDelegate.Execute(onChange); current = prev;
+        }
+    }
+    public string text { get => value; set => this.value = value; }
+    string Validate(string s)
+    {
+        if (validation == Validation.None && onValidate == null) return s;
+        var sb = new System.Text.StringBuilder();
+        for (int i = 0; i < s.Length; i++)
+        {
+            var ch = s[i];
+            if (onValidate != null) ch = onValidate(sb.ToString(), sb.Length, ch);
+            else if (validation == Validation.Integer && !(char.IsDigit(ch) || (ch == '-' && sb.Length == 0))) ch = '\0';
+            else if (validation == Validation.Float && !(char.IsDigit(ch) || (ch == '-' && sb.Length == 0) || (ch == '.' && !sb.ToString().Contains('.')))) ch = '\0';
+            else if (validation == Validation.Alphanumeric && !char.IsLetterOrDigit(ch)) ch = '\0';
+            else if ((validation == Validation.Username || validation == Validation.Filename) && (char.IsWhiteSpace(ch) || "/\\:*?\"<>|".IndexOf(ch) >= 0)) ch = '\0';
+            else if (validation == Validation.Name && !(char.IsLetter(ch) || ch == ' ' || ch == '\'')) ch = '\0';
+            if (ch != '\0') sb.Append(ch);
+        }
+        return sb.ToString();
+    }
+    void UpdateLabel()
+    {
+        if (label == null) return;
+        label.text = string.IsNullOrEmpty(mValue) ? mDefaultText : inputType == InputType.Password && !hideInput ? new string('*', mValue.Length) : mValue;
+    }
+    public void Submit() { var prev = current; current = this; EventDelegate.Execute(onSubmit); current = prev; }
+    public void RemoveFocus() => isSelected = false;
+    public void SaveValue() { if (!string.IsNullOrEmpty(savedAs)) PlayerPrefs.SetString(savedAs, mValue); }
+    public void LoadValue() { if (!string.IsNullOrEmpty(savedAs)) value = PlayerPrefs.GetString(savedAs, mValue); }
+}
+
+public partial class UIScrollView : MonoBehaviour
+{
+    public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
+    public enum DragEffect { None, Momentum, MomentumAndSpring }
+    public enum ShowCondition { Always, OnlyIfNeeded, WhenDragging }
+    public Movement movement = Movement.Horizontal;
+    public DragEffect dragEffect = DragEffect.MomentumAndSpring;
+    public bool restrictWithinPanel = true, disableDragIfFits, smoothDragStart = true, iOSDragEmulation = true;
+    public float scrollWheelFactor = 0.25f, momentumAmount = 35f;
+    public Vector2 customMovement = new Vector2(1f, 0f);
+    public UIWidget.Pivot contentPivot = UIWidget.Pivot.TopLeft;
+    public UIPanel panel => GetComponent<UIPanel>();
+    public bool isDragging => false;
+    public Bounds bounds
+    {
+        get
+        {
+            var ws = GetComponentsInChildren<UIWidget>().Where(w => w.isActiveAndEnabled).ToArray();
+            if (ws.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
+            var b = new Bounds(transform.InverseTransformPoint(ws[0].worldCorners[0]), Vector3.zero);
+            foreach (var w in ws) foreach (var c in w.worldCorners) b.Encapsulate(transform.InverseTransformPoint(c));
+            return b;
+        }
+    }
+    public void InvalidateBounds() { }
+    public void ResetPosition() { var p = panel; if (p == null) return; p.clipOffset = Vector2.zero; transform.localPosition = Vector3.zero; }
+    public void UpdatePosition() { }
+    public void UpdateScrollbars() { }
+    public void UpdateScrollbars(bool recalculateBounds) { }
+    public void DisableSpring() { }
+    /// <summary>Moves the content by a panel-space offset, the clip offset following the other way.</summary>
+    public void MoveRelative(Vector3 relative)
+    {
+        transform.localPosition += relative;
+        var p = panel; if (p != null) { var co = p.clipOffset; co.x -= relative.x; co.y -= relative.y; p.clipOffset = co; }
+    }
+    public void MoveAbsolute(Vector3 absolute) => MoveRelative(transform.InverseTransformPoint(absolute) - transform.InverseTransformPoint(Vector3.zero));
+    public void SetDragAmount(float x, float y, bool updateScrollbars)
+    {
+        var p = panel; if (p == null) return;
+        var b = bounds; var clip = p.finalClipRegion;
+        float hx = Math.Max(0, b.size.x - clip.z), hy = Math.Max(0, b.size.y - clip.w);
+        var target = new Vector2(b.min.x + clip.z * 0.5f + hx * x, b.max.y - clip.w * 0.5f - hy * y);
+        var offset = new Vector3(clip.x - target.x, clip.y - target.y);
+        if (movement == Movement.Horizontal) offset.y = 0; else if (movement == Movement.Vertical) offset.x = 0;
+        MoveRelative(offset);
+    }
+    public void Scroll(float delta) { if (!isActiveAndEnabled) return; var d = delta * scrollWheelFactor * 100; MoveRelative(movement == Movement.Horizontal ? new Vector3(d, 0) : new Vector3(0, -d)); }
+    public bool RestrictWithinBounds(bool instant) => false;
+}
+
+public partial class UIProgressBar : UIWidgetContainer
+{
+    public enum FillDirection { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+    public static UIProgressBar current;
+    public Transform thumb;
+    public UIWidget foregroundWidget, backgroundWidget;
+    public FillDirection fillDirection = FillDirection.LeftToRight;
+    public int numberOfSteps;
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+    protected float mValue = 1f;
+    public float value
+    {
+        get => numberOfSteps > 1 ? Mathf.Round(mValue * (numberOfSteps - 1)) / (numberOfSteps - 1) : mValue;
+        set { var v = Mathf.Clamp01(value); if (mValue == v) return; mValue = v; ForceUpdate(); var prev = current; current = this; EventDelegate.Execute(onChange); current = prev; }
+    }
+    public float alpha { get => foregroundWidget != null ? foregroundWidget.alpha : 1; set { if (foregroundWidget != null) foregroundWidget.alpha = value; if (backgroundWidget != null) backgroundWidget.alpha = value; } }
+    public virtual void ForceUpdate() { if (foregroundWidget is UIBasicSprite s && s.type == UIBasicSprite.Type.Filled) s.fillAmount = value; }
+}
+public partial class UISlider : UIProgressBar { }
+public partial class UIWidgetContainer : MonoBehaviour { }
+
+public partial class UIButtonColor : UIWidgetContainer
+{
+    public enum State { Normal, Hover, Pressed, Disabled }
+    public GameObject tweenTarget;
+    public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f), pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f), disabledColor = Color.grey;
+    public float duration = 0.2f;
+    protected State mState;
+    public State state { get => mState; set => SetState(value, false); }
+    public virtual bool isEnabled { get => enabled; set => enabled = value; }
+    public virtual void SetState(State s, bool instant) { mState = s; }
+    public void ResetDefaultColor() { }
+}
+
+/// <summary>An NGUI button: an OnClick message on an enabled button runs its onClick delegates.</summary>
+public partial class UIButton : UIButtonColor
+{
+    public static UIButton current;
+    public bool dragHighlight;
+    public string hoverSprite, pressedSprite, disabledSprite, normalSprite;
+    public List<EventDelegate> onClick = new List<EventDelegate>();
+    bool mEnabled = true;
+    public override bool isEnabled { get => enabled && mEnabled; set { mEnabled = value; SetState(value ? State.Normal : State.Disabled, false); } }
+    protected virtual void OnClick()
+    {
+        if (current != null || !isEnabled) return;
+        current = this;
+        try { EventDelegate.Execute(onClick); } finally { current = null; }
+    }
+}
+
+/// <summary>Sends a message to a target when its object is clicked or pressed.</summary>
+public partial class UIButtonMessage : MonoBehaviour
+{
+    public enum Trigger { OnClick, OnMouseOver, OnMouseOut, OnPress, OnRelease, OnDoubleClick }
+    public GameObject target;
+    public string functionName;
+    public Trigger trigger = Trigger.OnClick;
+    public bool includeChildren;
+    void OnClick() { if (enabled && trigger == Trigger.OnClick) Send(); }
+    void OnDoubleClick() { if (enabled && trigger == Trigger.OnDoubleClick) Send(); }
+    void OnPress(bool isPressed) { if (enabled && ((isPressed && trigger == Trigger.OnPress) || (!isPressed && trigger == Trigger.OnRelease))) Send(); }
+    void OnHover(bool isOver) { if (enabled && ((isOver && trigger == Trigger.OnMouseOver) || (!isOver && trigger == Trigger.OnMouseOut))) Send(); }
+    void Send()
+    {
+        if (string.IsNullOrEmpty(functionName)) return;
+        var t = target != null ? target : gameObject;
+        if (includeChildren) foreach (var c in t.GetComponentsInChildren<Transform>()) c.gameObject.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+        else t.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+    }
+}
+
+/// <summary>Keeps its object at a side of the screen (or of a container widget).</summary>
+public partial class UIAnchor : MonoBehaviour
+{
+    public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
+    public Camera uiCamera;
+    public GameObject container;
+    public Side side = Side.Center;
+    public bool runOnlyOnce = true;
+    public Vector2 relativeOffset = Vector2.zero;
+    public Vector2 pixelOffset = Vector2.zero;
+}
+
+/// <summary>An NGUI bitmap font: named, with symbols (sequences drawn as sprites) it can match in text.</summary>
+public partial class UIFont : MonoBehaviour
+{
+    public List<BMSymbol> symbols = new List<BMSymbol>();
+    public UIAtlas atlas;
+    public Font dynamicFont;
+    public int defaultSize = 16;
+    public bool isDynamic => dynamicFont != null;
+    /// <summary>The longest symbol whose sequence starts at offset, or null.</summary>
+    public BMSymbol MatchSymbol(string text, int offset, int textLength)
+    {
+        BMSymbol best = null;
+        foreach (var s in symbols)
+            if (!string.IsNullOrEmpty(s.sequence) && offset + s.sequence.Length <= textLength && string.CompareOrdinal(text, offset, s.sequence, 0, s.sequence.Length) == 0 && (best == null || s.sequence.Length > best.sequence.Length)) best = s;
+        return best;
+    }
+}
+[Serializable] public partial class BMSymbol { public string sequence; public string spriteName; public int length => sequence?.Length ?? 0; }
+
+public partial class UILabel
+{
+    public UIFont bitmapFont { get; set; }
+    /// <summary>Whether the label follows the default-language hook (font swap on locale change); false keeps what code sets.</summary>
+    public bool useDefaultLanguage { get; private set; } = true;
+    public void SetDefaultLanguage(bool value) => useDefaultLanguage = value;
+}
+
+public partial class UIWidget
+{
+    /// <summary>Sets the pivot without moving the widget's corners' reference (NGUI's raw pivot).</summary>
+    public Pivot rawPivot { get => mPivot; set { if (mPivot != value) { mPivot = value; MarkAsChanged(); } } }
+}
+
+public partial class UIScrollView
+{
+    public void StopMovement() { }
+    public bool canMoveHorizontally => movement == Movement.Horizontal || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.x != 0);
+    public bool canMoveVertically => movement == Movement.Vertical || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.y != 0);
+    /// <summary>True when vertical movement is allowed and the content is taller than the clip region.</summary>
+    public bool shouldMoveVertically { get { var p = panel; if (!canMoveVertically || p == null) return false; float size = bounds.size.y; if (p.clipping == UIPanel.Clipping.SoftClip) size += p.clipSoftness.y * 2; return size > p.finalClipRegion.w + 0.001f; } }
+    public bool shouldMoveHorizontally { get { var p = panel; if (!canMoveHorizontally || p == null) return false; float size = bounds.size.x; if (p.clipping == UIPanel.Clipping.SoftClip) size += p.clipSoftness.x * 2; return size > p.finalClipRegion.z + 0.001f; } }
+}

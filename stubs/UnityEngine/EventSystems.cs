@@ -1,0 +1,189 @@
+// Stand-in for UnityEngine.EventSystems: the EventSystem, pointer event data and ExecuteEvents dispatch to handler
+// interfaces. There is no input device, so the input module never raises events by itself; code may send them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.EventSystems
+{
+    public partial interface IEventSystemHandler { }
+    public partial interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public partial interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public partial interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public partial interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public partial interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public partial interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+    public partial interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public partial interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+    public partial interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+    public partial interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public partial interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public partial interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+
+    public abstract partial class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() => isActiveAndEnabled;
+        public bool IsDestroyed() => this == null;
+    }
+
+    public partial class AbstractEventData { protected bool m_Used; public virtual bool used => m_Used; public virtual void Use() { m_Used = true; } public virtual void Reset() { m_Used = false; } }
+    public partial class BaseEventData : AbstractEventData
+    {
+        readonly EventSystem m_EventSystem;
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseInputModule currentInputModule => m_EventSystem?.currentInputModule;
+        public GameObject selectedObject { get => m_EventSystem?.currentSelectedGameObject; set => m_EventSystem?.SetSelectedGameObject(value); }
+    }
+    public partial class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left, Right, Middle }
+        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public Vector2 scrollDelta { get; set; }
+        public InputButton button { get; set; }
+        public int clickCount { get; set; }
+        public float clickTime { get; set; }
+        public int pointerId { get; set; } = -1;
+        public bool eligibleForClick { get; set; }
+        public bool dragging { get; set; }
+        public bool useDragThreshold { get; set; } = true;
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public GameObject rawPointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public GameObject pointerClick { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+        public RaycastResult pointerPressRaycast { get; set; }
+        public List<GameObject> hovered = new List<GameObject>();
+        public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
+        public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
+        public bool IsPointerMoving() => delta.sqrMagnitude > 0;
+        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0;
+    }
+
+    public partial struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public BaseRaycaster module;
+        public float distance, index;
+        public int depth, sortingLayer, sortingOrder;
+        public Vector3 worldPosition, worldNormal;
+        public Vector2 screenPosition;
+        public bool isValid => module != null && gameObject != null;
+        public void Clear() => this = default;
+    }
+
+    public abstract partial class BaseRaycaster : UIBehaviour
+    {
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+        public abstract Camera eventCamera { get; }
+    }
+    public abstract partial class BaseInputModule : UIBehaviour { public virtual bool IsPointerOverGameObject(int pointerId) => false; public virtual void Process() { } }
+    public partial class PointerInputModule : BaseInputModule { }
+    public partial class StandaloneInputModule : PointerInputModule
+    {
+        public string horizontalAxis { get; set; } = "Horizontal";
+        public string verticalAxis { get; set; } = "Vertical";
+        public string submitButton { get; set; } = "Submit";
+        public string cancelButton { get; set; } = "Cancel";
+        public bool forceModuleActive { get; set; }
+    }
+
+    public partial class EventSystem : UIBehaviour
+    {
+        static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+        public static EventSystem current { get => s_Systems.FirstOrDefault(s => s && s.isActiveAndEnabled); set { if (value != null) { s_Systems.Remove(value); s_Systems.Insert(0, value); } } }
+        GameObject m_Selected;
+        public bool sendNavigationEvents { get; set; } = true;
+        public int pixelDragThreshold { get; set; } = 10;
+        public GameObject firstSelectedGameObject { get; set; }
+        public GameObject currentSelectedGameObject => m_Selected;
+        public bool alreadySelecting { get; private set; }
+        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
+        public bool isFocused => true;
+        protected virtual void OnEnable() { if (!s_Systems.Contains(this)) s_Systems.Add(this); }
+        protected virtual void OnDisable() { s_Systems.Remove(this); }
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (alreadySelecting || m_Selected == selected) return;
+            alreadySelecting = true;
+            ExecuteEvents.Execute(m_Selected, pointer, ExecuteEvents.deselectHandler);
+            m_Selected = selected;
+            ExecuteEvents.Execute(m_Selected, pointer, ExecuteEvents.selectHandler);
+            alreadySelecting = false;
+        }
+        /// <summary>No pointer device: the pointer is never over a UI object.</summary>
+        public bool IsPointerOverGameObject() => false;
+        public bool IsPointerOverGameObject(int pointerId) => false;
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (var r in FindObjectsOfType<BaseRaycaster>()) if (r.isActiveAndEnabled) r.Raycast(eventData, raycastResults);
+            raycastResults.Sort((a, b) => b.depth.CompareTo(a.depth));
+        }
+    }
+
+    public static partial class ExecuteEvents
+    {
+        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+        static T Validate<T>(BaseEventData data) where T : class => data as T ?? throw new ArgumentException("Invalid type: " + data?.GetType() + " passed to event expecting " + typeof(T));
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(Validate<PointerEventData>(d));
+        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(Validate<PointerEventData>(d));
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(Validate<PointerEventData>(d));
+        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(Validate<PointerEventData>(d));
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(Validate<PointerEventData>(d));
+        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(Validate<PointerEventData>(d));
+        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
+        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
+
+        /// <summary>Calls the handler on every enabled component of the object that implements T; true when one was found.</summary>
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        {
+            if (target == null) return false;
+            var handlers = target.GetComponents<Component>().Where(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)).Cast<T>().ToArray();
+            foreach (var h in handlers)
+            {
+                try { functor(h, eventData); } catch (Exception e) { Debug.LogException(e); }
+            }
+            return handlers.Length > 0;
+        }
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
+        {
+            for (var t = root?.transform; t != null; t = t.parent) if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
+            return null;
+        }
+        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler => go != null && go.GetComponents<Component>().Any(c => c is T);
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (var t = root?.transform; t != null; t = t.parent) if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
+            return null;
+        }
+    }
+
+    public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4, Drag = 5, Drop = 6, Scroll = 7, UpdateSelected = 8, Select = 9, Deselect = 10, Move = 11, InitializePotentialDrag = 12, BeginDrag = 13, EndDrag = 14, Submit = 15, Cancel = 16 }
+
+    /// <summary>Runs the entries registered for each event type it receives.</summary>
+    public partial class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler, IScrollHandler, ISelectHandler, IDeselectHandler, ISubmitHandler
+    {
+        [Serializable] public partial class TriggerEvent : UnityEvent<BaseEventData> { }
+        [Serializable] public partial class Entry { public EventTriggerType eventID = EventTriggerType.PointerClick; public TriggerEvent callback = new TriggerEvent(); }
+        List<Entry> m_Delegates;
+        public List<Entry> triggers { get => m_Delegates ?? (m_Delegates = new List<Entry>()); set => m_Delegates = value; }
+        void Run(EventTriggerType id, BaseEventData data) { foreach (var e in triggers.ToArray()) if (e.eventID == id) e.callback?.Invoke(data); }
+        public virtual void OnPointerEnter(PointerEventData eventData) => Run(EventTriggerType.PointerEnter, eventData);
+        public virtual void OnPointerExit(PointerEventData eventData) => Run(EventTriggerType.PointerExit, eventData);
+        public virtual void OnPointerDown(PointerEventData eventData) => Run(EventTriggerType.PointerDown, eventData);
+        public virtual void OnPointerUp(PointerEventData eventData) => Run(EventTriggerType.PointerUp, eventData);
+        public virtual void OnPointerClick(PointerEventData eventData) => Run(EventTriggerType.PointerClick, eventData);
+        public virtual void OnScroll(PointerEventData eventData) => Run(EventTriggerType.Scroll, eventData);
+        public virtual void OnSelect(BaseEventData eventData) => Run(EventTriggerType.Select, eventData);
+        public virtual void OnDeselect(BaseEventData eventData) => Run(EventTriggerType.Deselect, eventData);
+        public virtual void OnSubmit(BaseEventData eventData) => Run(EventTriggerType.Submit, eventData);
+    }
+}

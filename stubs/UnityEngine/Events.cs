@@ -1,0 +1,48 @@
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent listener lists that Invoke runs.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    [Serializable]
+    public abstract partial class UnityEventBase
+    {
+        internal readonly List<Delegate> m_Calls = new List<Delegate>();
+        public int GetPersistentEventCount() => 0;
+        public void RemoveAllListeners() => m_Calls.Clear();
+        protected void Add(Delegate d) { if (d != null) m_Calls.Add(d); }
+        protected void Remove(Delegate d) { var i = m_Calls.LastIndexOf(d); if (i >= 0) m_Calls.RemoveAt(i); }
+        /// <summary>Runs the listeners in the order added; one listener's exception is logged and the rest still run.</summary>
+        protected void Run(Action<Delegate> call)
+        {
+            foreach (var d in m_Calls.ToArray())
+            {
+                try { call(d); } catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+    }
+
+    [Serializable] public partial class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => Add(call);
+        public void RemoveListener(UnityAction call) => Remove(call);
+        public void Invoke() => Run(d => ((UnityAction)d)());
+    }
+    [Serializable] public partial class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => Add(call);
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
+        public void Invoke(T0 arg0) => Run(d => ((UnityAction<T0>)d)(arg0));
+    }
+    [Serializable] public partial class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) => Add(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
+        public void Invoke(T0 arg0, T1 arg1) => Run(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
+    }
+}

@@ -1,0 +1,251 @@
+// Stand-in for smaller Unity pieces the scripts use: ParticleSystem (no simulation: no live particles), WWW,
+// UnityEngine.Networking, Unity.Profiling's ProfilerRecorder, SceneHandle.
+using System;
+
+namespace UnityEngine
+{
+    public partial class ParticleSystem : Component
+    {
+        bool m_Playing;
+        public bool isPlaying => m_Playing;
+        public bool isStopped => !m_Playing;
+        public bool isPaused => false;
+        public bool isEmitting => m_Playing;
+        /// <summary>No particle simulation runs here, so there are never live particles.</summary>
+        public int particleCount => 0;
+        public float time { get; set; }
+        public void Play() => Play(true);
+        public void Play(bool withChildren) { m_Playing = true; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) p.m_Playing = true; }
+        public void Stop() => Stop(true);
+        public void Stop(bool withChildren) { m_Playing = false; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) p.m_Playing = false; }
+        public void Pause() => m_Playing = false;
+        public void Clear() { }
+        public void Clear(bool withChildren) { }
+        public void Simulate(float t) { }
+        public void Emit(int count) { }
+        public bool IsAlive() => m_Playing;
+        public bool IsAlive(bool withChildren) => m_Playing;
+    }
+
+    /// <summary>The old download helper: this stand-in fetches nothing (texture null, error set) unless the URL is a file.</summary>
+    public partial class WWW : IDisposable
+    {
+        public WWW(string url)
+        {
+            this.url = url;
+            try
+            {
+                if (url != null && url.StartsWith("file://")) { bytes = System.IO.File.ReadAllBytes(new Uri(url).LocalPath); }
+                else error = "WWW: network downloads are not available in the stand-in player";
+            }
+            catch (Exception e) { error = e.Message; }
+        }
+        public string url { get; }
+        public bool isDone => true;
+        public float progress => 1;
+        public string error { get; }
+        public byte[] bytes { get; } = new byte[0];
+        public string text => System.Text.Encoding.UTF8.GetString(bytes);
+        public Texture2D texture { get { if (bytes.Length == 0) return null; var t = new Texture2D(2, 2); return t.LoadImage(bytes) ? t : null; } }
+        public void Dispose() { }
+        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
+        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public partial class UnityWebRequest
+    {
+        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
+        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public partial struct SceneHandle : IEquatable<SceneHandle>
+    {
+        internal int m_Value;
+        public bool Equals(SceneHandle o) => m_Value == o.m_Value;
+        public override bool Equals(object o) => o is SceneHandle h && Equals(h);
+        public override int GetHashCode() => m_Value;
+        public static bool operator ==(SceneHandle a, SceneHandle b) => a.m_Value == b.m_Value;
+        public static bool operator !=(SceneHandle a, SceneHandle b) => a.m_Value != b.m_Value;
+        public static implicit operator int(SceneHandle h) => h.m_Value;
+    }
+}
+
+namespace Unity.Profiling
+{
+    public partial struct ProfilerCategory
+    {
+        readonly string m_Name;
+        ProfilerCategory(string name) { m_Name = name; }
+        public string Name => m_Name;
+        public static ProfilerCategory Memory => new ProfilerCategory("Memory");
+        public static ProfilerCategory Render => new ProfilerCategory("Render");
+        public static ProfilerCategory Scripts => new ProfilerCategory("Scripts");
+        public static ProfilerCategory Internal => new ProfilerCategory("Internal");
+    }
+    [Flags] public enum ProfilerRecorderOptions { None = 0, StartImmediately = 1, KeepAliveDuringDomainReload = 2, CollectOnlyOnCurrentThread = 4, WrapAroundWhenCapacityReached = 8, SumAllSamplesInFrame = 16, GpuRecorder = 64, Default = 24 }
+
+    /// <summary>No engine profiler here: recorders are never valid, so callers fall back to their own measures.</summary>
+    public partial struct ProfilerRecorder : IDisposable
+    {
+        public static ProfilerRecorder StartNew(ProfilerCategory category, string statName, int capacity = 1, ProfilerRecorderOptions options = ProfilerRecorderOptions.Default) => new ProfilerRecorder();
+        public bool Valid => false;
+        public bool IsRunning => false;
+        public long LastValue => 0;
+        public long CurrentValue => 0;
+        public int Count => 0;
+        public void Start() { }
+        public void Stop() { }
+        public void Dispose() { }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
+    public partial class ParticleSystem
+    {
+        /// <summary>The main module's settings (kept; nothing simulates them).</summary>
+        public partial struct MainModule
+        {
+            internal ParticleSystem m_Owner;
+            public ParticleSystemStopAction stopAction { get => m_Owner.m_StopAction; set => m_Owner.m_StopAction = value; }
+            public bool loop { get => m_Owner.m_Loop; set => m_Owner.m_Loop = value; }
+            public float duration { get => m_Owner.m_Duration; set => m_Owner.m_Duration = value; }
+            public bool playOnAwake { get => m_Owner.m_PlayOnAwake; set => m_Owner.m_PlayOnAwake = value; }
+            public float simulationSpeed { get => m_Owner.m_Speed; set => m_Owner.m_Speed = value; }
+        }
+        internal ParticleSystemStopAction m_StopAction; internal bool m_Loop = true, m_PlayOnAwake = true; internal float m_Duration = 5, m_Speed = 1;
+        public MainModule main => new MainModule { m_Owner = this };
+    }
+
+    public partial class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5;
+        public float startWidth { get; set; } = 1;
+        public float endWidth { get; set; } = 1;
+        public bool emitting { get; set; } = true;
+        public int positionCount => 0;
+        public void Clear() { }
+    }
+
+    public partial class LineRenderer { public bool loop { get; set; } }
+    public partial class Camera { public bool allowDynamicResolution { get; set; } }
+    public partial class Texture
+    {
+        internal static int s_AnisoMin = 1, s_AnisoMax = 16;
+        public static void SetGlobalAnisotropicFilteringLimits(int forcedMin, int globalMax) { s_AnisoMin = forcedMin; s_AnisoMax = globalMax; }
+    }
+
+    public static partial class ScalableBufferManager
+    {
+        public static float widthScaleFactor { get; private set; } = 1;
+        public static float heightScaleFactor { get; private set; } = 1;
+        public static void ResizeBuffers(float widthScale, float heightScale) { widthScaleFactor = Mathf.Clamp01(widthScale); heightScaleFactor = Mathf.Clamp01(heightScale); }
+    }
+
+    public static partial class AudioListener
+    {
+        public static float volume { get; set; } = 1;
+        public static bool pause { get; set; }
+    }
+
+    /// <summary>The one display: 1920x1080 (the window renders at Screen's size).</summary>
+    public partial class Display
+    {
+        public static Display main { get; } = new Display();
+        public static Display[] displays { get; } = { main };
+        public int systemWidth => Screen.currentResolution.width;
+        public int systemHeight => Screen.currentResolution.height;
+        public int renderingWidth => Screen.width;
+        public int renderingHeight => Screen.height;
+        public bool active => true;
+        public void Activate() { }
+    }
+
+    /// <summary>Frustum planes from a camera's projection and AABB tests against them.</summary>
+    public static partial class GeometryUtility
+    {
+        public static Plane[] CalculateFrustumPlanes(Camera camera) { var p = new Plane[6]; CalculateFrustumPlanes(camera, p); return p; }
+        public static void CalculateFrustumPlanes(Camera camera, Plane[] planes)
+        {
+            var t = camera.transform; Vector3 pos = t.position, f = t.forward, r = t.right, u = t.up;
+            float n = camera.nearClipPlane, far = camera.farClipPlane;
+            float hh = camera.orthographic ? camera.orthographicSize : Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad), hw = hh * camera.aspect;
+            if (camera.orthographic)
+            {
+                planes[0] = new Plane(r, pos - r * hw); planes[1] = new Plane(-r, pos + r * hw);
+                planes[2] = new Plane(u, pos - u * hh); planes[3] = new Plane(-u, pos + u * hh);
+            }
+            else
+            {
+                planes[0] = new Plane(Vector3.Cross(u, f - r * hw).normalized, pos); planes[1] = new Plane(Vector3.Cross(f + r * hw, u).normalized, pos);
+                planes[2] = new Plane(Vector3.Cross(f - u * hh, r).normalized, pos); planes[3] = new Plane(Vector3.Cross(r, f + u * hh).normalized, pos);
+            }
+            planes[4] = new Plane(f, pos + f * n); planes[5] = new Plane(-f, pos + f * far);
+        }
+        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+        {
+            foreach (var p in planes)
+            {
+                var c = bounds.center; var e = bounds.extents;
+                float r = e.x * Math.Abs(p.normal.x) + e.y * Math.Abs(p.normal.y) + e.z * Math.Abs(p.normal.z);
+                if (p.GetDistanceToPoint(c) + r < 0) return false;
+            }
+            return true;
+        }
+    }
+
+    /// <summary>Unity 6's object identity value.</summary>
+    public partial struct EntityId : IEquatable<EntityId>
+    {
+        internal int m_Id;
+        public bool Equals(EntityId o) => m_Id == o.m_Id;
+        public override bool Equals(object o) => o is EntityId e && Equals(e);
+        public override int GetHashCode() => m_Id;
+        public override string ToString() => m_Id.ToString();
+        public static bool operator ==(EntityId a, EntityId b) => a.m_Id == b.m_Id;
+        public static bool operator !=(EntityId a, EntityId b) => a.m_Id != b.m_Id;
+    }
+    public partial class Object { public EntityId GetEntityId() => new EntityId { m_Id = GetInstanceID() }; }
+}
+
+namespace UnityEngine
+{
+    public enum AnimationBlendMode { Blend = 0, Additive = 1 }
+
+    /// <summary>A sound clip loaded from Resources (its length is unknown here: 0).</summary>
+    public partial class AudioClip : Object
+    {
+        public float length => 0f;
+        public int samples => 0;
+        public int channels => 1;
+        public int frequency => 44100;
+    }
+
+    /// <summary>No audio device: sources keep their settings and play state; nothing is heard.</summary>
+    public partial class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1;
+        public float pitch { get; set; } = 1;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float time { get; set; }
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = clip != null; }
+        public void Play(ulong delay) => Play();
+        public void PlayOneShot(AudioClip c) { }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
+        public void Stop() { isPlaying = false; }
+        public void Pause() { isPlaying = false; }
+        public void UnPause() { isPlaying = clip != null; }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+    }
+}

@@ -1,0 +1,582 @@
+// Stand-in for Unity's uGUI (UnityEngine.UI and Canvas/CanvasGroup/RectTransformUtility): components keep their
+// state, Button.onClick runs its listeners, ScrollRect scrolls its content, text measures itself; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
+
+    public partial class Canvas : Behaviour
+    {
+        public static event Action willRenderCanvases;
+        public static void ForceUpdateCanvases() { willRenderCanvases?.Invoke(); }
+        public RenderMode renderMode { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public bool overrideSorting { get; set; }
+        public bool pixelPerfect { get; set; }
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100;
+        public float scaleFactor { get; set; } = 1;
+        public float referencePixelsPerUnit { get; set; } = 100;
+        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+        public Canvas rootCanvas { get { Canvas root = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; } return root; } }
+        public bool isRootCanvas => rootCanvas == this;
+        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
+        public int renderOrder => sortingOrder;
+    }
+
+    public partial class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    public partial class CanvasRenderer : Component
+    {
+        public Color GetColor() => m_Color;
+        public void SetColor(Color c) => m_Color = c;
+        Color m_Color = Color.white;
+        public float GetAlpha() => m_Color.a;
+        public void SetAlpha(float a) => m_Color.a = a;
+        public bool cull { get; set; }
+        public void Clear() { }
+    }
+
+    public static partial class RectTransformUtility
+    {
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            var world = cam == null ? new Vector3(screenPoint.x, screenPoint.y, rect.position.z) : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.WorldToScreenPoint(rect.position).z));
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local);
+            worldPoint = rect.TransformPoint(local);
+            return true;
+        }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local);
+            return rect.rect.Contains(local);
+        }
+        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
+        {
+            var corners = new Vector3[4]; var b = new Bounds(); bool first = true;
+            foreach (var rt in child.GetComponentsInChildren<RectTransform>())
+            {
+                rt.GetWorldCorners(corners);
+                foreach (var c in corners) { var p = root.InverseTransformPoint(c); if (first) { b = new Bounds(p, Vector3.zero); first = false; } else b.Encapsulate(p); }
+            }
+            return b;
+        }
+        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
+    }
+
+    public partial class GameObject
+    {
+        /// <summary>UI components live on a RectTransform: like Unity, adding one swaps a plain Transform for it.</summary>
+        internal void EnsureRectTransform()
+        {
+            if (transform is RectTransform) return;
+            var rt = new RectTransform { m_GameObject = this };
+            rt.Adopt(transform);
+            m_Components[m_Components.IndexOf(transform)] = rt;
+            m_Transform = rt;
+        }
+    }
+
+    public partial class Transform
+    {
+        internal void Adopt(Transform old)
+        {
+            CopyFrom(old);
+            var p = old.parent;
+            if (p != null) { var i = p.Children.IndexOf(old); p.Children[i] = this; SetParentField(p); }
+            foreach (var c in old.Children.ToArray()) { Children.Add(c); c.SetParentField(this); }
+            old.Children.Clear();
+            old.m_Destroyed = true;
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    internal interface INeedsRectTransform { }
+
+    public abstract partial class Graphic : UIBehaviour, INeedsRectTransform
+    {
+        Color m_Color = Color.white;
+        public virtual Color color { get => m_Color; set => m_Color = value; }
+        public virtual bool raycastTarget { get; set; } = true;
+        public Vector4 raycastPadding { get; set; }
+        public virtual Material material { get => m_Material ?? defaultMaterial; set => m_Material = value; }
+        Material m_Material;
+        static Material s_Default;
+        public static Material defaultGraphicMaterial => s_Default ?? (s_Default = new Material(Shader.Find("UI/Default")));
+        public virtual Material defaultMaterial => defaultGraphicMaterial;
+        public virtual Material materialForRendering => material;
+        public virtual Texture mainTexture => Texture2D.whiteTexture;
+        public RectTransform rectTransform => transform as RectTransform;
+        public Canvas canvas => GetComponentInParent<Canvas>();
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
+        public int depth => transform.GetSiblingIndex();
+        public virtual void SetAllDirty() { }
+        public virtual void SetLayoutDirty() { }
+        public virtual void SetVerticesDirty() { }
+        public virtual void SetMaterialDirty() { }
+        public virtual void SetNativeSize() { }
+        public virtual void Rebuild(CanvasUpdate executing) { }
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => canvasRenderer.SetColor(targetColor);
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
+        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
+    }
+    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
+    public abstract partial class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; public bool isMaskingGraphic { get; set; } }
+
+    public partial interface ILayoutElement
+    {
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+    }
+
+    /// <summary>Text whose size comes from the font size: ASCII glyphs are half as wide as the font size, others as wide.</summary>
+    public partial class Text : MaskableGraphic, ILayoutElement
+    {
+        string m_Text = "";
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool alignByGeometry { get; set; }
+        public bool supportRichText { get; set; } = true;
+        public bool resizeTextForBestFit { get; set; }
+        public int resizeTextMinSize { get; set; } = 10;
+        public int resizeTextMaxSize { get; set; } = 40;
+        public HorizontalWrapMode horizontalOverflow { get; set; }
+        public VerticalWrapMode verticalOverflow { get; set; }
+        public float lineSpacing { get; set; } = 1;
+        public float pixelsPerUnit => canvas?.scaleFactor ?? 1;
+        public override Texture mainTexture => Texture2D.whiteTexture;
+        static readonly System.Text.RegularExpressions.Regex s_Tags = new System.Text.RegularExpressions.Regex("</?(b|i|size|color|material|quad)(=[^>]*)?>");
+        string Plain => supportRichText ? s_Tags.Replace(m_Text, "") : m_Text;
+        float LineWidth(string line, int size) { float w = 0; foreach (var ch in line) w += ch < 128 ? size * 0.5f : size; return w; }
+        int Lines(int size, float width)
+        {
+            int n = 0;
+            foreach (var l in Plain.Split('\n')) n += horizontalOverflow == HorizontalWrapMode.Wrap && width > 0 ? Math.Max(1, (int)Math.Ceiling(LineWidth(l, size) / width)) : 1;
+            return n;
+        }
+        /// <summary>The size best-fit settles on: the largest size in range whose wrapped lines fit the rect.</summary>
+        public int FittedFontSize
+        {
+            get
+            {
+                if (!resizeTextForBestFit) return fontSize;
+                var r = rectTransform.rect;
+                for (int s = resizeTextMaxSize; s > resizeTextMinSize; s--)
+                    if (Lines(s, r.width) * s * lineSpacing <= r.height + 0.01f && (horizontalOverflow == HorizontalWrapMode.Wrap || Plain.Split('\n').All(l => LineWidth(l, s) <= r.width + 0.01f))) return s;
+                return resizeTextMinSize;
+            }
+        }
+        public virtual float minWidth => 0;
+        public virtual float preferredWidth => Plain.Split('\n').Max(l => LineWidth(l, fontSize));
+        public virtual float flexibleWidth => -1;
+        public virtual float minHeight => 0;
+        public virtual float preferredHeight => Lines(fontSize, horizontalOverflow == HorizontalWrapMode.Wrap ? rectTransform.rect.width : 0) * fontSize * lineSpacing;
+        public virtual float flexibleHeight => -1;
+        public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
+        {
+            font = font, fontSize = fontSize, fontStyle = fontStyle, lineSpacing = lineSpacing, richText = supportRichText, textAnchor = alignment, color = color,
+            resizeTextForBestFit = resizeTextForBestFit, resizeTextMinSize = resizeTextMinSize, resizeTextMaxSize = resizeTextMaxSize,
+            horizontalOverflow = horizontalOverflow, verticalOverflow = verticalOverflow, generationExtents = extents, pivot = rectTransform != null ? rectTransform.pivot : new Vector2(0.5f, 0.5f), scaleFactor = pixelsPerUnit, updateBounds = true
+        };
+        TextGenerator m_Generator;
+        public TextGenerator cachedTextGenerator { get { var g = m_Generator ?? (m_Generator = new TextGenerator()); g.Populate(m_Text, GetGenerationSettings(rectTransform.rect.size)); return g; } }
+        public TextGenerator cachedTextGeneratorForLayout => cachedTextGenerator;
+        public override void SetNativeSize() { }
+    }
+
+    public enum FillMethodKind { }
+    public partial class Image : MaskableGraphic, ILayoutElement
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum OriginHorizontal { Left, Right }
+        public enum OriginVertical { Bottom, Top }
+        public Sprite sprite { get; set; }
+        public Sprite overrideSprite { get => m_Override ?? sprite; set => m_Override = value; }
+        Sprite m_Override;
+        public Type type { get; set; }
+        public bool preserveAspect { get; set; }
+        public bool fillCenter { get; set; } = true;
+        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
+        public float fillAmount { get => m_Fill; set => m_Fill = Mathf.Clamp01(value); }
+        float m_Fill = 1;
+        public bool fillClockwise { get; set; } = true;
+        public int fillOrigin { get; set; }
+        public float alphaHitTestMinimumThreshold { get; set; }
+        public bool useSpriteMesh { get; set; }
+        public float pixelsPerUnitMultiplier { get; set; } = 1;
+        public bool hasBorder => sprite != null && sprite.border.sqrMagnitude() > 0;
+        public override Texture mainTexture => overrideSprite?.texture ?? Texture2D.whiteTexture;
+        public override void SetNativeSize() { var s = overrideSprite; if (s != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height); }
+        public float minWidth => 0;
+        public float preferredWidth => overrideSprite?.rect.width ?? 0;
+        public float flexibleWidth => -1;
+        public float minHeight => 0;
+        public float preferredHeight => overrideSprite?.rect.height ?? 0;
+        public float flexibleHeight => -1;
+    }
+    internal static class VectorExt { internal static float sqrMagnitude(this Vector4 v) => v.x * v.x + v.y * v.y + v.z * v.z + v.w * v.w; }
+
+    public partial class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
+        public override Texture mainTexture => texture ?? Texture2D.whiteTexture;
+        public override void SetNativeSize() { if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height); }
+    }
+
+
+    [Serializable]
+    public partial struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+        public Color highlightedColor { get; set; }
+        public Color pressedColor { get; set; }
+        public Color selectedColor { get; set; }
+        public Color disabledColor { get; set; }
+        public float colorMultiplier { get; set; }
+        public float fadeDuration { get; set; }
+        public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f), selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1, fadeDuration = 0.1f };
+    }
+    [Serializable]
+    public partial struct Navigation
+    {
+        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public Mode mode { get; set; }
+        public bool wrapAround { get; set; }
+        public Selectable selectOnUp { get; set; }
+        public Selectable selectOnDown { get; set; }
+        public Selectable selectOnLeft { get; set; }
+        public Selectable selectOnRight { get; set; }
+        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
+    }
+
+    public partial class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler, INeedsRectTransform
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        static readonly List<Selectable> s_All = new List<Selectable>();
+        public static Selectable[] allSelectablesArray => s_All.ToArray();
+        public static int allSelectableCount => s_All.Count;
+        bool m_Interactable = true;
+        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        public Graphic targetGraphic { get; set; }
+        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
+        public Transition transition { get; set; } = Transition.ColorTint;
+        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public Navigation navigation { get; set; } = Navigation.defaultNavigation;
+        public SpriteState spriteState { get; set; }
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable) return false;
+            for (var t = transform; t != null; t = t.parent) { var g = t.GetComponent<CanvasGroup>(); if (g != null && g.enabled) { if (!g.interactable) return false; if (g.ignoreParentGroups) break; } }
+            return true;
+        }
+        protected virtual void OnEnable() { if (!s_All.Contains(this)) s_All.Add(this); }
+        protected virtual void OnDisable() { s_All.Remove(this); }
+        public virtual void Select() { EventSystem.current?.SetSelectedGameObject(gameObject); }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
+        public Selectable FindSelectableOnUp() => navigation.selectOnUp;
+        public Selectable FindSelectableOnDown() => navigation.selectOnDown;
+    }
+    public partial struct SpriteState { public Sprite highlightedSprite { get; set; } public Sprite pressedSprite { get; set; } public Sprite selectedSprite { get; set; } public Sprite disabledSprite { get; set; } }
+
+    /// <summary>A clickable button: a pointer click or submit on an interactable button runs onClick's listeners.</summary>
+    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable] public partial class ButtonClickedEvent : UnityEvent { }
+        ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        void Press() { if (IsActive() && IsInteractable()) m_OnClick.Invoke(); }
+        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Press(); }
+        public virtual void OnSubmit(BaseEventData eventData) => Press();
+    }
+
+    public partial class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable] public partial class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public Graphic graphic { get; set; }
+        public ToggleGroup group { get; set; }
+        bool m_IsOn;
+        public bool isOn { get => m_IsOn; set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); } }
+        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
+        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
+        public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
+    }
+    public partial class ToggleGroup : UIBehaviour { public bool allowSwitchOff { get; set; } }
+
+    public partial class Slider : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        [Serializable] public partial class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1;
+        public bool wholeNumbers { get; set; }
+        public Direction direction { get; set; }
+        public RectTransform fillRect { get; set; }
+        public RectTransform handleRect { get; set; }
+        float m_Value;
+        public float value { get => m_Value; set { var v = Mathf.Clamp(value, minValue, maxValue); if (wholeNumbers) v = Mathf.Round(v); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
+        public float normalizedValue { get => Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
+        public void SetValueWithoutNotify(float v) => m_Value = Mathf.Clamp(v, minValue, maxValue);
+    }
+
+    public partial class Scrollbar : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        [Serializable] public partial class ScrollEvent : UnityEvent<float> { }
+        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
+        public RectTransform handleRect { get; set; }
+        public Direction direction { get; set; }
+        float m_Value, m_Size = 0.2f;
+        public float value { get => m_Value; set { var v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
+        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
+        public int numberOfSteps { get; set; }
+        public void SetValueWithoutNotify(float v) => m_Value = Mathf.Clamp01(v);
+    }
+
+    /// <summary>A scroll view: scroll events move content inside the viewport; the normalized positions follow.</summary>
+    public partial class ScrollRect : UIBehaviour, IScrollHandler, INeedsRectTransform
+    {
+        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+        [Serializable] public partial class ScrollRectEvent : UnityEvent<Vector2> { }
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+        public MovementType movementType { get; set; } = MovementType.Elastic;
+        public float elasticity { get; set; } = 0.1f;
+        public bool inertia { get; set; } = true;
+        public float decelerationRate { get; set; } = 0.135f;
+        public float scrollSensitivity { get; set; } = 1;
+        public Vector2 velocity { get; set; }
+        public Scrollbar horizontalScrollbar { get; set; }
+        public Scrollbar verticalScrollbar { get; set; }
+        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
+        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
+        public float horizontalScrollbarSpacing { get; set; }
+        public float verticalScrollbarSpacing { get; set; }
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+        RectTransform View => viewport ?? transform as RectTransform;
+        // Content bounds in the viewport's space.
+        Bounds ContentBounds()
+        {
+            if (content == null) return new Bounds();
+            var r = content.rect; var p = content.localPosition;
+            var min = new Vector3(p.x + r.xMin, p.y + r.yMin); var max = new Vector3(p.x + r.xMax, p.y + r.yMax);
+            var b = new Bounds(); b.SetMinMax(min, max); return b;
+        }
+        float Normalized(int axis)
+        {
+            var view = View.rect; var b = ContentBounds();
+            float hidden = b.size[axis] - (axis == 0 ? view.width : view.height);
+            if (hidden <= 0) return b.min[axis] > (axis == 0 ? view.xMin : view.yMin) ? 1 : 0;
+            return ((axis == 0 ? view.xMin : view.yMin) - b.min[axis]) / hidden;
+        }
+        void SetNormalized(float value, int axis)
+        {
+            if (content == null) return;
+            var view = View.rect; var b = ContentBounds();
+            float hidden = b.size[axis] - (axis == 0 ? view.width : view.height);
+            float target = (axis == 0 ? view.xMin : view.yMin) - value * hidden;
+            var delta = target - b.min[axis];
+            if (Math.Abs(delta) < 0.01f) return;
+            var p = content.localPosition; p[axis] += delta; content.localPosition = p;
+            UpdateBars();
+            onValueChanged.Invoke(normalizedPosition);
+        }
+        void UpdateBars()
+        {
+            horizontalScrollbar?.SetValueWithoutNotify(horizontalNormalizedPosition);
+            verticalScrollbar?.SetValueWithoutNotify(verticalNormalizedPosition);
+        }
+        public float horizontalNormalizedPosition { get => Normalized(0); set => SetNormalized(value, 0); }
+        public float verticalNormalizedPosition { get => Normalized(1); set => SetNormalized(value, 1); }
+        public Vector2 normalizedPosition { get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; } }
+        public void StopMovement() { velocity = Vector2.zero; }
+        /// <summary>Moves content by the wheel delta (a negative y scrolls down), clamped to the content's extent.</summary>
+        public virtual void OnScroll(PointerEventData data)
+        {
+            if (!IsActive() || content == null) return;
+            var delta = data.scrollDelta; delta.y *= -1;
+            if (vertical && !horizontal && Math.Abs(delta.x) > Math.Abs(delta.y)) delta.y = delta.x;
+            if (horizontal && !vertical && Math.Abs(delta.y) > Math.Abs(delta.x)) delta.x = delta.y;
+            if (!horizontal) delta.x = 0;
+            if (!vertical) delta.y = 0;
+            var p = content.localPosition; p.x += delta.x * scrollSensitivity; p.y += delta.y * scrollSensitivity; content.localPosition = p;
+            if (movementType != MovementType.Unrestricted) Clamp();
+            UpdateBars();
+            onValueChanged.Invoke(normalizedPosition);
+        }
+        void Clamp()
+        {
+            var view = View.rect; var b = ContentBounds(); var p = content.localPosition;
+            for (int axis = 0; axis < 2; axis++)
+            {
+                float vmin = axis == 0 ? view.xMin : view.yMin, vmax = axis == 0 ? view.xMax : view.yMax, offset = 0;
+                if (b.size[axis] <= vmax - vmin) { if (axis == 1) offset = vmax - b.max[axis]; else offset = vmin - b.min[axis]; }
+                else if (b.min[axis] > vmin) offset = vmin - b.min[axis];
+                else if (b.max[axis] < vmax) offset = vmax - b.max[axis];
+                p[axis] += offset;
+            }
+            content.localPosition = p;
+        }
+    }
+
+    public partial class InputField : Selectable, ISubmitHandler
+    {
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum InputType { Standard, AutoCorrect, Password }
+        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
+        [Serializable] public partial class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public partial class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public partial class EndEditEvent : UnityEvent<string> { }
+        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+        string m_Text = "";
+        public string text { get => m_Text; set { var v = value ?? ""; if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit); if (v == m_Text) return; m_Text = v; if (textComponent != null) textComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string(asteriskChar, v.Length) : v; onValueChanged.Invoke(v); } }
+        public void SetTextWithoutNotify(string v) => m_Text = v ?? "";
+        public Text textComponent { get; set; }
+        public Graphic placeholder { get; set; }
+        public ContentType contentType { get; set; }
+        public LineType lineType { get; set; }
+        public InputType inputType { get; set; }
+        public CharacterValidation characterValidation { get; set; }
+        public TouchScreenKeyboardType keyboardType { get; set; }
+        public int characterLimit { get; set; }
+        public char asteriskChar { get; set; } = '*';
+        public bool readOnly { get; set; }
+        public bool isFocused { get; private set; }
+        public bool multiLine => lineType != LineType.SingleLine;
+        public int caretPosition { get; set; }
+        public int selectionAnchorPosition { get; set; }
+        public int selectionFocusPosition { get; set; }
+        public float caretBlinkRate { get; set; } = 0.85f;
+        public int caretWidth { get; set; } = 1;
+        public Color caretColor { get; set; } = Color.black;
+        public bool customCaretColor { get; set; }
+        public Color selectionColor { get; set; } = new Color(0.66f, 0.8f, 1f, 0.75f);
+        public bool shouldHideMobileInput { get; set; }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        public EndEditEvent onEndEdit { get; set; } = new EndEditEvent();
+        public OnValidateInput onValidateInput { get; set; }
+        public void ActivateInputField() { isFocused = true; }
+        public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(m_Text); }
+        public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
+        public void ForceLabelUpdate() { }
+        public virtual void OnSubmit(BaseEventData eventData) { onSubmit.Invoke(m_Text); }
+    }
+
+    public partial class RectMask2D : UIBehaviour, INeedsRectTransform { public Vector4 padding { get; set; } public Vector2Int softness { get; set; } public RectTransform rectTransform => transform as RectTransform; }
+    public partial class Mask : UIBehaviour, INeedsRectTransform { public bool showMaskGraphic { get; set; } = true; public RectTransform rectTransform => transform as RectTransform; }
+    public partial class Shadow : UIBehaviour { public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance { get; set; } = new Vector2(1, -1); public bool useGraphicAlpha { get; set; } = true; }
+    public partial class Outline : Shadow { }
+
+    public partial class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public ScaleMode uiScaleMode { get; set; }
+        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
+        public ScreenMatchMode screenMatchMode { get; set; }
+        public float matchWidthOrHeight { get; set; }
+        public float scaleFactor { get; set; } = 1;
+        public float referencePixelsPerUnit { get; set; } = 100;
+        public float dynamicPixelsPerUnit { get; set; } = 1;
+        /// <summary>The factor the scaler gives its canvas for the current screen (Unity's log-space blend).</summary>
+        public float EffectiveScale
+        {
+            get
+            {
+                if (uiScaleMode != ScaleMode.ScaleWithScreenSize) return scaleFactor;
+                float lw = Mathf.Log(Screen.width / referenceResolution.x, 2), lh = Mathf.Log(Screen.height / referenceResolution.y, 2);
+                switch (screenMatchMode)
+                {
+                    case ScreenMatchMode.Expand: return Math.Min(Screen.width / referenceResolution.x, Screen.height / referenceResolution.y);
+                    case ScreenMatchMode.Shrink: return Math.Max(Screen.width / referenceResolution.x, Screen.height / referenceResolution.y);
+                    default: return Mathf.Pow(2, Mathf.Lerp(lw, lh, matchWidthOrHeight));
+                }
+            }
+        }
+        protected virtual void Update() { var c = GetComponent<Canvas>(); if (c != null) c.scaleFactor = EffectiveScale; }
+    }
+
+    public partial class GraphicRaycaster : BaseRaycaster
+    {
+        public enum BlockingObjects { None, TwoD, ThreeD, All }
+        public bool ignoreReversedGraphics { get; set; } = true;
+        public BlockingObjects blockingObjects { get; set; }
+        public LayerMask blockingMask { get; set; } = -1;
+        public override Camera eventCamera => GetComponent<Canvas>()?.worldCamera;
+        /// <summary>Graphics under the event position in this canvas, topmost (last drawn) first.</summary>
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var graphics = GetComponentsInChildren<Graphic>().Where(g => g.raycastTarget && g.isActiveAndEnabled && g.Raycast(eventData.position, eventCamera)).ToArray();
+            for (int i = graphics.Length - 1; i >= 0; i--)
+                resultAppendList.Add(new RaycastResult { gameObject = graphics[i].gameObject, module = this, depth = i, screenPosition = eventData.position, index = resultAppendList.Count });
+        }
+    }
+
+    public partial class LayoutElement : UIBehaviour, ILayoutElement
+    {
+        public bool ignoreLayout { get; set; }
+        public float minWidth { get; set; } = -1;
+        public float minHeight { get; set; } = -1;
+        public float preferredWidth { get; set; } = -1;
+        public float preferredHeight { get; set; } = -1;
+        public float flexibleWidth { get; set; } = -1;
+        public float flexibleHeight { get; set; } = -1;
+        public int layoutPriority { get; set; } = 1;
+    }
+
+    public static partial class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+}
