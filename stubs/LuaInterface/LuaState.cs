@@ -144,6 +144,26 @@ return tolua
 			public int reference;
 		}
 
+		// Mono looks for KeraLua's "lua54" beside the loaded KeraLua.dll; a test runner's shadow copy
+		// leaves the native library behind. On Unix the library is loaded first from the folder the
+		// assemblies were built into (arch subfolder, then top level); Mono's later dlopen("liblua54.so")
+		// then finds it by its soname.
+		[DllImport("libdl.so.2")]
+		static extern IntPtr dlopen(string file, int mode);
+
+		static LuaState()
+		{
+			if (Path.DirectorySeparatorChar != '/') return;
+			try
+			{
+				string dir = Path.GetDirectoryName(new Uri(typeof(Lua).Assembly.CodeBase).LocalPath);
+				string arch = RuntimeInformation.ProcessArchitecture == Architecture.Arm64 ? "ARM64" : "x64";
+				foreach (string f in new[] { Path.Combine(dir, arch, "liblua54.so"), Path.Combine(dir, "liblua54.so") })
+					if (File.Exists(f) && dlopen(f, 0x102) != IntPtr.Zero) break;
+			}
+			catch (Exception) { }
+		}
+
 		public LuaState()
 		{
 			lua = new Lua(true);
