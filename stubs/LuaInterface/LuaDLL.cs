@@ -71,11 +71,11 @@ namespace LuaInterface
 			LuaState state = LuaState.Get(L);
 			Lua l = LuaState.LuaOf(L);
 			int obj = l.GetTop();
-			state.PushRef(state.bindRef);
+			l.RawGetInteger(LuaRegistry.Index, state.bindRef);
 			l.PushCopy(obj);
-			if (get != null) state.PushFunction(get); else l.PushNil();
-			if (set != null) state.PushFunction(set); else l.PushNil();
-			state.PCallTop(3, 1);
+			if (get != null) state.PushFunction(l, get); else l.PushNil();
+			if (set != null) state.PushFunction(l, set); else l.PushNil();
+			state.PCallTop(l, 3, 1);
 			l.Replace(obj);
 		}
 
@@ -85,7 +85,7 @@ namespace LuaInterface
 		{
 			LuaState state = LuaState.Get(L);
 			Lua l = LuaState.LuaOf(L);
-			state.PushRef(state.errRef);
+			l.RawGetInteger(LuaRegistry.Index, state.errRef);
 			l.PushString(msg ?? "error");
 			return 2;
 		}

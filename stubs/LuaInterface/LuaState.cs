@@ -305,19 +305,21 @@ return tolua
 
 		// Calls the function under its nargs arguments at the top of the stack with a traceback handler;
 		// a Lua error becomes a LuaException carrying the C# exception that raised it, if any.
-		internal void PCallTop(int nargs, int nresults)
+		internal void PCallTop(int nargs, int nresults) { PCallTop(lua, nargs, nresults); }
+
+		internal void PCallTop(Lua l, int nargs, int nresults)
 		{
-			Collect();
-			int func = lua.GetTop() - nargs;
-			PushRef(tracebackRef);
-			lua.Insert(func);
+			if (l == lua) Collect();
+			int func = l.GetTop() - nargs;
+			l.RawGetInteger(LuaRegistry.Index, tracebackRef);
+			l.Insert(func);
 			pendingException = null;
-			LuaStatus status = lua.PCall(nargs, nresults, func);
-			lua.Remove(func);
+			LuaStatus status = l.PCall(nargs, nresults, func);
+			l.Remove(func);
 			if (status != LuaStatus.OK)
 			{
-				string msg = lua.ToString(-1, false) ?? status.ToString();
-				lua.Pop(1);
+				string msg = l.ToString(-1, false) ?? status.ToString();
+				l.Pop(1);
 				Exception inner = pendingException;
 				pendingException = null;
 				throw new LuaException(msg, inner);
@@ -497,20 +499,22 @@ return tolua
 		}
 
 		// Pushes the Lua wrapper of a C# callback (made once per delegate).
-		internal void PushFunction(LuaCSFunction func)
+		internal void PushFunction(LuaCSFunction func) { PushFunction(lua, func); }
+
+		internal void PushFunction(Lua l, LuaCSFunction func)
 		{
 			int r;
 			if (!wrapped.TryGetValue(func, out r))
 			{
 				var entry = new Entry(func);
 				alive.Add(entry);
-				PushRef(wrapRef);
-				lua.PushCFunction(entry.native);
-				PCallTop(1, 1);
-				r = lua.Ref(LuaRegistry.Index);
+				l.RawGetInteger(LuaRegistry.Index, wrapRef);
+				l.PushCFunction(entry.native);
+				PCallTop(l, 1, 1);
+				r = l.Ref(LuaRegistry.Index);
 				wrapped[func] = r;
 			}
-			PushRef(r);
+			l.RawGetInteger(LuaRegistry.Index, r);
 		}
 
 		sealed class Entry
@@ -537,7 +541,7 @@ return tolua
 			return 0;
 		}
 
-		internal int GetMetaRef(Type t)
+		internal int GetMetaRef(Lua l, Type t)
 		{
 			int r;
 			if (metaCache.TryGetValue(t, out r)) return r;
@@ -550,12 +554,12 @@ return tolua
 			{
 				if (fallbackMeta == 0)
 				{
-					PushRef(classRef);
-					lua.PushCFunction(gcFunction);
-					PCallTop(1, 1);
-					PushFunction(ToLua.op_ToString);
-					lua.SetFieldRaw(-2, "__tostring");
-					fallbackMeta = lua.Ref(LuaRegistry.Index);
+					l.RawGetInteger(LuaRegistry.Index, classRef);
+					l.PushCFunction(gcFunction);
+					PCallTop(l, 1, 1);
+					PushFunction(l, ToLua.op_ToString);
+					l.SetFieldRaw(-2, "__tostring");
+					fallbackMeta = l.Ref(LuaRegistry.Index);
 				}
 				r = fallbackMeta;
 			}
@@ -579,7 +583,7 @@ return tolua
 			id = translator.Add(o, isEnum);
 			IntPtr p = l.NewUserData(4);
 			Marshal.WriteInt32(p, id);
-			l.RawGetInteger(LuaRegistry.Index, GetMetaRef(o.GetType()));
+			l.RawGetInteger(LuaRegistry.Index, GetMetaRef(l, o.GetType()));
 			l.SetMetaTable(-2);
 			l.RawGetInteger(LuaRegistry.Index, box);
 			l.PushCopy(-2);
@@ -603,12 +607,6 @@ return tolua
 			l.Pop(2);
 			if (ours) o = candidate;
 			return ours;
-		}
-
-		internal int WrapFunctionRef(LuaCSFunction f)
-		{
-			PushFunction(f);
-			return lua.Ref(LuaRegistry.Index);
 		}
 
 		public void Dispose()
