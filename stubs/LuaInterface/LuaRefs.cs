@@ -8,7 +8,6 @@ namespace LuaInterface
 {
 	public abstract class LuaBaseRef : IDisposable
 	{
-		public string name;
 		protected int reference;
 		protected LuaState luaState;
 
@@ -25,8 +24,6 @@ namespace LuaInterface
 				lock (luaState.deadRefs) luaState.deadRefs.Enqueue(reference);
 		}
 
-		public int GetReference() { return reference; }
-		public LuaState GetLuaState() { return luaState; }
 		public bool IsAlive { get { return reference > 0 && luaState != null && luaState.lua != null; } }
 
 		internal void PushSelf(Lua l) { l.RawGetInteger(LuaRegistry.Index, reference); }
@@ -71,11 +68,6 @@ namespace LuaInterface
 			oldTop = -1;
 		}
 
-		public double CheckNumber() { return LuaDLL.luaL_checknumber(luaState.L, ++argBase); }
-		public bool CheckBoolean() { return LuaDLL.luaL_checkboolean(luaState.L, ++argBase); }
-		public string CheckString() { return ToLua.CheckString(luaState.L, ++argBase); }
-		public object CheckVariant() { return ToLua.ToVarObject(luaState.L, ++argBase); }
-
 		// Calls the function with the given arguments and returns every result as a C# value.
 		public object[] LazyCall(params object[] args)
 		{
@@ -100,14 +92,6 @@ namespace LuaInterface
 
 		public void Call() { LazyCall(); }
 		public void Call<T1>(T1 arg1) { LazyCall(arg1); }
-		public void Call<T1, T2>(T1 arg1, T2 arg2) { LazyCall(arg1, arg2); }
-		public void Call<T1, T2, T3>(T1 arg1, T2 arg2, T3 arg3) { LazyCall(arg1, arg2, arg3); }
-		public R1 Invoke<R1>() { return (R1)CallAs(null, typeof(R1)); }
-		public R1 Invoke<T1, R1>(T1 arg1) { return (R1)CallAs(new object[] { arg1 }, typeof(R1)); }
-		public R1 Invoke<T1, T2, R1>(T1 arg1, T2 arg2) { return (R1)CallAs(new object[] { arg1, arg2 }, typeof(R1)); }
-
-		// A delegate of type T that calls this function (ToLua's DelegateFactory).
-		public T ToDelegate<T>() where T : class { return (T)(object)DelegateFactory.Create(typeof(T), this); }
 	}
 
 	public class LuaTable : LuaBaseRef
@@ -152,32 +136,6 @@ namespace LuaInterface
 				l.RawSet(-3);
 			}
 			finally { l.SetTop(top); }
-		}
-
-		public int Length
-		{
-			get
-			{
-				Lua l = luaState.lua;
-				PushSelf(l);
-				int n = l.RawLen(-1);
-				l.Pop(1);
-				return n;
-			}
-		}
-
-		public LuaFunction GetLuaFunction(string key)
-		{
-			object o = Get(key);
-			return o as LuaFunction;
-		}
-
-		public object[] ToArray()
-		{
-			int n = Length;
-			var r = new object[n];
-			for (int i = 0; i < n; i++) r[i] = Get(i + 1);
-			return r;
 		}
 	}
 

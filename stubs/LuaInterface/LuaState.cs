@@ -380,11 +380,7 @@ return tolua
 			finally { lua.SetTop(top); }
 		}
 
-		public int LuaGetTop() { return lua.GetTop(); }
-		public void LuaSetTop(int newTop) { lua.SetTop(newTop); }
-		public void LuaPop(int amount) { lua.Pop(amount); }
-
-		public void Collect()
+		internal void Collect()
 		{
 			lock (deadRefs)
 				while (deadRefs.Count > 0) lua.Unref(LuaRegistry.Index, deadRefs.Dequeue());
@@ -487,14 +483,6 @@ return tolua
 			PushRef(current.reference);
 			if (get != null) { lua.RawGetByName(-1, ".get"); PushFunction(get); lua.SetFieldRaw(-2, name); lua.Pop(1); }
 			if (set != null) { lua.RawGetByName(-1, ".set"); PushFunction(set); lua.SetFieldRaw(-2, name); lua.Pop(1); }
-			lua.Pop(1);
-		}
-
-		public void RegConstant(string name, double d)
-		{
-			if (current == null) PushModule(); else PushRef(current.reference);
-			lua.PushNumber(d);
-			lua.SetFieldRaw(-2, name);
 			lua.Pop(1);
 		}
 
