@@ -227,12 +227,9 @@ return tolua
 			return Lua.FromIntPtr(ptr);
 		}
 
-		// ToLua.lua (the Lua half of ToLua: Vector3, coroutine helpers, ...) is content; it runs here when
-		// one of the search paths holds it.
-		public void Start()
-		{
-			if (FindFile("tolua.lua") != null) Require("tolua");
-		}
+		// ToLua's Start runs tolua.lua, its Lua half, which calls into ToLua's own native library; this
+		// stand-in has no such library, so the state is ready as soon as it is built and Start adds nothing.
+		public void Start() { }
 
 		public void AddSearchPath(string fullPath)
 		{
