@@ -91,6 +91,21 @@ namespace Launcher.Tests {
         }
 
         [Fact]
+        public void Window_NetworkFailureShowsConnectionTitleAndReconnect() {
+            using (var site = new Site()) {
+                site.Service.Routes["/feed/manifest.json"] = c => { c.Response.StatusCode = 403; c.Response.Close(); };
+                var main = Run.Main("--root", site.Root);
+                var form = Run.Window(f => f.Visible && Run.Field(f, "errorTitle") != "");
+                Assert.Equal(En("连接暂时中断"), Run.Field(form, "errorTitle"));
+                Assert.Equal(En("检查网络后重试，已下载的内容会保留。"), Run.Field(form, "errorHelp"));
+                Assert.True(Run.Button(form, En("重新连接")).Visible);
+                var exit = Run.Button(form, En("暂时退出"));
+                Run.On(form, () => { exit.PerformClick(); return 0; });
+                Assert.Equal(0, Run.Exit(main));
+            }
+        }
+
+        [Fact]
         public void NetworkFailures_NothingListening_IsConnectAfterThreeAttempts() {
             using (var site = new Site()) {
                 site.WriteConfig("http://127.0.0.1:" + Site.FreePort() + "/feed/manifest.json");
