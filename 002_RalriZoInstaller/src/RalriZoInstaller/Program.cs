@@ -273,11 +273,10 @@ namespace RalriZoInstaller {
   root=NormalizeRoot(root); CheckRunning(root); string tempRoot=Value("--worker-directory=")??Path.GetTempPath(); Directory.CreateDirectory(tempRoot); string worker=Path.Combine(tempRoot,"RalriZoUninstall-"+Guid.NewGuid().ToString("N")+".exe");
   // The worker gets this process ID and waits up to 15 seconds for it to exit, so the
   // uninstaller's own image is released first.
-  File.Copy(Assembly.GetExecutingAssembly().Location,worker);
+  File.Copy(Assembly.GetExecutingAssembly().Location,worker); string args="--uninstall-worker --root=\""+root+"\" --wait-pid="+Process.GetCurrentProcess().Id+(Silent?" --silent":"")+(TestMode?" /INSTALLTEST=1":"")+(string.IsNullOrWhiteSpace(LogPath)?"":" /LOG=\""+LogPath+"\"");
   // Mono reads its dllmap from the exe's own .config and finds the win32 stand-in beside the exe, so
   // the worker copy takes both along there (Windows has neither need).
   string self=Assembly.GetExecutingAssembly().Location, stub=Path.Combine(Path.GetDirectoryName(self),"libwin32stub.so"); if(Path.DirectorySeparatorChar=='/' && File.Exists(self+".config")) { File.Copy(self+".config",worker+".config"); if(File.Exists(stub) && !File.Exists(Path.Combine(tempRoot,"libwin32stub.so"))) File.Copy(stub,Path.Combine(tempRoot,"libwin32stub.so")); }
-  string args="--uninstall-worker --root=\""+root+"\" --wait-pid="+Process.GetCurrentProcess().Id+(Silent?" --silent":"")+(TestMode?" /INSTALLTEST=1":"")+(string.IsNullOrWhiteSpace(LogPath)?"":" /LOG=\""+LogPath+"\"");
   Process.Start(new ProcessStartInfo(worker,args){ UseShellExecute=false, CreateNoWindow=true });
  }
  internal static void Uninstall(string requestedRoot) {
