@@ -215,6 +215,7 @@ namespace UnityEngine
         public static int Run(Assembly game)
         {
             s_Running = true;
+            Application.s_QuitCode = null;
             Time.Begin();
             var inits = game.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))

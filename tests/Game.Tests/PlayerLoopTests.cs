@@ -1,0 +1,62 @@
+// The stand-in player that IcePcTest.exe runs: installers by load type, the first scene, MonoBehaviour messages in
+// Unity's order (with DefaultExecutionOrder), coroutines, deferred Destroy, and Application.Quit's code after wantsToQuit.
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PlayerLoopTests
+{
+    internal static readonly List<string> Log = new List<string>();
+    static int refusals;
+
+    [RuntimeInitializeOnLoadMethod] static void AfterScene() => Log.Add("init:AfterSceneLoad");
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    static void BeforeScene()
+    {
+        Log.Add("init:BeforeSceneLoad");
+        SceneManager.sceneLoaded += (s, m) => Log.Add("sceneLoaded:" + s.name);
+        Application.wantsToQuit += () => refusals++ > 0;
+        new GameObject("late").AddComponent<Late>();
+        new GameObject("early").AddComponent<Early>();
+    }
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)] static void Subsystems() => Log.Add("init:SubsystemRegistration");
+
+    [DefaultExecutionOrder(-100)]
+    class Early : MonoBehaviour
+    {
+        void Update() { if (Time.frameCount <= 2) Log.Add("Early.Update" + Time.frameCount); if (Time.frameCount >= 4) Application.Quit(7); }
+        void OnApplicationQuit() => Log.Add("OnApplicationQuit" + Time.frameCount);
+    }
+
+    class Late : MonoBehaviour
+    {
+        void Awake() => Log.Add("Awake");
+        void OnEnable() => Log.Add("OnEnable");
+        IEnumerator Start() { Log.Add("Start"); yield return Nested(); Log.Add("after nested"); yield return new WaitForEndOfFrame(); Log.Add("end of frame" + Time.frameCount); }
+        IEnumerator Nested() { yield return null; Log.Add("nested" + Time.frameCount); }
+        void Update()
+        {
+            if (Time.frameCount <= 2) Log.Add("Late.Update" + Time.frameCount);
+            if (Time.frameCount == 3) { Destroy(gameObject); Log.Add("still alive:" + (this != null)); }
+        }
+        void LateUpdate() { if (Time.frameCount <= 2) Log.Add("LateUpdate" + Time.frameCount); }
+        void OnDisable() => Log.Add("OnDisable");
+        void OnDestroy() => Log.Add("OnDestroy");
+    }
+
+    [Fact]
+    public void LifecycleRunsInUnityOrderAndQuitCodeEndsTheRun()
+    {
+        System.Environment.SetEnvironmentVariable("UNITY_PLAYER_FAST", "1");
+        int code = PlayerLoop.Run(typeof(PlayerLoopTests).Assembly);
+        Assert.Equal(7, code);
+        Assert.Equal(new[] {
+            "init:SubsystemRegistration", "init:BeforeSceneLoad", "Awake", "OnEnable", "sceneLoaded:Main", "init:AfterSceneLoad",
+            "Start", "Early.Update1", "Late.Update1", "LateUpdate1",
+            "Early.Update2", "Late.Update2", "nested2", "after nested", "LateUpdate2", "end of frame2",
+            "still alive:True", "OnDisable", "OnDestroy", "OnApplicationQuit5" }, Log);
+        Assert.Equal(2, refusals);
+    }
+}
