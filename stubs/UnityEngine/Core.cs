@@ -21,6 +21,7 @@ namespace UnityEngine
             {
                 var w = type == LogType.Log || type == LogType.Warning ? Console.Out : Console.Error;
                 w.WriteLine(message);
+                if (type == LogType.Exception && !string.IsNullOrEmpty(stack)) w.WriteLine(stack);
                 w.Flush();
             }
             Application.RaiseLog(message, stack ?? "", type);
@@ -35,7 +36,10 @@ namespace UnityEngine
         public static void LogError(object message) => Write(LogType.Error, S(message), null);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
+        public static void LogException(Exception exception)
+        {
+            Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
+        }
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message), null); }

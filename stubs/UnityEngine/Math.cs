@@ -324,7 +324,7 @@ namespace UnityEngine
     [Serializable]
     public partial struct Rect : IEquatable<Rect>
     {
-        float m_X, m_Y, m_W, m_H;
+        [SerializeField] float m_X, m_Y, m_W, m_H;
         public Rect(float x, float y, float width, float height) { m_X = x; m_Y = y; m_W = width; m_H = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
         public static Rect zero => new Rect(0, 0, 0, 0);

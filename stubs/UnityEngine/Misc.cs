@@ -249,3 +249,60 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 }
+
+namespace UnityEngine
+{
+    [Serializable]
+    public partial struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
+        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+    }
+    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+
+    /// <summary>A curve of keys evaluated with cubic Hermite segments (Unity's tangents), clamped outside its keys.</summary>
+    [Serializable]
+    public partial class AnimationCurve
+    {
+        readonly System.Collections.Generic.List<Keyframe> m_Keys = new System.Collections.Generic.List<Keyframe>();
+        public AnimationCurve(params Keyframe[] keys) { if (keys != null) { m_Keys.AddRange(keys); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
+        public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys.Clear(); if (value != null) m_Keys.AddRange(value); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
+        public int length => m_Keys.Count;
+        public Keyframe this[int index] => m_Keys[index];
+        public WrapMode preWrapMode { get; set; }
+        public WrapMode postWrapMode { get; set; }
+        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+        public int AddKey(Keyframe key) { int i = 0; while (i < m_Keys.Count && m_Keys[i].time < key.time) i++; if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1; m_Keys.Insert(i, key); return i; }
+        public float Evaluate(float time)
+        {
+            if (m_Keys.Count == 0) return 0;
+            if (time <= m_Keys[0].time) return m_Keys[0].value;
+            var last = m_Keys[m_Keys.Count - 1];
+            if (time >= last.time) return last.value;
+            int i = 1; while (m_Keys[i].time < time) i++;
+            Keyframe a = m_Keys[i - 1], b = m_Keys[i];
+            float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
+            return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+        }
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            float s = timeEnd == timeStart ? 0 : (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, s), new Keyframe(timeEnd, valueEnd, s, 0));
+        }
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+    }
+
+    /// <summary>No asset bundles ship with the stand-in player: loading one gives null.</summary>
+    public partial class AssetBundle : Object
+    {
+        public static AssetBundle LoadFromFile(string path) => null;
+        public static AssetBundle LoadFromMemory(byte[] binary) => null;
+        public T LoadAsset<T>(string name) where T : Object => null;
+        public Object LoadAsset(string name) => null;
+        public Object LoadAsset(string name, Type type) => null;
+        public string[] GetAllAssetNames() => new string[0];
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+}

@@ -153,8 +153,25 @@ namespace UnityEngine
         public T GetComponentInParent<T>() { for (var t = transform; t != null; t = t.parent) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; } return default; }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { var list = new List<T>(); for (var t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>()); return list.ToArray(); }
         public bool CompareTag(string tag) => this.tag == tag;
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour mb) PlayerLoop.Send(mb, methodName, value); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { foreach (var t in transform.Walk().ToArray()) t.gameObject.SendMessage(methodName, value, options); }
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        /// <summary>Calls the named method on every script of the object; with RequireReceiver, no receiver is an error.</summary>
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour mb && !mb.m_Destroyed && PlayerLoop.Find(mb.GetType(), methodName) != null) { received = true; PlayerLoop.Send(mb, methodName, value); }
+            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, object value) => BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (var t in transform.Walk().ToArray()) foreach (var c in t.gameObject.m_Components.ToArray()) if (c is MonoBehaviour mb && !mb.m_Destroyed && PlayerLoop.Find(mb.GetType(), methodName) != null) { received = true; PlayerLoop.Send(mb, methodName, value); }
+            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
 
         public static GameObject Find(string name)
         {
@@ -179,7 +196,7 @@ namespace UnityEngine
 
         internal GameObject Clone(Transform parent, string newName)
         {
-            var g = new GameObject(newName) { layer = layer, tag = tag, m_Active = m_Active };
+            var g = new GameObject(newName, transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes) { layer = layer, tag = tag, m_Active = m_Active };
             g.transform.CopyFrom(transform);
             foreach (var c in m_Components)
             {
@@ -219,8 +236,14 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, value, options);
+        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName) => m_GameObject.BroadcastMessage(methodName);
+        public void BroadcastMessage(string methodName, object value) => m_GameObject.BroadcastMessage(methodName, value);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, options);
+        public void BroadcastMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, value, options);
     }
 
     public partial class Behaviour : Component

@@ -73,7 +73,7 @@ namespace UnityEngine
         {
             var objs = s_Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy)).ToArray();
             if (typeof(GameObject).IsAssignableFrom(type)) return objs.Where(type.IsInstanceOfType);
-            return objs.SelectMany(g => g.m_Components.ToArray()).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled));
+            return objs.SelectMany(g => g.m_Components.ToArray()).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
         }
 
         internal static MethodInfo Find(Type type, string name)
@@ -96,7 +96,7 @@ namespace UnityEngine
             {
                 var ps = m.GetParameters();
                 var result = m.Invoke(target, ps.Length == 0 ? null : new[] { arg });
-                if (result is IEnumerator e && target is MonoBehaviour mb && mb.isActiveAndEnabled) mb.StartCoroutine(e);
+                if (result is IEnumerator e && target is MonoBehaviour mb && mb.gameObject != null && mb.gameObject.activeInHierarchy) mb.StartCoroutine(e);
                 return result;
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
@@ -146,7 +146,7 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            if (!owner.isActiveAndEnabled)
+            if (owner.m_Destroyed || owner.gameObject == null || !owner.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
