@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.Transform: a parent/child hierarchy with local position, rotation and scale.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,14 +62,14 @@ namespace UnityEngine
         }
         public Transform FindChild(string n) => Find(n);
 
-        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
+        public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
         public Vector3 position
         {
-            get => m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition);
-            set => m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
+            get => m_Parent == null ? localPosition : m_Parent.TransformPoint(localPosition);
+            set => localPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
         }
         public Quaternion rotation
         {
@@ -93,7 +94,7 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(v, lossyScale);
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { m_LocalPosition = p; m_LocalRotation = r; }
+        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; m_LocalRotation = r; }
         public void Translate(Vector3 t) => Translate(t, Space.Self);
         public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.World ? t : TransformDirection(t);
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
@@ -107,37 +108,60 @@ namespace UnityEngine
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, worldUp); }
 
         internal void SetParentField(Transform p) => m_Parent = p;
-        internal virtual void CopyFrom(Transform t) { m_LocalPosition = t.m_LocalPosition; m_LocalRotation = t.m_LocalRotation; m_LocalScale = t.m_LocalScale; }
+        internal virtual void CopyFrom(Transform t) { m_LocalPosition = t.localPosition; m_LocalRotation = t.m_LocalRotation; m_LocalScale = t.m_LocalScale; }
     }
 
+    /// <summary>A UI rectangle: its position is its pivot's offset from the anchor point in the parent rectangle,
+    /// so it follows the parent's size like Unity's.</summary>
     public partial class RectTransform : Transform
     {
+        public enum Axis { Horizontal, Vertical }
+        public enum Edge { Left, Right, Top, Bottom }
+        Vector2 m_AnchoredPosition;
+        float m_Z;
         internal override void CopyFrom(Transform t)
         {
             base.CopyFrom(t);
-            if (t is RectTransform r) { anchorMin = r.anchorMin; anchorMax = r.anchorMax; sizeDelta = r.sizeDelta; pivot = r.pivot; }
+            if (t is RectTransform r) { anchorMin = r.anchorMin; anchorMax = r.anchorMax; sizeDelta = r.sizeDelta; pivot = r.pivot; m_AnchoredPosition = r.m_AnchoredPosition; m_Z = r.m_Z; }
         }
-        public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
+        Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
+        Vector2 AnchorReference
+        {
+            get
+            {
+                var pr = ParentRect;
+                var a = new Vector2(Mathf.LerpUnclamped(anchorMin.x, anchorMax.x, pivot.x), Mathf.LerpUnclamped(anchorMin.y, anchorMax.y, pivot.y));
+                return new Vector2(pr.x + a.x * pr.width, pr.y + a.y * pr.height);
+            }
+        }
+        public override Vector3 localPosition
+        {
+            get { var r = AnchorReference; return new Vector3(r.x + m_AnchoredPosition.x, r.y + m_AnchoredPosition.y, m_Z); }
+            set { var r = AnchorReference; m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_Z = value.z; }
+        }
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
+        public Vector3 anchoredPosition3D { get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_Z); set { m_AnchoredPosition = value; m_Z = value.z; } }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 offsetMin { get => anchoredPosition - Vector2.Scale(sizeDelta, pivot); set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); } }
         public Vector2 offsetMax { get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); } }
+        /// <summary>The rectangle in local space around the pivot; a screen-space root canvas covers the screen.</summary>
         public Rect rect
         {
             get
             {
-                var parentSize = parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
-                var size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, parentSize);
+                Vector2 size;
+                var canvas = GetComponent<Canvas>();
+                if (canvas != null && canvas.renderMode != RenderMode.WorldSpace && canvas.isRootCanvas) size = new Vector2(Screen.width, Screen.height) / Math.Max(0.0001f, canvas.scaleFactor);
+                else size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ParentRect.size);
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
-            var parentSize = parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
+            var parentSize = ParentRect.size;
             var s = sizeDelta; int i = (int)axis;
             s[i] = size - parentSize[i] * (anchorMax[i] - anchorMin[i]);
             sizeDelta = s;

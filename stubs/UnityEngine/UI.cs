@@ -104,12 +104,14 @@ namespace UnityEngine
     {
         internal void Adopt(Transform old)
         {
+            var lp = old.localPosition;
             CopyFrom(old);
             var p = old.parent;
             if (p != null) { var i = p.Children.IndexOf(old); p.Children[i] = this; SetParentField(p); }
             foreach (var c in old.Children.ToArray()) { Children.Add(c); c.SetParentField(this); }
             old.Children.Clear();
             old.m_Destroyed = true;
+            localPosition = lp;
         }
     }
 }
