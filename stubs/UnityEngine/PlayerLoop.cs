@@ -112,6 +112,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
+            if (c is Canvas canvas) canvas.SyncScreen();
             if (c is MonoBehaviour mb)
             {
                 mb.m_Order = OrderOf(mb.GetType());
@@ -261,6 +262,7 @@ namespace UnityEngine
         internal static void Frame()
         {
             Time.NextFrame();
+            foreach (Canvas c in Live(typeof(Canvas), false).ToArray()) c.SyncScreen();
             foreach (var mb in Running().Where(b => !b.m_Started).ToArray())
                 if (mb.isActiveAndEnabled && !mb.m_Started) { mb.m_Started = true; Send(mb, "Start", null); }
             while (s_FixedTime + Time.fixedDeltaTime <= Time.time)

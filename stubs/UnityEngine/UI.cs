@@ -32,6 +32,15 @@ namespace UnityEngine
         public bool isRootCanvas => rootCanvas == this;
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public int renderOrder => sortingOrder;
+        /// <summary>Like Unity, a screen-space overlay root canvas sits at the screen's centre scaled by its scale factor,
+        /// so its world space is screen pixels.</summary>
+        internal void SyncScreen()
+        {
+            if (renderMode != RenderMode.ScreenSpaceOverlay || transform == null || transform.parent != null) return;
+            transform.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0);
+            transform.rotation = Quaternion.identity;
+            transform.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
+        }
     }
 
     public partial class CanvasGroup : Behaviour
@@ -540,7 +549,7 @@ namespace UnityEngine.UI
                 }
             }
         }
-        protected virtual void Update() { var c = GetComponent<Canvas>(); if (c != null) c.scaleFactor = EffectiveScale; }
+        protected virtual void Update() { var c = GetComponent<Canvas>(); if (c != null) { c.scaleFactor = EffectiveScale; c.SyncScreen(); } }
     }
 
     public partial class GraphicRaycaster : BaseRaycaster
