@@ -1,6 +1,8 @@
 // Stand-in for smaller Unity pieces the scripts use: ParticleSystem (no simulation: no live particles), WWW,
 // UnityEngine.Networking, Unity.Profiling's ProfilerRecorder, SceneHandle.
 using System;
+using System.Collections;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -304,5 +306,64 @@ namespace UnityEngine
         public Object LoadAsset(string name, Type type) => null;
         public string[] GetAllAssetNames() => new string[0];
         public void Unload(bool unloadAllLoadedObjects) { }
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>A clip's name and length (no keyframes are sampled here).</summary>
+    public partial class AnimationClip : Object
+    {
+        public float length { get; set; }
+        public float frameRate { get; set; } = 30;
+        public WrapMode wrapMode { get; set; }
+        public bool legacy { get; set; } = true;
+    }
+
+    public partial class AnimationState
+    {
+        internal AnimationState(AnimationClip clip, string name) { this.clip = clip; this.name = name; }
+        public AnimationClip clip { get; }
+        public string name { get; set; }
+        public bool enabled { get; set; }
+        public float weight { get; set; }
+        public float speed { get; set; } = 1;
+        public float time { get; set; }
+        public float normalizedTime { get => length > 0 ? time / length : 0; set => time = value * length; }
+        public float length => clip != null ? clip.length : 0;
+        public int layer { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public AnimationBlendMode blendMode { get; set; }
+    }
+
+    /// <summary>The legacy animation player: keeps clips by name and which one plays; nothing is posed.</summary>
+    public partial class Animation : Behaviour, IEnumerable
+    {
+        readonly System.Collections.Generic.List<AnimationState> m_States = new System.Collections.Generic.List<AnimationState>();
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+        public bool isPlaying => m_States.Exists(s => s.enabled);
+        public AnimationState this[string name] => m_States.Find(s => s.name == name);
+        public int GetClipCount() => m_States.Count;
+        public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); m_States.Add(new AnimationState(clip, newName)); }
+        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
+        public AnimationClip GetClip(string name) => this[name]?.clip;
+        public bool IsPlaying(string name) => this[name]?.enabled ?? false;
+        public bool Play() => clip != null && Play(clip.name);
+        public bool Play(string animation)
+        {
+            var st = this[animation];
+            if (st == null) return false;
+            foreach (var s in m_States) if (s.layer == st.layer) { s.enabled = s == st; s.weight = s == st ? 1 : 0; }
+            st.time = 0;
+            return true;
+        }
+        public void CrossFade(string animation) => Play(animation);
+        public void CrossFade(string animation, float fadeLength) => Play(animation);
+        public void Stop() { foreach (var s in m_States) { s.enabled = false; s.time = 0; } }
+        public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
+        public void Sample() { }
+        public IEnumerator GetEnumerator() => m_States.ToList().GetEnumerator();
     }
 }
