@@ -290,11 +290,13 @@ public partial class UILabel : UIWidget
     public string text { get => mText; set { var v = value ?? ""; if (mText != v) { mText = v; MarkAsChanged(); } } }
     public Font trueTypeFont { get => mFont; set => mFont = value; }
     public UnityEngine.Object ambigiousFont { get => mFont; set => mFont = value as Font; }
-    public int fontSize { get => mFontSize; set => mFontSize = Mathf.Clamp(value, 0, 256); }
+    public int fontSize { get => mFontSize; set { mFontSize = Mathf.Clamp(value, 0, 256); MarkAsChanged(); } }
     public int defaultFontSize => mFontSize;
     public FontStyle fontStyle { get; set; }
-    public NGUIText.Alignment alignment { get; set; } = NGUIText.Alignment.Automatic;
-    public Overflow overflowMethod { get; set; } = Overflow.ShrinkContent;
+    NGUIText.Alignment mAlignment = NGUIText.Alignment.Automatic;
+    public NGUIText.Alignment alignment { get => mAlignment; set { mAlignment = value; MarkAsChanged(); } }
+    Overflow mOverflow = Overflow.ShrinkContent;
+    public Overflow overflowMethod { get => mOverflow; set { mOverflow = value; MarkAsChanged(); } }
     public Crispness keepCrispWhenShrunk { get; set; } = Crispness.OnDesktop;
     public Effect effectStyle { get; set; }
     public Color effectColor { get; set; } = Color.black;
@@ -303,7 +305,8 @@ public partial class UILabel : UIWidget
     public NGUIText.SymbolStyle symbolStyle { get; set; } = NGUIText.SymbolStyle.Normal;
     public int maxLineCount { get; set; }
     public int spacingX { get; set; }
-    public int spacingY { get; set; }
+    int mSpacingY;
+    public int spacingY { get => mSpacingY; set { mSpacingY = value; MarkAsChanged(); } }
     public bool multiLine { get => maxLineCount != 1; set => maxLineCount = value ? 0 : 1; }
     public bool applyGradient { get; set; }
     public Color gradientTop { get; set; } = Color.white;
@@ -352,7 +355,39 @@ public partial class UILabel : UIWidget
     public Vector2 printedSize => NGUIText.PrintedSize(processedText, finalFontSize, spacingY);
     public override Vector2 localSizeOverride => localSize;
     public void ProcessText() { if (overflowMethod == Overflow.ResizeFreely) { var s = printedSize; SetDimensions(Mathf.CeilToInt(s.x), Mathf.CeilToInt(s.y)); } else if (overflowMethod == Overflow.ResizeHeight) height = Mathf.CeilToInt(printedSize.y); }
-    public override void MarkAsChanged() { if (overflowMethod == Overflow.ResizeFreely || overflowMethod == Overflow.ResizeHeight) { var s = NGUIText.PrintedSize(processedText, mFontSize, spacingY); if (overflowMethod == Overflow.ResizeFreely) mWidth = Math.Max(minWidth, Mathf.CeilToInt(s.x)); mHeight = Math.Max(minHeight, Mathf.CeilToInt(s.y)); } }
+    public override void MarkAsChanged()
+    {
+        if (overflowMethod == Overflow.ResizeFreely || overflowMethod == Overflow.ResizeHeight) { var s = NGUIText.PrintedSize(processedText, mFontSize, spacingY); if (overflowMethod == Overflow.ResizeFreely) mWidth = Math.Max(minWidth, Mathf.CeilToInt(s.x)); mHeight = Math.Max(minHeight, Mathf.CeilToInt(s.y)); }
+        Fill();
+    }
+    /// <summary>Fills geometry with one quad per visible glyph, in local space, lines laid from the top of the
+    /// widget and aligned in its width like NGUI (Automatic follows the pivot).</summary>
+    void Fill()
+    {
+        if (geometry == null) return;
+        geometry.Clear();
+        int size = finalFontSize; var d = drawingDimensions; float width = d.z - d.x;
+        var align = alignment;
+        if (align == NGUIText.Alignment.Automatic) align = pivotOffset.x == 0 ? NGUIText.Alignment.Left : pivotOffset.x == 1 ? NGUIText.Alignment.Right : NGUIText.Alignment.Center;
+        float y = d.w;
+        foreach (var line in processedText.Split('\n'))
+        {
+            float w = NGUIText.CalculatePrintedWidth(mFont, size, line);
+            float x = align == NGUIText.Alignment.Right ? d.z - w : align == NGUIText.Alignment.Center ? d.x + (width - w) * 0.5f : d.x;
+            foreach (var ch in line)
+            {
+                float a = NGUIText.CalculatePrintedWidth(mFont, size, ch.ToString());
+                if (!char.IsWhiteSpace(ch))
+                {
+                    geometry.verts.Add(new Vector3(x, y - size)); geometry.verts.Add(new Vector3(x, y));
+                    geometry.verts.Add(new Vector3(x + a, y)); geometry.verts.Add(new Vector3(x + a, y - size));
+                    for (int i = 0; i < 4; i++) { geometry.uvs.Add(Vector2.zero); geometry.cols.Add(mColor); }
+                }
+                x += a;
+            }
+            y -= size + spacingY;
+        }
+    }
     public override void MakePixelPerfect() => ProcessText();
     public override Material material { get => mFont?.material; set { } }
 }
