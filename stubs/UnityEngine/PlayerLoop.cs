@@ -253,7 +253,7 @@ namespace UnityEngine
             foreach (var mb in s_Behaviours.ToArray()) if (!mb.m_Destroyed && mb.m_Awoken) Send(mb, "OnApplicationQuit", null);
             Application.RaiseQuitting();
             foreach (var g in s_Objects.Where(o => o.transform.parent == null).ToArray()) DestroyNow(g);
-            PlayerPrefs.Save();
+            try { PlayerPrefs.Save(); } catch (Exception e) { Debug.LogException(e); }
             s_Running = false;
             return code;
         }
