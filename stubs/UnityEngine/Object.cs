@@ -294,6 +294,6 @@ namespace UnityEngine
         }
     }
 
-    public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
-    public class UnityException : Exception { public UnityException(string message) : base(message) { } }
+    public partial class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
+    public partial class UnityException : Exception { public UnityException(string message) : base(message) { } }
 }

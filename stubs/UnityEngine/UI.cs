@@ -227,7 +227,6 @@ namespace UnityEngine.UI
         public override void SetNativeSize() { }
     }
 
-    public enum FillMethodKind { }
     public partial class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
