@@ -207,7 +207,7 @@ public class NavUtil
 
 	/// <summary>
 	/// Pulls the string through the corridor: the corners from startPos to targetPos, the start
-	/// left out and the target last.
+	/// left out and the target last (alone when both are the same point).
 	/// </summary>
 	public static List<Vector2i> GetTargetWayPoints(List<NavTriangle> triList, Vector2i startPos, Vector2i targetPos)
 	{
@@ -219,8 +219,7 @@ public class NavUtil
 		for (int guard = 0; guard <= triList.Count + 1; guard++) {
 			way = GetFurthestWayPoint(way, triList, targetPos);
 			// A corner that is also the next portal's end comes back once more; it is kept once.
-			Vector2i last = points.Count > 0 ? points[points.Count - 1] : startPos;
-			if (!Same(last, way.Position)) points.Add(way.Position);
+			if (points.Count == 0 || !Same(points[points.Count - 1], way.Position)) points.Add(way.Position);
 			if (Same(way.Position, targetPos)) break;
 		}
 		return points;
