@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using protocol.game;
 
 /// <summary>
-/// Battle-wide flags and the local player's commands. Offline (is_online false) the commands go
-/// straight into BattlePlayers as msg_battle_op, applied at the next tick.
+/// Battle-wide flags and the local player's commands. The commands are queued for the local
+/// player (BattlePlayers.me) and applied at the start of the next tick.
 /// </summary>
 public static class Battle
 {
@@ -17,7 +16,7 @@ public static class Battle
 	public static double turnTime = 8;
 	public static BattlePanel battle_panel;
 
-	static readonly List<msg_battle_op> pending = new List<msg_battle_op>();
+	static readonly List<int[]> pending = new List<int[]>();
 
 	public static void send_move(int r) { Send(BattlePlayers.OP_MOVE, r); }
 
@@ -26,9 +25,13 @@ public static class Battle
 	/// <summary>Applies the queued move and stop commands now instead of at the next tick.</summary>
 	public static void send_move_stop_true()
 	{
-		msg_battle_op[] ops = pending.ToArray();
+		int[][] ops = pending.ToArray();
 		pending.Clear();
-		foreach (msg_battle_op op in ops) BattlePlayers.In(op);
+		foreach (int[] op in ops)
+		{
+			if (op[0] == BattlePlayers.OP_MOVE) BattlePlayers.Move1(BattlePlayers.me, op[1]);
+			else BattlePlayers.Stop1(BattlePlayers.me, op[1]);
+		}
 	}
 
 	/// <summary>Called by BattlePlayers at the start of each tick.</summary>
@@ -38,11 +41,6 @@ public static class Battle
 
 	static void Send(int opcode, int r)
 	{
-		if (BattlePlayers.me == null) return;
-		ulong guid;
-		if (!ulong.TryParse(BattlePlayers.me.animal.guid, out guid)) return;
-		var op = new msg_battle_op { zhen = BattlePlayers.zhen, opcode = opcode, guid = guid };
-		op.param_ints.Add(BattleOperation.checkr(r));
-		pending.Add(op);
+		if (BattlePlayers.me != null) pending.Add(new[] { opcode, BattleOperation.checkr(r) });
 	}
 }
