@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// Battle-wide flags and the local player's commands. The commands are queued for the local
 /// player (BattlePlayers.me) and applied at the start of the next tick.
 /// </summary>
-public static class Battle
+public static partial class Battle
 {
 	public static bool is_online;
 	public static bool is_newplayer_guide;
@@ -14,7 +14,6 @@ public static class Battle
 	public static bool isPause;
 	/// <summary>Round length in minutes.</summary>
 	public static double turnTime = 8;
-	public static BattlePanel battle_panel;
 
 	static readonly List<int[]> pending = new List<int[]>();
 

@@ -52,9 +52,10 @@ public class BattleCAttr
 
 /// <summary>
 /// A battle unit with its visual. animal is the simulated state; the visual fields only hold the
-/// objects and values that BattlePlayers and the presentation set.
+/// objects and values that BattlePlayers and the presentation set. The animated model (unit) is
+/// in BattleAnimal.Model.cs.
 /// </summary>
-public class BattleAnimal
+public partial class BattleAnimal
 {
 	public battle_unit animal;
 	public readonly BattleAttr attr;
@@ -66,7 +67,6 @@ public class BattleAnimal
 	public GameObject obj;
 	public Transform objt;
 	public int objid = -1;
-	public unit unit;
 	public GameObject shadow_res;
 	public float alpha = 1f;
 	public bool is_die;

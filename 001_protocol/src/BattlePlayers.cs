@@ -104,6 +104,7 @@ public static partial class BattlePlayers
 	static partial void EffectHit(battle_effect effect, BattleAnimal target, int previousHp);
 	static partial void EffectEnd(battle_effect effect);
 	static partial void ActionPlayed(BattleAnimal actor, string clip, int layer, float speed);
+	static partial void PlayOnModel(BattleAnimal actor, string clip, float speed);
 	static partial void ItemBorn(battle_item item);
 	static partial void ItemGone(battle_item item);
 
@@ -750,7 +751,7 @@ public static partial class BattlePlayers
 		if (speed <= 0f) speed = 1f;
 		actor.action = name;
 		actor.action_speed = speed;
-		if (actor.unit != null && actor.unit.has_atcion(name)) actor.unit.action(0, name, speed);
+		PlayOnModel(actor, name, speed);
 		ActionPlayed(actor, name, 0, speed);
 	}
 
