@@ -68,7 +68,7 @@ public class Particle2D : UIWidget
 	private float elapsed;
 	private float spawnCarry;
 
-	public new Material material { get { return atlas != null ? atlas.spriteMaterial : null; } }
+	public override Material material { get { return atlas != null ? atlas.spriteMaterial : null; } }
 
 	public void Reset()
 	{
@@ -183,7 +183,7 @@ public class Particle2D : UIWidget
 	}
 
 	/// <summary>Writes one quad a particle: its sprite's corners, turned by its z rotation.</summary>
-	public new void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color> cols)
+	public override void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color> cols)
 	{
 		Texture texture = atlas != null ? atlas.texture : null;
 		foreach (ParticleUnit p in units)
