@@ -26,7 +26,7 @@ public sealed partial class IceExtractionGame : MonoBehaviour
         Label(warehouse.transform,IceLocalization.T("仓库物资"),25,20,490,46,28,new Color(1,.85f,.42f));
         Label(warehouse.transform,IceLocalization.T("选择装备与数量 · 滚轮浏览"),25,66,490,32,19,new Color(.7f,.82f,.94f));
         var tabs=new[]{IceLocalization.T("全部"),IceLocalization.T("装备"),IceLocalization.T("补给")};
-        for(var i=0;i<tabs.Length;i++){var selected=i;Btn("PreparationFilter"+i,warehouse.transform,tabs[i],25+i*166,108,157,37,()=>{preparationFilter=selected;Draw();},preparationFilter==i);}
+        for(var i=0;i<tabs.Length;i++){var selected=i;Btn("PreparationFilter"+i,warehouse.transform,tabs[i],25+i*166,108,157,37,()=>{preparationFilter=selected;DrawScreen();},preparationFilter==i);}
         // Filter 0 shows everything, 1 only items with a gear slot, 2 only slotless supplies.
         var items=data.inventory.Where((Item item)=>{var definition=Def(item.id);return preparationFilter==0||(preparationFilter==1&&!string.IsNullOrEmpty(definition.slot))||(preparationFilter==2&&string.IsNullOrEmpty(definition.slot));}).ToArray();
         // Content height is at least the viewport height of 380, so a short list still fills the
@@ -38,16 +38,16 @@ public sealed partial class IceExtractionGame : MonoBehaviour
             if(!string.IsNullOrEmpty(d.slot)){bool equipped=gear.ContainsKey(d.slot)&&gear[d.slot]==e.uid;Label(list,IceLocalization.T(d.slot)+IceLocalization.T("槽 · 耐久 ")+e.durability+"/"+MaxDurability(e),80,y+43,235,50,18);
                 // Equip requires remaining durability and a player level of at least the item
                 // level, with level 0 treated as 1.
-                var equip=Btn("Equip_"+e.uid,list,equipped?IceLocalization.T("已装备"):e.durability<=0?IceLocalization.T("需维修"):IceLocalization.Get("script","ItemPanel_007","Equip"),345,y+43,140,43,()=>Equip(e.uid),equipped);EnableButton(equip,!Busy&&!equipped&&e.durability>0&&data.level>=Math.Max(1,d.level));
+                var equip=Btn("Equip_"+e.uid,list,equipped?IceLocalization.T("已装备"):e.durability<=0?IceLocalization.T("需维修"):IceLocalization.Get("script","ItemPanel_007","Equip"),345,y+43,140,43,()=>{gear[d.slot]=e.uid;PlanChanged();},equipped);EnableButton(equip,!Busy&&!equipped&&e.durability>0&&data.level>=Math.Max(1,d.level));
             }else{
                 // Ammo moves in steps of 20 and every other supply in steps of 1; the same step is
                 // used by the carry panel and the shop's buy-and-carry amount.
                 var step=e.id=="ammo"?20:1;Label(list,IceLocalization.T("已携带 ")+carried+IceLocalization.T(" · 每格 ")+d.stack,80,y+43,400,30,18,new Color(.72f,.86f,.96f));
-                var less=Btn("Reduce_"+e.uid,list,"−"+step,80,y+75,112,30,()=>ChangeSupply(e.uid,-step,0));
-                var more=Btn("Carry_"+e.uid,list,"+"+step,214,y+75,112,30,()=>ChangeSupply(e.uid,step,0));
+                var less=Btn("Reduce_"+e.uid,list,"−"+step,80,y+75,112,30,()=>AdjustCarry(e,-step));
+                var more=Btn("Carry_"+e.uid,list,"+"+step,214,y+75,112,30,()=>AdjustCarry(e,step));
                 // Clear passes the full stack size as a negative change, which removes the whole
                 // carried amount whatever it currently is.
-                var clear=Btn("Clear_"+e.uid,list,IceLocalization.T("清除"),348,y+75,137,30,()=>ChangeSupply(e.uid,-e.qty,0));
+                var clear=Btn("Clear_"+e.uid,list,IceLocalization.T("清除"),348,y+75,137,30,()=>AdjustCarry(e,-e.qty));
                 // More is capped at the owned stack size, so carrying can never exceed what the
                 // warehouse holds.
                 EnableButton(less,!Busy&&carried>0);EnableButton(more,!Busy&&carried<e.qty);EnableButton(clear,!Busy&&carried>0);
@@ -55,7 +55,7 @@ public sealed partial class IceExtractionGame : MonoBehaviour
         }
         if(items.Length==0)Label(list,IceLocalization.T("暂无此类物资"),65,75,350,70,25,new Color(.65f,.78f,.89f),TextAnchor.MiddleCenter);
         Btn("StarterKit",warehouse.transform,IceLocalization.T("借用基础套装"),25,552,240,52,StarterKit);
-        Btn("PreparationShop",warehouse.transform,IceLocalization.T("购买装备 / 补给"),285,552,230,52,()=>{preparationFilter=0;Switch(Screen.Shop);});
+        Btn("PreparationShop",warehouse.transform,IceLocalization.T("购买装备 / 补给"),285,552,230,52,()=>{preparationFilter=0;page=1;DrawScreen();});
         Label(warehouse.transform,IceLocalization.T("借用品当局使用，结束后回收。"),25,617,490,35,19,new Color(.73f,.84f,.93f));
         Label(loadout.transform,IceLocalization.T("本次出战配置"),25,20,420,45,27,new Color(1,.85f,.42f));
         var role=Config.get_t_role(CurrentRole());Label(loadout.transform,IceLocalization.T("角色  ")+(role!=null?role.name:""),25,75,420,36,22);
@@ -65,24 +65,24 @@ public sealed partial class IceExtractionGame : MonoBehaviour
             // apart horizontally and 104 vertically.
             var slot=slots[i];bool has=gear.ContainsKey(slot);var own=has?gear[slot]:null;var item=has&&own!=""?data.inventory.FirstOrDefault(v=>v.uid==own):null;var shown=item!=null?item.id:loanIds[i];float x=20+(i%2)*217;float y=124+(i/2)*104;
             Box("Gear"+slot,loadout.transform,x,y,210,96,"Common","di");Label(loadout.transform,IceLocalization.T(slot),x+12,y+4,185,25,18,new Color(.7f,.86f,1));
-            if(has){Icon(loadout.transform,shown,x+10,y+30,39);Label(loadout.transform,item!=null?IceLocalization.T("自有"):IceLocalization.T("借用"),x+58,y+31,60,25,17);Label(loadout.transform,IceLocalization.T(Def(shown).name),x+10,y+68,195,23,16);Btn("RemoveGear"+i,loadout.transform,IceLocalization.T("移除"),x+126,y+30,72,34,()=>Unequip(slot));}
+            if(has){Icon(loadout.transform,shown,x+10,y+30,39);Label(loadout.transform,item!=null?IceLocalization.T("自有"):IceLocalization.T("借用"),x+58,y+31,60,25,17);Label(loadout.transform,IceLocalization.T(Def(shown).name),x+10,y+68,195,23,16);Btn("RemoveGear"+i,loadout.transform,IceLocalization.T("移除"),x+126,y+30,72,34,()=>{gear.Remove(slot);PlanChanged();});}
             else Label(loadout.transform,IceLocalization.T("未配置"),x+22,y+34,172,42,22,new Color(.6f,.69f,.79f),TextAnchor.MiddleCenter);
         }
-        Btn("PrepRepair",loadout.transform,IceLocalization.T("一键维修 · 先报价"),25,551,420,43,()=>QuoteBatch("repair","equipped",null));
+        Btn("PrepRepair",loadout.transform,IceLocalization.T("一键维修 · 先报价"),25,551,420,43,()=>QuoteBatch("repair","equipped",gear.Values.Where(v=>v!="").ToArray()));
         Label(loadout.transform,warning==""?IceLocalization.T("装备齐全 · 检查补给后确认"):IceLocalization.T("检查未通过：")+warning,25,606,420,53,21,warning==""?new Color(.55f,1,.76f):new Color(1,.7f,.45f));
         // Backpack text turns orange when planned cells exceed capacity.
         Label(carry.transform,IceLocalization.T("携带补给"),25,20,440,44,27,new Color(1,.85f,.42f));Label(carry.transform,IceLocalization.T("弹药 ")+PlannedAmmo()+IceLocalization.T(" 发  ·  背包 ")+PlannedCells()+" / "+PlannedCapacity()+IceLocalization.T(" 格"),25,72,445,50,22,PlannedCells()>PlannedCapacity()?new Color(1,.66f,.4f):Color.white);
-        Btn("ToggleBorrowAmmo",carry.transform,borrowAmmo?IceLocalization.T("借弹80发 · 已携带"):IceLocalization.T("添加80发借用弹药"),25,127,445,43,ToggleLoanAmmo);
+        Btn("ToggleBorrowAmmo",carry.transform,borrowAmmo?IceLocalization.T("借弹80发 · 已携带"):IceLocalization.T("添加80发借用弹药"),25,127,445,43,()=>{borrowAmmo=!borrowAmmo;PlanChanged();});
         // Currency keys are skipped so money never appears as a carried supply.
         var carriedSupplies=supplies.Where(kv=>kv.Key!="money"&&kv.Key!="super_money"&&kv.Value>0).ToArray();
         var cargo=Scroll(carry.transform,20f,186f,455f,183f,Math.Max(183,carriedSupplies.Length*70));
         // First throws if a supplies key has no matching inventory uid, so supplies must only hold
         // uids present in the inventory.
-        for(var i=0;i<carriedSupplies.Length;i++){var e=data.inventory.First(v=>v.uid==carriedSupplies[i].Key);var step=e.id=="ammo"?20:1;Icon(cargo,e.id,10,i*70+5,45);Label(cargo,IceLocalization.T(Def(e.id).name)+" ×"+carriedSupplies[i].Value,70,i*70+13,235,43,21);var remove=Btn("CarryLess_"+e.uid,cargo,"−"+step,323,i*70+12,107,43,()=>ChangeSupply(e.uid,-step,0));EnableButton(remove,!Busy);}
+        for(var i=0;i<carriedSupplies.Length;i++){var e=data.inventory.First(v=>v.uid==carriedSupplies[i].Key);var step=e.id=="ammo"?20:1;Icon(cargo,e.id,10,i*70+5,45);Label(cargo,IceLocalization.T(Def(e.id).name)+" ×"+carriedSupplies[i].Value,70,i*70+13,235,43,21);var remove=Btn("CarryLess_"+e.uid,cargo,"−"+step,323,i*70+12,107,43,()=>AdjustCarry(e,-step));EnableButton(remove,!Busy);}
         if(carriedSupplies.Length==0)Label(cargo,borrowAmmo?IceLocalization.T("已携带借用弹药；可再添加药品。"):IceLocalization.T("从左侧仓库添加弹药和药品。"),18,45,413,75,21,new Color(.68f,.83f,.94f),TextAnchor.MiddleCenter);
         Label(carry.transform,wasReady?IceLocalization.T("备战已确认"):IceLocalization.T("备战尚未确认"),25,375,440,38,25,wasReady?new Color(.6f,1,.8f):new Color(1,.8f,.46f));
         Label(carry.transform,IceLocalization.T("缺少装备或弹药不能出发。\n调整配置后，需要重新确认。\n")+(PreparationIsExtraction()?IceLocalization.T("搜撤阵亡会丢失随身物资。"):IceLocalization.T("正常完赛返还剩余携带物。"))+IceLocalization.T("\n主动退出会丢失全部携带物。"),25,417,445,176,19,new Color(.8f,.87f,.95f));
-        var confirm=Btn("ConfirmPreparation",carry.transform,wasReady?IceLocalization.T("ui:Preparation_Ready"):IceLocalization.T("ui:Preparation_Confirm"),25,605,215,59,ConfirmPreparation);EnableButton(confirm,warning==""&&!Busy);
+        var confirm=Btn("ConfirmPreparation",carry.transform,wasReady?IceLocalization.Get("ui","Preparation_Ready","备战已确认"):IceLocalization.Get("ui","Preparation_Confirm","确认备战"),25,605,215,59,ConfirmPreparation);EnableButton(confirm,warning==""&&!Busy);
         // Start requires a confirmed preparation, not just a passing check, so any edit that
         // clears confirmation disables it.
         var start=Btn("BeginExtraction",carry.transform,IceLocalization.T("开始行动"),260,605,215,59,Begin,true);EnableButton(start,wasReady&&!Busy);
@@ -112,7 +112,7 @@ public sealed partial class IceExtractionGame : MonoBehaviour
         for(var i=0;i<defs.Length;i++){
             var d=defs[i];float x=(i%2)*738;float y=(i/2)*190;bool unlocked=data.level>=Math.Max(1,d.level);
             Icon(catalog,d.id,x+10,y+21,70);Label(catalog,IceLocalization.T(d.name)+" · "+d.price+" "+IceLocalization.T("金币"),x+98,y+13,620,39,25,new Color(1,.85f,.42f));Label(catalog,DefinitionDetail(d)+(d.durability>0?IceLocalization.T("\n维修 ").TrimEnd()+" "+d.repairCostPerPoint.ToString("0.##")+IceLocalization.T("金币/耐久 · 最大耐久 ")+d.durability:""),x+98,y+53,620,78,18);Label(catalog,!unlocked?d.level+IceLocalization.T("级解锁"):!string.IsNullOrEmpty(d.slot)?IceLocalization.T("装备槽：")+IceLocalization.T(d.slot):IceLocalization.T("每格 ")+d.stack+IceLocalization.T(" 件"),x+98,y+136,198,31,18,new Color(.72f,.84f,.95f));
-            var buy=Btn("Buy_"+d.id,catalog,IceLocalization.T("ui:Preparation_Buy"),x+304,y+132,175,44,()=>BuyPreparation(d.id,1,false));EnableButton(buy,!Busy&&data.gold>=d.price&&unlocked);
+            var buy=Btn("Buy_"+d.id,catalog,IceLocalization.Get("ui","Preparation_Buy","购买"),x+304,y+132,175,44,()=>BuyPreparation(d.id,1,false));EnableButton(buy,!Busy&&data.gold>=d.price&&unlocked);
             if(!string.IsNullOrEmpty(d.slot)){
                 var equip=Btn("BuyEquip_"+d.id,catalog,IceLocalization.T("购买并装备"),x+495,y+132,223,44,()=>BuyPreparation(d.id,1,true),true);EnableButton(equip,!Busy&&data.gold>=d.price&&unlocked);
             }else{int amount=d.id=="ammo"?20:1;var carry=Btn("BuyCarry_"+d.id,catalog,IceLocalization.T("买")+amount+IceLocalization.T("并携带"),x+495,y+132,223,44,()=>BuyPreparation(d.id,amount,true),true);EnableButton(carry,!Busy&&data.gold>=(long)d.price*amount&&unlocked);}

@@ -77,8 +77,8 @@ public sealed class IceInventoryBridge : MonoBehaviour {
         bool buffer = pendingAction == "buffer";
         send = null; pendingAction = null; NotifyBusy(false);
         // Any other failure ends the request; the service message is shown, or a fallback text
-        // when localization returns null.
-        if (!r.ok) { if (Visible) Util.CallMethod("ItemPanel", "PcMessage", IceLocalization.T(r.message) ?? IceLocalization.T("物资暂时无法读取，请重新打开背包。")); return; }
+        // when the service sends none.
+        if (!r.ok) { if (Visible) Util.CallMethod("ItemPanel", "PcMessage", IceLocalization.T(string.IsNullOrEmpty(r.message) ? "物资暂时无法读取，请重新打开背包。" : r.message)); return; }
         IcePcAccountStore.AcceptExtraction(body);
         Snapshot = JsonUtility.FromJson<IceExtractionGame.State>(r.extraction);
         // JsonUtility builds empty objects in place of missing ones, so an empty id stands for an
@@ -151,7 +151,7 @@ public sealed class IceInventoryBridge : MonoBehaviour {
         // Tabs sit 50 units above the top edge of the item view's clip region, less 18 to centre
         // the 38-high tab.
         float y = clip.baseClipRegion.y + clip.baseClipRegion.w * .5f + 50f;
-        string[] labels = { IceLocalization.T("全部"), IceLocalization.T("ui:Inventory_Gear"), IceLocalization.T("ui:Inventory_Supplies"), IceLocalization.T("ui:Inventory_Materials"), IceLocalization.T("ui:Inventory_Overflow") };
+        string[] labels = { IceLocalization.T("全部"), IceLocalization.Get("ui", "Inventory_Gear", "装备"), IceLocalization.Get("ui", "Inventory_Supplies", "补给"), IceLocalization.Get("ui", "Inventory_Materials", "材料"), IceLocalization.Get("ui", "Inventory_Overflow", "溢出") };
         for (int index = 0; index < labels.Length; index++) {
             // Copied per iteration so each click handler keeps its own index.
             int category = index;

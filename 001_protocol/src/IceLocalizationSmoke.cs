@@ -100,9 +100,9 @@ public sealed class IceLocalizationSmoke : MonoBehaviour {
 		if(viewportHeight<600)viewportHeight=800;
 		var selected=Arg("--ice-locale-languages");
 		// With no language list given, every supported locale is used. A single unknown code fails
-		// the run at startup, before anything is created.
+		// the run at startup with exit code 1, before anything is created.
 		locales=string.IsNullOrEmpty(selected)?IceLocalization.Supported:selected.Split(',');
-		if(locales.Any(v=>!IceLocalization.Supported.Contains(v)))throw new System.Exception("Unsupported QA locale");
+		if(locales.Any(v=>!IceLocalization.Supported.Contains(v))){enabled=false;Debug.LogError("ICE_LOCALE_QA Unsupported QA locale");Application.Quit(1);return;}
 		var pages=Arg("--ice-locale-pages");
 		// A page filter limits which pages Capture writes. Navigation still happens, so pages that
 		// are not listed are visited but never recorded.

@@ -578,13 +578,13 @@ public sealed class IceMatchmaking : MonoBehaviour
         TextAt(screen.transform, SelectedMode == "extraction" ? IceLocalization.T("行动编队") : IceLocalization.T("参战设置"), 35, 440, 450, 40, 27, gold);
         if (SelectedMode == "extraction")
         {
-            ChoiceAt("SquadSolo", screen.transform, clientHosted ? IceLocalization.T("ui:Mode_Solo") : IceLocalization.T("单排 · 每队一人"), 35, 492, 240, () => {
+            ChoiceAt("SquadSolo", screen.transform, clientHosted ? IceLocalization.Get("ui", "Mode_Solo", "单排") : IceLocalization.T("单排 · 每队一人"), 35, 492, 240, () => {
                 if (Busy) return;
                 if (IcePartyClient.HasFriendsInParty)
                 { notice = IceLocalization.T("多人小队不能选择单人队列。"); Draw(); return; }
                 SquadSize = 1; FillTeam = false; if (IcePartyClient.HasParty) IcePartyClient.Instance.Configure("solo", false); Draw();
             }, SquadSize == 1);
-            ChoiceAt("SquadTrio", screen.transform, IceLocalization.T("ui:Mode_PartyCount"), 290, 492, 240, () => { if (Busy) return; SquadSize = 3; if (IcePartyClient.HasParty) IcePartyClient.Instance.Configure("squad", FillTeam); Draw(); }, SquadSize == 3);
+            ChoiceAt("SquadTrio", screen.transform, IceLocalization.Get("ui", "Mode_PartyCount", "三人小队"), 290, 492, 240, () => { if (Busy) return; SquadSize = 3; if (IcePartyClient.HasParty) IcePartyClient.Instance.Configure("squad", FillTeam); Draw(); }, SquadSize == 3);
             partyChoice = SquadSize == 3;
         }
         if (partyChoice)

@@ -115,8 +115,8 @@ void Update(){
   // appliedSnapshot moves forward only when the world applies, so a snapshot that fails to decode
   // or apply is retried on the next frame.
   if(room.snapshotSeq>appliedSnapshot&&!string.IsNullOrEmpty(room.snapshot)){
-   double applyStart=IcePerformance.Now;Frame f=room.presentation;try{if(f==null)f=DecodePresentation(room.snapshot);}catch(Exception){}
-   if(f!=null&&IcePartyWorld.Apply(f.decodedWorld??IcePartyWorld.DecodeTransport(f.world))){
+   double applyStart=IcePerformance.Now;Frame f=room.presentation;IcePartyWorld.DecodedFrame decoded=null;try{if(f==null)f=DecodePresentation(room.snapshot);if(f!=null)decoded=f.decodedWorld??IcePartyWorld.DecodeTransport(f.world);}catch(Exception){}
+   if(decoded!=null&&IcePartyWorld.Apply(decoded)){
     appliedSnapshot=room.snapshotSeq;
     if(!selfFinished){
      if(!mapActivated&&IceExtractionGame.Instance.ApplyPartyMap(f.map)){mapActivated=true;IceExtractionGame.Instance.ActivatePartyMap(room.readyAt);}

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using IceExtractionGame;
+using static IceExtractionGame;
 
 public sealed class IceSettlementReceipt {
     public string RaidId { get; private set; }

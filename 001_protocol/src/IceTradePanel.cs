@@ -706,7 +706,7 @@ public sealed class IceTradePanel : MonoBehaviour
         Text(body.transform, SellRuleText(state.rules), 24, 57, 1220, 49, 21);
         Text(body.transform, IceLocalization.T("出售金币"), 26, 120, 160, 35, 21);
         Input(body.transform, "SellGold", sellGold, 170, 111, 230, v => sellGold = v, true);
-        Text(body.transform, IceLocalization.T("ui:Trade_Price"), 440, 120, 140, 35, 21);
+        Text(body.transform, IceLocalization.Get("ui", "Trade_Price", "Price"), 440, 120, 140, 35, 21);
         Input(body.transform, "SellPrice", sellPrice, 579, 111, 230, v => sellPrice = v, true);
         Button(body.transform, "ListOrder", IceLocalization.T("发布挂单"), 873, 111, 320, 49, () =>
         {

@@ -274,14 +274,14 @@ using UnityEngine;
     };
 
     //frame 品质框
-    public static GameObject GetIcon(string icon_name, string icon_,int frame, int? num = null)
+    public static GameObject GetIcon(string icon_name, string icon_sprite,int frame, int? num = null)
     {
         if (icon_list_.ContainsKey(icon_name))
         {
             var icon_ = LuaHelper.Instantiate(icon_list_[icon_name]);
             UISprite icon_sp = icon_.transform.Find("icon").GetComponent<UISprite>();
-            icon_sp.atlas = GetAltas(icon_);
-            icon_sp.spriteName = icon_;
+            icon_sp.atlas = GetAltas(icon_sprite);
+            icon_sp.spriteName = icon_sprite;
             if (num.HasValue)
             {
                 UILabel shuliang = icon_.transform.Find("num").GetComponent<UILabel>();
@@ -301,12 +301,10 @@ using UnityEngine;
             if (frame != 0)
             {
                 UISprite frame_sp = icon_.transform.Find("frame").GetComponent<UISprite>();
-                if (frame > 10)
+                string frame_name;
+                if ((frame > 10 ? frame_color_two_ : frame_color_).TryGetValue(frame > 10 ? frame % 10 : frame, out frame_name))
                 {
-                    frame_sp.spriteName = frame_color_two_[frame % 10];
-                } else
-                {
-                    frame_sp.spriteName = frame_color_[frame];
+                    frame_sp.spriteName = frame_name;
                 }
 
             }
@@ -412,14 +410,14 @@ public static class AvaIconPanel
     //头像方法
     //avatar 头像id
     //frame 头像框
-    public static GameObject GetAvatar<T>(string avatar_name, int avatar_, string avatar_url, int? frame = null, T t = null, UIEventListener.VoidDelegate click_fun = null) where T : BEventListener
+    public static GameObject GetAvatar<T>(string avatar_name, int avatar_id, string avatar_url, int? frame = null, T t = null, UIEventListener.VoidDelegate click_fun = null) where T : BEventListener
     {
         if (avatar_list_.ContainsKey(avatar_name))
         {
             var avatar_ = LuaHelper.Instantiate(avatar_list_[avatar_name].gameObject);
             UISprite avatar_sp = avatar_.transform.Find("avatar").GetComponent<UISprite>();
             var t_frame = Config.get_t_toukuang(frame??0) ?? Config.get_t_toukuang(1);
-            var t_avatar = GetIcon(avatar_sp, avatar_, avatar_url);
+            var t_avatar = GetIcon(avatar_sp, avatar_id, avatar_url);
             if (t_avatar != null)
             {
                 avatar_sp.atlas = IconPanel.GetAltas(t_avatar.icon);
