@@ -16,14 +16,14 @@ public static class IcePcGame
     public const string LocalGuid = "100001";
     const string MapName = "field";
     static Host host;
-    static bool worldApplied, settlementVisible, sessionRevoked, originalUiInput = true;
+    static bool worldApplied, settlementVisible, sessionRevoked;
     static string notice = "";
     static float noticeUntil;
     static float loadingSince;
 
     public static PcMode Mode { get; private set; }
     public static bool InBattle { get { return Mode == PcMode.Battle; } }
-    /// <summary>The battle world stands and is shown: the map is loaded and, in a room, the first world frame applied.</summary>
+    /// <summary>The battle is shown: the map is loaded and, in a room, the host's world has been applied.</summary>
     public static bool BattlePresentationReady { get { return Mode == PcMode.Battle && worldApplied && BattlePlayers.start && BattlePlayers.me != null; } }
     public static bool BattleMenuVisible { get; private set; }
     /// <summary>Battle input is held while a shell overlay, the settlement or an exit/revocation covers the battle.</summary>
@@ -91,7 +91,6 @@ public static class IcePcGame
     /// <summary>Turns the original NGUI interface's mouse, touch and keyboard input on or off.</summary>
     public static void SetOriginalUiInput(bool enabled)
     {
-        originalUiInput = enabled;
         foreach (UICamera camera in UnityEngine.Object.FindObjectsByType<UICamera>(FindObjectsSortMode.None))
         {
             camera.useMouse = enabled; camera.useTouch = enabled; camera.useKeyboard = enabled;
@@ -125,7 +124,7 @@ public static class IcePcGame
         }
         Mode = PcMode.Loading;
         loadingSince = Time.realtimeSinceStartup;
-        // A room's world is shown only after its first applied frame; a local round is ready now.
+        // A room's world is shown only once the room applies it; a local round is shown as it stands.
         worldApplied = IcePartyClient.ActiveRoom == null;
         BattleMenuVisible = false;
         SetOriginalUiInput(false);
@@ -164,7 +163,7 @@ public static class IcePcGame
     public static void NotifyBattleWorldApplied()
     {
         worldApplied = true;
-        if (Mode == PcMode.Loading) EnterBattle();
+        if (host != null) host.Refresh();
     }
 
     public static void RefreshMatchSettlement()
@@ -267,7 +266,6 @@ public static class IcePcGame
             }, false);
         }
         BattlePlayers.me = (BattleAnimalPlayer)BattlePlayers.players[me.guid];
-        BattlePlayers.start = true;
         host.StartCoroutine(IceBattlePrewarm.Prewarm(BattlePlayers.players_list.Select(v => Config.get_t_role(v.animal.role_id))
             .Where(v => v != null && !string.IsNullOrEmpty(v.icon)).Select(v => v.icon).Distinct().ToArray()));
     }
@@ -275,12 +273,13 @@ public static class IcePcGame
     static void StopBattle()
     {
         worldApplied = false;
-        if (BattlePlayers.start || BattlePlayers.me != null) BattlePlayers.Clear();
+        BattlePlayers.Clear();
     }
 
     static void EnterBattle()
     {
         Mode = PcMode.Battle;
+        BattlePlayers.start = true;
         SetOriginalUiInput(true);
         Debug.Log("ICE_MATCH_BATTLE players=" + BattlePlayers.players_list.Count + " tick=" + BattlePlayers.zhen);
         if (host != null) host.Refresh();
@@ -312,7 +311,7 @@ public static class IcePcGame
             if (Mode == PcMode.Loading)
             {
                 bool loading = AppFacade._instance != null && AppFacade._instance.MapManager != null && AppFacade._instance.MapManager.IsLoading();
-                if (!loading && worldApplied && IceBattlePrewarm.Complete) EnterBattle();
+                if (!loading && IceBattlePrewarm.Complete) EnterBattle();
                 else if (Time.realtimeSinceStartup - loadingSince > 60f) NotifyPreparedStartFailure(IceLocalization.T("无法载入对局，请返回大厅重试。"));
             }
             // The shell drives the battle at its 20 Hz rate; a room guest only shows the host's frames.
