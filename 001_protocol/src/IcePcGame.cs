@@ -58,7 +58,8 @@ public static class IcePcGame
         UnityEngine.Object.DontDestroyOnLoad(owner);
         host = owner.AddComponent<Host>();
         owner.AddComponent<IcePcGraphics>();
-        owner.AddComponent<IceInventoryBridge>();
+        // The inventory bridge names and keeps its own object, so it gets one.
+        new GameObject("IceInventoryBridge").AddComponent<IceInventoryBridge>();
         owner.AddComponent<IceExtractionGame>();
         owner.AddComponent<IceMatchmaking>();
         owner.AddComponent<IceTradePanel>();
