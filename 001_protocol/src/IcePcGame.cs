@@ -303,11 +303,14 @@ public static class IcePcGame
         GameObject canvas, menu, results, settings;
         Text noticeLabel, resultLabel;
         Font font;
+        bool iconsReady;
+        float nextIconCheck;
 
         void Start() { AppFacade.StartUp(); font = IceLocalization.UiFont; Rebuild(); }
 
         void Update()
         {
+            if (!iconsReady && Time.unscaledTime >= nextIconCheck) InitIcons();
             if (Mode == PcMode.Login) UpdateLogin();
             if (Mode == PcMode.Loading)
             {
@@ -323,6 +326,16 @@ public static class IcePcGame
             if (noticeLabel != null && noticeUntil > 0f && Time.unscaledTime >= noticeUntil) { notice = ""; noticeUntil = 0f; Refresh(); }
         }
 
+        /// <summary>The icon factories read their templates from the NGUI root, once it holds them.</summary>
+        void InitIcons()
+        {
+            nextIconCheck = Time.unscaledTime + .5f;
+            GameObject root = GameObject.FindWithTag("UIRoot");
+            if (root == null || root.transform.Find("IconPanel/altas_root") == null || root.transform.Find("AvaIconPanel") == null) return;
+            IconPanel.Init(); AvaIconPanel.Init();
+            iconsReady = true;
+        }
+
         void UpdateLogin()
         {
             if (sessionRevoked || AppFacade._instance == null || AppFacade._instance.LuaManager == null) return;
@@ -333,8 +346,6 @@ public static class IcePcGame
             if (IcePcAccountStore.IsAuthenticated || !loginScreen)
             {
                 Mode = PcMode.Lobby;
-                if (GameObject.FindWithTag("UIRoot") is GameObject root && root.transform.Find("IconPanel/altas_root") != null && root.transform.Find("AvaIconPanel") != null)
-                { IconPanel.Init(); AvaIconPanel.Init(); }
                 Debug.Log("ICE_PC_LOBBY " + (IcePcAccountStore.IsAuthenticated ? "account" : "local-test"));
                 Refresh();
             }
@@ -362,7 +373,8 @@ public static class IcePcGame
             menu = Panel("BattleMenuPanel", 550, 300, 500, 400);
             Label(menu.transform, "BattleMenuTitle", IceLocalization.T("菜单"), 0, 20, 500, 60, 32);
             Button(menu.transform, "ResumeMatch", IceLocalization.T("继续战斗"), 75, 120, 350, 60, () => ClickElement("ResumeMatch"));
-            Button(menu.transform, "LeaveMatch", IceLocalization.T("离开对局"), 75, 210, 350, 60, () => ClickElement("LeaveMatch"));
+            Button(menu.transform, "LeaveMatch", IceLocalization.T("离开对局"), 75, 210, 350, 60, () => ClickElement("LeaveMatch"))
+                .AddComponent<IcePcTooltip>().Message = IceLocalization.T("搜撤行动中主动离开会丢失全部随身物资。");
             Button(menu.transform, "MenuSettings", IceLocalization.T("电脑设置"), 75, 300, 350, 60, OpenSettings);
             results = Panel("MatchResultsPanel", 400, 250, 800, 500);
             resultLabel = Label(results.transform, "MatchResultText", "", 40, 30, 720, 340, 24);
@@ -395,7 +407,8 @@ public static class IcePcGame
             settings = Panel("ComputerSettings", 450, 200, 700, 560);
             settings.SetActive(true);
             Label(settings.transform, "SettingsHeader", IceLocalization.T("电脑设置"), 0, 20, 700, 60, 32);
-            Button(settings.transform, "WindowMode", IcePcWindow.DisplayLabel, 175, 120, 350, 60, () => { IcePcWindow.ToggleFullscreen(); });
+            Button(settings.transform, "WindowMode", IcePcWindow.DisplayLabel, 175, 120, 350, 60, () => { IcePcWindow.ToggleFullscreen(); })
+                .AddComponent<IcePcTooltip>().Message = IceLocalization.T("在窗口与全屏之间切换。");
             Button(settings.transform, "LanguageSettings", IceLocalization.T("语言与地区"), 175, 210, 350, 60, IceLanguageSettings.Open);
             Button(settings.transform, "CloseSettings", IceLocalization.T("关闭"), 175, 460, 350, 60, CloseSettings);
         }
@@ -433,13 +446,14 @@ public static class IcePcGame
             return t;
         }
 
-        void Button(Transform parent, string name, string text, float x, float y, float w, float h, Action click)
+        GameObject Button(Transform parent, string name, string text, float x, float y, float w, float h, Action click)
         {
             var go = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(UnityEngine.UI.Button));
             Place(go, parent, x, y, w, h);
             go.GetComponent<Image>().color = new Color(.12f, .36f, .5f, 1f);
             go.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => click());
             Label(go.transform, "Label", text, 0, 0, w, h, 24);
+            return go;
         }
     }
 }
