@@ -338,7 +338,8 @@ public static class IcePcAccountStore
         string pin = pinIndex >= 0 && pinIndex + 1 < args.Length ? args[pinIndex + 1] : "";
         int i = Array.IndexOf(args, "--ice-account-service");
         // If --ice-account-service is absent, the older --ice-admin-url flag is accepted. When
-        // neither is given, game-server.json overrides the loopback default.
+        // neither is given, game-server.json overrides the loopback default, and a server chosen
+        // with ConfigureService overrides both.
         if (i < 0) // 兼容旧启动入口
             i = Array.IndexOf(args, "--ice-admin-url");
         string url = i >= 0 && i + 1 < args.Length ? args[i + 1]
@@ -357,6 +358,8 @@ public static class IcePcAccountStore
                 return "http://127.0.0.1:18765";
             }
         }
+        if (i < 0 && PlayerPrefs.HasKey("IceAccountServerUrl"))
+        { url = PlayerPrefs.GetString("IceAccountServerUrl"); pin = PlayerPrefs.GetString("IceAccountServerFingerprint", ""); }
         string normalized, validationError;
         if (!ValidateService(url, pin, out normalized, out validationError))
         {
