@@ -7,6 +7,9 @@
 //                               beside it, with HTTP Range (206 + exact Content-Range)
 // --unavailable N [--retry-after S] answers the next N requests 503 (with Retry-After S), as the
 // real service does while it is down for maintenance.
+//   POST /api/game/<op>         the game's account/game service (Game*.cs, Accounts.cs, Extraction.cs,
+//                               Match.cs, Market.cs, Party.cs), POST /api/internal/worker the
+//                               server worker's room channel, GET /identity/<id> the identity page
 // Later endpoints are added to Routes (exact path → handler); state stays in memory.
 using System;
 using System.Collections.Generic;
@@ -23,12 +26,14 @@ namespace IceService {
         public readonly string Url;
         public readonly Dictionary<string, Action<HttpListenerContext>> Routes = new Dictionary<string, Action<HttpListenerContext>>();
         public int Unavailable, RetryAfterSeconds = -1;
+        public readonly Game Game;
         static readonly JavaScriptSerializer Json = new JavaScriptSerializer();
 
         public Service(int port, string feedFolder) {
             feed = feedFolder == null ? null : Path.GetFullPath(feedFolder);
             Url = "http://127.0.0.1:" + port + "/";
             listener.Prefixes.Add(Url);
+            Game = new Game(Url.TrimEnd('/'));
             Routes["/api/auth/status"] = c => Reply(c, 200, new Dictionary<string, object> { { "ok", true }, { "data", new Dictionary<string, object> { { "battleConfigured", true } } } });
         }
 
@@ -51,6 +56,9 @@ namespace IceService {
                     if (RetryAfterSeconds >= 0) c.Response.Headers["Retry-After"] = RetryAfterSeconds.ToString();
                     Reply(c, 503, new Dictionary<string, object> { { "ok", false }, { "code", "MAINTENANCE" } });
                 } else if (Routes.TryGetValue(path, out route)) route(c);
+                else if (c.Request.HttpMethod == "POST" && path.StartsWith("/api/game/", StringComparison.Ordinal)) Game.Handle(c, path.Substring(10));
+                else if (c.Request.HttpMethod == "POST" && path == "/api/internal/worker") Game.Handle(c, "worker");
+                else if (c.Request.HttpMethod == "GET" && path.StartsWith("/identity/", StringComparison.Ordinal)) Game.IdentityPage(c, path.Substring(10));
                 else if (path.StartsWith("/feed/", StringComparison.Ordinal) && feed != null && (c.Request.HttpMethod == "GET" || c.Request.HttpMethod == "HEAD")) ServeFile(c, Uri.UnescapeDataString(path.Substring(6)));
                 else Reply(c, 404, new Dictionary<string, object> { { "ok", false }, { "code", "NOT_FOUND" } });
             } catch (Exception error) {
@@ -96,17 +104,22 @@ namespace IceService {
     }
 
     static class Program {
-        /// <summary>IceService.exe --port 18765 [--feed DIR] [--unavailable N] [--retry-after S]</summary>
+        /// <summary>IceService.exe --port 18765 [--feed DIR] [--unavailable N] [--retry-after S] [--trade-level N] [--session-seconds S] [--worker-rooms 1] [--preparation-seconds S]</summary>
         static int Main(string[] args) {
-            int port = 18765, unavailable = 0, retryAfter = -1; string feed = null;
+            int port = 18765, unavailable = 0, retryAfter = -1, tradeLevel = 20, sessionSeconds = 900; string feed = null; bool workerRooms = false; double preparationSeconds = 600;
             for (int a = 0; a + 1 < args.Length; a += 2) {
                 if (args[a] == "--port") port = int.Parse(args[a + 1]);
                 else if (args[a] == "--feed") feed = args[a + 1];
                 else if (args[a] == "--unavailable") unavailable = int.Parse(args[a + 1]);
                 else if (args[a] == "--retry-after") retryAfter = int.Parse(args[a + 1]);
+                else if (args[a] == "--trade-level") tradeLevel = int.Parse(args[a + 1]);
+                else if (args[a] == "--session-seconds") sessionSeconds = int.Parse(args[a + 1]);
+                else if (args[a] == "--worker-rooms") workerRooms = args[a + 1] == "1";
+                else if (args[a] == "--preparation-seconds") preparationSeconds = double.Parse(args[a + 1]);
                 else { Console.Error.WriteLine("unknown argument " + args[a]); return 2; }
             }
             var service = new Service(port, feed) { Unavailable = unavailable, RetryAfterSeconds = retryAfter };
+            service.Game.TradeLevel = tradeLevel; service.Game.SessionSeconds = sessionSeconds; service.Game.WorkerRooms = workerRooms; service.Game.PreparationSeconds = preparationSeconds;
             service.Start();
             Console.WriteLine("IceService listening on " + service.Url + (feed != null ? " (feed " + Path.GetFullPath(feed) + " at /feed/)" : ""));
             Thread.Sleep(Timeout.Infinite);
