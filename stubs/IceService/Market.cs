@@ -78,7 +78,6 @@ namespace IceService {
             var a = session.Account; var m = a.Market; var x = a.Extraction;
             var r = Decode<MarketRequest>(body.payload);
             Need(r != null && !string.IsNullOrEmpty(r.action), "请求内容无效。", 400, "INVALID_REQUEST");
-            if (r.action != "state" && r.action != "search_friend") CheckRevision(a, body);
             switch (r.action) {
                 case "state": return MarketReply(a, "");
                 case "search_friend": {
@@ -91,20 +90,20 @@ namespace IceService {
                     var target = ByPublicId(r.targetId);
                     Need(target != null && target != a, "玩家不存在。", 404);
                     Need(!m.Friends.ContainsKey(target.PublicId), "已是好友。");
-                    if (m.Requests.Remove(target.PublicId)) { m.Friends[target.PublicId] = target.Market.Friends[a.PublicId] = Clock(); Changed(a); Changed(target); return MarketReply(a, "已成为好友。"); }
+                    if (m.Requests.Remove(target.PublicId)) { m.Friends[target.PublicId] = target.Market.Friends[a.PublicId] = Clock(); return MarketReply(a, "已成为好友。"); }
                     if (!target.Market.Requests.Contains(a.PublicId)) target.Market.Requests.Add(a.PublicId);
-                    Changed(target); return MarketReply(a, "好友申请已发送。");
+                    return MarketReply(a, "好友申请已发送。");
                 }
                 case "accept_friend": {
                     Need(m.Requests.Remove(r.requestId), "好友申请不存在。", 404);
                     var from = ByPublicId(r.requestId);
                     m.Friends[from.PublicId] = from.Market.Friends[a.PublicId] = Clock();
-                    Changed(a); Changed(from); return MarketReply(a, "已成为好友。");
+                    return MarketReply(a, "已成为好友。");
                 }
                 case "remove_friend": {
                     Need(m.Friends.Remove(r.targetId), "对方不是好友。", 404);
                     var other = ByPublicId(r.targetId); other.Market.Friends.Remove(a.PublicId);
-                    Changed(a); Changed(other); return MarketReply(a, "已移除好友。");
+                    return MarketReply(a, "已移除好友。");
                 }
                 case "list_order": {
                     TradeGate(a, "self");
@@ -164,7 +163,7 @@ namespace IceService {
             string text;
             lock (gate) {
                 var a = string.IsNullOrEmpty(id) ? null : accounts.Values.FirstOrDefault(v => v.Market.IdentityId == id);
-                if (a != null && a.Market.IdentityStatus == "pending") { a.Market.IdentityStatus = "approved"; Changed(a); }
+                if (a != null && a.Market.IdentityStatus == "pending") a.Market.IdentityStatus = "approved";
                 text = a == null ? "Unknown identity check." : "Identity of " + a.DisplayName + ": " + a.Market.IdentityStatus + ". You can return to the game.";
                 c.Response.StatusCode = a == null ? 404 : 200;
             }

@@ -217,7 +217,8 @@ namespace IceService {
             switch (r.action) {
                 case "state": case "poll": break;
                 case "loaded": {
-                    if (viewer != 0) { room.Loaded.Add(viewer); var m = s.members.First(v => v.playerId == viewer); if (m.status == "loading") m.status = "playing"; }
+                    room.Loaded.Add(viewer);
+                    if (viewer != 0) { var m = s.members.First(v => v.playerId == viewer); if (m.status == "loading") m.status = "playing"; }
                     // The round begins when every member (and a service room's worker) has loaded.
                     if (s.phase == "loading" && s.members.All(m => room.Loaded.Contains(m.playerId)) && (s.simulationOwner != "service" || room.Loaded.Contains(0))) {
                         s.phase = "playing"; s.readyAt = Clock();

@@ -54,13 +54,13 @@ namespace IceService {
                 Action<HttpListenerContext> route;
                 if (Interlocked.Decrement(ref Unavailable) >= 0) {
                     if (RetryAfterSeconds >= 0) c.Response.Headers["Retry-After"] = RetryAfterSeconds.ToString();
-                    Reply(c, 503, new Dictionary<string, object> { { "ok", false }, { "code", "MAINTENANCE" } });
+                    Reply(c, 503, new Dictionary<string, object> { { "ok", false }, { "code", 503 }, { "errorCode", "MAINTENANCE" }, { "message", "服务维护中，请稍后重试。" } });
                 } else if (Routes.TryGetValue(path, out route)) route(c);
                 else if (c.Request.HttpMethod == "POST" && path.StartsWith("/api/game/", StringComparison.Ordinal)) Game.Handle(c, path.Substring(10));
                 else if (c.Request.HttpMethod == "POST" && path == "/api/internal/worker") Game.Handle(c, "worker");
                 else if (c.Request.HttpMethod == "GET" && path.StartsWith("/identity/", StringComparison.Ordinal)) Game.IdentityPage(c, path.Substring(10));
                 else if (path.StartsWith("/feed/", StringComparison.Ordinal) && feed != null && (c.Request.HttpMethod == "GET" || c.Request.HttpMethod == "HEAD")) ServeFile(c, Uri.UnescapeDataString(path.Substring(6)));
-                else Reply(c, 404, new Dictionary<string, object> { { "ok", false }, { "code", "NOT_FOUND" } });
+                else Reply(c, 404, new Dictionary<string, object> { { "ok", false }, { "code", 404 }, { "errorCode", "NOT_FOUND" } });
             } catch (Exception error) {
                 Console.Error.WriteLine("IceService: " + error.Message);
                 try { c.Response.Abort(); } catch { }
@@ -79,7 +79,7 @@ namespace IceService {
         /// </summary>
         void ServeFile(HttpListenerContext c, string relative) {
             string full = Path.GetFullPath(Path.Combine(feed, relative));
-            if (!full.StartsWith(feed + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(full)) { Reply(c, 404, new Dictionary<string, object> { { "ok", false }, { "code", "NOT_FOUND" } }); return; }
+            if (!full.StartsWith(feed + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(full)) { Reply(c, 404, new Dictionary<string, object> { { "ok", false }, { "code", 404 }, { "errorCode", "NOT_FOUND" } }); return; }
             using (var file = File.OpenRead(full)) {
                 long size = file.Length, start = 0, end = size - 1;
                 string range = c.Request.Headers["Range"];
