@@ -9,12 +9,15 @@
 //   end, roomId, command, snapshot, ackInputId, playerId, outcome, usage, stats, equipment},
 //   reply {ok, room: JSON string of RoomState as that viewer sees it, match, extraction}. The host
 //   (the party leader, or the worker when the room is "service"-simulated) publishes snapshots and
-//   reads the guests' inputs; "equipment" runs an extraction request on a member's raid.
+//   reads the guests' inputs; each guest is handed its own camp's world of the snapshot
+//   (worldByViewer); "equipment" runs an extraction request on a member's raid.
 // POST /api/internal/worker {roomId, workerToken, payload, operationId}: "bootstrap" answers the
 //   room for a worker started with that room's token; any other payload is a room action as host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace IceService {
     public class PreviewGear { public string slot, name; public int durability, maxDurability; }
@@ -194,7 +197,24 @@ namespace IceService {
             if (viewer == 0 && s.members.Length > 0) { view.anchorPlayerId = s.members[0].playerId; view.anchorGuid = s.members[0].guid; }
             view.resources = s.members.Where(m => m.status != "left" && m.status != "finished").Select(m => new ResourceState { playerId = m.playerId, guid = m.guid, raid = ByPublicId(m.playerId).Extraction.raid }).ToArray();
             view.inputs = host ? room.Inputs.ToArray() : new InputMessage[0];
+            if (!host && viewer != 0) view.snapshot = ForViewer(s.snapshot, view.selfGuid);
             return view;
+        }
+
+        /// <summary>
+        /// The host publishes one world per camp (worldByViewer, IcePartyGame.Frame); each guest is
+        /// handed only the entry whose guids hold it, as its world and drops.
+        /// </summary>
+        static string ForViewer(string snapshot, string guid) {
+            JObject frame;
+            try { frame = string.IsNullOrEmpty(snapshot) ? null : JObject.Parse(snapshot); } catch (JsonException) { return snapshot; }
+            var views = frame == null ? null : frame["worldByViewer"] as JArray;
+            if (views == null) return snapshot;
+            var mine = views.OfType<JObject>().FirstOrDefault(v => v["guids"] is JArray && ((JArray)v["guids"]).Any(g => (string)g == guid));
+            frame.Remove("worldByViewer");
+            frame["world"] = mine == null ? "" : (string)mine["world"] ?? "";
+            if (mine != null && mine["drops"] != null) frame["drops"] = mine["drops"];
+            return frame.ToString(Formatting.None);
         }
 
         Dictionary<string, object> RoomReply(Room room, int viewer, string message = "") {
