@@ -43,7 +43,7 @@ namespace IceService {
     public class ExtractionRequest {
         public string action, itemId, itemUid, raidId, victim, kind, containerId, outcome, achievementId, preparationId, operation, scope, quoteId, botGuid, killerGuid;
         public string[] itemUids; public int intentInputId, count, ammoSpent, medSpent, shots, casts, hits; public bool borrowAmmo, locked;
-        public GearPick[] equipment; public SupplyPick[] supplies; public GearUse[] gearUses; public BotUsage[] bots; public CombatStats combatStats;
+        public GearPick[] equipment; public SupplyPick[] supplies; public GearUse[] gearUses; public BotUsage[] bots; public MapBox[] mapBoxes; public CombatStats combatStats;
     }
 
     public sealed partial class Game {

@@ -1,16 +1,20 @@
 // Stand-in for the game's party and room relay (IcePcAccountStore.FreezePartyRequest /
 // FreezeRoomRequest, used by IcePartyClient) and the server worker's channel (IceServerWorker).
 // POST /api/game/party, payload {action: state|create|invite|accept|decline|leave|configure|ready|
-//   queue|cancel, modeId, queueKind, fillTeam, targetId, inviteId, ready, preparationId}, reply
+//   queue|cancel, modeId, queueKind, fillTeam, targetId, inviteId, ready, preparationId} (an invite
+//   without a party forms one), reply
 //   {ok, party: JSON string of PartyState {selfPlayerId, serverTime, self, party, invitations,
 //   friends}, room, match, extraction}. A queued party whose members are all ready starts after
 //   FillSeconds: every member gets a ticket and a reserved raid, and one room holds them.
-// POST /api/game/room, payload {action: state|poll|loaded|input|snapshot|equipment|finish|leave|
-//   end, roomId, command, snapshot, ackInputId, playerId, outcome, usage, stats, equipment},
+// POST /api/game/room, payload {action: state|poll|loaded|load_failed|input|snapshot|equipment|
+//   finish|settle|leave|end, roomId, seq, command {kind, targetId, x, y, slot, count}, views
+//   [{guids, snapshot}], ackInputId, playerId, payload, outcome, rank, kills, usage, combatStats,
+//   batch (IceLocalRaidLedger.Batch, replayed by Ledger.cs)},
 //   reply {ok, room: JSON string of RoomState as that viewer sees it, match, extraction}. The host
 //   (the party leader, or the worker when the room is "service"-simulated) publishes snapshots and
-//   reads the guests' inputs; each guest is handed its own camp's world of the snapshot
-//   (worldByViewer); "equipment" runs an extraction request on a member's raid.
+//   reads the guests' inputs; each guest is handed only the view published for its guid (or its
+//   camp's entry of a whole frame's worldByViewer); "equipment" runs an extraction request on a
+//   member's raid.
 // POST /api/internal/worker {roomId, workerToken, payload, operationId}: "bootstrap" answers the
 //   room for a worker started with that room's token; any other payload is a room action as host.
 using System;
@@ -25,19 +29,22 @@ namespace IceService {
         public int playerId, publicId, level, roleId = 1001, roleLevel = 1, avatarId, camp, ammo, med;
         public string guid, name, raidId, status = "joined", preparationId; public bool ready, preparationValid, online = true; public PreviewGear[] equipment;
     }
-    public class Invitation { public int id, fromId, partyId; public string name, modeId; }
-    public class Party { public int id, leaderId, capacity; public string modeId, queueKind, status = "forming"; public bool fillTeam; public double queueStartedAt; public List<Member> members = new List<Member>(); }
+    public class Invitation { public int id, playerId; public string name, modeId; }
+    public class Party { public string id; public int leaderId, capacity; public string modeId, queueKind, status = "forming"; public bool fillTeam; public double queueStartedAt; public List<Member> members = new List<Member>(); }
     public class Loadout { public int playerId; public string guid, extraction; }
     public class ResourceState { public int playerId; public string guid; public Raid raid; }
-    public class InputMessage { public int inputId, playerId; public string guid, command; public double at; }
+    public class Command { public string kind, targetId; public float x, y; public int slot, count; }
+    public class InputMessage { public int inputId, seq, playerId; public string guid; public Command command; }
+    public class SnapshotView { public string[] guids; public string snapshot; }
     public class RoomState {
         public string id, phase = "loading", modeId, simulationOwner, hostGuid, selfGuid, selfRaidId, anchorGuid, snapshot, reason;
         public int seed, durationSeconds, hostPlayerId, selfPlayerId, anchorPlayerId, snapshotSeq;
         public double readyAt; public Member[] members; public RosterSlot[] roster; public Loadout[] loadouts; public ResourceState[] resources; public InputMessage[] inputs;
     }
     public class PartyRequest {
-        public string action, modeId, queueKind, preparationId, roomId, command, snapshot, outcome; public bool fillTeam, ready;
-        public int targetId, inviteId, ackInputId, playerId, roleId; public string payload; public ExtractionRequest usage; public CombatStats stats;
+        public string action, modeId, queueKind, preparationId, roomId, snapshot, outcome; public bool fillTeam, ready;
+        public int targetId, inviteId, ackInputId, playerId, roleId, seq, rank, kills; public string payload; public Command command; public SnapshotView[] views;
+        public ExtractionRequest usage; public CombatStats combatStats; public LedgerBatch batch;
     }
 
     public sealed partial class Game {
@@ -46,7 +53,12 @@ namespace IceService {
         readonly List<Invitation> invitations = new List<Invitation>();
         readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
         int nextParty = 1, nextInvite = 1;
-        sealed class Room { public RoomState State; public string WorkerToken; public List<InputMessage> Inputs = new List<InputMessage>(); public int NextInput = 1; public HashSet<int> Loaded = new HashSet<int>(); public Dictionary<int, Ticket> Tickets = new Dictionary<int, Ticket>(); }
+        sealed class Room {
+            public RoomState State; public string WorkerToken; public List<InputMessage> Inputs = new List<InputMessage>(); public int NextInput = 1;
+            public HashSet<int> Loaded = new HashSet<int>(); public Dictionary<int, Ticket> Tickets = new Dictionary<int, Ticket>();
+            public SnapshotView[] Views = new SnapshotView[0]; public Dictionary<int, Raid> Start = new Dictionary<int, Raid>();
+        }
+        static readonly string[] CommandKinds = { "move", "stop", "skill", "attack", "medicine", "loot", "pickup", "drop", "purchase", "extract", "leave" };
 
         Party PartyOf(Account a) { return parties.FirstOrDefault(p => p.status != "closed" && p.members.Any(m => m.playerId == a.PublicId)); }
         Room RoomOf(Account a) { return rooms.Values.FirstOrDefault(r => r.State.phase != "closed" && r.State.members.Any(m => m.playerId == a.PublicId && m.status != "left")); }
@@ -64,7 +76,7 @@ namespace IceService {
             var party = PartyOf(a);
             if (party != null) foreach (var m in party.members) { var fresh = MemberOf(ByPublicId(m.playerId)); m.level = fresh.level; m.name = fresh.name; m.preparationValid = m.preparationId != null && fresh.preparationValid && ByPublicId(m.playerId).Extraction.preparation.id == m.preparationId; }
             var state = new { selfPlayerId = a.PublicId, serverTime = Clock(), self = MemberOf(a), party = party,
-                invitations = invitations.Where(i => i.partyId > 0 && ByPublicId(i.fromId) != null && TargetOf(i) == a.PublicId).ToArray(),
+                invitations = invitations.Where(i => ByPublicId(i.playerId) != null && TargetOf(i) == a.PublicId).ToArray(),
                 friends = a.Market.Friends.Keys.Select(id => MemberOf(ByPublicId(id))).ToArray() };
             var reply = Ok("message", message, "party", Encode(state), "revision", a.Revision, "username", a.Username);
             var room = RoomOf(a);
@@ -72,6 +84,7 @@ namespace IceService {
             return reply;
         }
         readonly Dictionary<int, int> inviteTargets = new Dictionary<int, int>();
+        readonly Dictionary<int, string> invitePartyIds = new Dictionary<int, string>();
         int TargetOf(Invitation i) { int t; return inviteTargets.TryGetValue(i.id, out t) ? t : 0; }
         string MatchStateOf(Account a, Room room) {
             Ticket t; room.Tickets.TryGetValue(a.PublicId, out t);
@@ -89,23 +102,28 @@ namespace IceService {
                 case "create": {
                     Need(party == null, "已在小队中。");
                     Need(new[] { "extraction", "team" }.Contains(r.modeId), "模式配置无效。", 400);
-                    var p = new Party { id = nextParty++, leaderId = a.PublicId, modeId = r.modeId, queueKind = r.queueKind == "solo" ? "solo" : "squad", fillTeam = r.fillTeam && r.queueKind != "solo" };
+                    var p = new Party { id = "p" + nextParty++, leaderId = a.PublicId, modeId = r.modeId, queueKind = r.queueKind == "solo" ? "solo" : "squad", fillTeam = r.fillTeam && r.queueKind != "solo" };
                     p.capacity = p.queueKind == "solo" ? 1 : 3; var me = MemberOf(a); p.members.Add(me);
                     parties.Add(p); break;
                 }
                 case "invite": {
-                    Need(party != null && party.leaderId == a.PublicId && party.status == "forming", "只有队长可以邀请。");
+                    if (party == null) {
+                        Need(new[] { "extraction", "team" }.Contains(r.modeId), "模式配置无效。", 400);
+                        party = new Party { id = "p" + nextParty++, leaderId = a.PublicId, modeId = r.modeId, queueKind = "squad", capacity = 3 };
+                        party.members.Add(MemberOf(a)); parties.Add(party);
+                    }
+                    Need(party.leaderId == a.PublicId && party.status == "forming", "只有队长可以邀请。");
                     Need(a.Market.Friends.ContainsKey(r.targetId), "只能邀请好友。", 409, "FRIEND_REQUIRED");
                     Need(party.members.Count < party.capacity, "小队已满。");
-                    var inv = new Invitation { id = nextInvite++, fromId = a.PublicId, partyId = party.id, name = a.DisplayName, modeId = party.modeId };
-                    invitations.Add(inv); inviteTargets[inv.id] = r.targetId; break;
+                    var inv = new Invitation { id = nextInvite++, playerId = a.PublicId, name = a.DisplayName, modeId = party.modeId };
+                    invitations.Add(inv); inviteTargets[inv.id] = r.targetId; invitePartyIds[inv.id] = party.id; break;
                 }
                 case "accept": case "decline": {
                     var inv = invitations.FirstOrDefault(i => i.id == r.inviteId && TargetOf(i) == a.PublicId); Need(inv != null, "邀请已失效。", 404);
                     invitations.Remove(inv);
                     if (r.action == "decline") break;
                     Need(party == null, "已在小队中。");
-                    var p = parties.FirstOrDefault(v => v.id == inv.partyId && v.status == "forming");
+                    var p = parties.FirstOrDefault(v => v.id == invitePartyIds[inv.id] && v.status == "forming");
                     Need(p != null && p.members.Count < p.capacity, "小队已满或已出发。");
                     p.members.Add(MemberOf(a)); break;
                 }
@@ -182,6 +200,9 @@ namespace IceService {
                 tickets.Add(room.Tickets[h.PublicId]);
             }
             s.members = members.ToArray();
+            // One map and one loot plan per room (the host's); each raid's start is kept for the ledger replay.
+            var hostRaid = humans[0].Extraction.raid;
+            foreach (var h in humans) { h.Extraction.raid.lootPlan = hostRaid.lootPlan; h.Extraction.raid.mapBoxes = hostRaid.mapBoxes; room.Start[h.PublicId] = Decode<Raid>(Encode(h.Extraction.raid)); }
             s.loadouts = humans.Select(h => new Loadout { playerId = h.PublicId, guid = h.PublicId.ToString(), extraction = StateJson(h) }).ToArray();
             rooms[s.id] = room; party.status = "started";
             if (WorkerRooms) Log("IceService: room " + s.id + " waits for its worker: {\"roomId\":\"" + s.id + "\",\"workerToken\":\"" + room.WorkerToken + "\",\"serviceUrl\":\"" + url + "/\"}");
@@ -197,7 +218,10 @@ namespace IceService {
             if (viewer == 0 && s.members.Length > 0) { view.anchorPlayerId = s.members[0].playerId; view.anchorGuid = s.members[0].guid; }
             view.resources = s.members.Where(m => m.status != "left" && m.status != "finished").Select(m => new ResourceState { playerId = m.playerId, guid = m.guid, raid = ByPublicId(m.playerId).Extraction.raid }).ToArray();
             view.inputs = host ? room.Inputs.ToArray() : new InputMessage[0];
-            if (!host && viewer != 0) view.snapshot = ForViewer(s.snapshot, view.selfGuid);
+            if (!host && viewer != 0) {
+                var own = room.Views.FirstOrDefault(v => v.guids != null && v.guids.Contains(view.selfGuid));
+                view.snapshot = room.Views.Length > 0 ? (own == null ? "" : own.snapshot) : ForViewer(s.snapshot, view.selfGuid);
+            } else view.snapshot = null;
             return view;
         }
 
@@ -246,17 +270,27 @@ namespace IceService {
                     }
                     break;
                 }
+                case "load_failed": {
+                    // A member that cannot load ends the round before it starts: every reserved raid is settled as load_failure.
+                    Need(s.phase == "loading", "对局已开始。");
+                    foreach (var m in s.members) { var account = ByPublicId(m.playerId); var raid = account.Extraction.raid; if (raid != null && raid.id == m.raidId) Settle(account, "load_failure", null, null); m.status = "left"; }
+                    Close(room, "load_failed");
+                    break;
+                }
                 case "input": {
-                    Need(!host && s.phase == "playing", "对局未在进行中。");
-                    Need(!string.IsNullOrEmpty(r.command) && r.command.Length <= 4096, "指令无效。", 400);
+                    Need(!host && viewer != 0 && s.phase == "playing", "对局未在进行中。");
+                    Need(r.command != null && CommandKinds.Contains(r.command.kind), "指令无效。", 400);
+                    var member = s.members.First(m => m.playerId == viewer);
+                    Need(member.status == "playing", "对局已结束");
                     Need(room.Inputs.Count < 512, "指令过多，请稍后。", 429);
-                    room.Inputs.Add(new InputMessage { inputId = room.NextInput++, playerId = viewer, guid = viewer.ToString(), command = r.command, at = Clock() });
+                    room.Inputs.Add(new InputMessage { inputId = room.NextInput++, seq = r.seq, playerId = viewer, guid = viewer.ToString(), command = r.command });
                     break;
                 }
                 case "snapshot": {
                     Need(host, "只有房主可以同步对局。", 403);
-                    Need(r.snapshot != null && r.snapshot.Length <= 4 * 1024 * 1024, "快照无效。", 400);
-                    s.snapshot = r.snapshot; s.snapshotSeq++;
+                    var views = r.views ?? new SnapshotView[0];
+                    Need((r.snapshot ?? "").Length + views.Sum(v => (v.snapshot ?? "").Length) <= 4 * 1024 * 1024 && views.Length <= 24, "快照无效。", 400);
+                    s.snapshot = r.snapshot; room.Views = views; s.snapshotSeq++;
                     room.Inputs.RemoveAll(i => i.inputId <= r.ackInputId);
                     break;
                 }
@@ -275,12 +309,30 @@ namespace IceService {
                     var account = ByPublicId(who); var raid = account.Extraction.raid;
                     if (raid != null && raid.id == member.raidId) {
                         if (r.usage != null && raid.status == "active") { r.usage.raidId = raid.id; Checkpoint(raid, r.usage); }
-                        Settle(account, r.action == "leave" ? "abandon" : r.outcome, r.stats, null);
+                        var stats = r.combatStats ?? new CombatStats { rank = Math.Max(1, r.rank), placement = Math.Max(1, r.rank), kills = Math.Max(0, r.kills) };
+                        Reward reward = null; int teams = s.roster.Select(v => v.camp).Distinct().Count();
+                        // Ranked rounds pay by placement, as the match service does.
+                        if (s.modeId != "extraction" && r.action == "finish" && r.outcome != "load_failure")
+                            reward = new Reward { gold = 20 * (teams - Math.Min(teams, stats.rank) + 1) + 10 * stats.kills, experience = 30 + 10 * (teams - Math.Min(teams, stats.rank)), cupDelta = stats.rank <= teams / 2 ? 10 : -6 };
+                        Settle(account, r.action == "leave" ? "abandon" : r.outcome, stats, reward);
                     }
                     member.status = r.action == "leave" ? "left" : "finished";
                     if (s.members.All(m => m.status == "finished" || m.status == "left")) Close(room, "settled");
                     var reply = RoomReply(room, viewer);
                     if (who != viewer) { reply["extraction"] = StateJson(account); reply["match"] = MatchStateOf(account, room); }
+                    return reply;
+                }
+                case "settle": {
+                    Need(host, "只有房主可以结算。", 403);
+                    var member = s.members.FirstOrDefault(m => m.playerId == r.playerId); Need(member != null, "房间成员不存在。", 404);
+                    var account = ByPublicId(r.playerId);
+                    Need(account.Extraction.raid != null && account.Extraction.raid.id == member.raidId, "对局已结束或不存在");
+                    var result = ReplayLedger(room, r.playerId, r.batch);
+                    Settle(account, result.outcome, result.metrics, null);
+                    member.status = "finished";
+                    if (s.members.All(m => m.status == "finished" || m.status == "left")) Close(room, "settled");
+                    var reply = RoomReply(room, viewer);
+                    reply["extraction"] = StateJson(account); reply["match"] = MatchStateOf(account, room); reply["revision"] = account.Revision;
                     return reply;
                 }
                 case "end": Need(host, "只有房主可以结束对局。", 403); Close(room, "ended"); break;
