@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -32,7 +33,10 @@ namespace IceService {
         readonly object gate = new object();
         readonly string url;
         readonly Random random = new Random();
-        readonly Dictionary<string, KeyValuePair<string, string>> done = new Dictionary<string, KeyValuePair<string, string>>();
+        readonly Dictionary<string, Remembered> done = new Dictionary<string, Remembered>();
+        sealed class Remembered { public string Hash, Reply; public double At; }
+        /// <summary>How long a reply stays remembered for a retry of the same operation.</summary>
+        public double RememberSeconds = 600;
         public int TradeLevel = 20, SessionSeconds = 900;
         /// <summary>Unix seconds; tests may move it.</summary>
         public Func<double> Clock = () => (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
@@ -67,12 +71,14 @@ namespace IceService {
                     string key = body.idempotencyKey ?? body.operationId;
                     // A request is remembered under its key only when it carries one; the same key
                     // with another body is a different request and is refused.
-                    if (!string.IsNullOrEmpty(key)) {
-                        cacheKey = op + ":" + key;
-                        KeyValuePair<string, string> first;
-                        if (done.TryGetValue(cacheKey, out first)) {
-                            if (first.Key != bodyHash) throw new Refusal(409, "操作凭据已用于其他请求。", "IDEMPOTENCY_MISMATCH");
-                            Send(c, first.Value, requestId, true); return;
+                    // Reads and snapshots (frequent, superseded by the next one) are not remembered.
+                    string action = body.action ?? InnerAction(body.payload);
+                    if (!string.IsNullOrEmpty(key) && action != "state" && action != "poll" && action != "snapshot") {
+                        cacheKey = op + ":" + (body.token ?? body.workerToken ?? "") + ":" + key;
+                        Remembered first;
+                        if (done.TryGetValue(cacheKey, out first) && Clock() - first.At <= RememberSeconds) {
+                            if (first.Hash != bodyHash) throw new Refusal(409, "操作凭据已用于其他请求。", "IDEMPOTENCY_MISMATCH");
+                            Send(c, first.Reply, requestId, true); return;
                         }
                     }
                     reply = Dispatch(op, body);
@@ -86,9 +92,17 @@ namespace IceService {
                 status = Convert.ToInt32(reply["code"]);
                 string encoded = Encode(reply);
                 // Only definite answers are remembered; a 5xx or 429 may be retried for real.
-                if (cacheKey != null && status < 500 && status != 429) done[cacheKey] = new KeyValuePair<string, string>(bodyHash, encoded);
+                if (cacheKey != null && status < 500 && status != 429) {
+                    if (done.Count >= 4096) foreach (var old in done.Where(v => Clock() - v.Value.At > RememberSeconds).Select(v => v.Key).ToList()) done.Remove(old);
+                    done[cacheKey] = new Remembered { Hash = bodyHash, Reply = encoded, At = Clock() };
+                }
                 Send(c, encoded, requestId, false);
             }
+        }
+
+        static string InnerAction(string payload) {
+            try { var inner = string.IsNullOrEmpty(payload) ? null : JToken.Parse(payload) as JObject; return inner != null && inner["action"] != null && inner["action"].Type == JTokenType.String ? (string)inner["action"] : null; }
+            catch (JsonException) { return null; }
         }
 
         static void Send(HttpListenerContext c, string encoded, string requestId, bool replay) {
