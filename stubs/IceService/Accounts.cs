@@ -59,6 +59,16 @@ namespace IceService {
                 "displayName", account.DisplayName, "publicId", account.PublicId, "revision", account.Revision, "profile", Profile(account));
         }
 
+        /// <summary>An account provisioned at start (--account name:password), as a test environment's QA accounts are.</summary>
+        public void AddAccount(string username, string password) {
+            lock (gate) {
+                CheckPassword(password);
+                var account = new Account { Username = username, Email = username + "@qa.local", DisplayName = username, PublicId = nextPublicId++, Salt = NewId(), Extraction = NewExtraction() };
+                account.PasswordHash = PasswordHash(account, password);
+                accounts[username] = account;
+            }
+        }
+
         static void CheckPassword(string password) {
             if (password == null || password.Length < 10 || password.Length > 128) throw new Refusal(400, "新密码需为 10–128 个字符。", "PASSWORD_INVALID");
         }

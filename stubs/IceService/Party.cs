@@ -262,10 +262,10 @@ namespace IceService {
                 case "state": case "poll": break;
                 case "loaded": {
                     room.Loaded.Add(viewer);
-                    if (viewer != 0) { var m = s.members.First(v => v.playerId == viewer); if (m.status == "loading") m.status = "playing"; }
+                    if (viewer != 0) { var m = s.members.First(v => v.playerId == viewer); if (m.status == "loading") m.status = "active"; }
                     // The round begins when every member (and a service room's worker) has loaded.
                     if (s.phase == "loading" && s.members.All(m => room.Loaded.Contains(m.playerId)) && (s.simulationOwner != "service" || room.Loaded.Contains(0))) {
-                        s.phase = "playing"; s.readyAt = Clock();
+                        s.phase = "active"; s.readyAt = Clock();
                         foreach (var m in s.members) { var raid = ByPublicId(m.playerId).Extraction.raid; if (raid != null && raid.id == m.raidId && raid.status == "reserved") { raid.status = "active"; raid.readyAt = s.readyAt; } }
                     }
                     break;
@@ -278,10 +278,10 @@ namespace IceService {
                     break;
                 }
                 case "input": {
-                    Need(!host && viewer != 0 && s.phase == "playing", "对局未在进行中。");
+                    Need(!host && viewer != 0 && s.phase == "active", "对局未在进行中。");
                     Need(r.command != null && CommandKinds.Contains(r.command.kind), "指令无效。", 400);
                     var member = s.members.First(m => m.playerId == viewer);
-                    Need(member.status == "playing", "对局已结束");
+                    Need(member.status == "active", "对局已结束");
                     Need(room.Inputs.Count < 512, "指令过多，请稍后。", 429);
                     room.Inputs.Add(new InputMessage { inputId = room.NextInput++, seq = r.seq, playerId = viewer, guid = viewer.ToString(), command = r.command });
                     break;
