@@ -285,14 +285,18 @@ void *GetClipboardData(uint32_t format) {
 
 /* ---- advapi32: the registry is Mono's own file store, the one Microsoft.Win32.Registry reads and
  * writes: a key is a folder (its path lowercased) under ~/.mono/registry/CurrentUser (HKCU) or
- * /etc/mono/registry/LocalMachine (HKLM), and its values are in values.xml, one element each:
+ * Mono's machine store (HKLM), and its values are in values.xml, one element each:
  * <value name="UiLanguage" type="string">ja</value>; "string", "expand" and "int" are handled here. */
 typedef struct { char dir[PATH_MAX]; } Key;
 static const char *key_dir(intptr_t key, char *buffer) {
     uint32_t root = (uint32_t)key;
     const char *home = getenv("HOME");
     if (root == 0x80000001u) { snprintf(buffer, PATH_MAX, "%s/.mono/registry/CurrentUser", home ? home : ""); return buffer; }
-    if (root == 0x80000002u) return "/etc/mono/registry/LocalMachine";
+    if (root == 0x80000002u) {   /* Mono's machine store: $MONO_REGISTRY_PATH, else /etc/mono/registry */
+        const char *store = getenv("MONO_REGISTRY_PATH");
+        snprintf(buffer, PATH_MAX, "%s/LocalMachine", store ? store : "/etc/mono/registry");
+        return buffer;
+    }
     return key ? ((Key *)key)->dir : NULL;
 }
 /* The folder of subKey below key: backslashes become folders, ASCII letters are lowercased as Mono does. */
