@@ -91,7 +91,7 @@ static Window *find_window(intptr_t id) {
 intptr_t CreateWindowExW(uint32_t ex, const WCHAR *cls, const WCHAR *name, uint32_t style, int x, int y, int w, int h,
                          intptr_t parent, intptr_t menu, intptr_t instance, void *param) {
     pthread_mutex_lock(&lock);
-    Window *slot = find_window(0);
+    Window *slot = NULL;
     for (int i = 0; !slot && i < 64; i++) if (!windows[i].id) slot = &windows[i];
     intptr_t id = 0;
     if (slot) {
@@ -265,9 +265,9 @@ int EmptyClipboard(void) {
 }
 void *SetClipboardData(uint32_t format, void *data) {
     pthread_mutex_lock(&lock);
-    int slot = -1;
-    if (clipboard_is_open && data)
-        for (int i = 0; i < 16; i++) if (clipboard[i].format == format || (slot < 0 && !clipboard[i].data)) { slot = i; if (clipboard[i].format == format) break; }
+    int slot = -1;   /* the slot holding this format, else a free one */
+    for (int i = 0; clipboard_is_open && data && i < 16; i++) if (clipboard[i].data && clipboard[i].format == format) slot = i;
+    for (int i = 0; clipboard_is_open && data && slot < 0 && i < 16; i++) if (!clipboard[i].data) slot = i;
     if (slot >= 0) {
         if (clipboard[slot].data != data) free(clipboard[slot].data);
         clipboard[slot].format = format; clipboard[slot].data = data;
