@@ -13,7 +13,7 @@ public static class IcePcGame
 {
     public enum PcMode { Login, Lobby, Loading, Battle, Results }
 
-    public const string LocalGuid = "100001";
+    const string LocalGuid = "100001";
     const string MapName = "field";
     static Host host;
     static bool worldApplied, settlementVisible, sessionRevoked;
