@@ -197,7 +197,7 @@ public static partial class BattlePlayers
 				role_id = value(1), role_level = Math.Max(1, value(2)), sex = value(3), avatar = value(4),
 				cup = value(5), toukuang = value(6), region_id = value(7), is_ai = value(8), x = value(9),
 				y = value(10), r = value(11), level = 1
-			}, true);
+			}, false);
 			return;
 		}
 		BattleAnimal actor;
@@ -209,28 +209,35 @@ public static partial class BattlePlayers
 	}
 
 	/// <summary>
-	/// Adds a player. born places a new arrival: its camp spot (or a free point), full hp and energy;
-	/// without it the record is taken as it is, as a host's snapshot sends it.
+	/// A record that has no hp and never died is a new arrival: it gets its camp spot (or a free
+	/// point), full hp and energy. A record from a host's snapshot is taken as it is.
 	/// </summary>
-	public static void addplayer(battle_player player, bool born)
+	static bool Fresh(battle_unit unit) { return unit.hp <= 0 && unit.death_time == 0; }
+
+	/// <summary>Adds a player; self makes it the local player (me).</summary>
+	public static void addplayer(battle_player player, bool self)
 	{
 		if (player == null || players.ContainsKey(player.guid)) return;
 		player.type = unit_type.Player;
 		t_role role = Config.get_t_role(player.role_id);
+		bool born = Fresh(player);
 		if (born)
 		{
 			if (player.x == 0 && player.y == 0) PlaceAtCamp(player);
 			if (player.x == 0 && player.y == 0) { int[] point = BattleOperation.get_avilialbe_xy(); player.x = point[0]; player.y = point[1]; }
 			if (player.birth_x == 0 && player.birth_y == 0) { player.birth_x = player.x; player.birth_y = player.y; }
 			if (player.eyeRange == 0 && role != null) player.eyeRange = role.eye;
+			if (player.level == 0) player.level = 1;
 			player.cost = MaxCost * POWERUP;
 		}
 		var actor = new BattleAnimalPlayer(player);
 		if (born) player.hp = actor.attr.max_hp();
 		Join(actor);
 		players_list.Add(actor);
+		if (self) me = actor;
 	}
 
+	/// <summary>Adds a monster; born (or a fresh record) places it at its birth point with full hp.</summary>
 	public static void addmonster(battle_monster monster, bool born)
 	{
 		if (monster == null || players.ContainsKey(monster.guid)) return;
@@ -244,6 +251,7 @@ public static partial class BattlePlayers
 			if (monster.role_id == 0) monster.role_id = row.role_id;
 			if (monster.skill_id == 0) monster.skill_id = row.skill_id;
 		}
+		born = born || Fresh(monster);
 		if (born)
 		{
 			if (monster.birth_x == 0 && monster.birth_y == 0) { monster.birth_x = monster.x; monster.birth_y = monster.y; }
@@ -256,7 +264,7 @@ public static partial class BattlePlayers
 		penguin_list.Add(actor);
 	}
 
-	/// <summary>A boss's guid is its t_boss_attr id.</summary>
+	/// <summary>Adds a boss, whose guid is its t_boss_attr id; born (or a fresh record) gives full hp.</summary>
 	public static void addboss(battle_boss boss, bool born)
 	{
 		if (boss == null || players.ContainsKey(boss.guid)) return;
@@ -269,6 +277,7 @@ public static partial class BattlePlayers
 			if (boss.role_id == 0) boss.role_id = row.role_id;
 			if (boss.skill_id == 0) boss.skill_id = row.skill_id;
 		}
+		born = born || Fresh(boss);
 		if (born)
 		{
 			boss.boss_birth_time = zhen;
