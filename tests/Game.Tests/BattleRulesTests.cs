@@ -1,13 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
 using BattleDB;
-using ProtoBuf;
 using protocol.game;
 using Xunit;
 
 // The battle rules the raid, bot and party jobs rest on, driven through BattlePlayers the way
-// IcePcControls, IceBotTactics and IcePartyGame drive it, and the host snapshot a guest applies.
+// IcePcControls, IceBotTactics and IcePartyGame drive it, and the host frame IcePartyWorld captures.
 [Collection("battle world")]
 public class BattleRulesTests
 {
@@ -179,29 +177,6 @@ public class BattleRulesTests
 		Assert.False(BattlePlayers.item_follows.ContainsKey(903));
 	}
 
-	/// <summary>The host's snapshot as IcePartyWorld.CaptureVisible builds it, through the wire.</summary>
-	static msg_battle_state Snapshot()
-	{
-		var state = new msg_battle_state { zhen = BattlePlayers.zhen, tid = BattlePlayers.tid, init_item = BattlePlayers.init_item };
-		foreach (BattleAnimal actor in BattlePlayers.players.Values)
-		{
-			if (actor is BattleAnimalPlayer player) state.players.Add(TypeTransform.toMsgBattlePlayer(player.player));
-			else if (actor is BattleAnimalMonster monster) state.monsters.Add(TypeTransform.toMsgBattleMonster(monster.player));
-			else if (actor is BattleAnimalBoss boss) state.boss.Add(TypeTransform.toMsgBattleBoss(boss.player));
-		}
-		state.effects.AddRange(BattlePlayers.effects.OrderBy(v => v.Key).Select(v => v.Value.effect));
-		TypeTransform.toBattleItem(BattlePlayers.items.OrderBy(v => v.Key).Select(v => v.Value.item).ToList(),
-			out var items, out var bases);
-		state.items.AddRange(items);
-		state.bases.AddRange(bases);
-		using (var stream = new MemoryStream())
-		{
-			Serializer.Serialize(stream, state);
-			stream.Position = 0;
-			return Serializer.Deserialize<msg_battle_state>(stream);
-		}
-	}
-
 	[Fact]
 	public void SnapshotRoundTripRebuildsUnitsEffectsAndItemsOnAGuest()
 	{
@@ -219,7 +194,8 @@ public class BattleRulesTests
 		sent.sha = 4; sent.fashion.AddRange(new[] { 0, 0, 3 }); sent.talent_id.Add(200701); sent.talent_level.Add(2);
 		int flyingX = BattlePlayers.effects.Values.Single().effect.x;
 
-		msg_battle_state state = Snapshot();
+		// The host's world frame as IcePartyGame publishes it, read back as a guest decodes it.
+		msg_battle_state state = IcePartyWorld.DecodeTransport(IcePartyWorld.Capture()).state;
 		Assert.Equal(BattlePlayers.zhen, state.zhen);
 		Assert.Equal(BattlePlayers.tid, state.tid);
 		// Items laid at the start travel with their birth spot, dropped ones as bases.
