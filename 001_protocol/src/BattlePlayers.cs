@@ -138,7 +138,8 @@ public static partial class BattlePlayers
 		}
 		else
 		{
-			elapsed += Math.Max(0f, deltaTime);
+			// Paused time is not owed to the battle afterwards.
+			elapsed = Battle.isPause ? 0f : elapsed + Math.Max(0f, deltaTime);
 			// A long stall runs at most ten ticks at once and drops the rest of the backlog.
 			for (int n = 0; elapsed >= TickSeconds; n++)
 			{
