@@ -120,6 +120,9 @@ namespace IceService {
         Dictionary<string, object> Dispatch(string op, Body body) {
             switch (op) {
                 case "account": return AccountAction(body);
+                case "buy_product":
+                    // The stand-in takes no payment: every order stays unpaid.
+                    throw new Refusal(402, "订单未支付。", "PAYMENT_REQUIRED");
                 case "launcher":
                     // The multi-instance licence: the stand-in grants no lease.
                     throw new Refusal(403, "多开授权不可用。", "MULTI_LEASE_REJECTED");
@@ -143,6 +146,8 @@ namespace IceService {
 
         readonly List<Dictionary<string, object>> supportTickets = new List<Dictionary<string, object>>();
         Dictionary<string, object> SupportAction(Session session, Body body) {
+            // "state": the player's own tickets, as IceSupportPanel reads them when it opens.
+            if (body.action == "state") return Ok("tickets", Encode(supportTickets.Where(t => (int)t["playerId"] == session.Account.PublicId).ToArray()));
             if (string.IsNullOrWhiteSpace(body.message) || body.message.Length > 4000) throw new Refusal(400, "请填写问题描述。", "INVALID_REQUEST");
             var ticket = new Dictionary<string, object> { { "id", supportTickets.Count + 1 }, { "playerId", session.Account.PublicId }, { "category", body.category ?? "" },
                 { "subject", body.subject ?? "" }, { "message", body.message }, { "createdAt", Clock() } };
