@@ -73,7 +73,7 @@ namespace UnityEngine
         {
             var objs = s_Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy)).ToArray();
             if (typeof(GameObject).IsAssignableFrom(type)) return objs.Where(type.IsInstanceOfType);
-            return objs.SelectMany(g => g.m_Components.ToArray()).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled));
+            return objs.SelectMany(g => g.m_Components.ToArray()).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
         }
 
         internal static MethodInfo Find(Type type, string name)
@@ -82,7 +82,7 @@ namespace UnityEngine
             {
                 if (s_Methods.TryGetValue((type, name), out var m)) return m;
                 for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object) && m == null; t = t.BaseType)
-                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition);
+                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
                 return s_Methods[(type, name)] = m;
             }
         }
@@ -96,7 +96,7 @@ namespace UnityEngine
             {
                 var ps = m.GetParameters();
                 var result = m.Invoke(target, ps.Length == 0 ? null : new[] { arg });
-                if (result is IEnumerator e && target is MonoBehaviour mb && mb.isActiveAndEnabled) mb.StartCoroutine(e);
+                if (result is IEnumerator e && target is MonoBehaviour mb && mb.gameObject != null && mb.gameObject.activeInHierarchy) mb.StartCoroutine(e);
                 return result;
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
@@ -112,6 +112,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
+            if (c is Canvas canvas) canvas.SyncScreen();
             if (c is MonoBehaviour mb)
             {
                 mb.m_Order = OrderOf(mb.GetType());
@@ -146,7 +147,7 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            if (!owner.isActiveAndEnabled)
+            if (owner.m_Destroyed || owner.gameObject == null || !owner.gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
@@ -252,7 +253,7 @@ namespace UnityEngine
             foreach (var mb in s_Behaviours.ToArray()) if (!mb.m_Destroyed && mb.m_Awoken) Send(mb, "OnApplicationQuit", null);
             Application.RaiseQuitting();
             foreach (var g in s_Objects.Where(o => o.transform.parent == null).ToArray()) DestroyNow(g);
-            PlayerPrefs.Save();
+            try { PlayerPrefs.Save(); } catch (Exception e) { Debug.LogException(e); }
             s_Running = false;
             return code;
         }
@@ -261,6 +262,7 @@ namespace UnityEngine
         internal static void Frame()
         {
             Time.NextFrame();
+            foreach (Canvas c in Live(typeof(Canvas), false).ToArray()) c.SyncScreen();
             foreach (var mb in Running().Where(b => !b.m_Started).ToArray())
                 if (mb.isActiveAndEnabled && !mb.m_Started) { mb.m_Started = true; Send(mb, "Start", null); }
             while (s_FixedTime + Time.fixedDeltaTime <= Time.time)
