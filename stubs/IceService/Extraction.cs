@@ -95,7 +95,10 @@ namespace IceService {
             x.catalog = Catalog; x.level = account.Level; x.version = account.Revision;
             foreach (var a in x.achievements)
                 a.progress = Math.Min(a.target, a.id == "extract_1" ? x.history.Count(h => h.outcome == "success") : a.id == "raids_3" ? x.history.Count(h => h.modeId == "extraction" && h.outcome != "load_failure") : x.history.Sum(h => h.kills));
-            return Encode(x);
+            // The loot plan (future drops) goes only to the host of a client-run room, whose ledger needs it.
+            var plan = x.raid == null ? null : x.raid.lootPlan;
+            if (plan != null && !rooms.Values.Any(r => r.State.phase != "closed" && r.State.simulationOwner == "client" && r.State.hostPlayerId == account.PublicId)) x.raid.lootPlan = null;
+            try { return Encode(x); } finally { if (plan != null) x.raid.lootPlan = plan; }
         }
         Dictionary<string, object> ExtractionReply(Account account, string message = "") {
             return Ok("message", message, "extraction", StateJson(account), "revision", account.Revision, "username", account.Username, "profile", Profile(account));

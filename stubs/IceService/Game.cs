@@ -61,7 +61,9 @@ namespace IceService {
         }
 
         public void Handle(HttpListenerContext c, string op) {
-            string requestId = NewId(), raw;
+            // The client's own request id (32 hex) is kept, so its diagnostics and the service log agree.
+            string requestId = c.Request.Headers["X-Ice-Request-Id"] ?? "", raw;
+            requestId = requestId.Length == 32 && requestId.All(Uri.IsHexDigit) ? requestId.ToLowerInvariant() : NewId();
             using (var reader = new StreamReader(c.Request.InputStream, Encoding.UTF8)) raw = reader.ReadToEnd();
             Dictionary<string, object> reply; int status;
             string cacheKey = null, bodyHash = Hash(op + "\n" + raw);

@@ -216,7 +216,7 @@ namespace IceService {
             view.selfPlayerId = viewer; view.selfGuid = viewer == 0 ? "" : viewer.ToString();
             var me = s.members.FirstOrDefault(m => m.playerId == viewer); view.selfRaidId = me == null ? "" : me.raidId;
             if (viewer == 0 && s.members.Length > 0) { view.anchorPlayerId = s.members[0].playerId; view.anchorGuid = s.members[0].guid; }
-            view.resources = s.members.Where(m => m.status != "left" && m.status != "finished").Select(m => new ResourceState { playerId = m.playerId, guid = m.guid, raid = ByPublicId(m.playerId).Extraction.raid }).ToArray();
+            view.resources = s.members.Where(m => m.status != "left" && m.status != "finished").Select(m => new ResourceState { playerId = m.playerId, guid = m.guid, raid = PublicRaid(ByPublicId(m.playerId).Extraction.raid) }).ToArray();
             view.inputs = host ? room.Inputs.ToArray() : new InputMessage[0];
             if (!host && viewer != 0) {
                 var own = room.Views.FirstOrDefault(v => v.guids != null && v.guids.Contains(view.selfGuid));
@@ -239,6 +239,11 @@ namespace IceService {
             frame["world"] = mine == null ? "" : (string)mine["world"] ?? "";
             if (mine != null && mine["drops"] != null) frame["drops"] = mine["drops"];
             return frame.ToString(Formatting.None);
+        }
+
+        static Raid PublicRaid(Raid raid) {
+            if (raid == null) return null;
+            var copy = Decode<Raid>(Encode(raid)); copy.lootPlan = null; return copy;
         }
 
         Dictionary<string, object> RoomReply(Room room, int viewer, string message = "") {
