@@ -123,8 +123,10 @@ namespace IceService {
             foreach (var s in stacks) cells += (s.Value + Math.Max(1, Def(s.Key.Substring(0, s.Key.LastIndexOf(':'))).stack) - 1) / Math.Max(1, Def(s.Key.Substring(0, s.Key.LastIndexOf(':'))).stack);
             return cells;
         }
-        static Item[] Consume(Item[] input, string id, int count) {
-            Need(count >= 0 && (input ?? new Item[0]).Where(v => v.id == id).Sum(v => v.qty) >= count, "当局补给不足");
+        /// <summary>Takes loaned stock first, then owned, then looted, on a copy, so a refusal leaves the bag as it was.</summary>
+        static Item[] Consume(Item[] bag, string id, int count) {
+            var input = (bag ?? new Item[0]).Select(Copy).ToArray();
+            Need(count >= 0 && input.Where(v => v.id == id).Sum(v => v.qty) >= count, "当局补给不足");
             foreach (var source in new[] { "loan", "owned", "loot" })
                 foreach (var item in input.Where(v => v.id == id && (string.IsNullOrEmpty(v.source) ? "owned" : v.source) == source)) { int take = Math.Min(count, item.qty); item.qty -= take; count -= take; }
             return input.Where(v => v.qty > 0).ToArray();
