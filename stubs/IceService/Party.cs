@@ -174,6 +174,9 @@ namespace IceService {
         void StartIfDue(Party party) {
             if (party == null || party.status != "queued" || Clock() - party.queueStartedAt < FillSeconds) return;
             var humans = party.members.Select(m => ByPublicId(m.playerId)).ToList();
+            // Every raid is reserved or none: a member whose plan expired (or who is still in a raid) is un-readied and the party waits.
+            var unready = party.members.Where(m => { var x = ByPublicId(m.playerId).Extraction; return x.raid != null || (party.modeId == "extraction" && (x.preparation == null || x.preparation.id != m.preparationId || Clock() > x.preparation.expiresAt)); }).ToList();
+            if (unready.Count > 0) { party.status = "forming"; foreach (var m in unready) m.ready = false; return; }
             int size = party.queueKind == "solo" ? 1 : 3, teams = party.modeId == "team" ? 2 : size == 1 ? 6 : 4;
             var room = new Room { WorkerToken = WorkerRooms ? NewId() + NewId() : null };
             var s = room.State = new RoomState { id = NewId(), modeId = party.modeId, durationSeconds = 480, simulationOwner = WorkerRooms ? "service" : "client", hostPlayerId = WorkerRooms ? 0 : party.leaderId };
