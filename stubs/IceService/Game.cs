@@ -89,6 +89,10 @@ namespace IceService {
                     if (refusal.ErrorCode != null) { reply["errorCode"] = refusal.ErrorCode; reply["reason"] = refusal.ErrorCode; }
                     foreach (var pair in refusal.Extra) reply[pair.Key] = pair.Value;
                     if (refusal.Code == 400 || refusal.Code == 404) cacheKey = null;
+                } catch (Exception error) {
+                    // A fault of the stand-in itself: logged in full, answered 500 (the client retries the same request).
+                    Log("IceService: " + op + " failed: " + error);
+                    reply = new Dictionary<string, object> { { "ok", false }, { "code", 500 }, { "message", "服务暂时不可用，请稍后重试。" } };
                 }
                 reply["requestId"] = requestId;
                 status = Convert.ToInt32(reply["code"]);
