@@ -61,7 +61,9 @@ namespace IceService {
         }
 
         public void Handle(HttpListenerContext c, string op) {
-            string requestId = NewId(), raw;
+            // The client's own request id (32 hex) is kept, so its diagnostics and the service log agree.
+            string requestId = c.Request.Headers["X-Ice-Request-Id"] ?? "", raw;
+            requestId = requestId.Length == 32 && requestId.All(Uri.IsHexDigit) ? requestId.ToLowerInvariant() : NewId();
             using (var reader = new StreamReader(c.Request.InputStream, Encoding.UTF8)) raw = reader.ReadToEnd();
             Dictionary<string, object> reply; int status;
             string cacheKey = null, bodyHash = Hash(op + "\n" + raw);
@@ -87,6 +89,10 @@ namespace IceService {
                     if (refusal.ErrorCode != null) { reply["errorCode"] = refusal.ErrorCode; reply["reason"] = refusal.ErrorCode; }
                     foreach (var pair in refusal.Extra) reply[pair.Key] = pair.Value;
                     if (refusal.Code == 400 || refusal.Code == 404) cacheKey = null;
+                } catch (Exception error) {
+                    // A fault of the stand-in itself: logged in full, answered 500 (the client retries the same request).
+                    Log("IceService: " + op + " failed: " + error);
+                    reply = new Dictionary<string, object> { { "ok", false }, { "code", 500 }, { "message", "服务暂时不可用，请稍后重试。" } };
                 }
                 reply["requestId"] = requestId;
                 status = Convert.ToInt32(reply["code"]);
@@ -120,6 +126,9 @@ namespace IceService {
         Dictionary<string, object> Dispatch(string op, Body body) {
             switch (op) {
                 case "account": return AccountAction(body);
+                case "buy_product":
+                    // The stand-in takes no payment: every order stays unpaid.
+                    throw new Refusal(402, "订单未支付。", "PAYMENT_REQUIRED");
                 case "launcher":
                     // The multi-instance licence: the stand-in grants no lease.
                     throw new Refusal(403, "多开授权不可用。", "MULTI_LEASE_REJECTED");
@@ -143,6 +152,8 @@ namespace IceService {
 
         readonly List<Dictionary<string, object>> supportTickets = new List<Dictionary<string, object>>();
         Dictionary<string, object> SupportAction(Session session, Body body) {
+            // "state": the player's own tickets, as IceSupportPanel reads them when it opens.
+            if (body.action == "state") return Ok("tickets", Encode(supportTickets.Where(t => (int)t["playerId"] == session.Account.PublicId).ToArray()));
             if (string.IsNullOrWhiteSpace(body.message) || body.message.Length > 4000) throw new Refusal(400, "请填写问题描述。", "INVALID_REQUEST");
             var ticket = new Dictionary<string, object> { { "id", supportTickets.Count + 1 }, { "playerId", session.Account.PublicId }, { "category", body.category ?? "" },
                 { "subject", body.subject ?? "" }, { "message", body.message }, { "createdAt", Clock() } };
