@@ -50,6 +50,8 @@ public class PlayerLoopTests
     public void LifecycleRunsInUnityOrderAndQuitCodeEndsTheRun()
     {
         System.Environment.SetEnvironmentVariable("UNITY_PLAYER_FAST", "1");
+        // Objects other tests left behind would otherwise take part in this run.
+        foreach (var g in Object.FindObjectsOfType<GameObject>(true)) if (g != null && g.transform.parent == null) Object.DestroyImmediate(g);
         int code = PlayerLoop.Run(typeof(PlayerLoopTests).Assembly);
         Assert.Equal(7, code);
         Assert.Equal(new[] {
