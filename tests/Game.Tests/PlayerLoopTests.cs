@@ -9,13 +9,16 @@ using Xunit;
 public class PlayerLoopTests
 {
     internal static readonly List<string> Log = new List<string>();
-    static int refusals;
+    static int refusals, firstFrame;
+    // Frames of this run (other tests may have run frames earlier in the process).
+    static int F => Time.frameCount - firstFrame;
 
     [RuntimeInitializeOnLoadMethod] static void AfterScene() => Log.Add("init:AfterSceneLoad");
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     static void BeforeScene()
     {
         Log.Add("init:BeforeSceneLoad");
+        firstFrame = Time.frameCount;
         SceneManager.sceneLoaded += (s, m) => Log.Add("sceneLoaded:" + s.name);
         Application.wantsToQuit += () => refusals++ > 0;
         new GameObject("late").AddComponent<Late>();
@@ -26,22 +29,22 @@ public class PlayerLoopTests
     [DefaultExecutionOrder(-100)]
     class Early : MonoBehaviour
     {
-        void Update() { if (Time.frameCount <= 2) Log.Add("Early.Update" + Time.frameCount); if (Time.frameCount >= 4) Application.Quit(7); }
-        void OnApplicationQuit() => Log.Add("OnApplicationQuit" + Time.frameCount);
+        void Update() { if (F <= 2) Log.Add("Early.Update" + F); if (F >= 4) Application.Quit(7); }
+        void OnApplicationQuit() => Log.Add("OnApplicationQuit" + F);
     }
 
     class Late : MonoBehaviour
     {
         void Awake() => Log.Add("Awake");
         void OnEnable() => Log.Add("OnEnable");
-        IEnumerator Start() { Log.Add("Start"); yield return Nested(); Log.Add("after nested"); yield return new WaitForEndOfFrame(); Log.Add("end of frame" + Time.frameCount); }
-        IEnumerator Nested() { yield return null; Log.Add("nested" + Time.frameCount); }
+        IEnumerator Start() { Log.Add("Start"); yield return Nested(); Log.Add("after nested"); yield return new WaitForEndOfFrame(); Log.Add("end of frame" + F); }
+        IEnumerator Nested() { yield return null; Log.Add("nested" + F); }
         void Update()
         {
-            if (Time.frameCount <= 2) Log.Add("Late.Update" + Time.frameCount);
-            if (Time.frameCount == 3) { Destroy(gameObject); Log.Add("still alive:" + (this != null)); }
+            if (F <= 2) Log.Add("Late.Update" + F);
+            if (F == 3) { Destroy(gameObject); Log.Add("still alive:" + (this != null)); }
         }
-        void LateUpdate() { if (Time.frameCount <= 2) Log.Add("LateUpdate" + Time.frameCount); }
+        void LateUpdate() { if (F <= 2) Log.Add("LateUpdate" + F); }
         void OnDisable() => Log.Add("OnDisable");
         void OnDestroy() => Log.Add("OnDestroy");
     }
