@@ -18,11 +18,12 @@ public class AppFacade
 	public LuaManager LuaManager { get; private set; }
 
 	/// <summary>
-	/// Starts the facade once; later calls return the running one.
+	/// Starts the facade once; later calls return the running one. A facade whose GameManager was
+	/// destroyed (the player quit) is started afresh.
 	/// </summary>
 	public static AppFacade StartUp()
 	{
-		if (_instance != null)
+		if (_instance != null && _instance.GameManager != null)
 			return _instance;
 		var facade = new AppFacade();
 		_instance = facade;
