@@ -11,7 +11,8 @@ using UnityEngine;
 using Xunit;
 
 // The rules the party room and the PC skill bar rest on: each viewer gets its own team's snapshot,
-// a room starts once, guest commands go out in order, the ledger room's calls, and the stored service URL.
+// a room starts once, guest commands go out in order, the ledger room's calls, the skill gates and the
+// stored service URL.
 [Collection("battle world")]
 public class PartyClientTests
 {
@@ -189,6 +190,42 @@ public class PartyClientTests
 	}
 
 	[Serializable] class Reply { public bool ok; public int code; public string extraction; }
+
+	[Fact]
+	public void SkillSlotsFollowCooldownEnergyAndEquipment()
+	{
+		Assert.Equal("武器", IcePcSkillKit.GetEquipmentSlot(IcePcSkillKit.BasicSkillId));
+		Assert.Equal(new[] { "Q", "W", "E", "R" }, IcePcSkillKit.Catalog.Select(v => IcePcSkillKit.GetEquipmentSlot(v.SkillId)));
+		Assert.Equal("", IcePcSkillKit.GetEquipmentSlot(999999));
+		Assert.Equal(2, IcePcSkillKit.GetAmmoCost(200701));
+		Assert.Equal(0, IcePcSkillKit.GetAmmoCost(999999));
+		BattlePlayers.Clear();
+		BattlePlayers.battle_guid = "skills";
+		BattlePlayers.init_item = true;
+		BattlePlayers.start = true;
+		var op = new msg_battle_op { opcode = BattlePlayers.OP_JOIN, guid = 21 };
+		op.param_strings.Add("p21");
+		op.param_ints.AddRange(new[] { 0, 1001, 1, 0, 1011001, 1, 0, 0, 0, 100000, 100000, 0 });
+		BattlePlayers.In(op);
+		var me = BattlePlayers.me = (BattleAnimalPlayer)BattlePlayers.players["21"];
+		try
+		{
+			// E is cast at the caster; once cast, its cooldown and spent energy hold the slot.
+			Assert.True(IcePcSkillKit.CanCast(2));
+			int energy = IcePcSkillKit.Energy;
+			Assert.True(IcePcSkillKit.TryCastWorld(2, new Vector3(50, 0, 50)));
+			Assert.Equal(me.animal.x, me.animal.re_x);
+			Assert.True(IcePcSkillKit.Energy < energy);
+			Assert.InRange(IcePcSkillKit.GetRemaining(2), 7.9f, 8f);
+			Assert.False(IcePcSkillKit.CanCast(2));
+			Assert.False(IcePcSkillKit.TryCastWorld(2, Vector3.zero));
+			// Without energy no other slot can be cast either.
+			me.player.cost = 0;
+			Assert.False(IcePcSkillKit.CanCast(3));
+			Assert.False(IcePcSkillKit.TryCastWorld(3, Vector3.zero));
+		}
+		finally { BattlePlayers.Clear(); BattlePlayers.me = null; }
+	}
 
 	[Fact]
 	public void TheServiceChosenInGameIsTheOneUsedNextStart()
