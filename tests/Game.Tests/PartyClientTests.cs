@@ -241,3 +241,37 @@ public class PartyClientTests
 		finally { PlayerPrefs.DeleteKey("IceAccountServerUrl"); PlayerPrefs.DeleteKey("IceAccountServerFingerprint"); }
 	}
 }
+
+// G6 entry: the party panel the lobby opens, over the shell run in process.
+[Collection("IcePcShell")]
+public class PartyPanelTests
+{
+	static void Frames(int count)
+	{
+		var frame = typeof(PlayerLoop).GetMethod("Frame", BindingFlags.Static | BindingFlags.NonPublic);
+		for (int i = 0; i < count; i++) { System.Threading.Thread.Sleep(5); frame.Invoke(null, null); }
+	}
+
+	[Fact]
+	public void PanelOpensInTheLobbyClosesByItsButtonAndWhenTheLobbyIsLeft()
+	{
+		typeof(IcePcGame).GetMethod("Install", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+		typeof(IcePartyClient).GetMethod("Install", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+		Frames(3);
+		Assert.Equal(IcePcGame.PcMode.Lobby, IcePcGame.Mode);
+		IcePartyClient.Instance.Open();
+		Frames(3);
+		Assert.NotNull(GameObject.Find("PartyBackdrop"));
+		GameObject.Find("CloseParty").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Frames(1);
+		Assert.Null(GameObject.Find("CloseParty"));
+		// Starting a match takes the player out of the lobby, and an open panel goes with it.
+		IcePartyClient.Instance.Open();
+		Frames(1);
+		Assert.True(IcePcGame.StartMatch());
+		Frames(2);
+		Assert.Null(GameObject.Find("CloseParty"));
+		IcePcGame.ReturnToLobby();
+		Frames(1);
+	}
+}
