@@ -95,7 +95,10 @@ namespace IceService {
             x.catalog = Catalog; x.level = account.Level; x.version = account.Revision;
             foreach (var a in x.achievements)
                 a.progress = Math.Min(a.target, a.id == "extract_1" ? x.history.Count(h => h.outcome == "success") : a.id == "raids_3" ? x.history.Count(h => h.modeId == "extraction" && h.outcome != "load_failure") : x.history.Sum(h => h.kills));
-            return Encode(x);
+            // The loot plan (future drops) goes only to the host of a client-run room, whose ledger needs it.
+            var plan = x.raid == null ? null : x.raid.lootPlan;
+            if (plan != null && !rooms.Values.Any(r => r.State.phase != "closed" && r.State.simulationOwner == "client" && r.State.hostPlayerId == account.PublicId)) x.raid.lootPlan = null;
+            try { return Encode(x); } finally { if (plan != null) x.raid.lootPlan = plan; }
         }
         Dictionary<string, object> ExtractionReply(Account account, string message = "") {
             return Ok("message", message, "extraction", StateJson(account), "revision", account.Revision, "username", account.Username, "profile", Profile(account));
@@ -120,8 +123,10 @@ namespace IceService {
             foreach (var s in stacks) cells += (s.Value + Math.Max(1, Def(s.Key.Substring(0, s.Key.LastIndexOf(':'))).stack) - 1) / Math.Max(1, Def(s.Key.Substring(0, s.Key.LastIndexOf(':'))).stack);
             return cells;
         }
-        static Item[] Consume(Item[] input, string id, int count) {
-            Need(count >= 0 && (input ?? new Item[0]).Where(v => v.id == id).Sum(v => v.qty) >= count, "当局补给不足");
+        /// <summary>Takes loaned stock first, then owned, then looted, on a copy, so a refusal leaves the bag as it was.</summary>
+        static Item[] Consume(Item[] bag, string id, int count) {
+            var input = (bag ?? new Item[0]).Select(Copy).ToArray();
+            Need(count >= 0 && input.Where(v => v.id == id).Sum(v => v.qty) >= count, "当局补给不足");
             foreach (var source in new[] { "loan", "owned", "loot" })
                 foreach (var item in input.Where(v => v.id == id && (string.IsNullOrEmpty(v.source) ? "owned" : v.source) == source)) { int take = Math.Min(count, item.qty); item.qty -= take; count -= take; }
             return input.Where(v => v.qty > 0).ToArray();

@@ -174,6 +174,9 @@ namespace IceService {
         void StartIfDue(Party party) {
             if (party == null || party.status != "queued" || Clock() - party.queueStartedAt < FillSeconds) return;
             var humans = party.members.Select(m => ByPublicId(m.playerId)).ToList();
+            // Every raid is reserved or none: a member whose plan expired (or who is still in a raid) is un-readied and the party waits.
+            var unready = party.members.Where(m => { var x = ByPublicId(m.playerId).Extraction; return x.raid != null || (party.modeId == "extraction" && (x.preparation == null || x.preparation.id != m.preparationId || Clock() > x.preparation.expiresAt)); }).ToList();
+            if (unready.Count > 0) { party.status = "forming"; foreach (var m in unready) m.ready = false; return; }
             int size = party.queueKind == "solo" ? 1 : 3, teams = party.modeId == "team" ? 2 : size == 1 ? 6 : 4;
             var room = new Room { WorkerToken = WorkerRooms ? NewId() + NewId() : null };
             var s = room.State = new RoomState { id = NewId(), modeId = party.modeId, durationSeconds = 480, simulationOwner = WorkerRooms ? "service" : "client", hostPlayerId = WorkerRooms ? 0 : party.leaderId };
@@ -216,7 +219,7 @@ namespace IceService {
             view.selfPlayerId = viewer; view.selfGuid = viewer == 0 ? "" : viewer.ToString();
             var me = s.members.FirstOrDefault(m => m.playerId == viewer); view.selfRaidId = me == null ? "" : me.raidId;
             if (viewer == 0 && s.members.Length > 0) { view.anchorPlayerId = s.members[0].playerId; view.anchorGuid = s.members[0].guid; }
-            view.resources = s.members.Where(m => m.status != "left" && m.status != "finished").Select(m => new ResourceState { playerId = m.playerId, guid = m.guid, raid = ByPublicId(m.playerId).Extraction.raid }).ToArray();
+            view.resources = s.members.Where(m => m.status != "left" && m.status != "finished").Select(m => new ResourceState { playerId = m.playerId, guid = m.guid, raid = PublicRaid(ByPublicId(m.playerId).Extraction.raid) }).ToArray();
             view.inputs = host ? room.Inputs.ToArray() : new InputMessage[0];
             if (!host && viewer != 0) {
                 var own = room.Views.FirstOrDefault(v => v.guids != null && v.guids.Contains(view.selfGuid));
@@ -239,6 +242,11 @@ namespace IceService {
             frame["world"] = mine == null ? "" : (string)mine["world"] ?? "";
             if (mine != null && mine["drops"] != null) frame["drops"] = mine["drops"];
             return frame.ToString(Formatting.None);
+        }
+
+        static Raid PublicRaid(Raid raid) {
+            if (raid == null) return null;
+            var copy = Decode<Raid>(Encode(raid)); copy.lootPlan = null; return copy;
         }
 
         Dictionary<string, object> RoomReply(Room room, int viewer, string message = "") {
