@@ -1,5 +1,5 @@
 // Stand-in for the game's market and identity services, as IceTradePanel reads them:
-// POST /api/game/market, payload IceTradePanel.Request {action: state|search_friend|request_friend|
+// POST /api/game/market, payload IceTradePanel.Request {action: state|refresh_orders|search_friend|request_friend|
 // accept_friend|remove_friend|list_order|buy_order|cancel_order|gift}, reply {ok, code, message,
 // market: JSON string of IceTradePanel.State, identity, errorCode, requiredLevel, tradeParty};
 // POST /api/game/identity, payload {action: state|start}, reply {ok, identity, browserUrl}.
@@ -79,7 +79,7 @@ namespace IceService {
             var r = Decode<MarketRequest>(body.payload);
             Need(r != null && !string.IsNullOrEmpty(r.action), "请求内容无效。", 400, "INVALID_REQUEST");
             switch (r.action) {
-                case "state": return MarketReply(a, "");
+                case "state": case "refresh_orders": return MarketReply(a, "");
                 case "search_friend": {
                     string q = (r.query ?? "").Trim(); int id; int.TryParse(q, out id);
                     Need(q.Length > 0 && q.Length <= 64, "请输入昵称或 ID。", 400);

@@ -104,9 +104,9 @@ namespace IceService {
     }
 
     static class Program {
-        /// <summary>IceService.exe --port 18765 [--feed DIR] [--unavailable N] [--retry-after S] [--trade-level N] [--session-seconds S] [--worker-rooms 1] [--preparation-seconds S] [--account NAME:PASSWORD]...</summary>
+        /// <summary>IceService.exe --port 18765 [--feed DIR] [--unavailable N] [--retry-after S] [--trade-level N] [--session-seconds S] [--worker-rooms 1] [--preparation-seconds S] [--account NAME:PASSWORD]... [--account-level N]</summary>
         static int Main(string[] args) {
-            int port = 18765, unavailable = 0, retryAfter = -1, tradeLevel = 20, sessionSeconds = 900; string feed = null; bool workerRooms = false; double preparationSeconds = 600; var seeded = new List<string>();
+            int port = 18765, unavailable = 0, retryAfter = -1, tradeLevel = 20, sessionSeconds = 900; string feed = null; bool workerRooms = false; double preparationSeconds = 600; int accountLevel = 1; var seeded = new List<string>();
             for (int a = 0; a + 1 < args.Length; a += 2) {
                 if (args[a] == "--port") port = int.Parse(args[a + 1]);
                 else if (args[a] == "--feed") feed = args[a + 1];
@@ -117,10 +117,12 @@ namespace IceService {
                 else if (args[a] == "--worker-rooms") workerRooms = args[a + 1] == "1";
                 else if (args[a] == "--preparation-seconds") preparationSeconds = double.Parse(args[a + 1]);
                 else if (args[a] == "--account" && args[a + 1].IndexOf(':') > 0) seeded.Add(args[a + 1]);
+                else if (args[a] == "--account-level") accountLevel = int.Parse(args[a + 1]);
                 else { Console.Error.WriteLine("unknown argument " + args[a]); return 2; }
             }
             var service = new Service(port, feed) { Unavailable = unavailable, RetryAfterSeconds = retryAfter };
-            foreach (string pair in seeded) service.Game.AddAccount(pair.Substring(0, pair.IndexOf(':')), pair.Substring(pair.IndexOf(':') + 1));
+            // --account-level: the seeded QA accounts have already played up to that level (the trade gates need 20).
+            foreach (string pair in seeded) { service.Game.AddAccount(pair.Substring(0, pair.IndexOf(':')), pair.Substring(pair.IndexOf(':') + 1)); service.Game.FindAccount(pair.Substring(0, pair.IndexOf(':'))).Experience = (Math.Max(1, accountLevel) - 1) * 200; }
             service.Game.TradeLevel = tradeLevel; service.Game.SessionSeconds = sessionSeconds; service.Game.WorkerRooms = workerRooms; service.Game.PreparationSeconds = preparationSeconds;
             service.Start();
             Console.WriteLine("IceService listening on " + service.Url + (feed != null ? " (feed " + Path.GetFullPath(feed) + " at /feed/)" : ""));
