@@ -565,7 +565,9 @@ end","IceLocaleDisplayFixture")){
 	}
 
 	IEnumerator Run(){
-		while(AppFacade._instance==null || AppFacade._instance.LuaManager==null || IcePcGame.Mode!=IcePcGame.PcMode.Login)yield return null;
+		// The shell stays in Login only while the original StartPanel is up; without it (no Lua/NGUI
+		// content) it goes on to the lobby at once, so the run waits for Lua and the login check names what is missing.
+		while(AppFacade._instance==null || AppFacade._instance.LuaManager==null)yield return null;
 		foreach(var locale in ShopOnly?new string[0]:locales){
 			IceLocalization.SetLocale(locale,true);
 			// The start panel is hidden and shown again so it is rebuilt in the locale that was
