@@ -28,11 +28,14 @@ public class ControlsTests
 		Assert.True(IcePcGame.InBattle);
 	}
 
+	/// <summary>Leaves the shell in Login, where a fresh start finds it (other shell tests begin there).</summary>
+	static void Leave() { IcePcGame.ReturnToLobby(); Frames(1); IcePcGame.BeginSessionRevoked(""); IcePcGame.EndSessionRevoked(); }
+
 	static Vector3 Me => new Vector3(BattlePlayers.me.animal.x / 10000f, 0f, BattlePlayers.me.animal.y / 10000f);
 
-	/// <summary>A reachable ground point four units from the local player.</summary>
+	/// <summary>A reachable walkable point four units from the local player.</summary>
 	static Vector3 NearGoal() => new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back }.Select(d => Me + d * 4f)
-		.First(g => IcePcControls.PathBetweenWorld(Me, g).Count > 0);
+		.First(g => BattleGrid.can_move(Mathf.RoundToInt(g.x * 10000f), Mathf.RoundToInt(g.z * 10000f)) && IcePcControls.PathBetweenWorld(Me, g).Count > 0);
 
 	/// <summary>An enemy of the local player, stood one unit from it where the ground is open.</summary>
 	static string EnemyBeside()
@@ -79,7 +82,7 @@ public class ControlsTests
 			Assert.False(IcePcControls.AttackTarget(BattlePlayers.me.animal.guid));
 			Assert.False(IcePcControls.AttackTarget("no-such-unit"));
 		}
-		finally { IcePcControls.StopMovement(); IcePcGame.ReturnToLobby(); Frames(1); }
+		finally { IcePcControls.StopMovement(); Leave(); }
 	}
 
 	[Serializable] class Envelope { public bool ok; public string room, match, extraction; }
@@ -111,7 +114,7 @@ public class ControlsTests
 			Assert.Contains("\"kind\":\"attack\"", sent[2]);
 			Assert.Contains("\"targetId\":\"" + enemy + "\"", sent[2]);
 		}
-		finally { IcePartyClient.ClearCompletedRoom(); queue.Clear(); IcePcGame.ReturnToLobby(); Frames(1); }
+		finally { IcePartyClient.ClearCompletedRoom(); queue.Clear(); Leave(); }
 	}
 
 	[Fact]
@@ -145,6 +148,7 @@ public class ControlsTests
 		// Outside the battle nothing moves.
 		Assert.False(IcePcControls.MoveToWorld(new Vector3(10f, 0f, 10f)));
 		Assert.False(IcePcControls.AttackTarget("1"));
+		Leave();
 	}
 
 	static Vector3 NearGoalOrMe() => Me + Vector3.right;

@@ -83,6 +83,8 @@ public class TradeTests : IDisposable
 		if (panel != null && IceTradePanel.IsOpen) { Click("CloseMarket"); Frames(1); }
 		IcePcAccountStore.Execute("session_reset", "{}");
 		Frames(1);
+		// The shell goes back to Login, where a fresh start finds it (other shell tests begin there).
+		IcePcGame.BeginSessionRevoked(""); IcePcGame.EndSessionRevoked();
 		if (savedUrl == null) { PlayerPrefs.DeleteKey("IceAccountServerUrl"); PlayerPrefs.DeleteKey("IceAccountServerFingerprint"); PlayerPrefs.Save(); }
 		else IcePcAccountStore.ConfigureService(savedUrl, savedPin, out string _);
 		service?.Dispose();
