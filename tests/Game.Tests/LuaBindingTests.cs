@@ -5,9 +5,9 @@ using Xunit;
 /// <summary>
 /// G17: the Lua state the game starts (AppFacade → LuaManager → LuaBinder) reaches the wrapped
 /// classes; then the word filter and the Lua call rules the panels rest on.
-/// The map check loads the shipped field, so these run with the other battle-world tests.
+/// They run with the shell's tests, apart from the player-loop run whose quit destroys every object.
 /// </summary>
-[Collection("battle world")]
+[Collection("IcePcShell")]
 public class LuaBindingTests
 {
 	static LuaState Lua()
