@@ -1,6 +1,6 @@
 /// <summary>
-/// The signed-in player as the client holds it, and the effect quality setting (0: low, which
-/// asks ResourceManager.CreateEffect for the plain variant).
+/// The signed-in player as the client holds it, and the effect quality setting (0: low, for which
+/// ResourceManager.CreateEffect takes an effect's "_low" prefab where the game ships one).
 /// </summary>
 public static class self
 {
