@@ -349,14 +349,15 @@ namespace IceService {
         }
 
         /// <summary>Turns the confirmed preparation into a reserved raid: planned gear and supplies leave the warehouse.</summary>
-        Raid Reserve(Account account, string preparationId, string modeId) {
+        Raid Reserve(Account account, string preparationId, string modeId, bool queued = false) {
             var x = account.Extraction; double now = Clock();
             Need(x.raid == null, "上一局行动尚未结束。");
             var raid = new Raid { id = NewId(), status = "reserved", modeId = modeId, containers = new Container[0], gearUses = new GearUse[0], lootConfigVersion = 1, capacity = Def("bag").capacity };
             if (modeId == "extraction") {
                 var p = x.preparation;
                 Need(p != null && !string.IsNullOrEmpty(preparationId) && p.id == preparationId, "请先确认备战。", 409, "PREPARATION_REQUIRED");
-                Need(now <= p.expiresAt, "备战已过期，请重新确认。", 409, "PREPARATION_EXPIRED");
+                // A plan taken into a match queue was checked when it was queued; the ticket's own expiry governs it then.
+                Need(queued || now <= p.expiresAt, "备战已过期，请重新确认。", 409, "PREPARATION_EXPIRED");
                 var equipment = new List<Item>(); var bag = new List<Item>();
                 foreach (var pick in p.equipment) {
                     Item item;

@@ -89,7 +89,7 @@ namespace IceService {
                     Need(ticket != null, "匹配不存在。", 404);
                     if (ticket.status == "started") return MatchReply(account, ticket, true);
                     Need(ticket.status == "ready", ticket.status == "expired" ? "匹配已超时，未扣除备战物资。" : "对局尚未就绪。");
-                    var raid = Reserve(account, ticket.preparationId, ticket.modeId);
+                    var raid = Reserve(account, ticket.preparationId, ticket.modeId, true);
                     ticket.raidId = raid.id; ticket.status = "started";
                     Changed(account);
                     return MatchReply(account, ticket, true);

@@ -194,7 +194,7 @@ namespace IceService {
             var members = new List<Member>();
             foreach (var h in humans) {
                 var pm = party.members.First(m => m.playerId == h.PublicId);
-                var raid = Reserve(h, pm.preparationId, party.modeId); Changed(h);
+                var raid = Reserve(h, pm.preparationId, party.modeId, true); Changed(h);
                 var member = MemberOf(h); member.raidId = raid.id; member.roleId = pm.roleId; member.status = "loading"; members.Add(member);
                 int allies = roster.Count(v => v.bot && v.camp == 0);
                 room.Tickets[h.PublicId] = new Ticket { id = NewId(), status = "started", modeId = party.modeId, owner = h.Username, raidId = raid.id, roomId = s.id, queueKind = party.queueKind,
