@@ -5,11 +5,11 @@
 //   GET /feed/<path>            files of the --feed folder: the launcher-config.json feedUrl
 //                               (http://127.0.0.1:<port>/feed/manifest.json) and blobs/<sha256>
 //                               beside it, with HTTP Range (206 + exact Content-Range)
+//   POST /api/game/<op>         the game's account/game service (Game.cs, Accounts.cs, Extraction.cs,
+//                               Match.cs, Market.cs, Party.cs, Ledger.cs), POST /api/internal/worker
+//                               the server worker's room channel, GET /identity/<id> the identity page
 // --unavailable N [--retry-after S] answers the next N requests 503 (with Retry-After S), as the
 // real service does while it is down for maintenance.
-//   POST /api/game/<op>         the game's account/game service (Game*.cs, Accounts.cs, Extraction.cs,
-//                               Match.cs, Market.cs, Party.cs), POST /api/internal/worker the
-//                               server worker's room channel, GET /identity/<id> the identity page
 // Later endpoints are added to Routes (exact path → handler); state stays in memory.
 using System;
 using System.Collections.Generic;
