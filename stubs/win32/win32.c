@@ -91,7 +91,7 @@ static Window *find_window(intptr_t id) {
 intptr_t CreateWindowExW(uint32_t ex, const WCHAR *cls, const WCHAR *name, uint32_t style, int x, int y, int w, int h,
                          intptr_t parent, intptr_t menu, intptr_t instance, void *param) {
     pthread_mutex_lock(&lock);
-    Window *slot = find_window(0);
+    Window *slot = NULL;
     for (int i = 0; !slot && i < 64; i++) if (!windows[i].id) slot = &windows[i];
     intptr_t id = 0;
     if (slot) {
@@ -265,9 +265,9 @@ int EmptyClipboard(void) {
 }
 void *SetClipboardData(uint32_t format, void *data) {
     pthread_mutex_lock(&lock);
-    int slot = -1;
-    if (clipboard_is_open && data)
-        for (int i = 0; i < 16; i++) if (clipboard[i].format == format || (slot < 0 && !clipboard[i].data)) { slot = i; if (clipboard[i].format == format) break; }
+    int slot = -1;   /* the slot holding this format, else a free one */
+    for (int i = 0; clipboard_is_open && data && i < 16; i++) if (clipboard[i].data && clipboard[i].format == format) slot = i;
+    for (int i = 0; clipboard_is_open && data && slot < 0 && i < 16; i++) if (!clipboard[i].data) slot = i;
     if (slot >= 0) {
         if (clipboard[slot].data != data) free(clipboard[slot].data);
         clipboard[slot].format = format; clipboard[slot].data = data;
@@ -285,14 +285,18 @@ void *GetClipboardData(uint32_t format) {
 
 /* ---- advapi32: the registry is Mono's own file store, the one Microsoft.Win32.Registry reads and
  * writes: a key is a folder (its path lowercased) under ~/.mono/registry/CurrentUser (HKCU) or
- * /etc/mono/registry/LocalMachine (HKLM), and its values are in values.xml, one element each:
+ * Mono's machine store (HKLM), and its values are in values.xml, one element each:
  * <value name="UiLanguage" type="string">ja</value>; "string", "expand" and "int" are handled here. */
 typedef struct { char dir[PATH_MAX]; } Key;
 static const char *key_dir(intptr_t key, char *buffer) {
     uint32_t root = (uint32_t)key;
     const char *home = getenv("HOME");
     if (root == 0x80000001u) { snprintf(buffer, PATH_MAX, "%s/.mono/registry/CurrentUser", home ? home : ""); return buffer; }
-    if (root == 0x80000002u) return "/etc/mono/registry/LocalMachine";
+    if (root == 0x80000002u) {   /* Mono's machine store: $MONO_REGISTRY_PATH, else /etc/mono/registry */
+        const char *store = getenv("MONO_REGISTRY_PATH");
+        snprintf(buffer, PATH_MAX, "%s/LocalMachine", store ? store : "/etc/mono/registry");
+        return buffer;
+    }
     return key ? ((Key *)key)->dir : NULL;
 }
 /* The folder of subKey below key: backslashes become folders, ASCII letters are lowercased as Mono does. */
