@@ -70,7 +70,8 @@ namespace IceService {
             lock (gate) {
                 try {
                     var body = Decode<Body>(raw) ?? new Body();
-                    string key = body.idempotencyKey ?? body.operationId;
+                    // JsonUtility (the client) writes an unset string as "", so an empty key falls through too.
+                    string key = string.IsNullOrEmpty(body.idempotencyKey) ? body.operationId : body.idempotencyKey;
                     // A request is remembered under its key only when it carries one; the same key
                     // with another body is a different request and is refused.
                     // Reads and snapshots (frequent, superseded by the next one) are not remembered.
