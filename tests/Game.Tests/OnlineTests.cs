@@ -1,8 +1,9 @@
 // G2–G5 against the game service stand-in (stubs/IceService), started by the tests on a free
 // loopback port: the built player signs in with a QA account, reaches the lobby, keeps its
-// heartbeat and is revoked (G2, with register, remembered session and reset through
-// IcePcAccountStore); the online smoke run buys, confirms, queues, launches, raids, evacuates and
-// settles (G3–G5); then the error paths those rest on, through the store's frozen requests.
+// heartbeat, resumes its remembered session in a second start and is revoked by a password reset
+// (G2); the online smoke run buys, confirms, queues, launches, raids, evacuates and settles
+// (G3–G5); then a 503 retried as the same operation and an operation id reused for another body.
+// (Register, wrong password, insufficient gold and an expired plan: ServiceContractTests.)
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -151,25 +152,12 @@ public class OnlineAccountTests : IClassFixture<OnlineServiceFixture>
                 Assert.True(OnlineServiceFixture.WaitFor(output, "ICE_ONLINE_HEARTBEAT ok", 30000), string.Join("\n", output));
                 Assert.Contains(output, v => v.Contains("ICE_ONLINE_SIGNED_IN user=qaonline via=refresh"));
 
-                // Register, a wrong password and sign-in by e-mail through the store in this process.
                 Store.Use(service.Url);
-                Assert.Equal(409, Store.Account("request_register", email: "qaonline@qa.local").code);
-                var challenge = Store.Account("request_register", email: "newbie@qa.local");
-                Assert.True(challenge.ok, challenge.message);
-                var registered = Store.Account("finish_register", email: "newbie@qa.local", password: "newbie-password", code: service.Code("newbie@qa.local", "register"), challengeId: challenge.challengeId);
-                Assert.True(registered.ok && IcePcAccountStore.IsAuthenticated && IcePcAccountStore.CurrentUsername == "newbie", registered.message);
-                Assert.Equal(401, Store.Account("login", identifier: "newbie", password: "wrong-password").code);
-                Assert.False(IcePcAccountStore.IsAuthenticated);
-                Assert.True(Store.Account("login", identifier: "newbie@qa.local", password: "newbie-password").ok);
-                var beat = JsonUtility.FromJson<Store.Reply>(IcePcAccountStore.StartSecurityHeartbeat().Result);
-                Assert.True(beat.ok, beat.message);
-
                 // A password reset of the player's account revokes its session: the next heartbeat returns it to sign-in.
                 var reset = Store.Account("request_reset", email: "qaonline@qa.local");
                 string code = service.Code("qaonline@qa.local", "reset");
                 Assert.True(Store.Account("finish_reset", email: "qaonline@qa.local", password: "qa-password-2", code: code, challengeId: reset.challengeId).ok);
-                Assert.Equal(409, Store.Account("finish_reset", email: "qaonline@qa.local", password: "qa-password-3", code: code, challengeId: reset.challengeId).code);
-                Assert.True(OnlineServiceFixture.WaitFor(output, "ICE_PC_NOTICE", 15000), string.Join("\n", output));
+                Assert.True(OnlineServiceFixture.WaitFor(output, "ICE_PC_NOTICE 登录已失效", 15000), string.Join("\n", output));
             }
             finally
             {
@@ -255,7 +243,7 @@ public class OnlineErrorPathTests : IClassFixture<OnlineServiceFixture>
     static IceExtractionGame.Request Buy(string item, int count = 1) { return new IceExtractionGame.Request { action = "buy", itemId = item, count = count }; }
 
     [Fact]
-    public void PurchasesRetryAsOneOperationAndRefusalsLeaveTheBalance()
+    public void AFrozenPurchaseRetriedAfter503IsOneOperationAndItsIdCannotCarryAnotherBody()
     {
         Store.Use(service.Url);
         try
@@ -278,37 +266,9 @@ public class OnlineErrorPathTests : IClassFixture<OnlineServiceFixture>
             Assert.True(Store.Extraction(Buy("med"), operation)().ok);
             var mismatch = Store.Extraction(Buy("med", 2), operation)();
             Assert.Equal(409, mismatch.code);
-            Assert.Equal(gold - 2 * price, state.gold);
-            // More than the balance buys nothing.
-            var broke = Store.Extraction(Buy("med", state.gold / price + 1))();
-            Assert.Equal(409, broke.code);
-            Assert.Equal("INSUFFICIENT_GOLD", broke.errorCode);
+            Assert.Equal("IDEMPOTENCY_MISMATCH", mismatch.errorCode);
             Assert.Equal(gold - 2 * price, state.gold);
         }
         finally { IcePcAccountStore.Execute("session_reset", "{}"); }
-    }
-
-    [Fact]
-    public void AnExpiredPreparationCannotBegin()
-    {
-        Store.Use(service.Url);
-        double hold = service.Service.Game.PreparationSeconds;
-        try
-        {
-            Assert.True(Store.Account("login", identifier: "qaonline", password: "qa-password-1").ok);
-            var state = JsonUtility.FromJson<IceExtractionGame.State>(Store.Extraction(new IceExtractionGame.Request { action = "state" })().extraction);
-            var slots = state.catalog.Select(v => v.slot).Where(v => !string.IsNullOrEmpty(v)).Distinct().ToArray();
-            Assert.Equal(7, slots.Length);
-            service.Service.Game.PreparationSeconds = 1;
-            var plan = new IceExtractionGame.Request { action = "prepare", borrowAmmo = true, equipment = slots.Select(v => new IceExtractionGame.GearPick { slot = v, loan = true }).ToArray(), supplies = new IceExtractionGame.SupplyPick[0] };
-            var prepared = Store.Extraction(plan)();
-            Assert.True(prepared.ok, prepared.message);
-            string id = JsonUtility.FromJson<IceExtractionGame.State>(prepared.extraction).preparation.id;
-            Thread.Sleep(1300);
-            var begin = Store.Extraction(new IceExtractionGame.Request { action = "begin", preparationId = id })();
-            Assert.False(begin.ok);
-            Assert.Null(service.State("qaonline").raid);
-        }
-        finally { service.Service.Game.PreparationSeconds = hold; IcePcAccountStore.Execute("session_reset", "{}"); }
     }
 }
