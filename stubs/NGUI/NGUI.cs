@@ -74,8 +74,6 @@ public static partial class NGUITools
     public static void DestroyImmediate(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.DestroyImmediate(obj); }
     public static T FindInParents<T>(GameObject go) where T : Component => go == null ? null : go.GetComponentInParent<T>();
     public static T FindInParents<T>(Transform trans) where T : Component => trans == null ? null : trans.GetComponentInParent<T>();
-    public static void MarkParentAsChanged(GameObject go) { foreach (var w in go.GetComponentsInChildren<UIRect>()) w.ParentHasChanged(); }
-    public static string GetHierarchy(GameObject obj) { var s = obj.name; for (var t = obj.transform.parent; t != null; t = t.parent) s = t.name + "\\" + s; return s; }
     public static Vector2 screenSize => new Vector2(Screen.width, Screen.height);
 }
 
@@ -95,27 +93,17 @@ public abstract partial class UIRect : MonoBehaviour
         public void Set(float relative, float absolute) { this.relative = relative; this.absolute = Mathf.FloorToInt(absolute + 0.5f); }
         public void Set(Transform target, float relative, float absolute) { this.target = target; Set(relative, absolute); }
     }
-    public enum AnchorUpdate { OnEnable, OnUpdate, OnStart }
     public AnchorPoint leftAnchor = new AnchorPoint();
     public AnchorPoint rightAnchor = new AnchorPoint(1f);
     public AnchorPoint bottomAnchor = new AnchorPoint();
     public AnchorPoint topAnchor = new AnchorPoint(1f);
-    public AnchorUpdate updateAnchors = AnchorUpdate.OnUpdate;
-    public GameObject cachedGameObject => gameObject;
-    public Transform cachedTransform => transform;
-    public Camera anchorCamera => NGUITools.FindCameraForLayer(gameObject.layer);
-    public bool isFullyAnchored => leftAnchor.target && rightAnchor.target && topAnchor.target && bottomAnchor.target;
-    public virtual bool isAnchoredHorizontally => leftAnchor.target || rightAnchor.target;
-    public virtual bool isAnchoredVertically => bottomAnchor.target || topAnchor.target;
     public UIRect parent => transform.parent == null ? null : transform.parent.GetComponentInParent<UIRect>();
     public UIRoot root => GetComponentInParent<UIRoot>();
-    public bool isAnchored => isAnchoredHorizontally || isAnchoredVertically;
     public abstract float alpha { get; set; }
     public abstract float CalculateFinalAlpha(int frameID);
     public float finalAlpha => CalculateFinalAlpha(Time.frameCount);
     public abstract Vector3[] localCorners { get; }
     public abstract Vector3[] worldCorners { get; }
-    public virtual void ParentHasChanged() { }
     public virtual void Invalidate(bool includeChildren) { }
     /// <summary>Anchors all four sides to the target (null clears the anchors).</summary>
     public void SetAnchor(Transform t)
@@ -125,7 +113,6 @@ public abstract partial class UIRect : MonoBehaviour
         ResetAnchors();
     }
     public void ResetAnchors() { }
-    public void UpdateAnchors() { }
 }
 
 public partial class UIWidget : UIRect
@@ -133,19 +120,14 @@ public partial class UIWidget : UIRect
     public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
     public enum AspectRatioSource { Free, BasedOnWidth, BasedOnHeight }
     public delegate void OnDimensionsChanged();
-    public delegate void OnPostFillCallback(UIWidget widget, int bufferOffset, BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color> cols);
     public OnDimensionsChanged onChange;
-    public OnPostFillCallback onPostFill;
     protected Color mColor = Color.white;
     protected Pivot mPivot = Pivot.Center;
     protected int mWidth = 100, mHeight = 100, mDepth;
-    public bool autoResizeBoxCollider;
-    public bool hideIfOffScreen;
     public AspectRatioSource keepAspectRatio;
     public float aspectRatio = 1;
     public UIPanel panel;
     public UIGeometry geometry = new UIGeometry();
-    public bool fillGeometry = true;
 
     public Color color { get => mColor; set { if (mColor != value) { mColor = value; MarkAsChanged(); } } }
     public override float alpha { get => mColor.a; set { var c = mColor; c.a = value; color = c; } }
@@ -180,7 +162,6 @@ public partial class UIWidget : UIRect
     public void SetDimensions(int w, int h) { mWidth = Math.Max(w, minWidth); mHeight = Math.Max(h, minHeight); Changed(); }
     void Changed() { MarkAsChanged(); onChange?.Invoke(); }
     public int depth { get => mDepth; set { if (mDepth != value) { mDepth = value; MarkAsChanged(); } } }
-    public int raycastDepth => mDepth;
     public Vector2 localSize => new Vector2(mWidth, mHeight);
     public virtual Vector4 drawingDimensions
     {
@@ -191,7 +172,6 @@ public partial class UIWidget : UIRect
         get { var d = drawingDimensions; return new[] { new Vector3(d.x, d.y), new Vector3(d.x, d.w), new Vector3(d.z, d.w), new Vector3(d.z, d.y) }; }
     }
     public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
-    public Vector3 localCenter { get { var d = drawingDimensions; return new Vector3((d.x + d.z) * 0.5f, (d.y + d.w) * 0.5f); } }
     public bool isVisible => isActiveAndEnabled && finalAlpha > 0.001f;
     public bool hasVertices => geometry != null && geometry.hasVertices;
     public virtual Material material { get; set; }
@@ -199,10 +179,8 @@ public partial class UIWidget : UIRect
     public virtual Shader shader { get => material?.shader; set { } }
     public virtual Vector4 border { get => Vector4.zero; set { } }
     public virtual void MarkAsChanged() { }
-    public void ResizeCollider() { }
     public virtual void MakePixelPerfect() { }
     public virtual void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color> cols) { }
-    public bool UpdateGeometry(int frame) => true;
 }
 
 /// <summary>The vertices a widget last filled (nothing is drawn from them here).</summary>
@@ -222,8 +200,6 @@ public partial class UISpriteData
     public int borderLeft, borderRight, borderTop, borderBottom;
     public int paddingLeft, paddingRight, paddingTop, paddingBottom;
     public bool hasBorder => (borderLeft | borderRight | borderTop | borderBottom) != 0;
-    public bool hasPadding => (paddingLeft | paddingRight | paddingTop | paddingBottom) != 0;
-    public void SetRect(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     public void CopyFrom(UISpriteData sd) { if (sd == null) return; name = sd.name; x = sd.x; y = sd.y; width = sd.width; height = sd.height; borderLeft = sd.borderLeft; borderRight = sd.borderRight; borderTop = sd.borderTop; borderBottom = sd.borderBottom; paddingLeft = sd.paddingLeft; paddingRight = sd.paddingRight; paddingTop = sd.paddingTop; paddingBottom = sd.paddingBottom; }
 }
 
@@ -235,7 +211,6 @@ public partial class UIAtlas : MonoBehaviour
     public float pixelSize { get; set; } = 1;
     public UIAtlas replacement { get; set; }
     public UISpriteData GetSprite(string name) => string.IsNullOrEmpty(name) ? null : (replacement != null ? replacement.GetSprite(name) : spriteList.FirstOrDefault(s => s.name == name));
-    public BetterList<string> GetListOfSprites() { var l = new BetterList<string>(); foreach (var s in spriteList) l.Add(s.name); return l; }
     public void MarkAsChanged() { }
 }
 
@@ -243,16 +218,11 @@ public abstract partial class UIBasicSprite : UIWidget
 {
     public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
     public enum FillDirection { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-    public enum AdvancedType { Invisible, Sliced, Tiled }
-    public enum Flip { Nothing, Horizontally, Vertically, Both }
     protected Type mType = Type.Simple;
     public virtual Type type { get => mType; set { if (mType != value) { mType = value; MarkAsChanged(); } } }
-    public Flip flip { get; set; }
     public FillDirection fillDirection { get; set; } = FillDirection.Radial360;
     float mFill = 1;
     public float fillAmount { get => mFill; set { mFill = Mathf.Clamp01(value); MarkAsChanged(); } }
-    public bool invert { get; set; }
-    public bool centerType_Sliced => true;
     public virtual float pixelSize => 1;
 }
 
@@ -284,14 +254,11 @@ public partial class UILabel : UIWidget
     public enum Effect { None, Shadow, Outline, Outline8 }
     public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
     public enum Crispness { Never, OnDesktop, Always }
-    public enum Modifier { None, ToUppercase, ToLowercase, Custom }
     string mText = "";
     Font mFont; int mFontSize = 16;
     public string text { get => mText; set { var v = value ?? ""; if (mText != v) { mText = v; MarkAsChanged(); } } }
     public Font trueTypeFont { get => mFont; set => mFont = value; }
-    public UnityEngine.Object ambigiousFont { get => mFont; set => mFont = value as Font; }
     public int fontSize { get => mFontSize; set { mFontSize = Mathf.Clamp(value, 0, 256); MarkAsChanged(); } }
-    public int defaultFontSize => mFontSize;
     public FontStyle fontStyle { get; set; }
     NGUIText.Alignment mAlignment = NGUIText.Alignment.Automatic;
     public NGUIText.Alignment alignment { get => mAlignment; set { mAlignment = value; MarkAsChanged(); } }
@@ -311,12 +278,7 @@ public partial class UILabel : UIWidget
     public bool applyGradient { get; set; }
     public Color gradientTop { get; set; } = Color.white;
     public Color gradientBottom { get; set; } = new Color(0.7f, 0.7f, 0.7f);
-    public Modifier modifier { get; set; }
-    public bool useFloatSpacing { get; set; }
-    public float floatSpacingX { get; set; }
-    public float floatSpacingY { get; set; }
     public bool overflowEllipsis { get; set; }
-    public int overflowWidth { get; set; }
 
     string Plain => supportEncoding ? NGUIText.StripSymbols(mText) : mText;
     /// <summary>The text after wrapping to the widget's width (ResizeFreely never wraps).</summary>
@@ -409,13 +371,11 @@ public partial class UIPanel : UIRect
     public int sortingOrder { get; set; }
     public string sortingLayerName { get; set; }
     public RenderQueue renderQueue { get; set; }
-    public int startingRenderQueue { get; set; } = 3000;
     public Clipping clipping { get; set; }
     public Vector4 baseClipRegion { get; set; }
     public Vector2 clipOffset { get; set; }
     public Vector2 clipSoftness { get; set; } = new Vector2(4, 4);
     public bool hasClipping => clipping == Clipping.SoftClip || clipping == Clipping.TextureMask;
-    public bool hasCumulativeClipping => hasClipping;
     public Vector4 finalClipRegion
     {
         get
@@ -424,8 +384,6 @@ public partial class UIPanel : UIRect
             return new Vector4(baseClipRegion.x + clipOffset.x, baseClipRegion.y + clipOffset.y, baseClipRegion.z, baseClipRegion.w);
         }
     }
-    public bool widgetsAreStatic { get; set; }
-    public bool cullWhileDragging { get; set; } = true;
     public List<UIWidget> widgets => GetComponentsInChildren<UIWidget>().Where(w => w.GetComponentInParent<UIPanel>() == this).ToList();
     public Vector2 GetViewSize() => clipping != Clipping.None ? new Vector2(baseClipRegion.z, baseClipRegion.w) : new Vector2(Screen.width, Screen.height);
     public override Vector3[] localCorners { get { var r = finalClipRegion; float x0 = r.x - r.z * 0.5f, y0 = r.y - r.w * 0.5f, x1 = x0 + r.z, y1 = y0 + r.w; return new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) }; } }
@@ -441,8 +399,6 @@ public partial class UIPanel : UIRect
     }
     public bool IsVisible(Vector3 worldPos) { var p = transform.InverseTransformPoint(worldPos); var r = finalClipRegion; return !hasClipping || (Math.Abs(p.x - r.x) <= r.z * 0.5f && Math.Abs(p.y - r.y) <= r.w * 0.5f); }
     public void Refresh() { }
-    public void RebuildAllDrawCalls() { }
-    public void SetDirty() { }
     protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDisable() { list.Remove(this); }
 }
@@ -478,36 +434,15 @@ public partial class UIRoot : MonoBehaviour
 public partial class UICamera : MonoBehaviour
 {
     public enum EventType { World_3D, UI_3D, World_2D, UI_2D }
-    public enum ControlScheme { Mouse, Touch, Controller }
     public delegate void VoidDelegate(GameObject go);
     public static List<UICamera> list = new List<UICamera>();
-    public EventType eventType = EventType.UI_3D;
-    public bool eventsGoToColliders;
-    public LayerMask eventReceiverMask = -1;
     public bool useMouse = true, useTouch = true, allowMultiTouch = true, useKeyboard = true, useController = true;
-    public bool stickyTooltip = true;
-    public float tooltipDelay = 1f;
     public static UICamera current;
-    public static Camera currentCamera;
-    public static ControlScheme currentScheme = ControlScheme.Mouse;
-    public static GameObject hoveredObject;
     public static GameObject selectedObject { get; set; }
-    public static GameObject fallThrough;
-    public static Vector2 lastEventPosition;
-    public static Vector2 lastTouchPosition;
-    public static int currentTouchID = -100;
-    public static KeyCode currentKey = KeyCode.None;
-    public static bool inputHasFocus => false;
-    public static bool isOverUI => false;
     public static int touchCount => 0;
-    public static bool disableController;
     public Camera cachedCamera => GetComponent<Camera>();
-    public static Camera mainCamera => list.FirstOrDefault(c => c && c.isActiveAndEnabled)?.cachedCamera;
-    public static UICamera eventHandler => list.FirstOrDefault(c => c && c.isActiveAndEnabled);
-    public static bool IsPressed(GameObject go) => false;
     public static bool Raycast(Vector3 inPos) => false;
     public static UICamera FindCameraForLayer(int layer) => list.FirstOrDefault(c => c && (c.cachedCamera?.cullingMask & (1 << layer)) != 0);
-    public static void Notify(GameObject go, string funcName, object obj) { if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver); }
     protected virtual void Awake() { if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDestroy() { list.Remove(this); }
 }
@@ -528,7 +463,6 @@ public partial class UIEventListener : MonoBehaviour
     public VectorDelegate onDrag;
     public ObjectDelegate onDrop;
     public KeyCodeDelegate onKey;
-    public bool needsActiveCollider = true;
     void OnSubmit() { onSubmit?.Invoke(gameObject); }
     void OnClick() { onClick?.Invoke(gameObject); }
     void OnDoubleClick() { onDoubleClick?.Invoke(gameObject); }
@@ -583,20 +517,16 @@ public partial class UIInput : MonoBehaviour
     public enum InputType { Standard, AutoCorrect, Password }
     public enum Validation { None, Integer, Float, Alphanumeric, Username, Name, Filename }
     public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
-    public enum OnReturnKey { Default, Submit, NewLine }
     public delegate char OnValidate(string text, int charIndex, char addedChar);
     public static UIInput current;
     public static UIInput selection;
     public UILabel label;
     public InputType inputType = InputType.Standard;
-    public OnReturnKey onReturnKey = OnReturnKey.Default;
     public KeyboardType keyboardType = KeyboardType.Default;
     public bool hideInput;
-    public bool selectAllTextOnFocus = true;
     public Validation validation = Validation.None;
     public int characterLimit;
     public string savedAs;
-    public Color activeTextColor = Color.white;
     public Color caretColor = new Color(1f, 1f, 1f, 0.8f);
     public Color selectionColor = new Color(1f, 0.875f, 0.55f, 0.5f);
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
@@ -606,7 +536,6 @@ public partial class UIInput : MonoBehaviour
     public string defaultText { get => mDefaultText; set { mDefaultText = value ?? ""; UpdateLabel(); } }
     public bool isSelected { get => selection == this; set { if (!value && selection == this) selection = null; else if (value) selection = this; } }
     public bool selected { get => isSelected; set => isSelected = value; }
-    public int cursorPosition { get; set; }
     /// <summary>Setting the value validates it, clips it to characterLimit, updates the label and runs onChange.</summary>
     public string value
     {
@@ -645,24 +574,16 @@ public partial class UIInput : MonoBehaviour
         label.text = string.IsNullOrEmpty(mValue) ? mDefaultText : inputType == InputType.Password && !hideInput ? new string('*', mValue.Length) : mValue;
     }
     public void Submit() { var prev = current; current = this; EventDelegate.Execute(onSubmit); current = prev; }
-    public void RemoveFocus() => isSelected = false;
-    public void SaveValue() { if (!string.IsNullOrEmpty(savedAs)) PlayerPrefs.SetString(savedAs, mValue); }
-    public void LoadValue() { if (!string.IsNullOrEmpty(savedAs)) value = PlayerPrefs.GetString(savedAs, mValue); }
 }
 
 public partial class UIScrollView : MonoBehaviour
 {
     public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
-    public enum DragEffect { None, Momentum, MomentumAndSpring }
-    public enum ShowCondition { Always, OnlyIfNeeded, WhenDragging }
     public Movement movement = Movement.Horizontal;
-    public DragEffect dragEffect = DragEffect.MomentumAndSpring;
     public bool restrictWithinPanel = true, disableDragIfFits, smoothDragStart = true, iOSDragEmulation = true;
     public float scrollWheelFactor = 0.25f, momentumAmount = 35f;
     public Vector2 customMovement = new Vector2(1f, 0f);
-    public UIWidget.Pivot contentPivot = UIWidget.Pivot.TopLeft;
     public UIPanel panel => GetComponent<UIPanel>();
-    public bool isDragging => false;
     public Bounds bounds
     {
         get
@@ -676,17 +597,14 @@ public partial class UIScrollView : MonoBehaviour
     }
     public void InvalidateBounds() { }
     public void ResetPosition() { var p = panel; if (p == null) return; p.clipOffset = Vector2.zero; transform.localPosition = Vector3.zero; }
-    public void UpdatePosition() { }
     public void UpdateScrollbars() { }
     public void UpdateScrollbars(bool recalculateBounds) { }
-    public void DisableSpring() { }
     /// <summary>Moves the content by a panel-space offset, the clip offset following the other way.</summary>
     public void MoveRelative(Vector3 relative)
     {
         transform.localPosition += relative;
         var p = panel; if (p != null) { var co = p.clipOffset; co.x -= relative.x; co.y -= relative.y; p.clipOffset = co; }
     }
-    public void MoveAbsolute(Vector3 absolute) => MoveRelative(transform.InverseTransformPoint(absolute) - transform.InverseTransformPoint(Vector3.zero));
     public void SetDragAmount(float x, float y, bool updateScrollbars)
     {
         var p = panel; if (p == null) return;
@@ -698,7 +616,6 @@ public partial class UIScrollView : MonoBehaviour
         MoveRelative(offset);
     }
     public void Scroll(float delta) { if (!isActiveAndEnabled) return; var d = delta * scrollWheelFactor * 100; MoveRelative(movement == Movement.Horizontal ? new Vector3(d, 0) : new Vector3(0, -d)); }
-    public bool RestrictWithinBounds(bool instant) => false;
 }
 
 public partial class UIProgressBar : UIWidgetContainer
@@ -725,22 +642,18 @@ public partial class UIWidgetContainer : MonoBehaviour { }
 public partial class UIButtonColor : UIWidgetContainer
 {
     public enum State { Normal, Hover, Pressed, Disabled }
-    public GameObject tweenTarget;
     public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f), pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f), disabledColor = Color.grey;
     public float duration = 0.2f;
     protected State mState;
     public State state { get => mState; set => SetState(value, false); }
     public virtual bool isEnabled { get => enabled; set => enabled = value; }
     public virtual void SetState(State s, bool instant) { mState = s; }
-    public void ResetDefaultColor() { }
 }
 
 /// <summary>An NGUI button: an OnClick message on an enabled button runs its onClick delegates.</summary>
 public partial class UIButton : UIButtonColor
 {
     public static UIButton current;
-    public bool dragHighlight;
-    public string hoverSprite, pressedSprite, disabledSprite, normalSprite;
     public List<EventDelegate> onClick = new List<EventDelegate>();
     bool mEnabled = true;
     public override bool isEnabled { get => enabled && mEnabled; set { mEnabled = value; SetState(value ? State.Normal : State.Disabled, false); } }
@@ -777,12 +690,8 @@ public partial class UIButtonMessage : MonoBehaviour
 public partial class UIAnchor : MonoBehaviour
 {
     public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
-    public Camera uiCamera;
     public GameObject container;
     public Side side = Side.Center;
-    public bool runOnlyOnce = true;
-    public Vector2 relativeOffset = Vector2.zero;
-    public Vector2 pixelOffset = Vector2.zero;
 }
 
 /// <summary>An NGUI bitmap font: named, with symbols (sequences drawn as sprites) it can match in text.</summary>
@@ -791,8 +700,6 @@ public partial class UIFont : MonoBehaviour
     public List<BMSymbol> symbols = new List<BMSymbol>();
     public UIAtlas atlas;
     public Font dynamicFont;
-    public int defaultSize = 16;
-    public bool isDynamic => dynamicFont != null;
     /// <summary>The longest symbol whose sequence starts at offset, or null.</summary>
     public BMSymbol MatchSymbol(string text, int offset, int textLength)
     {
@@ -821,9 +728,7 @@ public partial class UIWidget
 public partial class UIScrollView
 {
     public void StopMovement() { }
-    public bool canMoveHorizontally => movement == Movement.Horizontal || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.x != 0);
     public bool canMoveVertically => movement == Movement.Vertical || movement == Movement.Unrestricted || (movement == Movement.Custom && customMovement.y != 0);
     /// <summary>True when vertical movement is allowed and the content is taller than the clip region.</summary>
     public bool shouldMoveVertically { get { var p = panel; if (!canMoveVertically || p == null) return false; float size = bounds.size.y; if (p.clipping == UIPanel.Clipping.SoftClip) size += p.clipSoftness.y * 2; return size > p.finalClipRegion.w + 0.001f; } }
-    public bool shouldMoveHorizontally { get { var p = panel; if (!canMoveHorizontally || p == null) return false; float size = bounds.size.x; if (p.clipping == UIPanel.Clipping.SoftClip) size += p.clipSoftness.x * 2; return size > p.finalClipRegion.z + 0.001f; } }
 }

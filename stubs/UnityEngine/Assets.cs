@@ -20,7 +20,6 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
         public int anisoLevel { get; set; } = 1;
         public float mipMapBias { get; set; }
-        public Vector2 texelSize => new Vector2(width == 0 ? 0 : 1f / width, height == 0 ? 0 : 1f / height);
         public static int masterTextureLimit { get; set; }
     }
 
@@ -30,7 +29,6 @@ namespace UnityEngine
         Color32[] m_Pixels;
         public TextureFormat format { get; private set; }
         public int mipmapCount => 1;
-        public bool isReadable => true;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { Resize(width, height); format = textureFormat; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
@@ -39,12 +37,10 @@ namespace UnityEngine
         public override int height { get => base.height; set { } }
         public bool Reinitialize(int w, int h) { Resize(w, h); return true; }
         public bool Resize(int w, int h, TextureFormat f, bool mip) { Resize(w, h); format = f; return true; }
-        static Texture2D s_White, s_Black;
+        static Texture2D s_White;
         public static Texture2D whiteTexture => s_White ?? (s_White = Filled(Color.white, "UnityWhite"));
-        public static Texture2D blackTexture => s_Black ?? (s_Black = Filled(Color.black, "UnityBlack"));
         static Texture2D Filled(Color c, string n) { var t = new Texture2D(4, 4) { name = n }; t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); return t; }
         public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * width), (int)(v * height));
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = c; }
         public Color[] GetPixels() => m_Pixels.Select(p => (Color)p).ToArray();
         public Color[] GetPixels(int x, int y, int w, int h) { var r = new Color[w * h]; for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) r[j * w + i] = GetPixel(x + i, y + j); return r; }
@@ -57,8 +53,6 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public void ReadPixels(Rect source, int destX, int destY) { for (int j = 0; j < (int)source.height; j++) for (int i = 0; i < (int)source.width; i++) SetPixel(destX + i, destY + j, Color.clear); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) => ReadPixels(source, destX, destY);
-        public byte[] GetRawTextureData() { var b = new byte[m_Pixels.Length * 4]; for (int i = 0; i < m_Pixels.Length; i++) { b[i * 4] = m_Pixels[i].r; b[i * 4 + 1] = m_Pixels[i].g; b[i * 4 + 2] = m_Pixels[i].b; b[i * 4 + 3] = m_Pixels[i].a; } return b; }
-        public void LoadRawTextureData(byte[] data) { for (int i = 0; i < m_Pixels.Length && i * 4 + 3 < data.Length; i++) m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); }
         /// <summary>Decodes PNG/JPEG bytes with System.Drawing (libgdiplus); false when they are not an image.</summary>
         public bool LoadImage(byte[] data) => ImageCodec.Decode(this, data);
         public bool LoadImage(byte[] data, bool markNonReadable) => LoadImage(data);
@@ -76,10 +70,8 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }
-        public bool IsCreated() => true;
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RGB565 = 4, ARGB4444 = 5, DefaultHDR = 9 }
 
@@ -88,7 +80,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100;
         public Vector4 border { get; private set; }
@@ -107,11 +98,6 @@ namespace UnityEngine
     public partial class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name?.GetHashCode() ?? 0;
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static int globalMaximumLOD { get; set; } = int.MaxValue;
-        public int maximumLOD { get; set; } = int.MaxValue;
         public bool isSupported => true;
     }
 
@@ -125,24 +111,14 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get; set; }
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public string[] shaderKeywords { get; set; } = new string[0];
-        public bool HasProperty(string name) => m_Props.ContainsKey(name);
         public void SetColor(string name, Color value) => m_Props[name] = value;
         public Color GetColor(string name) => m_Props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public void SetFloat(string name, float value) => m_Props[name] = value;
         public float GetFloat(string name) => m_Props.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetInt(string name, int value) => m_Props[name] = (float)value;
         public int GetInt(string name) => (int)GetFloat(name);
-        public void SetVector(string name, Vector4 value) => m_Props[name] = value;
-        public Vector4 GetVector(string name) => m_Props.TryGetValue(name, out var v) && v is Vector4 f ? f : Vector4.zero;
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
         public Texture GetTexture(string name) => m_Props.TryGetValue(name, out var v) ? v as Texture : null;
-        public void EnableKeyword(string keyword) { if (!shaderKeywords.Contains(keyword)) shaderKeywords = shaderKeywords.Concat(new[] { keyword }).ToArray(); }
-        public void DisableKeyword(string keyword) => shaderKeywords = shaderKeywords.Where(k => k != keyword).ToArray();
-        public bool IsKeywordEnabled(string keyword) => shaderKeywords.Contains(keyword);
-        public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m.m_Props) m_Props[kv.Key] = kv.Value; }
     }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
@@ -157,20 +133,9 @@ namespace UnityEngine
         public bool dynamic => true;
         public int fontSize { get; set; } = 16;
         public int lineHeight => fontSize;
-        public static event Action<Font> textureRebuilt;
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size, fontNames = new[] { fontname } };
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames.FirstOrDefault() ?? "") { fontSize = size, fontNames = fontnames };
-        public static string[] GetOSInstalledFontNames() => new[] { "Arial", "Microsoft YaHei" };
-        public static string[] GetPathsToOSFonts() => new string[0];
         public bool HasCharacter(char c) => true;
-        public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
-        {
-            if (size <= 0) size = fontSize;
-            int adv = ch < 128 ? (size + 1) / 2 : size;
-            info = new CharacterInfo { index = ch, advance = adv, glyphWidth = adv, glyphHeight = size, size = size, style = style, minX = 0, maxX = adv, minY = 0, maxY = size };
-            return true;
-        }
     }
 
     public partial class TextAsset : Object
@@ -181,7 +146,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(m_Bytes).TrimStart('\uFEFF');
         public byte[] bytes => m_Bytes;
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -237,8 +201,6 @@ namespace UnityEngine
         }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
         public static Object[] FindObjectsOfTypeAll(Type type) => PlayerLoop.Live(type, true).ToArray();
-        public static void UnloadAsset(Object asset) { foreach (var k in s_Cache.Where(kv => kv.Value == asset).Select(kv => kv.Key).ToArray()) s_Cache.Remove(k); }
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 
         static Object Read(string file, Type type)
         {

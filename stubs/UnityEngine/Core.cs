@@ -13,8 +13,6 @@ namespace UnityEngine
     public static partial class Debug
     {
         static readonly object s_Lock = new object();
-        public static bool isDebugBuild => false;
-        public static ILogger unityLogger { get; } = new Logger();
         internal static void Write(LogType type, string message, string stack)
         {
             lock (s_Lock)
@@ -32,10 +30,8 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, S(message), null);
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, S(message), null);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception)
         {
             Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
@@ -43,8 +39,6 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message), null); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
         public static void Break() { }
     }
 
@@ -65,17 +59,10 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float fixedTime => time;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
-        public static double timeAsDouble => time;
-        public static double unscaledTimeAsDouble => unscaledTime;
         static Time() { s_Clock.Start(); }
         internal static void Begin() { s_LastReal = s_Clock.Elapsed.TotalSeconds; }
         internal static void NextFrame()
@@ -93,8 +80,6 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
     public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian = 18, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 
     public static partial class Application
     {
@@ -102,34 +87,25 @@ namespace UnityEngine
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
         public static event Action unloading;
-        public static event Action<bool> focusChanged;
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public delegate void LowMemoryCallback();
-        public static event LowMemoryCallback lowMemory;
 
         static string GameDir => Path.GetDirectoryName(typeof(Application).Assembly.Location);
         public static string productName { get; internal set; } = "IcePcTest";
         public static string companyName { get; internal set; } = "DefaultCompany";
         public static string identifier => "com." + companyName + "." + productName;
         public static string version => "1.0";
-        public static string unityVersion => "2022.3.0f1";
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isBatchMode => Environment.GetCommandLineArgs().Contains("-batchmode");
         public static bool isFocused { get; internal set; } = true;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string dataPath => Path.Combine(GameDir, productName + "_Data").Replace('\\', '/');
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets").Replace('\\', '/');
         public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), companyName, productName).Replace('\\', '/');
-        public static string consoleLogPath => Path.Combine(persistentDataPath, "Player.log");
         /// <summary>$UNITY_PERSISTENT_DATA_PATH when set (tests isolate with it), else $HOME/.local/share/company/product.</summary>
         public static string persistentDataPath
         {
@@ -168,7 +144,6 @@ namespace UnityEngine
             try { logMessageReceived?.Invoke(message, stack, type); logMessageReceivedThreaded?.Invoke(message, stack, type); } catch { }
         }
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
-        public static bool CanStreamedLevelBeLoaded(string levelName) => false;
     }
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
@@ -179,7 +154,6 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public int refreshRate { get; set; }
-        public RefreshRate refreshRateRatio => new RefreshRate { numerator = (uint)refreshRate, denominator = 1 };
         public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
     public partial struct RefreshRate { public uint numerator; public uint denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
@@ -194,15 +168,11 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
-        public static float dpi => 96f;
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, currentResolution };
         public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { width = 1920, height = 1080, name = "Display", refreshRate = new RefreshRate { numerator = 60, denominator = 1 }, workArea = new RectInt(0, 0, 1920, 1040) };
-        public static Rect safeArea => new Rect(0, 0, width, height);
         public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = Math.Max(1, w); height = Math.Max(1, h); fullScreenMode = mode; }
         public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate rate) => SetResolution(w, h, mode);
@@ -211,16 +181,8 @@ namespace UnityEngine
     public static partial class SystemInfo
     {
         public static string deviceModel => "PC";
-        public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
         public static string processorType => "CPU";
-        public static int processorCount => Environment.ProcessorCount;
-        public static int systemMemorySize => 8192;
         public static string graphicsDeviceName => "Null Device";
-        public static int graphicsMemorySize => 1024;
-        public static int graphicsShaderLevel => 50;
-        public static bool supportsInstancing => false;
     }
 
     public enum ShadowQuality { Disable, HardOnly, All }
@@ -255,12 +217,8 @@ namespace UnityEngine
         public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
     public static partial class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 }

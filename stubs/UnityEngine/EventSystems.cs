@@ -24,7 +24,6 @@ namespace UnityEngine.EventSystems
     public abstract partial class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public partial class AbstractEventData { protected bool m_Used; public virtual bool used => m_Used; public virtual void Use() { m_Used = true; } public virtual void Reset() { m_Used = false; } }
@@ -38,31 +37,14 @@ namespace UnityEngine.EventSystems
     public partial class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
         public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public int pointerId { get; set; } = -1;
-        public bool eligibleForClick { get; set; }
-        public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
-        public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
-        public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0;
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0;
     }
 
     public partial struct RaycastResult
@@ -71,7 +53,6 @@ namespace UnityEngine.EventSystems
         public BaseRaycaster module;
         public float distance, index;
         public int depth, sortingLayer, sortingOrder;
-        public Vector3 worldPosition, worldNormal;
         public Vector2 screenPosition;
         public bool isValid => module != null && gameObject != null;
         public void Clear() => this = default;
@@ -86,11 +67,6 @@ namespace UnityEngine.EventSystems
     public partial class PointerInputModule : BaseInputModule { }
     public partial class StandaloneInputModule : PointerInputModule
     {
-        public string horizontalAxis { get; set; } = "Horizontal";
-        public string verticalAxis { get; set; } = "Vertical";
-        public string submitButton { get; set; } = "Submit";
-        public string cancelButton { get; set; } = "Cancel";
-        public bool forceModuleActive { get; set; }
     }
 
     public partial class EventSystem : UIBehaviour
@@ -98,9 +74,6 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         public static EventSystem current { get => s_Systems.FirstOrDefault(s => s && s.isActiveAndEnabled); set { if (value != null) { s_Systems.Remove(value); s_Systems.Insert(0, value); } } }
         GameObject m_Selected;
-        public bool sendNavigationEvents { get; set; } = true;
-        public int pixelDragThreshold { get; set; } = 10;
-        public GameObject firstSelectedGameObject { get; set; }
         public GameObject currentSelectedGameObject => m_Selected;
         public bool alreadySelecting { get; private set; }
         public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
@@ -134,11 +107,6 @@ namespace UnityEngine.EventSystems
         static T Validate<T>(BaseEventData data) where T : class => data as T ?? throw new ArgumentException("Invalid type: " + data?.GetType() + " passed to event expecting " + typeof(T));
         public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(Validate<PointerEventData>(d));
         public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(Validate<PointerEventData>(d));
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(Validate<PointerEventData>(d));
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(Validate<PointerEventData>(d));
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(Validate<PointerEventData>(d));
-        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(Validate<PointerEventData>(d));
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
 

@@ -13,8 +13,6 @@ namespace UnityEngine.Events
     public abstract partial class UnityEventBase
     {
         internal readonly List<Delegate> m_Calls = new List<Delegate>();
-        public int GetPersistentEventCount() => 0;
-        public void RemoveAllListeners() => m_Calls.Clear();
         protected void Add(Delegate d) { if (d != null) m_Calls.Add(d); }
         protected void Remove(Delegate d) { var i = m_Calls.LastIndexOf(d); if (i >= 0) m_Calls.RemoveAt(i); }
         /// <summary>Runs the listeners in the order added; one listener's exception is logged and the rest still run.</summary>

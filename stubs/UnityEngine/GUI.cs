@@ -13,21 +13,15 @@ namespace UnityEngine
         internal static Event s_Current;
         public static Event current => s_Current;
         public EventType type { get; set; }
-        public EventType rawType => type;
         public Vector2 mousePosition { get; set; }
         public Vector2 delta { get; set; }
         public int button { get; set; }
         public int clickCount { get; set; }
-        public KeyCode keyCode { get; set; }
         public char character { get; set; }
         public EventModifiers modifiers { get; set; }
         public bool shift => (modifiers & EventModifiers.Shift) != 0;
         public bool control => (modifiers & EventModifiers.Control) != 0;
-        public bool alt => (modifiers & EventModifiers.Alt) != 0;
         public bool command => (modifiers & EventModifiers.Command) != 0;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type <= EventType.MouseDrag;
-        public string commandName { get; set; } = "";
         public void Use() { type = EventType.Used; }
     }
 
@@ -105,15 +99,6 @@ namespace UnityEngine
             var h = lines.Length * lineHeight;
             return new Vector2(fixedWidth > 0 ? fixedWidth : w + padding.horizontal, fixedHeight > 0 ? fixedHeight : h + padding.vertical);
         }
-        public float CalcHeight(GUIContent content, float width)
-        {
-            if (fixedHeight > 0) return fixedHeight;
-            var size = CalcSize(content);
-            int lines = 0; var inner = Math.Max(1f, width - padding.horizontal);
-            foreach (var l in (content?.text ?? "").Split('\n')) { float lw = 0; foreach (var ch in StripTags(l)) lw += ch < 128 ? Size * 0.5f : Size; lines += wordWrap ? Math.Max(1, (int)Math.Ceiling(lw / inner)) : 1; }
-            return lines * lineHeight + padding.vertical;
-        }
-        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth) { minWidth = maxWidth = CalcSize(content).x; }
         static string StripTags(string s) => richText_Strip.Replace(s, "");
         static readonly System.Text.RegularExpressions.Regex richText_Strip = new System.Text.RegularExpressions.Regex("</?(b|i|size|color)(=[^>]*)?>");
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
@@ -134,9 +119,7 @@ namespace UnityEngine
         public GUIStyle textArea { get; set; } = new GUIStyle { name = "textarea", wordWrap = true, padding = new RectOffset(3, 3, 3, 3) };
         public GUIStyle window { get; set; } = new GUIStyle { name = "window", padding = new RectOffset(8, 8, 18, 8) };
         public GUIStyle horizontalSlider { get; set; } = new GUIStyle { name = "horizontalslider" };
-        public GUIStyle horizontalSliderThumb { get; set; } = new GUIStyle { name = "horizontalsliderthumb" };
         public GUIStyle verticalSlider { get; set; } = new GUIStyle { name = "verticalslider" };
-        public GUIStyle verticalSliderThumb { get; set; } = new GUIStyle { name = "verticalsliderthumb" };
         public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle { name = "horizontalscrollbar" };
         public GUIStyle verticalScrollbar { get; set; } = new GUIStyle { name = "verticalscrollbar" };
         public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };

@@ -54,34 +54,23 @@ namespace UnityEngine
         public static string TextArea(Rect position, string text, GUIStyle style) => text;
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
         public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) => value;
-        public static float HorizontalScrollbar(Rect position, float value, float size, float leftValue, float rightValue) => value;
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func?.Invoke(id); return clientRect; }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func?.Invoke(id); return clientRect; }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { func?.Invoke(id); return clientRect; }
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) { func?.Invoke(id); return clientRect; }
         public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
-        public static void BringWindowToFront(int windowID) { }
-        public static void FocusWindow(int windowID) { }
         public static void BeginGroup(Rect position) => GUILayout.PushArea(position);
         public static void BeginGroup(Rect position, GUIStyle style) => GUILayout.PushArea(position);
         public static void BeginGroup(Rect position, string text, GUIStyle style) => GUILayout.PushArea(position);
         public static void EndGroup() => GUILayout.PopArea();
-        public static void BeginClip(Rect position) { }
-        public static void EndClip() { }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) => scrollPosition;
         public static void EndScrollView() { }
         public static void EndScrollView(bool handleScrollWheel) { }
-        public static void SetNextControlName(string name) { }
-        public static string GetNameOfFocusedControl() => "";
-        public static void FocusControl(string name) { }
-        public static void UnfocusWindow() { }
     }
 
     public sealed partial class GUILayoutOption { internal readonly int Kind; internal readonly float Value; internal GUILayoutOption(int kind, float value) { Kind = kind; Value = value; } }
@@ -118,12 +107,6 @@ namespace UnityEngine
 
         public static GUILayoutOption Width(float width) => new GUILayoutOption(0, width);
         public static GUILayoutOption Height(float height) => new GUILayoutOption(1, height);
-        public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption(4, minWidth);
-        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption(5, minHeight);
-        public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption(6, maxWidth);
-        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption(7, maxHeight);
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(8, expand ? 1 : 0);
-        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(9, expand ? 1 : 0);
 
         public static void Label(string text, params GUILayoutOption[] options) => Text(text, GUI.skin.label, options);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Text(text, style, options);
@@ -158,16 +141,13 @@ namespace UnityEngine
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { Take(new Vector2(100, 12), options); return value; }
         public static float VerticalSlider(float value, float topValue, float bottomValue, params GUILayoutOption[] options) { Take(new Vector2(12, 100), options); return value; }
         public static void Space(float pixels) => Take(s_Groups.Count > 0 && s_Groups.Peek().Horizontal ? new Vector2(pixels, 0) : new Vector2(0, pixels), null);
-        public static void FlexibleSpace() { }
 
         public static void BeginHorizontal(params GUILayoutOption[] options) => BeginGroup(true, options);
         public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => BeginGroup(true, options);
         public static void BeginHorizontal(string text, GUIStyle style, params GUILayoutOption[] options) => BeginGroup(true, options);
-        public static void EndHorizontal() => EndGroup();
         public static void BeginVertical(params GUILayoutOption[] options) => BeginGroup(false, options);
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) => BeginGroup(false, options);
         public static void BeginVertical(string text, GUIStyle style, params GUILayoutOption[] options) => BeginGroup(false, options);
-        public static void EndVertical() => EndGroup();
         static void BeginGroup(bool horizontal, GUILayoutOption[] options)
         {
             var parent = Top;
@@ -185,7 +165,6 @@ namespace UnityEngine
         public static void BeginArea(Rect screenRect, string text) => PushArea(screenRect);
         public static void BeginArea(Rect screenRect, string text, GUIStyle style) => PushArea(screenRect);
         public static void BeginArea(Rect screenRect, GUIContent content, GUIStyle style) => PushArea(screenRect);
-        public static void EndArea() => PopArea();
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { BeginGroup(false, options); return scrollPosition; }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { BeginGroup(false, options); return scrollPosition; }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) { BeginGroup(false, options); return scrollPosition; }
@@ -197,7 +176,6 @@ namespace UnityEngine
 
     public static partial class GUILayoutUtility
     {
-        public static Rect GetLastRect() => GUILayout.lastRect;
         public static Rect GetRect(float width, float height) => new Rect(0, 0, width, height);
         public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => new Rect(0, 0, width, height);
         public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { var s = style.CalcSize(content); return new Rect(0, 0, s.x, s.y); }
@@ -205,16 +183,8 @@ namespace UnityEngine
 
     public static partial class GUIUtility
     {
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
-        public static string systemCopyBuffer { get; set; } = "";
         public static int GetControlID(FocusType focus) => 0;
         public static int GetControlID(int hint, FocusType focus) => 0;
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint;
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint;
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint) { }
-        public static void RotateAroundPivot(float angle, Vector2 pivotPoint) { }
-        public static void ExitGUI() { }
     }
     public enum FocusType { Native, Keyboard, Passive }
 
@@ -222,13 +192,5 @@ namespace UnityEngine
     {
         public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            var x = q * new Vector3(s.x, 0, 0); var y = q * new Vector3(0, s.y, 0); var z = q * new Vector3(0, 0, s.z);
-            return new Matrix4x4 { m00 = x.x, m10 = x.y, m20 = x.z, m01 = y.x, m11 = y.y, m21 = y.z, m02 = z.x, m12 = z.y, m22 = z.z, m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1 };
-        }
-        public Vector3 MultiplyPoint(Vector3 v) => new Vector3(m00 * v.x + m01 * v.y + m02 * v.z + m03, m10 * v.x + m11 * v.y + m12 * v.z + m13, m20 * v.x + m21 * v.y + m22 * v.z + m23);
-        public Vector3 MultiplyPoint3x4(Vector3 v) => MultiplyPoint(v);
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
     }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public partial struct Touch { public int fingerId { get; set; } public Vector2 position { get; set; } public Vector2 deltaPosition { get; set; } public TouchPhase phase { get; set; } public int tapCount { get; set; } }
-    public enum IMECompositionMode { Auto, On, Off }
 
     public static partial class Input
     {
@@ -30,30 +29,9 @@ namespace UnityEngine
         public static bool GetKey(string name) => false;
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
-        public static bool GetButton(string name) => false;
-        public static bool GetButtonDown(string name) => false;
-        public static bool GetButtonUp(string name) => false;
-        public static float GetAxis(string name) => 0f;
-        public static float GetAxisRaw(string name) => 0f;
-        public static bool anyKey => false;
-        public static bool anyKeyDown => false;
-        public static string inputString => "";
         public static Vector3 mousePosition => Vector3.zero;
-        public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool mousePresent => false;
         public static int touchCount => 0;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static Touch[] touches => new Touch[0];
-        public static Vector3 acceleration => Vector3.zero;
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static string compositionString => "";
-        public static Vector2 compositionCursorPos { get; set; }
-        public static bool imeIsSelected => false;
-        public static void ResetInputAxes() { }
     }
 }

@@ -10,9 +10,6 @@ namespace UnityEngine
     {
         bool m_Playing;
         public bool isPlaying => m_Playing;
-        public bool isStopped => !m_Playing;
-        public bool isPaused => false;
-        public bool isEmitting => m_Playing;
         /// <summary>No particle simulation runs here, so there are never live particles.</summary>
         public int particleCount => 0;
         public float time { get; set; }
@@ -23,8 +20,6 @@ namespace UnityEngine
         public void Pause() => m_Playing = false;
         public void Clear() { }
         public void Clear(bool withChildren) { }
-        public void Simulate(float t) { }
-        public void Emit(int count) { }
         public bool IsAlive() => m_Playing;
         public bool IsAlive(bool withChildren) => m_Playing;
     }
@@ -97,9 +92,7 @@ namespace Unity.Profiling
     {
         public static ProfilerRecorder StartNew(ProfilerCategory category, string statName, int capacity = 1, ProfilerRecorderOptions options = ProfilerRecorderOptions.Default) => new ProfilerRecorder();
         public bool Valid => false;
-        public bool IsRunning => false;
         public long LastValue => 0;
-        public long CurrentValue => 0;
         public int Count => 0;
         public void Start() { }
         public void Stop() { }
@@ -120,7 +113,6 @@ namespace UnityEngine
             public bool loop { get => m_Owner.m_Loop; set => m_Owner.m_Loop = value; }
             public float duration { get => m_Owner.m_Duration; set => m_Owner.m_Duration = value; }
             public bool playOnAwake { get => m_Owner.m_PlayOnAwake; set => m_Owner.m_PlayOnAwake = value; }
-            public float simulationSpeed { get => m_Owner.m_Speed; set => m_Owner.m_Speed = value; }
         }
         internal ParticleSystemStopAction m_StopAction; internal bool m_Loop = true, m_PlayOnAwake = true; internal float m_Duration = 5, m_Speed = 1;
         public MainModule main => new MainModule { m_Owner = this };
@@ -131,7 +123,6 @@ namespace UnityEngine
         public float time { get; set; } = 5;
         public float startWidth { get; set; } = 1;
         public float endWidth { get; set; } = 1;
-        public bool emitting { get; set; } = true;
         public int positionCount => 0;
         public void Clear() { }
     }
@@ -161,11 +152,8 @@ namespace UnityEngine
     public partial class Display
     {
         public static Display main { get; } = new Display();
-        public static Display[] displays { get; } = { main };
         public int systemWidth => Screen.currentResolution.width;
         public int systemHeight => Screen.currentResolution.height;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
         public bool active => true;
         public void Activate() { }
     }
@@ -226,8 +214,6 @@ namespace UnityEngine
     {
         public float length => 0f;
         public int samples => 0;
-        public int channels => 1;
-        public int frequency => 44100;
     }
 
     /// <summary>No audio device: sources keep their settings and play state; nothing is heard.</summary>
@@ -237,7 +223,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float time { get; set; }
         public bool isPlaying { get; private set; }
@@ -247,7 +232,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = clip != null; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 }
@@ -272,8 +256,6 @@ namespace UnityEngine
         public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys.Clear(); if (value != null) m_Keys.AddRange(value); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe key) { int i = 0; while (i < m_Keys.Count && m_Keys[i].time < key.time) i++; if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1; m_Keys.Insert(i, key); return i; }
         public float Evaluate(float time)
@@ -287,25 +269,15 @@ namespace UnityEngine
             float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
             return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
         }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float s = timeEnd == timeStart ? 0 : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, s), new Keyframe(timeEnd, valueEnd, s, 0));
-        }
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
     }
 
     /// <summary>No asset bundles ship with the stand-in player: loading one gives null.</summary>
     public partial class AssetBundle : Object
     {
-        public static AssetBundle LoadFromFile(string path) => null;
-        public static AssetBundle LoadFromMemory(byte[] binary) => null;
         public T LoadAsset<T>(string name) where T : Object => null;
         public Object LoadAsset(string name) => null;
         public Object LoadAsset(string name, Type type) => null;
-        public string[] GetAllAssetNames() => new string[0];
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 }
 
@@ -315,7 +287,6 @@ namespace UnityEngine
     public partial class AnimationClip : Object
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 30;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; } = true;
     }
@@ -329,11 +300,9 @@ namespace UnityEngine
         public float weight { get; set; }
         public float speed { get; set; } = 1;
         public float time { get; set; }
-        public float normalizedTime { get => length > 0 ? time / length : 0; set => time = value * length; }
         public float length => clip != null ? clip.length : 0;
         public int layer { get; set; }
         public WrapMode wrapMode { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
     }
 
     /// <summary>The legacy animation player: keeps clips by name and which one plays; nothing is posed.</summary>
@@ -341,15 +310,9 @@ namespace UnityEngine
     {
         readonly System.Collections.Generic.List<AnimationState> m_States = new System.Collections.Generic.List<AnimationState>();
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         public bool isPlaying => m_States.Exists(s => s.enabled);
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
-        public int GetClipCount() => m_States.Count;
-        public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); m_States.Add(new AnimationState(clip, newName)); }
-        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
-        public AnimationClip GetClip(string name) => this[name]?.clip;
-        public bool IsPlaying(string name) => this[name]?.enabled ?? false;
         public bool Play() => clip != null && Play(clip.name);
         public bool Play(string animation)
         {

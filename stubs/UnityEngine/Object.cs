@@ -7,7 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
 
@@ -19,7 +18,6 @@ namespace UnityEngine
         string m_Name;
 
         public virtual string name { get => m_Name ?? ""; set => m_Name = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_InstanceId;
         public override int GetHashCode() => m_InstanceId;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !Alive(this);
@@ -98,7 +96,6 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public GameObject gameObject => this;
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
@@ -190,9 +187,6 @@ namespace UnityEngine
             return PlayerLoop.Objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
         public static GameObject FindWithTag(string tag) => PlayerLoop.Objects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => PlayerLoop.Objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
-        public static GameObject CreatePrimitive(PrimitiveType type) { var g = new GameObject(type.ToString()); g.AddComponent<MeshFilter>(); g.AddComponent<MeshRenderer>(); return g; }
 
         internal GameObject Clone(Transform parent, string newName)
         {
@@ -213,7 +207,6 @@ namespace UnityEngine
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public partial class Component : Object
     {
@@ -268,18 +261,15 @@ namespace UnityEngine
             m_Awoken = m_Started = m_OnEnabled = false;
             typeof(MonoBehaviour).GetField(nameof(m_Coroutines), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(this, new List<Coroutine>());
         }
-        public bool useGUILayout { get; set; } = true;
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)PlayerLoop.Find(GetType(), methodName)?.Invoke(this, null));
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in m_Coroutines.ToArray()) if (c.Root == routine) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) c.Stop(); }
         public void Invoke(string methodName, float time) => PlayerLoop.Invoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoop.Invoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => PlayerLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public partial class ScriptableObject : Object

@@ -45,7 +45,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v.Type == JTokenType.String ? (string)v.Value : defaultValue; }
         public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (s_Lock) Values.Remove(key); }
-        public static void DeleteAll() { lock (s_Lock) Values.Clear(); }
         public static void Save()
         {
             lock (s_Lock)

@@ -9,7 +9,6 @@ namespace UnityEngine
     public partial struct UIVertex
     {
         public Vector3 position; public Vector3 normal; public Vector4 tangent; public Color32 color; public Vector4 uv0, uv1, uv2, uv3;
-        public static UIVertex simpleVert => new UIVertex { color = new Color32(255, 255, 255, 255), normal = Vector3.back };
     }
     public partial struct UILineInfo { public int startCharIdx; public int height; public float topY; public float leading; }
     public partial struct UICharInfo { public Vector2 cursorPos; public float charWidth; }
@@ -32,7 +31,6 @@ namespace UnityEngine
         public IList<UIVertex> verts => m_Verts;
         public IList<UILineInfo> lines => m_Lines;
         public int vertexCount => m_Verts.Count;
-        public int lineCount => m_Lines.Count;
         public int characterCount { get; private set; }
         public int characterCountVisible { get; private set; }
         public int fontSizeUsedForBestFit { get; private set; }
@@ -103,8 +101,6 @@ namespace UnityEngine
             rectExtents = new Rect(left, top - ext.y, ext.x, ext.y);
             return true;
         }
-        public float GetPreferredWidth(string str, TextGenerationSettings s) { s.horizontalOverflow = HorizontalWrapMode.Overflow; var t = s.richText ? s_Tags.Replace(str ?? "", "") : str ?? ""; return t.Split('\n').Max(l => l.Sum(c => Advance(c, s.fontSize))); }
-        public float GetPreferredHeight(string str, TextGenerationSettings s) { var t = s.richText ? s_Tags.Replace(str ?? "", "") : str ?? ""; return Layout(t, s.fontSize, s.generationExtents.x, s.horizontalOverflow == HorizontalWrapMode.Wrap).Count * s.fontSize * (s.lineSpacing == 0 ? 1 : s.lineSpacing); }
         public void Invalidate() { m_Verts.Clear(); m_Lines.Clear(); }
     }
 }

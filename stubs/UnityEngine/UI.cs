@@ -11,7 +11,6 @@ namespace UnityEngine
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     public partial class Canvas : Behaviour
     {
@@ -21,17 +20,12 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100;
         public float scaleFactor { get; set; } = 1;
         public float referencePixelsPerUnit { get; set; } = 100;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         public Canvas rootCanvas { get { Canvas root = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; } return root; } }
         public bool isRootCanvas => rootCanvas == this;
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public int renderOrder => sortingOrder;
         /// <summary>Like Unity, a screen-space overlay root canvas sits at the screen's centre scaled by its scale factor,
         /// so its world space is screen pixels.</summary>
         internal void SyncScreen()
@@ -47,7 +41,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
     }
 
@@ -56,9 +49,6 @@ namespace UnityEngine
         public Color GetColor() => m_Color;
         public void SetColor(Color c) => m_Color = c;
         Color m_Color = Color.white;
-        public float GetAlpha() => m_Color.a;
-        public void SetAlpha(float a) => m_Color.a = a;
-        public bool cull { get; set; }
         public void Clear() { }
     }
 
@@ -69,12 +59,6 @@ namespace UnityEngine
         {
             var world = cam == null ? new Vector3(screenPoint.x, screenPoint.y, rect.position.z) : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.WorldToScreenPoint(rect.position).z));
             localPoint = rect.InverseTransformPoint(world);
-            return true;
-        }
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local);
-            worldPoint = rect.TransformPoint(local);
             return true;
         }
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
@@ -134,26 +118,17 @@ namespace UnityEngine.UI
         Color m_Color = Color.white;
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get; set; } = true;
-        public Vector4 raycastPadding { get; set; }
         public virtual Material material { get => m_Material ?? defaultMaterial; set => m_Material = value; }
         Material m_Material;
         static Material s_Default;
         public static Material defaultGraphicMaterial => s_Default ?? (s_Default = new Material(Shader.Find("UI/Default")));
         public virtual Material defaultMaterial => defaultGraphicMaterial;
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => Texture2D.whiteTexture;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
         public int depth => transform.GetSiblingIndex();
-        public virtual void SetAllDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
         public virtual void SetNativeSize() { }
         public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => canvasRenderer.SetColor(targetColor);
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
     }
     public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
@@ -197,18 +172,6 @@ namespace UnityEngine.UI
             foreach (var l in Plain.Split('\n')) n += horizontalOverflow == HorizontalWrapMode.Wrap && width > 0 ? Math.Max(1, (int)Math.Ceiling(LineWidth(l, size) / width)) : 1;
             return n;
         }
-        /// <summary>The size best-fit settles on: the largest size in range whose wrapped lines fit the rect.</summary>
-        public int FittedFontSize
-        {
-            get
-            {
-                if (!resizeTextForBestFit) return fontSize;
-                var r = rectTransform.rect;
-                for (int s = resizeTextMaxSize; s > resizeTextMinSize; s--)
-                    if (Lines(s, r.width) * s * lineSpacing <= r.height + 0.01f && (horizontalOverflow == HorizontalWrapMode.Wrap || Plain.Split('\n').All(l => LineWidth(l, s) <= r.width + 0.01f))) return s;
-                return resizeTextMinSize;
-            }
-        }
         public virtual float minWidth => 0;
         public virtual float preferredWidth => Plain.Split('\n').Max(l => LineWidth(l, fontSize));
         public virtual float flexibleWidth => -1;
@@ -223,30 +186,19 @@ namespace UnityEngine.UI
         };
         TextGenerator m_Generator;
         public TextGenerator cachedTextGenerator { get { var g = m_Generator ?? (m_Generator = new TextGenerator()); g.Populate(m_Text, GetGenerationSettings(rectTransform.rect.size)); return g; } }
-        public TextGenerator cachedTextGeneratorForLayout => cachedTextGenerator;
         public override void SetNativeSize() { }
     }
 
     public partial class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get => m_Override ?? sprite; set => m_Override = value; }
         Sprite m_Override;
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
-        public bool fillCenter { get; set; } = true;
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => m_Fill; set => m_Fill = Mathf.Clamp01(value); }
         float m_Fill = 1;
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool useSpriteMesh { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1;
         public bool hasBorder => sprite != null && sprite.border.sqrMagnitude() > 0;
         public override Texture mainTexture => overrideSprite?.texture ?? Texture2D.whiteTexture;
         public override void SetNativeSize() { var s = overrideSprite; if (s != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height); }
@@ -285,11 +237,6 @@ namespace UnityEngine.UI
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
-        public Selectable selectOnUp { get; set; }
-        public Selectable selectOnDown { get; set; }
-        public Selectable selectOnLeft { get; set; }
-        public Selectable selectOnRight { get; set; }
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
@@ -297,8 +244,6 @@ namespace UnityEngine.UI
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         static readonly List<Selectable> s_All = new List<Selectable>();
-        public static Selectable[] allSelectablesArray => s_All.ToArray();
-        public static int allSelectableCount => s_All.Count;
         bool m_Interactable = true;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get; set; }
@@ -306,7 +251,6 @@ namespace UnityEngine.UI
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
-        public SpriteState spriteState { get; set; }
         public virtual bool IsInteractable()
         {
             if (!m_Interactable) return false;
@@ -322,8 +266,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerUp(PointerEventData eventData) { }
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
-        public Selectable FindSelectableOnUp() => navigation.selectOnUp;
-        public Selectable FindSelectableOnDown() => navigation.selectOnDown;
     }
     public partial struct SpriteState { public Sprite highlightedSprite { get; set; } public Sprite pressedSprite { get; set; } public Sprite selectedSprite { get; set; } public Sprite disabledSprite { get; set; } }
 
@@ -342,11 +284,9 @@ namespace UnityEngine.UI
     {
         [Serializable] public partial class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public Graphic graphic { get; set; }
         public ToggleGroup group { get; set; }
         bool m_IsOn;
         public bool isOn { get => m_IsOn; set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); } }
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
         public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
     }
@@ -361,11 +301,9 @@ namespace UnityEngine.UI
         public float maxValue { get; set; } = 1;
         public bool wholeNumbers { get; set; }
         public Direction direction { get; set; }
-        public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
         float m_Value;
         public float value { get => m_Value; set { var v = Mathf.Clamp(value, minValue, maxValue); if (wholeNumbers) v = Mathf.Round(v); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
-        public float normalizedValue { get => Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
         public void SetValueWithoutNotify(float v) => m_Value = Mathf.Clamp(v, minValue, maxValue);
     }
 
@@ -394,17 +332,13 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
         public bool inertia { get; set; } = true;
         public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1;
         public Vector2 velocity { get; set; }
         public Scrollbar horizontalScrollbar { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         RectTransform View => viewport ?? transform as RectTransform;
         // Content bounds in the viewport's space.
@@ -477,43 +411,25 @@ namespace UnityEngine.UI
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
         [Serializable] public partial class SubmitEvent : UnityEvent<string> { }
         [Serializable] public partial class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public partial class EndEditEvent : UnityEvent<string> { }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         string m_Text = "";
         public string text { get => m_Text; set { var v = value ?? ""; if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit); if (v == m_Text) return; m_Text = v; if (textComponent != null) textComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string(asteriskChar, v.Length) : v; onValueChanged.Invoke(v); } }
-        public void SetTextWithoutNotify(string v) => m_Text = v ?? "";
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public ContentType contentType { get; set; }
         public LineType lineType { get; set; }
         public InputType inputType { get; set; }
-        public CharacterValidation characterValidation { get; set; }
         public TouchScreenKeyboardType keyboardType { get; set; }
         public int characterLimit { get; set; }
         public char asteriskChar { get; set; } = '*';
-        public bool readOnly { get; set; }
         public bool isFocused { get; private set; }
         public bool multiLine => lineType != LineType.SingleLine;
-        public int caretPosition { get; set; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
         public Color caretColor { get; set; } = Color.black;
-        public bool customCaretColor { get; set; }
         public Color selectionColor { get; set; } = new Color(0.66f, 0.8f, 1f, 0.75f);
-        public bool shouldHideMobileInput { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public EndEditEvent onEndEdit { get; set; } = new EndEditEvent();
-        public OnValidateInput onValidateInput { get; set; }
-        public void ActivateInputField() { isFocused = true; }
-        public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(m_Text); }
-        public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
-        public void ForceLabelUpdate() { }
         public virtual void OnSubmit(BaseEventData eventData) { onSubmit.Invoke(m_Text); }
     }
 
@@ -532,7 +448,6 @@ namespace UnityEngine.UI
         public float matchWidthOrHeight { get; set; }
         public float scaleFactor { get; set; } = 1;
         public float referencePixelsPerUnit { get; set; } = 100;
-        public float dynamicPixelsPerUnit { get; set; } = 1;
         /// <summary>The factor the scaler gives its canvas for the current screen (Unity's log-space blend).</summary>
         public float EffectiveScale
         {
@@ -553,10 +468,6 @@ namespace UnityEngine.UI
 
     public partial class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None, TwoD, ThreeD, All }
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; }
-        public LayerMask blockingMask { get; set; } = -1;
         public override Camera eventCamera => GetComponent<Canvas>()?.worldCamera;
         /// <summary>Graphics under the event position in this canvas, topmost (last drawn) first.</summary>
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
@@ -569,20 +480,16 @@ namespace UnityEngine.UI
 
     public partial class LayoutElement : UIBehaviour, ILayoutElement
     {
-        public bool ignoreLayout { get; set; }
         public float minWidth { get; set; } = -1;
         public float minHeight { get; set; } = -1;
         public float preferredWidth { get; set; } = -1;
         public float preferredHeight { get; set; } = -1;
         public float flexibleWidth { get; set; } = -1;
         public float flexibleHeight { get; set; } = -1;
-        public int layoutPriority { get; set; } = 1;
     }
 
     public static partial class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }
 
