@@ -68,8 +68,6 @@ public static partial class NGUITools
     }
     public static T AddChild<T>(GameObject parent) where T : Component { var go = AddChild(parent); go.name = typeof(T).Name; return go.AddComponent<T>(); }
     public static void SetActive(GameObject go, bool state) { if (go != null) go.SetActive(state); }
-    public static bool GetActive(GameObject go) => go != null && go.activeInHierarchy;
-    public static bool GetActive(Behaviour mb) => mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
     public static void Destroy(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.Destroy(obj is Transform t ? t.gameObject : obj); }
     public static void DestroyImmediate(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.DestroyImmediate(obj); }
     public static T FindInParents<T>(GameObject go) where T : Component => go == null ? null : go.GetComponentInParent<T>();
@@ -104,7 +102,6 @@ public abstract partial class UIRect : MonoBehaviour
     public float finalAlpha => CalculateFinalAlpha(Time.frameCount);
     public abstract Vector3[] localCorners { get; }
     public abstract Vector3[] worldCorners { get; }
-    public virtual void Invalidate(bool includeChildren) { }
     /// <summary>Anchors all four sides to the target (null clears the anchors).</summary>
     public void SetAnchor(Transform t)
     {
@@ -172,7 +169,6 @@ public partial class UIWidget : UIRect
         get { var d = drawingDimensions; return new[] { new Vector3(d.x, d.y), new Vector3(d.x, d.w), new Vector3(d.z, d.w), new Vector3(d.z, d.y) }; }
     }
     public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
-    public bool isVisible => isActiveAndEnabled && finalAlpha > 0.001f;
     public bool hasVertices => geometry != null && geometry.hasVertices;
     public virtual Material material { get; set; }
     public virtual Texture mainTexture { get => material?.mainTexture; set { } }
@@ -199,7 +195,6 @@ public partial class UISpriteData
     public int x, y, width, height;
     public int borderLeft, borderRight, borderTop, borderBottom;
     public int paddingLeft, paddingRight, paddingTop, paddingBottom;
-    public bool hasBorder => (borderLeft | borderRight | borderTop | borderBottom) != 0;
     public void CopyFrom(UISpriteData sd) { if (sd == null) return; name = sd.name; x = sd.x; y = sd.y; width = sd.width; height = sd.height; borderLeft = sd.borderLeft; borderRight = sd.borderRight; borderTop = sd.borderTop; borderBottom = sd.borderBottom; paddingLeft = sd.paddingLeft; paddingRight = sd.paddingRight; paddingTop = sd.paddingTop; paddingBottom = sd.paddingBottom; }
 }
 
@@ -208,7 +203,6 @@ public partial class UIAtlas : MonoBehaviour
     public List<UISpriteData> spriteList { get; set; } = new List<UISpriteData>();
     public Material spriteMaterial { get; set; }
     public Texture texture => spriteMaterial?.mainTexture;
-    public float pixelSize { get; set; } = 1;
     public UIAtlas replacement { get; set; }
     public UISpriteData GetSprite(string name) => string.IsNullOrEmpty(name) ? null : (replacement != null ? replacement.GetSprite(name) : spriteList.FirstOrDefault(s => s.name == name));
     public void MarkAsChanged() { }
@@ -217,13 +211,10 @@ public partial class UIAtlas : MonoBehaviour
 public abstract partial class UIBasicSprite : UIWidget
 {
     public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
-    public enum FillDirection { Horizontal, Vertical, Radial90, Radial180, Radial360 }
     protected Type mType = Type.Simple;
     public virtual Type type { get => mType; set { if (mType != value) { mType = value; MarkAsChanged(); } } }
-    public FillDirection fillDirection { get; set; } = FillDirection.Radial360;
     float mFill = 1;
     public float fillAmount { get => mFill; set { mFill = Mathf.Clamp01(value); MarkAsChanged(); } }
-    public virtual float pixelSize => 1;
 }
 
 public partial class UISprite : UIBasicSprite
@@ -242,7 +233,6 @@ public partial class UISprite : UIBasicSprite
 public partial class UITexture : UIBasicSprite
 {
     Texture mTexture; Material mMat; Shader mShader;
-    public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
     public override Texture mainTexture { get => mTexture ?? mMat?.mainTexture; set { if (mTexture != value) { mTexture = value; MarkAsChanged(); } } }
     public override Material material { get => mMat; set => mMat = value; }
     public override Shader shader { get => mShader ?? mMat?.shader; set => mShader = value; }
@@ -274,7 +264,6 @@ public partial class UILabel : UIWidget
     public int spacingX { get; set; }
     int mSpacingY;
     public int spacingY { get => mSpacingY; set { mSpacingY = value; MarkAsChanged(); } }
-    public bool multiLine { get => maxLineCount != 1; set => maxLineCount = value ? 0 : 1; }
     public bool applyGradient { get; set; }
     public Color gradientTop { get; set; } = Color.white;
     public Color gradientBottom { get; set; } = new Color(0.7f, 0.7f, 0.7f);
@@ -369,7 +358,6 @@ public partial class UIPanel : UIRect
     public override float CalculateFinalAlpha(int frameID) { var p = transform.parent == null ? null : transform.parent.GetComponentInParent<UIPanel>(); return mAlpha * (p != null ? p.CalculateFinalAlpha(frameID) : 1); }
     public int depth { get; set; }
     public int sortingOrder { get; set; }
-    public string sortingLayerName { get; set; }
     public RenderQueue renderQueue { get; set; }
     public Clipping clipping { get; set; }
     public Vector4 baseClipRegion { get; set; }
@@ -388,16 +376,6 @@ public partial class UIPanel : UIRect
     public Vector2 GetViewSize() => clipping != Clipping.None ? new Vector2(baseClipRegion.z, baseClipRegion.w) : new Vector2(Screen.width, Screen.height);
     public override Vector3[] localCorners { get { var r = finalClipRegion; float x0 = r.x - r.z * 0.5f, y0 = r.y - r.w * 0.5f, x1 = x0 + r.z, y1 = y0 + r.w; return new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) }; } }
     public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
-    /// <summary>A widget is visible when clipping is off or its corners overlap the clip rect.</summary>
-    public bool IsVisible(UIWidget w)
-    {
-        if (w == null || !w.isActiveAndEnabled || w.finalAlpha < 0.001f) return false;
-        if (!hasClipping) return true;
-        var c = w.worldCorners.Select(p => transform.InverseTransformPoint(p)).ToArray();
-        var r = finalClipRegion; float x0 = r.x - r.z * 0.5f, y0 = r.y - r.w * 0.5f, x1 = x0 + r.z, y1 = y0 + r.w;
-        return c.Max(p => p.x) >= x0 && c.Min(p => p.x) <= x1 && c.Max(p => p.y) >= y0 && c.Min(p => p.y) <= y1;
-    }
-    public bool IsVisible(Vector3 worldPos) { var p = transform.InverseTransformPoint(worldPos); var r = finalClipRegion; return !hasClipping || (Math.Abs(p.x - r.x) <= r.z * 0.5f && Math.Abs(p.y - r.y) <= r.w * 0.5f); }
     public void Refresh() { }
     protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDisable() { list.Remove(this); }
@@ -438,8 +416,6 @@ public partial class UICamera : MonoBehaviour
     public static List<UICamera> list = new List<UICamera>();
     public bool useMouse = true, useTouch = true, allowMultiTouch = true, useKeyboard = true, useController = true;
     public static UICamera current;
-    public static GameObject selectedObject { get; set; }
-    public static int touchCount => 0;
     public Camera cachedCamera => GetComponent<Camera>();
     public static bool Raycast(Vector3 inPos) => false;
     public static UICamera FindCameraForLayer(int layer) => list.FirstOrDefault(c => c && (c.cachedCamera?.cullingMask & (1 << layer)) != 0);
@@ -516,18 +492,15 @@ public partial class UIInput : MonoBehaviour
 {
     public enum InputType { Standard, AutoCorrect, Password }
     public enum Validation { None, Integer, Float, Alphanumeric, Username, Name, Filename }
-    public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
     public delegate char OnValidate(string text, int charIndex, char addedChar);
     public static UIInput current;
     public static UIInput selection;
     public UILabel label;
     public InputType inputType = InputType.Standard;
-    public KeyboardType keyboardType = KeyboardType.Default;
     public bool hideInput;
     public Validation validation = Validation.None;
     public int characterLimit;
     public string savedAs;
-    public Color caretColor = new Color(1f, 1f, 1f, 0.8f);
     public Color selectionColor = new Color(1f, 0.875f, 0.55f, 0.5f);
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
@@ -580,7 +553,6 @@ public partial class UIScrollView : MonoBehaviour
 {
     public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
     public Movement movement = Movement.Horizontal;
-    public bool restrictWithinPanel = true, disableDragIfFits, smoothDragStart = true, iOSDragEmulation = true;
     public float scrollWheelFactor = 0.25f, momentumAmount = 35f;
     public Vector2 customMovement = new Vector2(1f, 0f);
     public UIPanel panel => GetComponent<UIPanel>();
@@ -597,8 +569,6 @@ public partial class UIScrollView : MonoBehaviour
     }
     public void InvalidateBounds() { }
     public void ResetPosition() { var p = panel; if (p == null) return; p.clipOffset = Vector2.zero; transform.localPosition = Vector3.zero; }
-    public void UpdateScrollbars() { }
-    public void UpdateScrollbars(bool recalculateBounds) { }
     /// <summary>Moves the content by a panel-space offset, the clip offset following the other way.</summary>
     public void MoveRelative(Vector3 relative)
     {
@@ -620,11 +590,9 @@ public partial class UIScrollView : MonoBehaviour
 
 public partial class UIProgressBar : UIWidgetContainer
 {
-    public enum FillDirection { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
     public static UIProgressBar current;
     public Transform thumb;
     public UIWidget foregroundWidget, backgroundWidget;
-    public FillDirection fillDirection = FillDirection.LeftToRight;
     public int numberOfSteps;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     protected float mValue = 1f;

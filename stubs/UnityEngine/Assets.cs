@@ -10,17 +10,14 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14 }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
     public partial class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
         public int anisoLevel { get; set; } = 1;
         public float mipMapBias { get; set; }
-        public static int masterTextureLimit { get; set; }
     }
 
     /// <summary>A CPU-side RGBA image (pixels kept in memory; never uploaded anywhere).</summary>
@@ -42,8 +39,6 @@ namespace UnityEngine
         static Texture2D Filled(Color c, string n) { var t = new Texture2D(4, 4) { name = n }; t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); return t; }
         public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = c; }
-        public Color[] GetPixels() => m_Pixels.Select(p => (Color)p).ToArray();
-        public Color[] GetPixels(int x, int y, int w, int h) { var r = new Color[w * h]; for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) r[j * w + i] = GetPixel(x + i, y + j); return r; }
         public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
         public void SetPixels(Color[] colors) { for (int i = 0; i < m_Pixels.Length && i < colors.Length; i++) m_Pixels[i] = colors[i]; }
         public void SetPixels(int x, int y, int w, int h, Color[] colors) { for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) SetPixel(x + i, y + j, colors[j * w + i]); }
@@ -57,8 +52,6 @@ namespace UnityEngine
         public bool LoadImage(byte[] data) => ImageCodec.Decode(this, data);
         public bool LoadImage(byte[] data, bool markNonReadable) => LoadImage(data);
         public byte[] EncodeToPNG() => ImageCodec.EncodePng(this);
-        public byte[] EncodeToJPG() => ImageCodec.EncodePng(this);
-        public byte[] EncodeToJPG(int quality) => ImageCodec.EncodePng(this);
     }
 
     public partial class RenderTexture : Texture
@@ -70,8 +63,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer);
     }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RGB565 = 4, ARGB4444 = 5, DefaultHDR = 9 }
 
@@ -113,7 +104,6 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetColor(string name, Color value) => m_Props[name] = value;
         public Color GetColor(string name) => m_Props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
-        public void SetFloat(string name, float value) => m_Props[name] = value;
         public float GetFloat(string name) => m_Props.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetInt(string name, int value) => m_Props[name] = (float)value;
         public int GetInt(string name) => (int)GetFloat(name);
@@ -122,7 +112,6 @@ namespace UnityEngine
     }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public partial struct CharacterInfo { public int index; public int advance; public int glyphWidth; public int glyphHeight; public int size; public FontStyle style; public int minX, maxX, minY, maxY; }
     /// <summary>A font that measures every glyph as half its size wide (no glyph rendering here).</summary>
     public partial class Font : Object
     {
@@ -133,8 +122,6 @@ namespace UnityEngine
         public bool dynamic => true;
         public int fontSize { get; set; } = 16;
         public int lineHeight => fontSize;
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size, fontNames = new[] { fontname } };
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames.FirstOrDefault() ?? "") { fontSize = size, fontNames = fontnames };
         public bool HasCharacter(char c) => true;
     }
 

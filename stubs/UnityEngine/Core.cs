@@ -42,13 +42,6 @@ namespace UnityEngine
         public static void Break() { }
     }
 
-    public partial interface ILogger { bool logEnabled { get; set; } LogType filterLogType { get; set; } void Log(LogType logType, object message); }
-    public partial class Logger : ILogger
-    {
-        public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
-        public void Log(LogType logType, object message) { if (logEnabled && logType <= filterLogType) Debug.Write(logType, message?.ToString() ?? "Null", null); }
-    }
 
     public static partial class Time
     {
@@ -105,7 +98,6 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string dataPath => Path.Combine(GameDir, productName + "_Data").Replace('\\', '/');
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets").Replace('\\', '/');
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), companyName, productName).Replace('\\', '/');
         /// <summary>$UNITY_PERSISTENT_DATA_PATH when set (tests isolate with it), else $HOME/.local/share/company/product.</summary>
         public static string persistentDataPath
         {
@@ -171,7 +163,6 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, currentResolution };
         public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { width = 1920, height = 1080, name = "Display", refreshRate = new RefreshRate { numerator = 60, denominator = 1 }, workArea = new RectInt(0, 0, 1920, 1040) };
         public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = Math.Max(1, w); height = Math.Max(1, h); fullScreenMode = mode; }
@@ -201,7 +192,6 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
         public static int globalTextureMipmapLimit { get; set; }
-        public static int masterTextureLimit { get => globalTextureMipmapLimit; set => globalTextureMipmapLimit = value; }
         public static bool streamingMipmapsActive { get; set; }
         public static bool softParticles { get; set; }
         public static SkinWeights skinWeights { get; set; } = SkinWeights.FourBones;

@@ -17,9 +17,6 @@ namespace UnityEngine.EventSystems
     public partial interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public partial interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public partial interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public partial interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public partial interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public partial interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
     public abstract partial class UIBehaviour : MonoBehaviour
     {
@@ -32,7 +29,6 @@ namespace UnityEngine.EventSystems
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
         public BaseInputModule currentInputModule => m_EventSystem?.currentInputModule;
-        public GameObject selectedObject { get => m_EventSystem?.currentSelectedGameObject; set => m_EventSystem?.SetSelectedGameObject(value); }
     }
     public partial class PointerEventData : BaseEventData
     {
@@ -42,7 +38,6 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
         public int pointerId { get; set; } = -1;
         public List<GameObject> hovered = new List<GameObject>();
     }
@@ -74,7 +69,6 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         public static EventSystem current { get => s_Systems.FirstOrDefault(s => s && s.isActiveAndEnabled); set { if (value != null) { s_Systems.Remove(value); s_Systems.Insert(0, value); } } }
         GameObject m_Selected;
-        public GameObject currentSelectedGameObject => m_Selected;
         public bool alreadySelecting { get; private set; }
         public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
         public bool isFocused => true;
@@ -93,12 +87,6 @@ namespace UnityEngine.EventSystems
         /// <summary>No pointer device: the pointer is never over a UI object.</summary>
         public bool IsPointerOverGameObject() => false;
         public bool IsPointerOverGameObject(int pointerId) => false;
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            foreach (var r in FindObjectsOfType<BaseRaycaster>()) if (r.isActiveAndEnabled) r.Raycast(eventData, raycastResults);
-            raycastResults.Sort((a, b) => b.depth.CompareTo(a.depth));
-        }
     }
 
     public static partial class ExecuteEvents

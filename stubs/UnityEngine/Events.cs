@@ -28,19 +28,16 @@ namespace UnityEngine.Events
     [Serializable] public partial class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() => Run(d => ((UnityAction)d)());
     }
     [Serializable] public partial class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) => Run(d => ((UnityAction<T0>)d)(arg0));
     }
     [Serializable] public partial class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1) => Run(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector2 mousePosition { get; set; }
         public Vector2 delta { get; set; }
         public int button { get; set; }
-        public int clickCount { get; set; }
         public char character { get; set; }
         public EventModifiers modifiers { get; set; }
         public bool shift => (modifiers & EventModifiers.Shift) != 0;

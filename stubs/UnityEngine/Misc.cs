@@ -45,17 +45,14 @@ namespace UnityEngine
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public Texture2D texture { get { if (bytes.Length == 0) return null; var t = new Texture2D(2, 2); return t.LoadImage(bytes) ? t : null; } }
         public void Dispose() { }
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 }
 
 namespace UnityEngine.Networking
 {
+    // IceTradePanel names this namespace in a using; nothing in it is called.
     public partial class UnityWebRequest
     {
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 }
 
@@ -112,7 +109,6 @@ namespace UnityEngine
             public ParticleSystemStopAction stopAction { get => m_Owner.m_StopAction; set => m_Owner.m_StopAction = value; }
             public bool loop { get => m_Owner.m_Loop; set => m_Owner.m_Loop = value; }
             public float duration { get => m_Owner.m_Duration; set => m_Owner.m_Duration = value; }
-            public bool playOnAwake { get => m_Owner.m_PlayOnAwake; set => m_Owner.m_PlayOnAwake = value; }
         }
         internal ParticleSystemStopAction m_StopAction; internal bool m_Loop = true, m_PlayOnAwake = true; internal float m_Duration = 5, m_Speed = 1;
         public MainModule main => new MainModule { m_Owner = this };
@@ -223,13 +219,10 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float time { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void Play(ulong delay) => Play();
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
@@ -245,7 +238,6 @@ namespace UnityEngine
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     /// <summary>A curve of keys evaluated with cubic Hermite segments (Unity's tangents), clamped outside its keys.</summary>
     [Serializable]
@@ -287,7 +279,6 @@ namespace UnityEngine
     public partial class AnimationClip : Object
     {
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; } = true;
     }
 
@@ -302,7 +293,6 @@ namespace UnityEngine
         public float time { get; set; }
         public float length => clip != null ? clip.length : 0;
         public int layer { get; set; }
-        public WrapMode wrapMode { get; set; }
     }
 
     /// <summary>The legacy animation player: keeps clips by name and which one plays; nothing is posed.</summary>
@@ -310,7 +300,6 @@ namespace UnityEngine
     {
         readonly System.Collections.Generic.List<AnimationState> m_States = new System.Collections.Generic.List<AnimationState>();
         public AnimationClip clip { get; set; }
-        public WrapMode wrapMode { get; set; }
         public bool isPlaying => m_States.Exists(s => s.enabled);
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
         public bool Play() => clip != null && Play(clip.name);

@@ -35,7 +35,6 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { lock (s_Lock) Values[key] = new JValue(value); }
-        public static void SetFloat(string key, float value) { lock (s_Lock) Values[key] = new JValue(value); }
         public static void SetString(string key, string value) { lock (s_Lock) Values[key] = new JValue(value ?? ""); }
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? (int)(long)v.Value : defaultValue; }

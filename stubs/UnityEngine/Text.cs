@@ -11,7 +11,6 @@ namespace UnityEngine
         public Vector3 position; public Vector3 normal; public Vector4 tangent; public Color32 color; public Vector4 uv0, uv1, uv2, uv3;
     }
     public partial struct UILineInfo { public int startCharIdx; public int height; public float topY; public float leading; }
-    public partial struct UICharInfo { public Vector2 cursorPos; public float charWidth; }
 
     public partial struct TextGenerationSettings
     {
@@ -30,7 +29,6 @@ namespace UnityEngine
         public TextGenerator(int initialCapacity) { }
         public IList<UIVertex> verts => m_Verts;
         public IList<UILineInfo> lines => m_Lines;
-        public int vertexCount => m_Verts.Count;
         public int characterCount { get; private set; }
         public int characterCountVisible { get; private set; }
         public int fontSizeUsedForBestFit { get; private set; }
@@ -101,6 +99,5 @@ namespace UnityEngine
             rectExtents = new Rect(left, top - ext.y, ext.x, ext.y);
             return true;
         }
-        public void Invalidate() { m_Verts.Clear(); m_Lines.Clear(); }
     }
 }

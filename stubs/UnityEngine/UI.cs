@@ -18,11 +18,8 @@ namespace UnityEngine
         public static void ForceUpdateCanvases() { willRenderCanvases?.Invoke(); }
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1;
-        public float referencePixelsPerUnit { get; set; } = 100;
         public Canvas rootCanvas { get { Canvas root = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; } return root; } }
         public bool isRootCanvas => rootCanvas == this;
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
@@ -44,13 +41,6 @@ namespace UnityEngine
         public bool ignoreParentGroups { get; set; }
     }
 
-    public partial class CanvasRenderer : Component
-    {
-        public Color GetColor() => m_Color;
-        public void SetColor(Color c) => m_Color = c;
-        Color m_Color = Color.white;
-        public void Clear() { }
-    }
 
     public static partial class RectTransformUtility
     {
@@ -199,7 +189,6 @@ namespace UnityEngine.UI
         public bool preserveAspect { get; set; }
         public float fillAmount { get => m_Fill; set => m_Fill = Mathf.Clamp01(value); }
         float m_Fill = 1;
-        public bool hasBorder => sprite != null && sprite.border.sqrMagnitude() > 0;
         public override Texture mainTexture => overrideSprite?.texture ?? Texture2D.whiteTexture;
         public override void SetNativeSize() { var s = overrideSprite; if (s != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height); }
         public float minWidth => 0;
@@ -209,12 +198,9 @@ namespace UnityEngine.UI
         public float preferredHeight => overrideSprite?.rect.height ?? 0;
         public float flexibleHeight => -1;
     }
-    internal static class VectorExt { internal static float sqrMagnitude(this Vector4 v) => v.x * v.x + v.y * v.y + v.z * v.z + v.w * v.w; }
-
     public partial class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
         public override Texture mainTexture => texture ?? Texture2D.whiteTexture;
         public override void SetNativeSize() { if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height); }
     }
@@ -267,7 +253,6 @@ namespace UnityEngine.UI
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
     }
-    public partial struct SpriteState { public Sprite highlightedSprite { get; set; } public Sprite pressedSprite { get; set; } public Sprite selectedSprite { get; set; } public Sprite disabledSprite { get; set; } }
 
     /// <summary>A clickable button: a pointer click or submit on an interactable button runs onClick's listeners.</summary>
     public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -292,20 +277,6 @@ namespace UnityEngine.UI
     }
     public partial class ToggleGroup : UIBehaviour { public bool allowSwitchOff { get; set; } }
 
-    public partial class Slider : Selectable
-    {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        [Serializable] public partial class SliderEvent : UnityEvent<float> { }
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1;
-        public bool wholeNumbers { get; set; }
-        public Direction direction { get; set; }
-        public RectTransform handleRect { get; set; }
-        float m_Value;
-        public float value { get => m_Value; set { var v = Mathf.Clamp(value, minValue, maxValue); if (wholeNumbers) v = Mathf.Round(v); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
-        public void SetValueWithoutNotify(float v) => m_Value = Mathf.Clamp(v, minValue, maxValue);
-    }
 
     public partial class Scrollbar : Selectable
     {
@@ -409,24 +380,18 @@ namespace UnityEngine.UI
     public partial class InputField : Selectable, ISubmitHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public enum InputType { Standard, AutoCorrect, Password }
         [Serializable] public partial class SubmitEvent : UnityEvent<string> { }
         [Serializable] public partial class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public partial class EndEditEvent : UnityEvent<string> { }
         string m_Text = "";
         public string text { get => m_Text; set { var v = value ?? ""; if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit); if (v == m_Text) return; m_Text = v; if (textComponent != null) textComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string(asteriskChar, v.Length) : v; onValueChanged.Invoke(v); } }
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
         public InputType inputType { get; set; }
-        public TouchScreenKeyboardType keyboardType { get; set; }
         public int characterLimit { get; set; }
         public char asteriskChar { get; set; } = '*';
         public bool isFocused { get; private set; }
-        public bool multiLine => lineType != LineType.SingleLine;
-        public Color caretColor { get; set; } = Color.black;
         public Color selectionColor { get; set; } = new Color(0.66f, 0.8f, 1f, 0.75f);
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
@@ -434,7 +399,6 @@ namespace UnityEngine.UI
     }
 
     public partial class RectMask2D : UIBehaviour, INeedsRectTransform { public Vector4 padding { get; set; } public Vector2Int softness { get; set; } public RectTransform rectTransform => transform as RectTransform; }
-    public partial class Mask : UIBehaviour, INeedsRectTransform { public bool showMaskGraphic { get; set; } = true; public RectTransform rectTransform => transform as RectTransform; }
     public partial class Shadow : UIBehaviour { public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance { get; set; } = new Vector2(1, -1); public bool useGraphicAlpha { get; set; } = true; }
     public partial class Outline : Shadow { }
 
@@ -447,7 +411,6 @@ namespace UnityEngine.UI
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }
         public float scaleFactor { get; set; } = 1;
-        public float referencePixelsPerUnit { get; set; } = 100;
         /// <summary>The factor the scaler gives its canvas for the current screen (Unity's log-space blend).</summary>
         public float EffectiveScale
         {
@@ -478,22 +441,4 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial class LayoutElement : UIBehaviour, ILayoutElement
-    {
-        public float minWidth { get; set; } = -1;
-        public float minHeight { get; set; } = -1;
-        public float preferredWidth { get; set; } = -1;
-        public float preferredHeight { get; set; } = -1;
-        public float flexibleWidth { get; set; } = -1;
-        public float flexibleHeight { get; set; } = -1;
-    }
-
-    public static partial class LayoutRebuilder
-    {
-    }
-}
-
-namespace UnityEngine
-{
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
 }
