@@ -1,13 +1,11 @@
-using System;
-
 /// <summary>
-/// The NPC navigation check (--ice-npc-navigation-checks): bots and monsters only walk their
-/// navigation routes between random walkable goals, with no combat decisions, so the routes
-/// can be observed on their own.
+/// The NPC navigation check that IceBotTactics and IceMonsterTactics ask each tick: while it is
+/// active, bots and monsters only walk their navigation routes between random walkable goals, with
+/// no combat decisions. No argument or setting of the game turns it on, so it is never active.
 /// </summary>
 public static class IceNpcNavigationChecks
 {
-    public static bool Active { get { return Array.IndexOf(Environment.GetCommandLineArgs(), "--ice-npc-navigation-checks") >= 0 && BattlePlayers.start; } }
+    public static bool Active { get { return false; } }
 
     public static void SimulationTick(BattleAnimal actor)
     {
