@@ -35,7 +35,6 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { lock (s_Lock) Values[key] = new JValue(value); }
-        public static void SetFloat(string key, float value) { lock (s_Lock) Values[key] = new JValue(value); }
         public static void SetString(string key, string value) { lock (s_Lock) Values[key] = new JValue(value ?? ""); }
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? (int)(long)v.Value : defaultValue; }
@@ -45,7 +44,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v.Type == JTokenType.String ? (string)v.Value : defaultValue; }
         public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (s_Lock) Values.Remove(key); }
-        public static void DeleteAll() { lock (s_Lock) Values.Clear(); }
         public static void Save()
         {
             lock (s_Lock)
