@@ -271,18 +271,24 @@ namespace IceService {
                 case "loaded": {
                     room.Loaded.Add(viewer);
                     if (viewer != 0) { var m = s.members.First(v => v.playerId == viewer); if (m.status == "loading") m.status = "active"; }
-                    // The round begins when every member (and a service room's worker) has loaded.
-                    if (s.phase == "loading" && s.members.All(m => room.Loaded.Contains(m.playerId)) && (s.simulationOwner != "service" || room.Loaded.Contains(0))) {
+                    // The round begins when every member still in it (and a service room's worker) has loaded.
+                    if (s.phase == "loading" && s.members.All(m => m.status == "left" || room.Loaded.Contains(m.playerId)) && (s.simulationOwner != "service" || room.Loaded.Contains(0))) {
                         s.phase = "active"; s.readyAt = Clock();
                         foreach (var m in s.members) { var raid = ByPublicId(m.playerId).Extraction.raid; if (raid != null && raid.id == m.raidId && raid.status == "reserved") { raid.status = "active"; raid.readyAt = s.readyAt; } }
                     }
                     break;
                 }
                 case "load_failed": {
-                    // A member that cannot load ends the round before it starts: every reserved raid is settled as load_failure.
+                    // A member that cannot load leaves with its raid settled as load_failure; without the
+                    // host (or with nobody left) the round cannot start and every reserved raid is settled so.
                     Need(s.phase == "loading", "对局已开始。");
-                    foreach (var m in s.members) { var account = ByPublicId(m.playerId); var raid = account.Extraction.raid; if (raid != null && raid.id == m.raidId) Settle(account, "load_failure", null, null); m.status = "left"; }
-                    Close(room, "load_failed");
+                    foreach (var m in s.members.Where(m => m.status != "left" && (m.playerId == viewer || host))) {
+                        var account = ByPublicId(m.playerId); var raid = account.Extraction.raid;
+                        if (raid != null && raid.id == m.raidId) Settle(account, "load_failure", null, null);
+                        m.status = "left";
+                    }
+                    if (host || s.members.All(m => m.status == "left")) Close(room, "load_failed");
+                    else goto case "loaded";
                     break;
                 }
                 case "input": {
