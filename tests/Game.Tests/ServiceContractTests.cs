@@ -57,6 +57,38 @@ public class ServiceContractTests
         }
     }
 
+    /// <summary>Runs the built player as a server worker with the given config; returns its exit code and output.</summary>
+    static int Worker(string config, out string output)
+    {
+        string exe = null;
+        for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null && exe == null; dir = dir.Parent)
+            if (File.Exists(Path.Combine(dir.FullName, "out", "Game", "IcePcTest.exe"))) exe = Path.Combine(dir.FullName, "out", "Game", "IcePcTest.exe");
+        Assert.True(exe != null, "build stubs/UnityPlayer first");
+        string file = Path.GetTempFileName(); File.WriteAllText(file, config);
+        bool mono = Path.DirectorySeparatorChar == '/';
+        var start = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + "--ice-worker-config \"" + file + "\"")
+        { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false, RedirectStandardOutput = true };
+        using (var process = Process.Start(start))
+        {
+            output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(60000));
+            File.Delete(file);
+            return process.ExitCode;
+        }
+    }
+
+    [Fact]
+    public void WorkerChannelRefusesAStrangerAndTheWorkerEndsOnIt()
+    {
+        using (var service = new Service("--worker-rooms 1"))
+        {
+            // A room and token the service never issued: 403, on which IceServerWorker quits 14.
+            Assert.True(14 == Worker("{\"roomId\":\"nosuchroom\",\"workerToken\":\"guess\",\"serviceUrl\":\"" + service.Url + "/\"}", out string refused), refused);
+            // A config that names no loopback service is refused before any request: 12.
+            Assert.True(12 == Worker("{\"roomId\":\"r\",\"workerToken\":\"t\",\"serviceUrl\":\"http://example.com/\"}", out string invalid), invalid);
+        }
+    }
+
     /// <summary>An account request as IceAccountForms makes it: async_begin, then async_take until it is done.</summary>
     static JObject Account(object body)
     {
