@@ -54,8 +54,10 @@ public class ShellTests
     [Fact]
     public void ShellModesMenuNoticeAndRevocation()
     {
+        // Another test of the collection may have installed the shell already; a fresh one starts at Login.
+        bool fresh = GameObject.Find("IcePcGame") == null;
         typeof(IcePcGame).GetMethod("Install", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        Assert.Equal(IcePcGame.PcMode.Login, IcePcGame.Mode);
+        if (fresh) Assert.Equal(IcePcGame.PcMode.Login, IcePcGame.Mode);
         Frames(3);
         // Without a login screen the local test opens the lobby; the shell made its components.
         Assert.Equal(IcePcGame.PcMode.Lobby, IcePcGame.Mode);
