@@ -1,4 +1,4 @@
-// G7: the trade panel the lobby opens (IcePcGame adds it), driven through its own buttons against
+// G7: the trade panel the lobby's trade button opens (IcePcGame adds it, BindLobby makes the button), driven through its own buttons against
 // stubs/IceService's market and identity endpoints; then the identity/level gates and gift limits
 // IceTradePanel checks, and the independent-gift texts (IceManualGiftText).
 using System;
@@ -121,7 +121,7 @@ public class TradeTests : IDisposable
 	static void Type(string field, string text) => GameObject.Find(field).GetComponent<InputField>().onValueChanged.Invoke(text);
 
 	/// <summary>Signs in through the account store's asynchronous route, as the login screen does.</summary>
-	void SignIn(string name)
+	void SignIn(string name, Action open = null)
 	{
 		string begin = IcePcAccountStore.Execute("async_begin", JsonUtility.ToJson(new Begin { operation = "account",
 			payload = JsonUtility.ToJson(new Login { action = "login", identifier = name, password = Password }) }));
@@ -135,8 +135,24 @@ public class TradeTests : IDisposable
 		}
 		Assert.Equal(name, IcePcAccountStore.CurrentUsername);
 		Frames(2);
-		panel.Open();
+		(open ?? panel.Open)();
 		Settle();
+		Assert.True(IceTradePanel.IsOpen);
+	}
+
+	/// <summary>The lobby's entry: BindLobby copies the hall's friend button (NGUI content, stood in by a bare hierarchy) into a trade button.</summary>
+	static void LobbyTradeButton(GameObject hall)
+	{
+		var friend = new GameObject("friend_btn");
+		friend.transform.SetParent(new GameObject("left_panel").transform, false);
+		friend.transform.parent.SetParent(new GameObject("Anchor_left").transform, false);
+		friend.transform.parent.parent.SetParent(hall.transform, false);
+		IceTradePanel.BindLobby(hall.transform);
+		IceTradePanel.BindLobby(hall.transform);
+		var panel = hall.transform.Find("Anchor_left/left_panel");
+		Assert.Equal(2, panel.childCount);
+		var trade = panel.Find("pc_trade_btn").gameObject;
+		UIEventListener.Get(trade).onClick(trade);
 	}
 
 	/// <summary>The identity gate the first trade opens, passed through the panel's verification button and the provider's page.</summary>
@@ -157,7 +173,9 @@ public class TradeTests : IDisposable
 	{
 		Start("--account qatradea:" + Password + " --account qatradeb:" + Password + " --account-level 20");
 		// A lists 500 of its 1000 gold for 20 diamonds.
-		SignIn("qatradea");
+		var hall = new GameObject("HallPanel");
+		SignIn("qatradea", () => LobbyTradeButton(hall));
+		UnityEngine.Object.Destroy(hall);
 		VerifyIdentity();
 		int sellerId = State.playerId;
 		Click("MarketTab1"); Type("SellGold", "500"); Click("ListOrder"); Click("CommitTrade"); Settle();
