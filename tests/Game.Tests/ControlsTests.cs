@@ -1,5 +1,5 @@
 // G9: the PC controls in the shell's local battle (IcePcGame's round over Resources/nmi/field). There
-// is no input device, so the QA entry points the mouse and S key lead to are called: MoveToWorld
+// is no input device, so the calls the mouse and S key lead to are made: TryHandleScreenClick, MoveToWorld
 // (right click), AttackTarget (left click on an enemy), StopMovement (S); then the same calls as a
 // room guest, which only send commands, and the path planner's edge cases.
 using System;
@@ -63,6 +63,18 @@ public class ControlsTests
 			Assert.Equal("arrived", IcePcControls.LastPathStatus);
 			Assert.True((Me - goal).magnitude < 0.2f, "stopped at " + Me);
 
+			// A right click on the ground goes through the battle camera to the same planner (the
+			// scene's camera is content: one over the field stands in).
+			var eye = new GameObject("BattleCamera") { tag = "MainCamera" };
+			eye.AddComponent<Camera>();
+			eye.transform.position = Me + new Vector3(0f, 18f, -9f);
+			eye.transform.LookAt(Me);
+			Vector3 clicked = NearGoal();
+			Vector3 screen = Camera.main.WorldToScreenPoint(clicked);
+			Assert.True(IcePcControls.TryHandleScreenClick(new Vector2(screen.x, screen.y), 1));
+			UnityEngine.Object.Destroy(eye);
+			Assert.Equal(clicked.x, IcePcControls.RequestedDestination.x, 1);
+			Assert.Equal(clicked.z, IcePcControls.RequestedDestination.z, 1);
 			// S stops a move under way: the unit halts where it is.
 			Assert.True(IcePcControls.MoveToWorld(NearGoal()));
 			Frames(20);
