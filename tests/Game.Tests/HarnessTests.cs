@@ -9,13 +9,17 @@ using UnityEngine;
 using Xunit;
 
 [Collection("IcePcShell")]
-public class HarnessTests
+public class HarnessTests : IDisposable
 {
+	readonly System.Collections.Generic.List<string> folders = new System.Collections.Generic.List<string>();
+
+	public void Dispose() { foreach (string folder in folders) try { Directory.Delete(folder, true); } catch (IOException) { } }
+
 	[Serializable] class LocaleReport { public bool passed; public string error, initialLocale, restoredLocale; public string[] locales; }
 	[Serializable] class Page { public string locale, page, status, reason; }
 	[Serializable] class LocalesReport { public bool complete; public int expectedPages; public string[] requestedLocales; public Page[] pages; }
 
-	static string Folder() { string path = Path.Combine(Path.GetTempPath(), "ice-harness-" + Guid.NewGuid().ToString("N")); Directory.CreateDirectory(path); return path; }
+	string Folder() { string path = Path.Combine(Path.GetTempPath(), "ice-harness-" + Guid.NewGuid().ToString("N")); Directory.CreateDirectory(path); folders.Add(path); return path; }
 
 	/// <summary>Runs IcePcTest.exe with the arguments; the exit code and its log (errors after the rest).</summary>
 	static int Run(string arguments, out string log, int seconds = 120)
