@@ -120,6 +120,8 @@ namespace IceService {
                     Need(o.sellerId != a.PublicId, "不能购买自己的挂单。");
                     var seller = ByPublicId(o.sellerId); TradeGate(seller, "seller");
                     Need(m.Diamonds >= o.price, "钻石不足。", 409, "INSUFFICIENT_DIAMONDS");
+                    // The client's balance is paid + reward + earned: the price is taken from the reward diamonds first.
+                    int fromReward = Math.Min(m.RewardDiamonds, o.price); m.RewardDiamonds -= fromReward; m.EarnedDiamonds -= o.price - fromReward;
                     m.Diamonds -= o.price; x.gold += o.gold;
                     seller.Market.FrozenGold -= o.gold; seller.Market.Diamonds += o.price - o.fee; seller.Market.EarnedDiamonds += o.price - o.fee;
                     o.status = "sold";

@@ -98,7 +98,8 @@ public class TradeTests : IDisposable
 
 	object Field(string name) => typeof(IceTradePanel).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
 	IceTradePanel.State State => (IceTradePanel.State)Field("state");
-	string Notice => (string)Field("notice");
+	/// <summary>The diamond balance the panel shows and checks prices against.</summary>
+	long Diamonds => (long)typeof(IceTradePanel).GetProperty("Diamonds", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
 
 	/// <summary>Frames until the panel has no market or identity request in flight.</summary>
 	void Settle()
@@ -196,7 +197,7 @@ public class TradeTests : IDisposable
 		SignIn("qatradeb");
 		Click("BuyOrder"); Click("CommitTrade"); Settle();
 		Assert.Equal(1500, State.gold);
-		Assert.Equal(80, State.wallet.diamonds);
+		Assert.Equal(80, Diamonds);
 		Click("MarketTab2"); Click("GiftFriend" + sellerId); Click("CommitTrade"); Settle();
 		Assert.Equal(1450, State.gold);
 		Assert.Equal(50, State.giftSentToday);
@@ -206,7 +207,7 @@ public class TradeTests : IDisposable
 		// A sees the sale (price less the 5% fee) and the gift.
 		SignIn("qatradea");
 		Assert.Equal(550, State.gold);
-		Assert.Equal(119, State.wallet.diamonds);
+		Assert.Equal(119, Diamonds);
 		Assert.Equal(new[] { "gift_received", "sold", "list" }, State.history.Select(h => h.kind));
 	}
 
