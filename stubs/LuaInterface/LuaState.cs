@@ -167,6 +167,9 @@ return tolua
 		public LuaState()
 		{
 			lua = new Lua(true);
+			// The VM is closed by Dispose only: KeraLua's finalizer would close it on the finalizer
+			// thread at shutdown, running __gc callbacks into managed code that is being torn down.
+			GC.SuppressFinalize(lua);
 			lua.Encoding = System.Text.Encoding.UTF8;
 			L = lua.Handle;
 			lock (states) states[L] = this;
