@@ -98,45 +98,9 @@ namespace LuaInterface
 	{
 		public LuaTable(int reference, LuaState state) : base(reference, state) { }
 
-		public object this[string key]
-		{
-			get { return Get(key); }
-			set { Set(key, value); }
-		}
 
-		public object this[int key]
-		{
-			get { return Get(key); }
-			set { Set(key, value); }
-		}
 
-		object Get(object key)
-		{
-			Lua l = luaState.lua;
-			int top = l.GetTop();
-			try
-			{
-				PushSelf(l);
-				ToLua.Push(luaState.L, key);
-				l.RawGet(-2);
-				return ToLua.ToVarObject(luaState.L, -1);
-			}
-			finally { l.SetTop(top); }
-		}
 
-		void Set(object key, object value)
-		{
-			Lua l = luaState.lua;
-			int top = l.GetTop();
-			try
-			{
-				PushSelf(l);
-				ToLua.Push(luaState.L, key);
-				ToLua.Push(luaState.L, value);
-				l.RawSet(-3);
-			}
-			finally { l.SetTop(top); }
-		}
 	}
 
 	// Builds delegates of any type that call a Lua function (ToLua generates these per type).

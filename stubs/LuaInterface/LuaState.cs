@@ -246,17 +246,6 @@ return tolua
 			finally { lua.SetTop(top); }
 		}
 
-		public T DoString<T>(string chunk, string chunkName = "LuaState.cs")
-		{
-			int top = lua.GetTop();
-			try
-			{
-				Load(lua.LoadString(chunk, chunkName));
-				PCallTop(0, 1);
-				return ToLua.ChangeType<T>(ToLua.ToVarObject(L, -1));
-			}
-			finally { lua.SetTop(top); }
-		}
 
 		public void DoFile(string fileName)
 		{
@@ -267,17 +256,6 @@ return tolua
 			finally { lua.SetTop(top); }
 		}
 
-		public void Require(string fileName)
-		{
-			int top = lua.GetTop();
-			try
-			{
-				lua.GetGlobal("require");
-				lua.PushString(fileName.EndsWith(".lua") ? fileName.Substring(0, fileName.Length - 4) : fileName);
-				PCallTop(1, 0);
-			}
-			finally { lua.SetTop(top); }
-		}
 
 		string FindFile(string name)
 		{

@@ -213,7 +213,6 @@ namespace LuaInterface
 			PushObject(L, o);
 		}
 
-		internal static T ChangeType<T>(object o) { return (T)ChangeType(o, typeof(T)); }
 
 		internal static object ChangeType(object o, Type t)
 		{

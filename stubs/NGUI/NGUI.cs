@@ -11,7 +11,6 @@ public partial class BetterList<T> : IEnumerable<T>
 {
     public T[] buffer;
     public int size;
-    public T this[int i] { get => buffer[i]; set => buffer[i] = value; }
     void Grow() { var n = buffer == null ? 32 : Math.Max(buffer.Length << 1, 32); Array.Resize(ref buffer, n); }
     public void Add(T item) { if (buffer == null || size == buffer.Length) Grow(); buffer[size++] = item; }
     public void Insert(int index, T item) { if (buffer == null || size == buffer.Length) Grow(); if (index < 0 || index >= size) { Add(item); return; } Array.Copy(buffer, index, buffer, index + 1, size - index); buffer[index] = item; size++; }
@@ -19,9 +18,7 @@ public partial class BetterList<T> : IEnumerable<T>
     public int IndexOf(T item) { for (int i = 0; i < size; i++) if (EqualityComparer<T>.Default.Equals(buffer[i], item)) return i; return -1; }
     public bool Remove(T item) { var i = IndexOf(item); if (i < 0) return false; RemoveAt(i); return true; }
     public void RemoveAt(int index) { if (index < 0 || index >= size) return; size--; buffer[index] = default; Array.Copy(buffer, index + 1, buffer, index, size - index); buffer[size] = default; }
-    public T Pop() { if (size == 0) return default; var v = buffer[--size]; buffer[size] = default; return v; }
     public void Clear() { size = 0; }
-    public void Release() { size = 0; buffer = null; }
     public T[] ToArray() { var a = new T[size]; if (size > 0) Array.Copy(buffer, a, size); return a; }
     public void Sort(Comparison<T> comparer) { if (size > 1) Array.Sort(buffer, 0, size, Comparer<T>.Create(comparer)); }
     public IEnumerator<T> GetEnumerator() { for (int i = 0; i < size; i++) yield return buffer[i]; }
@@ -46,8 +43,6 @@ public static partial class NGUIText
     }
     static readonly System.Text.RegularExpressions.Regex s_Symbols = new System.Text.RegularExpressions.Regex(@"\[(-|[0-9a-fA-F]{6}|[0-9a-fA-F]{8}|/?[biusc]|/?sub|/?sup|/?url(=[^\]]*)?)\]");
     public static string StripSymbols(string text) => text == null ? null : s_Symbols.Replace(text, "");
-    public static string EncodeColor(Color c) { Color32 k = c; return k.r.ToString("X2") + k.g.ToString("X2") + k.b.ToString("X2"); }
-    public static string EncodeColor(string text, Color c) => "[" + EncodeColor(c) + "]" + text + "[-]";
 }
 
 public static partial class NGUITools
@@ -59,20 +54,6 @@ public static partial class NGUITools
         foreach (var c in Camera.allCameras) if ((c.cullingMask & mask) != 0) return c;
         return null;
     }
-    public static GameObject AddChild(GameObject parent) => AddChild(parent, true);
-    public static GameObject AddChild(GameObject parent, bool undo)
-    {
-        var go = new GameObject();
-        if (parent != null) { go.transform.SetParent(parent.transform, false); go.layer = parent.layer; }
-        return go;
-    }
-    public static T AddChild<T>(GameObject parent) where T : Component { var go = AddChild(parent); go.name = typeof(T).Name; return go.AddComponent<T>(); }
-    public static void SetActive(GameObject go, bool state) { if (go != null) go.SetActive(state); }
-    public static void Destroy(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.Destroy(obj is Transform t ? t.gameObject : obj); }
-    public static void DestroyImmediate(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.DestroyImmediate(obj); }
-    public static T FindInParents<T>(GameObject go) where T : Component => go == null ? null : go.GetComponentInParent<T>();
-    public static T FindInParents<T>(Transform trans) where T : Component => trans == null ? null : trans.GetComponentInParent<T>();
-    public static Vector2 screenSize => new Vector2(Screen.width, Screen.height);
 }
 
 /// <summary>Base of NGUI's rectangles: anchors and alpha.</summary>
@@ -96,7 +77,6 @@ public abstract partial class UIRect : MonoBehaviour
     public AnchorPoint bottomAnchor = new AnchorPoint();
     public AnchorPoint topAnchor = new AnchorPoint(1f);
     public UIRect parent => transform.parent == null ? null : transform.parent.GetComponentInParent<UIRect>();
-    public UIRoot root => GetComponentInParent<UIRoot>();
     public abstract float alpha { get; set; }
     public abstract float CalculateFinalAlpha(int frameID);
     public float finalAlpha => CalculateFinalAlpha(Time.frameCount);
@@ -123,7 +103,6 @@ public partial class UIWidget : UIRect
     protected int mWidth = 100, mHeight = 100, mDepth;
     public AspectRatioSource keepAspectRatio;
     public float aspectRatio = 1;
-    public UIPanel panel;
     public UIGeometry geometry = new UIGeometry();
 
     public Color color { get => mColor; set { if (mColor != value) { mColor = value; MarkAsChanged(); } } }
@@ -169,7 +148,6 @@ public partial class UIWidget : UIRect
         get { var d = drawingDimensions; return new[] { new Vector3(d.x, d.y), new Vector3(d.x, d.w), new Vector3(d.z, d.w), new Vector3(d.z, d.y) }; }
     }
     public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
-    public bool hasVertices => geometry != null && geometry.hasVertices;
     public virtual Material material { get; set; }
     public virtual Texture mainTexture { get => material?.mainTexture; set { } }
     public virtual Shader shader { get => material?.shader; set { } }
@@ -185,7 +163,6 @@ public partial class UIGeometry
     public BetterList<Vector3> verts = new BetterList<Vector3>();
     public BetterList<Vector2> uvs = new BetterList<Vector2>();
     public BetterList<Color> cols = new BetterList<Color>();
-    public bool hasVertices => verts.size > 0;
     public void Clear() { verts.Clear(); uvs.Clear(); cols.Clear(); }
 }
 
@@ -195,7 +172,6 @@ public partial class UISpriteData
     public int x, y, width, height;
     public int borderLeft, borderRight, borderTop, borderBottom;
     public int paddingLeft, paddingRight, paddingTop, paddingBottom;
-    public void CopyFrom(UISpriteData sd) { if (sd == null) return; name = sd.name; x = sd.x; y = sd.y; width = sd.width; height = sd.height; borderLeft = sd.borderLeft; borderRight = sd.borderRight; borderTop = sd.borderTop; borderBottom = sd.borderBottom; paddingLeft = sd.paddingLeft; paddingRight = sd.paddingRight; paddingTop = sd.paddingTop; paddingBottom = sd.paddingBottom; }
 }
 
 public partial class UIAtlas : MonoBehaviour
@@ -205,7 +181,6 @@ public partial class UIAtlas : MonoBehaviour
     public Texture texture => spriteMaterial?.mainTexture;
     public UIAtlas replacement { get; set; }
     public UISpriteData GetSprite(string name) => string.IsNullOrEmpty(name) ? null : (replacement != null ? replacement.GetSprite(name) : spriteList.FirstOrDefault(s => s.name == name));
-    public void MarkAsChanged() { }
 }
 
 public abstract partial class UIBasicSprite : UIWidget
@@ -357,8 +332,6 @@ public partial class UIPanel : UIRect
     public override float alpha { get => mAlpha; set => mAlpha = Mathf.Clamp01(value); }
     public override float CalculateFinalAlpha(int frameID) { var p = transform.parent == null ? null : transform.parent.GetComponentInParent<UIPanel>(); return mAlpha * (p != null ? p.CalculateFinalAlpha(frameID) : 1); }
     public int depth { get; set; }
-    public int sortingOrder { get; set; }
-    public RenderQueue renderQueue { get; set; }
     public Clipping clipping { get; set; }
     public Vector4 baseClipRegion { get; set; }
     public Vector2 clipOffset { get; set; }
@@ -372,7 +345,6 @@ public partial class UIPanel : UIRect
             return new Vector4(baseClipRegion.x + clipOffset.x, baseClipRegion.y + clipOffset.y, baseClipRegion.z, baseClipRegion.w);
         }
     }
-    public List<UIWidget> widgets => GetComponentsInChildren<UIWidget>().Where(w => w.GetComponentInParent<UIPanel>() == this).ToList();
     public Vector2 GetViewSize() => clipping != Clipping.None ? new Vector2(baseClipRegion.z, baseClipRegion.w) : new Vector2(Screen.width, Screen.height);
     public override Vector3[] localCorners { get { var r = finalClipRegion; float x0 = r.x - r.z * 0.5f, y0 = r.y - r.w * 0.5f, x1 = x0 + r.z, y1 = y0 + r.w; return new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) }; } }
     public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
@@ -385,27 +357,8 @@ public partial class UIRoot : MonoBehaviour
 {
     public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
     public static List<UIRoot> list = new List<UIRoot>();
-    public Scaling scalingStyle = Scaling.Flexible;
-    public int manualWidth = 1280, manualHeight = 720, minimumHeight = 320, maximumHeight = 1536;
-    public bool fitWidth, fitHeight = true, adjustByDPI, shrinkPortraitUI;
-    public int activeHeight
-    {
-        get
-        {
-            if (scalingStyle == Scaling.Flexible) return Mathf.Clamp(Screen.height, minimumHeight, maximumHeight);
-            float aspect = (float)Screen.width / Screen.height, initial = (float)manualWidth / manualHeight;
-            if (fitWidth && fitHeight) return aspect < initial ? Mathf.RoundToInt(manualWidth / aspect) : manualHeight;
-            if (fitWidth) return Mathf.RoundToInt(manualWidth / aspect);
-            return manualHeight;
-        }
-    }
-    public float pixelSizeAdjustment => GetPixelSizeAdjustment(Screen.height);
-    public float GetPixelSizeAdjustment(int h) => h <= 0 ? 1 : (float)activeHeight / h;
-    public static float GetPixelSizeAdjustment(GameObject go) { var r = go.GetComponentInParent<UIRoot>(); return r != null ? r.pixelSizeAdjustment : 1; }
     protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDisable() { list.Remove(this); }
-    public static void Broadcast(string funcName) { foreach (var r in list) if (r != null) r.BroadcastMessage(funcName, null, SendMessageOptions.DontRequireReceiver); }
-    public static void Broadcast(string funcName, object param) { foreach (var r in list) if (r != null) r.BroadcastMessage(funcName, param, SendMessageOptions.DontRequireReceiver); }
 }
 
 /// <summary>NGUI's event camera. No input device: it never raises events itself, and reports no hovered object.</summary>
@@ -415,10 +368,6 @@ public partial class UICamera : MonoBehaviour
     public delegate void VoidDelegate(GameObject go);
     public static List<UICamera> list = new List<UICamera>();
     public bool useMouse = true, useTouch = true, allowMultiTouch = true, useKeyboard = true, useController = true;
-    public static UICamera current;
-    public Camera cachedCamera => GetComponent<Camera>();
-    public static bool Raycast(Vector3 inPos) => false;
-    public static UICamera FindCameraForLayer(int layer) => list.FirstOrDefault(c => c && (c.cachedCamera?.cullingMask & (1 << layer)) != 0);
     protected virtual void Awake() { if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDestroy() { list.Remove(this); }
 }
@@ -432,7 +381,6 @@ public partial class UIEventListener : MonoBehaviour
     public delegate void VectorDelegate(GameObject go, Vector2 delta);
     public delegate void ObjectDelegate(GameObject go, GameObject obj);
     public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
-    public object parameter;
     public VoidDelegate onSubmit, onClick, onDoubleClick, onDragStart, onDragEnd, onDragOver, onDragOut;
     public BoolDelegate onHover, onPress, onSelect, onTooltip;
     public FloatDelegate onScroll;
@@ -446,11 +394,7 @@ public partial class UIEventListener : MonoBehaviour
     void OnPress(bool isPressed) { onPress?.Invoke(gameObject, isPressed); }
     void OnSelect(bool selected) { onSelect?.Invoke(gameObject, selected); }
     void OnScroll(float delta) { onScroll?.Invoke(gameObject, delta); }
-    void OnDragStart() { onDragStart?.Invoke(gameObject); }
     void OnDrag(Vector2 delta) { onDrag?.Invoke(gameObject, delta); }
-    void OnDragOver() { onDragOver?.Invoke(gameObject); }
-    void OnDragOut() { onDragOut?.Invoke(gameObject); }
-    void OnDragEnd() { onDragEnd?.Invoke(gameObject); }
     void OnDrop(GameObject go) { onDrop?.Invoke(gameObject, go); }
     void OnKey(KeyCode key) { onKey?.Invoke(gameObject, key); }
     void OnTooltip(bool show) { onTooltip?.Invoke(gameObject, show); }
@@ -494,21 +438,16 @@ public partial class UIInput : MonoBehaviour
     public enum Validation { None, Integer, Float, Alphanumeric, Username, Name, Filename }
     public delegate char OnValidate(string text, int charIndex, char addedChar);
     public static UIInput current;
-    public static UIInput selection;
     public UILabel label;
     public InputType inputType = InputType.Standard;
     public bool hideInput;
     public Validation validation = Validation.None;
     public int characterLimit;
     public string savedAs;
-    public Color selectionColor = new Color(1f, 0.875f, 0.55f, 0.5f);
-    public List<EventDelegate> onSubmit = new List<EventDelegate>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
     public OnValidate onValidate;
     string mValue = "", mDefaultText = "";
     public string defaultText { get => mDefaultText; set { mDefaultText = value ?? ""; UpdateLabel(); } }
-    public bool isSelected { get => selection == this; set { if (!value && selection == this) selection = null; else if (value) selection = this; } }
-    public bool selected { get => isSelected; set => isSelected = value; }
     /// <summary>Setting the value validates it, clips it to characterLimit, updates the label and runs onChange.</summary>
     public string value
     {
@@ -523,7 +462,6 @@ public partial class UIInput : MonoBehaviour
             var prev = current; current = this; EventDelegate.Execute(onChange); current = prev;
         }
     }
-    public string text { get => value; set => this.value = value; }
     string Validate(string s)
     {
         if (validation == Validation.None && onValidate == null) return s;
@@ -546,7 +484,6 @@ public partial class UIInput : MonoBehaviour
         if (label == null) return;
         label.text = string.IsNullOrEmpty(mValue) ? mDefaultText : inputType == InputType.Password && !hideInput ? new string('*', mValue.Length) : mValue;
     }
-    public void Submit() { var prev = current; current = this; EventDelegate.Execute(onSubmit); current = prev; }
 }
 
 public partial class UIScrollView : MonoBehaviour
@@ -591,7 +528,6 @@ public partial class UIScrollView : MonoBehaviour
 public partial class UIProgressBar : UIWidgetContainer
 {
     public static UIProgressBar current;
-    public Transform thumb;
     public UIWidget foregroundWidget, backgroundWidget;
     public int numberOfSteps;
     public List<EventDelegate> onChange = new List<EventDelegate>();
@@ -601,7 +537,6 @@ public partial class UIProgressBar : UIWidgetContainer
         get => numberOfSteps > 1 ? Mathf.Round(mValue * (numberOfSteps - 1)) / (numberOfSteps - 1) : mValue;
         set { var v = Mathf.Clamp01(value); if (mValue == v) return; mValue = v; ForceUpdate(); var prev = current; current = this; EventDelegate.Execute(onChange); current = prev; }
     }
-    public float alpha { get => foregroundWidget != null ? foregroundWidget.alpha : 1; set { if (foregroundWidget != null) foregroundWidget.alpha = value; if (backgroundWidget != null) backgroundWidget.alpha = value; } }
     public virtual void ForceUpdate() { if (foregroundWidget is UIBasicSprite s && s.type == UIBasicSprite.Type.Filled) s.fillAmount = value; }
 }
 public partial class UISlider : UIProgressBar { }
@@ -610,10 +545,7 @@ public partial class UIWidgetContainer : MonoBehaviour { }
 public partial class UIButtonColor : UIWidgetContainer
 {
     public enum State { Normal, Hover, Pressed, Disabled }
-    public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f), pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f), disabledColor = Color.grey;
-    public float duration = 0.2f;
     protected State mState;
-    public State state { get => mState; set => SetState(value, false); }
     public virtual bool isEnabled { get => enabled; set => enabled = value; }
     public virtual void SetState(State s, bool instant) { mState = s; }
 }
@@ -658,16 +590,12 @@ public partial class UIButtonMessage : MonoBehaviour
 public partial class UIAnchor : MonoBehaviour
 {
     public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
-    public GameObject container;
-    public Side side = Side.Center;
 }
 
 /// <summary>An NGUI bitmap font: named, with symbols (sequences drawn as sprites) it can match in text.</summary>
 public partial class UIFont : MonoBehaviour
 {
     public List<BMSymbol> symbols = new List<BMSymbol>();
-    public UIAtlas atlas;
-    public Font dynamicFont;
     /// <summary>The longest symbol whose sequence starts at offset, or null.</summary>
     public BMSymbol MatchSymbol(string text, int offset, int textLength)
     {

@@ -26,20 +26,14 @@ namespace UnityEngine
         }
         static string S(object o) => o == null ? "Null" : o.ToString();
         public static void Log(object message) => Write(LogType.Log, S(message), null);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, S(message), null);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, S(message), null);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception)
         {
             Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
         }
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message), null); }
-        public static void Break() { }
     }
 
 
@@ -87,15 +81,12 @@ namespace UnityEngine
         static string GameDir => Path.GetDirectoryName(typeof(Application).Assembly.Location);
         public static string productName { get; internal set; } = "IcePcTest";
         public static string companyName { get; internal set; } = "DefaultCompany";
-        public static string identifier => "com." + companyName + "." + productName;
-        public static string version => "1.0";
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isFocused { get; internal set; } = true;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string dataPath => Path.Combine(GameDir, productName + "_Data").Replace('\\', '/');
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets").Replace('\\', '/');
         /// <summary>$UNITY_PERSISTENT_DATA_PATH when set (tests isolate with it), else $HOME/.local/share/company/product.</summary>
@@ -161,12 +152,9 @@ namespace UnityEngine
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { width = 1920, height = 1080, name = "Display", refreshRate = new RefreshRate { numerator = 60, denominator = 1 }, workArea = new RectInt(0, 0, 1920, 1040) };
-        public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = Math.Max(1, w); height = Math.Max(1, h); fullScreenMode = mode; }
-        public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate rate) => SetResolution(w, h, mode);
     }
 
     public static partial class SystemInfo
@@ -187,7 +175,6 @@ namespace UnityEngine
         public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         static int s_Level = 3;
         public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = Mathf.Clamp(index, 0, names.Length - 1); }
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
@@ -209,6 +196,5 @@ namespace UnityEngine
 
     public static partial class Cursor
     {
-        public static bool visible { get; set; } = true;
     }
 }

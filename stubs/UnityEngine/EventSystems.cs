@@ -28,18 +28,14 @@ namespace UnityEngine.EventSystems
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule => m_EventSystem?.currentInputModule;
     }
     public partial class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public int pointerId { get; set; } = -1;
-        public List<GameObject> hovered = new List<GameObject>();
     }
 
     public partial struct RaycastResult
@@ -49,7 +45,6 @@ namespace UnityEngine.EventSystems
         public float distance, index;
         public int depth, sortingLayer, sortingOrder;
         public Vector2 screenPosition;
-        public bool isValid => module != null && gameObject != null;
         public void Clear() => this = default;
     }
 
@@ -70,8 +65,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get => s_Systems.FirstOrDefault(s => s && s.isActiveAndEnabled); set { if (value != null) { s_Systems.Remove(value); s_Systems.Insert(0, value); } } }
         GameObject m_Selected;
         public bool alreadySelecting { get; private set; }
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
-        public bool isFocused => true;
         protected virtual void OnEnable() { if (!s_Systems.Contains(this)) s_Systems.Add(this); }
         protected virtual void OnDisable() { s_Systems.Remove(this); }
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
@@ -86,7 +79,6 @@ namespace UnityEngine.EventSystems
         }
         /// <summary>No pointer device: the pointer is never over a UI object.</summary>
         public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
     }
 
     public static partial class ExecuteEvents
@@ -108,17 +100,6 @@ namespace UnityEngine.EventSystems
                 try { functor(h, eventData); } catch (Exception e) { Debug.LogException(e); }
             }
             return handlers.Length > 0;
-        }
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            for (var t = root?.transform; t != null; t = t.parent) if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            return null;
-        }
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler => go != null && go.GetComponents<Component>().Any(c => c is T);
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (var t = root?.transform; t != null; t = t.parent) if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-            return null;
         }
     }
 

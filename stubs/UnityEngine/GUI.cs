@@ -11,16 +11,7 @@ namespace UnityEngine
     public partial class Event
     {
         internal static Event s_Current;
-        public static Event current => s_Current;
         public EventType type { get; set; }
-        public Vector2 mousePosition { get; set; }
-        public Vector2 delta { get; set; }
-        public int button { get; set; }
-        public char character { get; set; }
-        public EventModifiers modifiers { get; set; }
-        public bool shift => (modifiers & EventModifiers.Shift) != 0;
-        public bool control => (modifiers & EventModifiers.Control) != 0;
-        public bool command => (modifiers & EventModifiers.Command) != 0;
         public void Use() { type = EventType.Used; }
     }
 
@@ -31,7 +22,6 @@ namespace UnityEngine
 
     public partial class GUIContent
     {
-        public static GUIContent none => new GUIContent("");
         public string text { get; set; } = "";
         public Texture image { get; set; }
         public string tooltip { get; set; } = "";
@@ -47,7 +37,6 @@ namespace UnityEngine
 
     public partial class GUIStyle
     {
-        public static GUIStyle none => new GUIStyle();
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
@@ -100,8 +89,6 @@ namespace UnityEngine
         }
         static string StripTags(string s) => richText_Strip.Replace(s, "");
         static readonly System.Text.RegularExpressions.Regex richText_Strip = new System.Text.RegularExpressions.Regex("</?(b|i|size|color)(=[^>]*)?>");
-        public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
-        public void Draw(Rect position, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
         public static implicit operator GUIStyle(string str) => GUI.skin.GetStyle(str);
     }
 
@@ -109,7 +96,6 @@ namespace UnityEngine
 
     public partial class GUISkin : ScriptableObject
     {
-        public Font font { get; set; }
         public GUIStyle box { get; set; } = new GUIStyle { name = "box", padding = new RectOffset(4, 4, 4, 4), alignment = TextAnchor.UpperCenter };
         public GUIStyle label { get; set; } = new GUIStyle { name = "label", wordWrap = true, padding = new RectOffset(2, 2, 1, 2) };
         public GUIStyle button { get; set; } = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter, padding = new RectOffset(6, 6, 3, 3) };
@@ -119,10 +105,7 @@ namespace UnityEngine
         public GUIStyle window { get; set; } = new GUIStyle { name = "window", padding = new RectOffset(8, 8, 18, 8) };
         public GUIStyle horizontalSlider { get; set; } = new GUIStyle { name = "horizontalslider" };
         public GUIStyle verticalSlider { get; set; } = new GUIStyle { name = "verticalslider" };
-        public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle { name = "horizontalscrollbar" };
-        public GUIStyle verticalScrollbar { get; set; } = new GUIStyle { name = "verticalscrollbar" };
         public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };
-        public GUISettings settings { get; } = new GUISettings();
         public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
         public GUIStyle GetStyle(string styleName) => FindStyle(styleName) ?? new GUIStyle { name = styleName };
         public GUIStyle FindStyle(string styleName)

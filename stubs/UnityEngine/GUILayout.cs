@@ -16,7 +16,6 @@ namespace UnityEngine
         public static bool changed { get; set; }
         public static int depth { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static string tooltip { get; set; } = "";
         internal static void Reset() { color = backgroundColor = contentColor = Color.white; enabled = true; changed = false; matrix = Matrix4x4.identity; GUILayout.Reset(); }
 
         public delegate void WindowFunction(int id);
@@ -26,26 +25,8 @@ namespace UnityEngine
         public static void Label(Rect position, GUIContent content, GUIStyle style) { }
         public static void Label(Rect position, Texture image) { }
         public static void Box(Rect position, string text) { }
-        public static void Box(Rect position, string text, GUIStyle style) { }
-        public static void Box(Rect position, GUIContent content) { }
-        public static void Box(Rect position, GUIContent content, GUIStyle style) { }
-        public static void Box(Rect position, Texture image) { }
         public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) => false;
-        public static bool Button(Rect position, Texture image) => false;
-        public static bool Button(Rect position, Texture image, GUIStyle style) => false;
-        public static bool Toggle(Rect position, bool value, string text) => value;
-        public static bool Toggle(Rect position, bool value, string text, GUIStyle style) => value;
-        public static bool Toggle(Rect position, bool value, GUIContent content) => value;
         public static void DrawTexture(Rect position, Texture image) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func?.Invoke(id); return clientRect; }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func?.Invoke(id); return clientRect; }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { func?.Invoke(id); return clientRect; }
     }
 
     public sealed partial class GUILayoutOption { internal readonly int Kind; internal readonly float Value; internal GUILayoutOption(int kind, float value) { Kind = kind; Value = value; } }
@@ -57,7 +38,6 @@ namespace UnityEngine
         static readonly Stack<Group> s_Groups = new Stack<Group>();
         internal static void Reset() { s_Groups.Clear(); }
         internal static void PushArea(Rect r) => s_Groups.Push(new Group { X = r.x, Y = r.y });
-        internal static void PopArea() { if (s_Groups.Count > 0) s_Groups.Pop(); }
 
         static Rect Take(Vector2 size, GUILayoutOption[] options)
         {
@@ -78,29 +58,13 @@ namespace UnityEngine
         static Rect Content(GUIContent c, GUIStyle s, GUILayoutOption[] o) => Take((s ?? GUI.skin.label).CalcSize(c), o);
         static Rect Text(string t, GUIStyle s, GUILayoutOption[] o) => Content(new GUIContent(t), s, o);
 
-        public static GUILayoutOption Width(float width) => new GUILayoutOption(0, width);
-        public static GUILayoutOption Height(float height) => new GUILayoutOption(1, height);
 
         public static void Label(string text, params GUILayoutOption[] options) => Text(text, GUI.skin.label, options);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Text(text, style, options);
         public static void Label(GUIContent content, params GUILayoutOption[] options) => Content(content, GUI.skin.label, options);
         public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => Content(content, style, options);
         public static void Label(Texture image, params GUILayoutOption[] options) => Take(new Vector2(image?.width ?? 0, image?.height ?? 0), options);
-        public static void Box(string text, params GUILayoutOption[] options) => Text(text, GUI.skin.box, options);
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) => Text(text, style, options);
-        public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => Content(content, style, options);
-        public static bool Button(string text, params GUILayoutOption[] options) { Text(text, GUI.skin.button, options); return false; }
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { Text(text, style, options); return false; }
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) { Content(content, GUI.skin.button, options); return false; }
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { Content(content, style, options); return false; }
-        public static bool Button(Texture image, params GUILayoutOption[] options) { Take(new Vector2(image?.width ?? 0, image?.height ?? 0), options); return false; }
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { Text(text, GUI.skin.toggle, options); return value; }
-        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { Text(text, style, options); return value; }
-        public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { Content(content, GUI.skin.toggle, options); return value; }
-        public static void Space(float pixels) => Take(new Vector2(0, pixels), null);
 
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) { PushArea(screenRect); func?.Invoke(id); PopArea(); return screenRect; }
-        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) { PushArea(screenRect); func?.Invoke(id); PopArea(); return screenRect; }
     }
 
 

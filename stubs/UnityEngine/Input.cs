@@ -25,10 +25,7 @@ namespace UnityEngine
     {
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKey(string name) => false;
-        public static bool GetKeyDown(string name) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static Vector3 mousePosition => Vector3.zero;
-        public static Touch[] touches => new Touch[0];
     }
 }

@@ -9,19 +9,12 @@ namespace UnityEngine
     public partial class ParticleSystem : Component
     {
         bool m_Playing;
-        public bool isPlaying => m_Playing;
         /// <summary>No particle simulation runs here, so there are never live particles.</summary>
         public int particleCount => 0;
-        public float time { get; set; }
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_Playing = true; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) p.m_Playing = true; }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren) { m_Playing = false; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) p.m_Playing = false; }
-        public void Pause() => m_Playing = false;
         public void Clear() { }
         public void Clear(bool withChildren) { }
-        public bool IsAlive() => m_Playing;
-        public bool IsAlive(bool withChildren) => m_Playing;
     }
 
     /// <summary>The old download helper: this stand-in fetches nothing (texture null, error set) unless the URL is a file.</summary>
@@ -38,11 +31,8 @@ namespace UnityEngine
             catch (Exception e) { error = e.Message; }
         }
         public string url { get; }
-        public bool isDone => true;
-        public float progress => 1;
         public string error { get; }
         public byte[] bytes { get; } = new byte[0];
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public Texture2D texture { get { if (bytes.Length == 0) return null; var t = new Texture2D(2, 2); return t.LoadImage(bytes) ? t : null; } }
         public void Dispose() { }
     }
@@ -76,11 +66,7 @@ namespace Unity.Profiling
     {
         readonly string m_Name;
         ProfilerCategory(string name) { m_Name = name; }
-        public string Name => m_Name;
         public static ProfilerCategory Memory => new ProfilerCategory("Memory");
-        public static ProfilerCategory Render => new ProfilerCategory("Render");
-        public static ProfilerCategory Scripts => new ProfilerCategory("Scripts");
-        public static ProfilerCategory Internal => new ProfilerCategory("Internal");
     }
     [Flags] public enum ProfilerRecorderOptions { None = 0, StartImmediately = 1, KeepAliveDuringDomainReload = 2, CollectOnlyOnCurrentThread = 4, WrapAroundWhenCapacityReached = 8, SumAllSamplesInFrame = 16, GpuRecorder = 64, Default = 24 }
 
@@ -90,9 +76,7 @@ namespace Unity.Profiling
         public static ProfilerRecorder StartNew(ProfilerCategory category, string statName, int capacity = 1, ProfilerRecorderOptions options = ProfilerRecorderOptions.Default) => new ProfilerRecorder();
         public bool Valid => false;
         public long LastValue => 0;
-        public int Count => 0;
         public void Start() { }
-        public void Stop() { }
         public void Dispose() { }
     }
 }
@@ -107,8 +91,6 @@ namespace UnityEngine
         {
             internal ParticleSystem m_Owner;
             public ParticleSystemStopAction stopAction { get => m_Owner.m_StopAction; set => m_Owner.m_StopAction = value; }
-            public bool loop { get => m_Owner.m_Loop; set => m_Owner.m_Loop = value; }
-            public float duration { get => m_Owner.m_Duration; set => m_Owner.m_Duration = value; }
         }
         internal ParticleSystemStopAction m_StopAction; internal bool m_Loop = true, m_PlayOnAwake = true; internal float m_Duration = 5, m_Speed = 1;
         public MainModule main => new MainModule { m_Owner = this };
@@ -116,9 +98,6 @@ namespace UnityEngine
 
     public partial class TrailRenderer : Renderer
     {
-        public float time { get; set; } = 5;
-        public float startWidth { get; set; } = 1;
-        public float endWidth { get; set; } = 1;
         public int positionCount => 0;
         public void Clear() { }
     }
@@ -141,7 +120,6 @@ namespace UnityEngine
     public static partial class AudioListener
     {
         public static float volume { get; set; } = 1;
-        public static bool pause { get; set; }
     }
 
     /// <summary>The one display: 1920x1080 (the window renders at Screen's size).</summary>
@@ -150,8 +128,6 @@ namespace UnityEngine
         public static Display main { get; } = new Display();
         public int systemWidth => Screen.currentResolution.width;
         public int systemHeight => Screen.currentResolution.height;
-        public bool active => true;
-        public void Activate() { }
     }
 
     /// <summary>Frustum planes from a camera's projection and AABB tests against them.</summary>
@@ -208,23 +184,14 @@ namespace UnityEngine
     /// <summary>A sound clip loaded from Resources (its length is unknown here: 0).</summary>
     public partial class AudioClip : Object
     {
-        public float length => 0f;
-        public int samples => 0;
     }
 
     /// <summary>No audio device: sources keep their settings and play state; nothing is heard.</summary>
     public partial class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1;
-        public float pitch { get; set; } = 1;
-        public bool loop { get; set; }
-        public float time { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
-        public void Play(ulong delay) => Play();
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 }
@@ -267,9 +234,6 @@ namespace UnityEngine
     /// <summary>No asset bundles ship with the stand-in player: loading one gives null.</summary>
     public partial class AssetBundle : Object
     {
-        public T LoadAsset<T>(string name) where T : Object => null;
-        public Object LoadAsset(string name) => null;
-        public Object LoadAsset(string name, Type type) => null;
     }
 }
 
@@ -279,7 +243,6 @@ namespace UnityEngine
     public partial class AnimationClip : Object
     {
         public float length { get; set; }
-        public bool legacy { get; set; } = true;
     }
 
     public partial class AnimationState
@@ -299,10 +262,7 @@ namespace UnityEngine
     public partial class Animation : Behaviour, IEnumerable
     {
         readonly System.Collections.Generic.List<AnimationState> m_States = new System.Collections.Generic.List<AnimationState>();
-        public AnimationClip clip { get; set; }
-        public bool isPlaying => m_States.Exists(s => s.enabled);
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
-        public bool Play() => clip != null && Play(clip.name);
         public bool Play(string animation)
         {
             var st = this[animation];
@@ -312,10 +272,6 @@ namespace UnityEngine
             return true;
         }
         public void CrossFade(string animation) => Play(animation);
-        public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public void Stop() { foreach (var s in m_States) { s.enabled = false; s.time = 0; } }
-        public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
-        public void Sample() { }
         public IEnumerator GetEnumerator() => m_States.ToList().GetEnumerator();
     }
 }

@@ -37,7 +37,6 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) { if (Alive(obj)) PlayerLoop.ScheduleDestroy(obj, t); }
         public static void DestroyImmediate(Object obj) { if (Alive(obj)) PlayerLoop.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
         public static void DontDestroyOnLoad(Object target) { var g = target as GameObject ?? (target as Component)?.gameObject; if (g != null) PlayerLoop.Persistent.Add(g.transform.root.gameObject); }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
@@ -47,20 +46,6 @@ namespace UnityEngine
             var copy = Instantiate(original);
             var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
             if (t != null) t.SetParent(parent, worldPositionStays);
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = Instantiate(original);
-            var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var copy = Instantiate(original, parent);
-            var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
             return copy;
         }
         public static Object Instantiate(Object original)
@@ -74,15 +59,8 @@ namespace UnityEngine
             return copy;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)PlayerLoop.Live(typeof(T), includeInactive).FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => PlayerLoop.Live(type, false).FirstOrDefault();
         public static T FindFirstObjectByType<T>() where T : Object => (T)PlayerLoop.Live(typeof(T), false).FirstOrDefault();
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => (T)PlayerLoop.Live(typeof(T), inactive == FindObjectsInactive.Include).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T[] FindObjectsOfType<T>() where T : Object => PlayerLoop.Live(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => PlayerLoop.Live(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => PlayerLoop.Live(type, false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Sorted(PlayerLoop.Live(typeof(T), false).Cast<T>(), sortMode);
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => Sorted(PlayerLoop.Live(typeof(T), inactive == FindObjectsInactive.Include).Cast<T>(), sortMode);
         static T[] Sorted<T>(IEnumerable<T> items, FindObjectsSortMode mode) where T : Object => mode == FindObjectsSortMode.InstanceID ? items.OrderBy(o => o.GetInstanceID()).ToArray() : items.ToArray();
@@ -139,10 +117,7 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
-        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
@@ -159,15 +134,6 @@ namespace UnityEngine
             bool received = false;
             foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour mb && !mb.m_Destroyed && PlayerLoop.Find(mb.GetType(), methodName) != null) { received = true; PlayerLoop.Send(mb, methodName, value); }
             if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object value) => BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (var t in transform.Walk().ToArray()) foreach (var c in t.gameObject.m_Components.ToArray()) if (c is MonoBehaviour mb && !mb.m_Destroyed && PlayerLoop.Find(mb.GetType(), methodName) != null) { received = true; PlayerLoop.Send(mb, methodName, value); }
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
         public static GameObject Find(string name)
@@ -214,14 +180,9 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
         public override string name { get => m_GameObject?.name ?? base.name; set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         internal virtual void ResetForClone(GameObject owner) { m_GameObject = owner; m_Destroyed = false; }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
@@ -233,10 +194,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
         public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName) => m_GameObject.BroadcastMessage(methodName);
-        public void BroadcastMessage(string methodName, object value) => m_GameObject.BroadcastMessage(methodName, value);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, options);
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, value, options);
     }
 
     public partial class Behaviour : Component
@@ -262,14 +219,9 @@ namespace UnityEngine
             typeof(MonoBehaviour).GetField(nameof(m_Coroutines), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(this, new List<Coroutine>());
         }
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)PlayerLoop.Find(GetType(), methodName)?.Invoke(this, null));
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in m_Coroutines.ToArray()) if (c.Root == routine) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) c.Stop(); }
         public void Invoke(string methodName, float time) => PlayerLoop.Invoke(this, methodName, time, -1f);
-        public void CancelInvoke() => PlayerLoop.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
     }
 
     public partial class ScriptableObject : Object

@@ -28,7 +28,6 @@ namespace UnityEngine
         public TextGenerator() { }
         public TextGenerator(int initialCapacity) { }
         public IList<UIVertex> verts => m_Verts;
-        public IList<UILineInfo> lines => m_Lines;
         public int characterCount { get; private set; }
         public int characterCountVisible { get; private set; }
         public int fontSizeUsedForBestFit { get; private set; }

@@ -22,7 +22,6 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1;
         public Canvas rootCanvas { get { Canvas root = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; } return root; } }
         public bool isRootCanvas => rootCanvas == this;
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         /// <summary>Like Unity, a screen-space overlay root canvas sits at the screen's centre scaled by its scale factor,
         /// so its world space is screen pixels.</summary>
         internal void SyncScreen()
@@ -51,23 +50,11 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(world);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local);
             return rect.rect.Contains(local);
         }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            var corners = new Vector3[4]; var b = new Bounds(); bool first = true;
-            foreach (var rt in child.GetComponentsInChildren<RectTransform>())
-            {
-                rt.GetWorldCorners(corners);
-                foreach (var c in corners) { var p = root.InverseTransformPoint(c); if (first) { b = new Bounds(p, Vector3.zero); first = false; } else b.Encapsulate(p); }
-            }
-            return b;
-        }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
     }
 
     public partial class GameObject
@@ -108,17 +95,10 @@ namespace UnityEngine.UI
         Color m_Color = Color.white;
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get; set; } = true;
-        public virtual Material material { get => m_Material ?? defaultMaterial; set => m_Material = value; }
-        Material m_Material;
-        static Material s_Default;
-        public static Material defaultGraphicMaterial => s_Default ?? (s_Default = new Material(Shader.Find("UI/Default")));
-        public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Texture mainTexture => Texture2D.whiteTexture;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public int depth => transform.GetSiblingIndex();
         public virtual void SetNativeSize() { }
-        public virtual void Rebuild(CanvasUpdate executing) { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
     }
     public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
@@ -126,12 +106,6 @@ namespace UnityEngine.UI
 
     public partial interface ILayoutElement
     {
-        float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
     }
 
     /// <summary>Text whose size comes from the font size: ASCII glyphs are half as wide as the font size, others as wide.</summary>
@@ -143,7 +117,6 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool alignByGeometry { get; set; }
         public bool supportRichText { get; set; } = true;
         public bool resizeTextForBestFit { get; set; }
         public int resizeTextMinSize { get; set; } = 10;
@@ -187,8 +160,6 @@ namespace UnityEngine.UI
         Sprite m_Override;
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
-        public float fillAmount { get => m_Fill; set => m_Fill = Mathf.Clamp01(value); }
-        float m_Fill = 1;
         public override Texture mainTexture => overrideSprite?.texture ?? Texture2D.whiteTexture;
         public override void SetNativeSize() { var s = overrideSprite; if (s != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height); }
         public float minWidth => 0;
@@ -233,10 +204,6 @@ namespace UnityEngine.UI
         bool m_Interactable = true;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
-        public Transition transition { get; set; } = Transition.ColorTint;
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public virtual bool IsInteractable()
         {
             if (!m_Interactable) return false;
@@ -245,7 +212,6 @@ namespace UnityEngine.UI
         }
         protected virtual void OnEnable() { if (!s_All.Contains(this)) s_All.Add(this); }
         protected virtual void OnDisable() { s_All.Remove(this); }
-        public virtual void Select() { EventSystem.current?.SetSelectedGameObject(gameObject); }
         public virtual void OnPointerEnter(PointerEventData eventData) { }
         public virtual void OnPointerExit(PointerEventData eventData) { }
         public virtual void OnPointerDown(PointerEventData eventData) { }
@@ -269,7 +235,6 @@ namespace UnityEngine.UI
     {
         [Serializable] public partial class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public ToggleGroup group { get; set; }
         bool m_IsOn;
         public bool isOn { get => m_IsOn; set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); } }
         public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
@@ -282,13 +247,9 @@ namespace UnityEngine.UI
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public partial class ScrollEvent : UnityEvent<float> { }
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         float m_Value, m_Size = 0.2f;
-        public float value { get => m_Value; set { var v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public int numberOfSteps { get; set; }
         public void SetValueWithoutNotify(float v) => m_Value = Mathf.Clamp01(v);
     }
 
@@ -386,13 +347,9 @@ namespace UnityEngine.UI
         string m_Text = "";
         public string text { get => m_Text; set { var v = value ?? ""; if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit); if (v == m_Text) return; m_Text = v; if (textComponent != null) textComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string(asteriskChar, v.Length) : v; onValueChanged.Invoke(v); } }
         public Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
         public ContentType contentType { get; set; }
-        public InputType inputType { get; set; }
         public int characterLimit { get; set; }
         public char asteriskChar { get; set; } = '*';
-        public bool isFocused { get; private set; }
-        public Color selectionColor { get; set; } = new Color(0.66f, 0.8f, 1f, 0.75f);
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public virtual void OnSubmit(BaseEventData eventData) { onSubmit.Invoke(m_Text); }
