@@ -35,7 +35,6 @@ namespace BattleDB
 	{
 		public int id;
 		public int level;
-		public string name;
 		public string action;
 		/// <summary>Energy spent per release, times BattlePlayers.POWERUP.</summary>
 		public int cost;
@@ -97,7 +96,6 @@ namespace BattleDB
 	public class t_battle_item
 	{
 		public int id;
-		public string name;
 		/// <summary>1 restores hp, 2 restores energy, 4 grants the skill in param.</summary>
 		public int type;
 		public int param;
@@ -110,7 +108,6 @@ namespace BattleDB
 	public class t_penguin
 	{
 		public int id;
-		public string name;
 		public int role_id;
 		/// <summary>1 flees, 2 fights back, 3 hunts players in sight.</summary>
 		public int type;
@@ -122,7 +119,6 @@ namespace BattleDB
 	public class t_boss_attr
 	{
 		public int id;
-		public string name;
 		public int role_id;
 		public int skill_id;
 	}
@@ -138,7 +134,6 @@ namespace BattleDB
 	public class t_fashion
 	{
 		public int id;
-		public string name;
 		public string model;
 	}
 
@@ -157,7 +152,6 @@ namespace BattleDB
 	public class t_toukuang
 	{
 		public int id;
-		public string icon;
 		public string big_icon;
 	}
 
@@ -165,7 +159,6 @@ namespace BattleDB
 	public class t_foregion
 	{
 		public int id;
-		public string name;
 		public string icon;
 	}
 

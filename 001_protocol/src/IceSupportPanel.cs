@@ -10,7 +10,7 @@ using UnityEngine.UI;
 public sealed class IceSupportPanel : MonoBehaviour
 {
     [Serializable] sealed class Request { public string action; }
-    [Serializable] sealed class Reply { public bool ok; public int code; public string message; }
+    [Serializable] sealed class Reply { public bool ok; public string message; }
 
     static IceSupportPanel instance;
     GameObject root;

@@ -5,15 +5,13 @@ using UnityEngine;
 public class s_message
 {
 	public string m_type;
-	public List<object> m_params = new List<object>();
 }
 
-/// <summary>A message from the game server: its opcode (or event name) and payload.</summary>
+/// <summary>A message from the game server, named by its opcode or event name.</summary>
 public class s_net_message
 {
 	public string m_name;
 	public int m_opcode;
-	public byte[] m_buffer;
 }
 
 /// <summary>A C# receiver of the MessageManager's messages.</summary>
