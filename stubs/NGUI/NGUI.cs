@@ -13,14 +13,7 @@ public partial class BetterList<T> : IEnumerable<T>
     public int size;
     void Grow() { var n = buffer == null ? 32 : Math.Max(buffer.Length << 1, 32); Array.Resize(ref buffer, n); }
     public void Add(T item) { if (buffer == null || size == buffer.Length) Grow(); buffer[size++] = item; }
-    public void Insert(int index, T item) { if (buffer == null || size == buffer.Length) Grow(); if (index < 0 || index >= size) { Add(item); return; } Array.Copy(buffer, index, buffer, index + 1, size - index); buffer[index] = item; size++; }
-    public bool Contains(T item) => IndexOf(item) >= 0;
-    public int IndexOf(T item) { for (int i = 0; i < size; i++) if (EqualityComparer<T>.Default.Equals(buffer[i], item)) return i; return -1; }
-    public bool Remove(T item) { var i = IndexOf(item); if (i < 0) return false; RemoveAt(i); return true; }
-    public void RemoveAt(int index) { if (index < 0 || index >= size) return; size--; buffer[index] = default; Array.Copy(buffer, index + 1, buffer, index, size - index); buffer[size] = default; }
     public void Clear() { size = 0; }
-    public T[] ToArray() { var a = new T[size]; if (size > 0) Array.Copy(buffer, a, size); return a; }
-    public void Sort(Comparison<T> comparer) { if (size > 1) Array.Sort(buffer, 0, size, Comparer<T>.Create(comparer)); }
     public IEnumerator<T> GetEnumerator() { for (int i = 0; i < size; i++) yield return buffer[i]; }
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }
@@ -325,7 +318,6 @@ public partial class UIWidget
 
 public partial class UIPanel : UIRect
 {
-    public enum RenderQueue { Automatic, StartAt, Explicit }
     public enum Clipping { None = 0, TextureMask = 1, SoftClip = 3, ConstrainButDontClip = 4 }
     public static List<UIPanel> list = new List<UIPanel>();
     float mAlpha = 1;
@@ -348,15 +340,6 @@ public partial class UIPanel : UIRect
     public Vector2 GetViewSize() => clipping != Clipping.None ? new Vector2(baseClipRegion.z, baseClipRegion.w) : new Vector2(Screen.width, Screen.height);
     public override Vector3[] localCorners { get { var r = finalClipRegion; float x0 = r.x - r.z * 0.5f, y0 = r.y - r.w * 0.5f, x1 = x0 + r.z, y1 = y0 + r.w; return new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) }; } }
     public override Vector3[] worldCorners => localCorners.Select(c => transform.TransformPoint(c)).ToArray();
-    public void Refresh() { }
-    protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
-    protected virtual void OnDisable() { list.Remove(this); }
-}
-
-public partial class UIRoot : MonoBehaviour
-{
-    public enum Scaling { Flexible, Constrained, ConstrainedOnMobiles }
-    public static List<UIRoot> list = new List<UIRoot>();
     protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDisable() { list.Remove(this); }
 }
@@ -398,7 +381,6 @@ public partial class UIEventListener : MonoBehaviour
     void OnDrop(GameObject go) { onDrop?.Invoke(gameObject, go); }
     void OnKey(KeyCode key) { onKey?.Invoke(gameObject, key); }
     void OnTooltip(bool show) { onTooltip?.Invoke(gameObject, show); }
-    public void Clear() { onSubmit = onClick = onDoubleClick = onDragStart = onDragEnd = onDragOver = onDragOut = null; onHover = onPress = onSelect = onTooltip = null; onScroll = null; onDrag = null; onDrop = null; onKey = null; }
     public static UIEventListener Get(GameObject go) => go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>();
 }
 
@@ -490,7 +472,6 @@ public partial class UIScrollView : MonoBehaviour
 {
     public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
     public Movement movement = Movement.Horizontal;
-    public float scrollWheelFactor = 0.25f, momentumAmount = 35f;
     public Vector2 customMovement = new Vector2(1f, 0f);
     public UIPanel panel => GetComponent<UIPanel>();
     public Bounds bounds
@@ -522,13 +503,12 @@ public partial class UIScrollView : MonoBehaviour
         if (movement == Movement.Horizontal) offset.y = 0; else if (movement == Movement.Vertical) offset.x = 0;
         MoveRelative(offset);
     }
-    public void Scroll(float delta) { if (!isActiveAndEnabled) return; var d = delta * scrollWheelFactor * 100; MoveRelative(movement == Movement.Horizontal ? new Vector3(d, 0) : new Vector3(0, -d)); }
 }
 
 public partial class UIProgressBar : UIWidgetContainer
 {
     public static UIProgressBar current;
-    public UIWidget foregroundWidget, backgroundWidget;
+    public UIWidget foregroundWidget;
     public int numberOfSteps;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     protected float mValue = 1f;

@@ -84,7 +84,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Color GetColor(string name) => m_Props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public void SetTexture(string name, Texture value) => m_Props[name] = value;
         public Texture GetTexture(string name) => m_Props.TryGetValue(name, out var v) ? v as Texture : null;
     }
@@ -112,7 +111,6 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public partial class ResourceRequest : AsyncOperation { public Object asset { get; internal set; } }
 
     /// <summary>Assets in the Resources/ folder beside the player: path without extension, any extension; absent gives null.</summary>
     public static partial class Resources

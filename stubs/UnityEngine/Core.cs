@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's runtime services: Debug (log to the console), Time (real time), Application
-// (paths, Quit(code) after wantsToQuit), Screen, SystemInfo, QualitySettings, Cursor and Input (no input device).
+// (paths, Quit(code) after wantsToQuit), Screen, SystemInfo, QualitySettings and Input (no input device).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -36,7 +36,6 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 
-
     public static partial class Time
     {
         static readonly Stopwatch s_Clock = new Stopwatch();
@@ -66,7 +65,6 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian = 18, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
 
     public static partial class Application
     {
@@ -130,7 +128,6 @@ namespace UnityEngine
     }
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public partial struct Resolution
     {
@@ -194,7 +191,4 @@ namespace UnityEngine
         public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
     }
 
-    public static partial class Cursor
-    {
-    }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine.EventSystems
         public float distance, index;
         public int depth, sortingLayer, sortingOrder;
         public Vector2 screenPosition;
-        public void Clear() => this = default;
     }
 
     public abstract partial class BaseRaycaster : UIBehaviour

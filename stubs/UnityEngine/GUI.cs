@@ -6,13 +6,11 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12, ValidateCommand = 13, ExecuteCommand = 14, DragExited = 15, ContextClick = 16, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
-    [Flags] public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
 
     public partial class Event
     {
         internal static Event s_Current;
         public EventType type { get; set; }
-        public void Use() { type = EventType.Used; }
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -74,25 +72,10 @@ namespace UnityEngine
         public GUIStyleState onHover { get; set; } = new GUIStyleState();
         public GUIStyleState onActive { get; set; } = new GUIStyleState();
         public GUIStyleState onFocused { get; set; } = new GUIStyleState();
-        public float lineHeight => (fontSize > 0 ? fontSize : 13) * 1.15f;
-        int Size => fontSize > 0 ? fontSize : 13;
 
-        /// <summary>Text size with every glyph as wide as half the font size (ASCII) or the full font size (others).</summary>
-        public Vector2 CalcSize(GUIContent content)
-        {
-            var lines = (content?.text ?? "").Split('\n');
-            float w = 0;
-            foreach (var l in lines) { float lw = 0; foreach (var ch in StripTags(l)) lw += ch < 128 ? Size * 0.5f : Size; w = Math.Max(w, lw); }
-            if (content?.image != null) w += content.image.width;
-            var h = lines.Length * lineHeight;
-            return new Vector2(fixedWidth > 0 ? fixedWidth : w + padding.horizontal, fixedHeight > 0 ? fixedHeight : h + padding.vertical);
-        }
-        static string StripTags(string s) => richText_Strip.Replace(s, "");
-        static readonly System.Text.RegularExpressions.Regex richText_Strip = new System.Text.RegularExpressions.Regex("</?(b|i|size|color)(=[^>]*)?>");
         public static implicit operator GUIStyle(string str) => GUI.skin.GetStyle(str);
     }
 
-    public partial class GUISettings { public Color cursorColor { get; set; } = Color.white; public Color selectionColor { get; set; } = Color.cyan; public bool doubleClickSelectsWord { get; set; } = true; }
 
     public partial class GUISkin : ScriptableObject
     {

@@ -18,12 +18,7 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         internal static void Reset() { color = backgroundColor = contentColor = Color.white; enabled = true; changed = false; matrix = Matrix4x4.identity; GUILayout.Reset(); }
 
-        public delegate void WindowFunction(int id);
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, GUIContent content) { }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
-        public static void Label(Rect position, Texture image) { }
         public static void Box(Rect position, string text) { }
         public static bool Button(Rect position, string text) => false;
         public static void DrawTexture(Rect position, Texture image) { }
@@ -37,33 +32,9 @@ namespace UnityEngine
         sealed class Group { public float X, Y; }
         static readonly Stack<Group> s_Groups = new Stack<Group>();
         internal static void Reset() { s_Groups.Clear(); }
-        internal static void PushArea(Rect r) => s_Groups.Push(new Group { X = r.x, Y = r.y });
-
-        static Rect Take(Vector2 size, GUILayoutOption[] options)
-        {
-            foreach (var o in options ?? new GUILayoutOption[0])
-            {
-                if (o.Kind == 0 || o.Kind == 2) size.x = o.Value; else if (o.Kind == 1 || o.Kind == 3) size.y = o.Value;
-                else if (o.Kind == 4 && size.x < o.Value) size.x = o.Value; else if (o.Kind == 5 && size.y < o.Value) size.y = o.Value;
-                else if (o.Kind == 6 && size.x > o.Value) size.x = o.Value; else if (o.Kind == 7 && size.y > o.Value) size.y = o.Value;
-            }
-            if (s_Groups.Count == 0) PushArea(new Rect(0, 0, Screen.width, Screen.height));
-            var g = s_Groups.Peek();
-            var r = new Rect(g.X, g.Y, size.x, size.y);
-            g.Y += size.y;
-            lastRect = r;
-            return r;
-        }
-        internal static Rect lastRect { get; private set; }
-        static Rect Content(GUIContent c, GUIStyle s, GUILayoutOption[] o) => Take((s ?? GUI.skin.label).CalcSize(c), o);
-        static Rect Text(string t, GUIStyle s, GUILayoutOption[] o) => Content(new GUIContent(t), s, o);
 
 
-        public static void Label(string text, params GUILayoutOption[] options) => Text(text, GUI.skin.label, options);
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Text(text, style, options);
-        public static void Label(GUIContent content, params GUILayoutOption[] options) => Content(content, GUI.skin.label, options);
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => Content(content, style, options);
-        public static void Label(Texture image, params GUILayoutOption[] options) => Take(new Vector2(image?.width ?? 0, image?.height ?? 0), options);
+
 
     }
 

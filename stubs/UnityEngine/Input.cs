@@ -18,8 +18,6 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
         RightApple = 309, LeftApple = 310
     }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public partial struct Touch { public int fingerId { get; set; } public Vector2 position { get; set; } public Vector2 deltaPosition { get; set; } public TouchPhase phase { get; set; } public int tapCount { get; set; } }
 
     public static partial class Input
     {

@@ -14,7 +14,6 @@ namespace UnityEngine
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_Playing = true; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) p.m_Playing = true; }
         public void Clear() { }
-        public void Clear(bool withChildren) { }
     }
 
     /// <summary>The old download helper: this stand-in fetches nothing (texture null, error set) unless the URL is a file.</summary>
@@ -99,7 +98,6 @@ namespace UnityEngine
     public partial class TrailRenderer : Renderer
     {
         public int positionCount => 0;
-        public void Clear() { }
     }
 
     public partial class LineRenderer { public bool loop { get; set; } }

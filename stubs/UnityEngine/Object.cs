@@ -221,7 +221,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) c.Stop(); }
-        public void Invoke(string methodName, float time) => PlayerLoop.Invoke(this, methodName, time, -1f);
     }
 
     public partial class ScriptableObject : Object
@@ -237,5 +236,4 @@ namespace UnityEngine
     }
 
     public partial class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
-    public partial class UnityException : Exception { public UnityException(string message) : base(message) { } }
 }

@@ -159,7 +159,6 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void Invoke(MonoBehaviour mb, string method, float time, float repeat) => s_Invokes.Add(new Invocation { Target = mb, Method = method, At = Time.time + time, Repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour mb, string method) => s_Invokes.RemoveAll(i => i.Target == (object)mb && (method == null || i.Method == method));
 
         internal static void ScheduleDestroy(Object obj, float delay)

@@ -101,15 +101,10 @@ namespace UnityEngine.UI
         public virtual void SetNativeSize() { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
     }
-    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
     public abstract partial class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; public bool isMaskingGraphic { get; set; } }
 
-    public partial interface ILayoutElement
-    {
-    }
-
     /// <summary>Text whose size comes from the font size: ASCII glyphs are half as wide as the font size, others as wide.</summary>
-    public partial class Text : MaskableGraphic, ILayoutElement
+    public partial class Text : MaskableGraphic
     {
         string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
@@ -135,12 +130,7 @@ namespace UnityEngine.UI
             foreach (var l in Plain.Split('\n')) n += horizontalOverflow == HorizontalWrapMode.Wrap && width > 0 ? Math.Max(1, (int)Math.Ceiling(LineWidth(l, size) / width)) : 1;
             return n;
         }
-        public virtual float minWidth => 0;
-        public virtual float preferredWidth => Plain.Split('\n').Max(l => LineWidth(l, fontSize));
-        public virtual float flexibleWidth => -1;
-        public virtual float minHeight => 0;
         public virtual float preferredHeight => Lines(fontSize, horizontalOverflow == HorizontalWrapMode.Wrap ? rectTransform.rect.width : 0) * fontSize * lineSpacing;
-        public virtual float flexibleHeight => -1;
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
         {
             font = font, fontSize = fontSize, fontStyle = fontStyle, lineSpacing = lineSpacing, richText = supportRichText, textAnchor = alignment, color = color,
@@ -152,7 +142,7 @@ namespace UnityEngine.UI
         public override void SetNativeSize() { }
     }
 
-    public partial class Image : MaskableGraphic, ILayoutElement
+    public partial class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
@@ -162,12 +152,6 @@ namespace UnityEngine.UI
         public bool preserveAspect { get; set; }
         public override Texture mainTexture => overrideSprite?.texture ?? Texture2D.whiteTexture;
         public override void SetNativeSize() { var s = overrideSprite; if (s != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height); }
-        public float minWidth => 0;
-        public float preferredWidth => overrideSprite?.rect.width ?? 0;
-        public float flexibleWidth => -1;
-        public float minHeight => 0;
-        public float preferredHeight => overrideSprite?.rect.height ?? 0;
-        public float flexibleHeight => -1;
     }
     public partial class RawImage : MaskableGraphic
     {
@@ -178,28 +162,14 @@ namespace UnityEngine.UI
 
 
     [Serializable]
-    public partial struct ColorBlock
-    {
-        public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
-        public float fadeDuration { get; set; }
-        public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f), selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1, fadeDuration = 0.1f };
-    }
-    [Serializable]
     public partial struct Navigation
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
     public partial class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler, INeedsRectTransform
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
         static readonly List<Selectable> s_All = new List<Selectable>();
         bool m_Interactable = true;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
@@ -231,22 +201,11 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public partial class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
-    {
-        [Serializable] public partial class ToggleEvent : UnityEvent<bool> { }
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        bool m_IsOn;
-        public bool isOn { get => m_IsOn; set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); } }
-        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
-        public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable()) isOn = !isOn; }
-    }
-    public partial class ToggleGroup : UIBehaviour { public bool allowSwitchOff { get; set; } }
 
 
     public partial class Scrollbar : Selectable
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        [Serializable] public partial class ScrollEvent : UnityEvent<float> { }
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         float m_Value, m_Size = 0.2f;
