@@ -69,7 +69,8 @@ public sealed class IceSupportPanel : MonoBehaviour
         Label(card.transform, "SupportBody", string.IsNullOrEmpty(error) ? text : error, 30, 190, 940, 460, 24);
     }
 
-    static GameObject Box(string name, Transform parent, float x, float y, float w, float h, Color color)
+    /// <summary>A coloured box at (x, y) from its parent's top left; IceLanguageSettings builds its panel with it too.</summary>
+    internal static GameObject Box(string name, Transform parent, float x, float y, float w, float h, Color color)
     {
         var go = new GameObject(name, typeof(RectTransform), typeof(Image));
         go.transform.SetParent(parent, false);
@@ -80,7 +81,7 @@ public sealed class IceSupportPanel : MonoBehaviour
         return go;
     }
 
-    static Text Label(Transform parent, string name, string text, float x, float y, float w, float h, int size)
+    internal static Text Label(Transform parent, string name, string text, float x, float y, float w, float h, int size)
     {
         var go = new GameObject(name, typeof(RectTransform), typeof(Text));
         go.transform.SetParent(parent, false);
@@ -88,7 +89,7 @@ public sealed class IceSupportPanel : MonoBehaviour
         r.anchorMin = r.anchorMax = r.pivot = new Vector2(0, 1);
         r.anchoredPosition = new Vector2(x, -y); r.sizeDelta = new Vector2(w, h);
         var t = go.GetComponent<Text>();
-        t.font = IceLocalization.UiFont; t.fontSize = size; t.text = text; t.color = new Color(.88f, .95f, 1f); t.alignment = TextAnchor.UpperLeft;
+        t.font = IceLocalization.FontFor(text); t.fontSize = size; t.text = text; t.color = new Color(.88f, .95f, 1f); t.alignment = TextAnchor.UpperLeft;
         return t;
     }
 
