@@ -63,7 +63,6 @@ public abstract partial class UIRect : MonoBehaviour
         public AnchorPoint() { }
         public AnchorPoint(float relative) { this.relative = relative; }
         public void Set(float relative, float absolute) { this.relative = relative; this.absolute = Mathf.FloorToInt(absolute + 0.5f); }
-        public void Set(Transform target, float relative, float absolute) { this.target = target; Set(relative, absolute); }
     }
     public AnchorPoint leftAnchor = new AnchorPoint();
     public AnchorPoint rightAnchor = new AnchorPoint(1f);
@@ -347,10 +346,8 @@ public partial class UIPanel : UIRect
 /// <summary>NGUI's event camera. No input device: it never raises events itself, and reports no hovered object.</summary>
 public partial class UICamera : MonoBehaviour
 {
-    public enum EventType { World_3D, UI_3D, World_2D, UI_2D }
-    public delegate void VoidDelegate(GameObject go);
     public static List<UICamera> list = new List<UICamera>();
-    public bool useMouse = true, useTouch = true, allowMultiTouch = true, useKeyboard = true, useController = true;
+    public bool useMouse = true, useTouch = true, useKeyboard = true, useController = true;
     protected virtual void Awake() { if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDestroy() { list.Remove(this); }
 }
@@ -364,7 +361,7 @@ public partial class UIEventListener : MonoBehaviour
     public delegate void VectorDelegate(GameObject go, Vector2 delta);
     public delegate void ObjectDelegate(GameObject go, GameObject obj);
     public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
-    public VoidDelegate onSubmit, onClick, onDoubleClick, onDragStart, onDragEnd, onDragOver, onDragOut;
+    public VoidDelegate onSubmit, onClick, onDoubleClick;
     public BoolDelegate onHover, onPress, onSelect, onTooltip;
     public FloatDelegate onScroll;
     public VectorDelegate onDrag;
@@ -395,7 +392,6 @@ public partial class EventDelegate
     public EventDelegate() { }
     public EventDelegate(Callback call) { mCached = call; }
     public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
-    public bool isValid => mCached != null || (target != null && !string.IsNullOrEmpty(methodName));
     public bool Execute()
     {
         if (mCached != null) { mCached(); return true; }
@@ -409,7 +405,6 @@ public partial class EventDelegate
     }
     public static EventDelegate Add(List<EventDelegate> list, Callback callback) => Add(list, callback, false);
     public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot) { var d = new EventDelegate(callback) { oneShot = oneShot }; list.Add(d); return d; }
-    public static void Set(List<EventDelegate> list, Callback callback) { list.Clear(); Add(list, callback); }
     public static bool Remove(List<EventDelegate> list, Callback callback) => list.RemoveAll(d => d.mCached == callback) > 0;
 }
 
@@ -569,7 +564,6 @@ public partial class UIButtonMessage : MonoBehaviour
 /// <summary>Keeps its object at a side of the screen (or of a container widget).</summary>
 public partial class UIAnchor : MonoBehaviour
 {
-    public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
 }
 
 /// <summary>An NGUI bitmap font: named, with symbols (sequences drawn as sprites) it can match in text.</summary>
@@ -585,7 +579,7 @@ public partial class UIFont : MonoBehaviour
         return best;
     }
 }
-[Serializable] public partial class BMSymbol { public string sequence; public string spriteName; public int length => sequence?.Length ?? 0; }
+[Serializable] public partial class BMSymbol { public string sequence; public string spriteName; }
 
 public partial class UILabel
 {

@@ -136,7 +136,7 @@ namespace UnityEngine
         public int refreshRate { get; set; }
         public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
-    public partial struct RefreshRate { public uint numerator; public uint denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
+    public partial struct RefreshRate { public uint numerator; public uint denominator; }
     public partial struct DisplayInfo
     {
         public int width, height; public RefreshRate refreshRate; public string name; public RectInt workArea;

@@ -23,7 +23,7 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
-    public partial class AbstractEventData { protected bool m_Used; public virtual bool used => m_Used; public virtual void Use() { m_Used = true; } public virtual void Reset() { m_Used = false; } }
+    public partial class AbstractEventData { protected bool m_Used; public virtual void Use() { m_Used = true; } public virtual void Reset() { m_Used = false; } }
     public partial class BaseEventData : AbstractEventData
     {
         readonly EventSystem m_EventSystem;
@@ -42,8 +42,8 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject { get; set; }
         public BaseRaycaster module;
-        public float distance, index;
-        public int depth, sortingLayer, sortingOrder;
+        public float index;
+        public int depth;
         public Vector2 screenPosition;
     }
 
@@ -52,7 +52,7 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
     }
-    public abstract partial class BaseInputModule : UIBehaviour { public virtual bool IsPointerOverGameObject(int pointerId) => false; public virtual void Process() { } }
+    public abstract partial class BaseInputModule : UIBehaviour { }
     public partial class PointerInputModule : BaseInputModule { }
     public partial class StandaloneInputModule : PointerInputModule
     {

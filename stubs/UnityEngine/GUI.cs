@@ -1,5 +1,5 @@
-// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIContent, GUISkin, Event): nothing is drawn and
-// there is no input device, so buttons return false, fields return the value given, and sizes come from the text.
+// Stand-in for Unity's immediate-mode GUI (GUI, GUIStyle, GUISkin, Event): nothing is drawn and there is no input
+// device, so buttons return false.
 using System;
 using System.Collections.Generic;
 
@@ -16,22 +16,9 @@ namespace UnityEngine
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum TextClipping { Overflow, Clip }
     public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
-    public partial class GUIContent
-    {
-        public string text { get; set; } = "";
-        public Texture image { get; set; }
-        public string tooltip { get; set; } = "";
-        public GUIContent() { }
-        public GUIContent(string text) { this.text = text ?? ""; }
-        public GUIContent(string text, string tooltip) { this.text = text ?? ""; this.tooltip = tooltip ?? ""; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text ?? ""; this.image = image; }
-        public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
-    }
 
-    public partial class GUIStyleState { public Color textColor { get; set; } = Color.black; public Texture2D background { get; set; } public Texture2D[] scaledBackgrounds { get; set; } }
+    public partial class GUIStyleState { public Color textColor { get; set; } = Color.black; public Texture2D background { get; set; } }
 
     public partial class GUIStyle
     {
@@ -98,5 +85,19 @@ namespace UnityEngine
             foreach (var s in customStyles) if (s != null && s.name == styleName) return s;
             return null;
         }
+    }
+
+    public static partial class GUI
+    {
+        static GUISkin s_Skin;
+        public static GUISkin skin { get => s_Skin ?? (s_Skin = ScriptableObject.CreateInstance<GUISkin>()); set => s_Skin = value; }
+        public static Color color { get; set; } = Color.white;
+        public static int depth { get; set; }
+        internal static void Reset() { color = Color.white; }
+
+        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Box(Rect position, string text) { }
+        public static bool Button(Rect position, string text) => false;
+        public static void DrawTexture(Rect position, Texture image) { }
     }
 }

@@ -91,7 +91,7 @@ namespace UnityEngine
             internal ParticleSystem m_Owner;
             public ParticleSystemStopAction stopAction { get => m_Owner.m_StopAction; set => m_Owner.m_StopAction = value; }
         }
-        internal ParticleSystemStopAction m_StopAction; internal bool m_Loop = true, m_PlayOnAwake = true; internal float m_Duration = 5, m_Speed = 1;
+        internal ParticleSystemStopAction m_StopAction;
         public MainModule main => new MainModule { m_Owner = this };
     }
 
@@ -210,11 +210,6 @@ namespace UnityEngine
     {
         readonly System.Collections.Generic.List<Keyframe> m_Keys = new System.Collections.Generic.List<Keyframe>();
         public AnimationCurve(params Keyframe[] keys) { if (keys != null) { m_Keys.AddRange(keys); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
-        public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys.Clear(); if (value != null) m_Keys.AddRange(value); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
-        public int length => m_Keys.Count;
-        public Keyframe this[int index] => m_Keys[index];
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key) { int i = 0; while (i < m_Keys.Count && m_Keys[i].time < key.time) i++; if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1; m_Keys.Insert(i, key); return i; }
         public float Evaluate(float time)
         {
             if (m_Keys.Count == 0) return 0;
@@ -226,7 +221,6 @@ namespace UnityEngine
             float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
             return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
         }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
     }
 
     /// <summary>No asset bundles ship with the stand-in player: loading one gives null.</summary>

@@ -8,16 +8,16 @@ namespace UnityEngine
 {
     public partial struct UIVertex
     {
-        public Vector3 position; public Vector3 normal; public Vector4 tangent; public Color32 color; public Vector4 uv0, uv1, uv2, uv3;
+        public Vector3 position; public Color32 color;
     }
     public partial struct UILineInfo { public int startCharIdx; public int height; public float topY; public float leading; }
 
     public partial struct TextGenerationSettings
     {
         public Font font; public Color color; public int fontSize; public float lineSpacing; public bool richText; public float scaleFactor;
-        public FontStyle fontStyle; public TextAnchor textAnchor; public bool alignByGeometry; public bool resizeTextForBestFit;
+        public FontStyle fontStyle; public TextAnchor textAnchor; public bool resizeTextForBestFit;
         public int resizeTextMinSize, resizeTextMaxSize; public bool updateBounds; public VerticalWrapMode verticalOverflow; public HorizontalWrapMode horizontalOverflow;
-        public Vector2 generationExtents; public Vector2 pivot; public bool generateOutOfBounds;
+        public Vector2 generationExtents; public Vector2 pivot;
     }
 
     public partial class TextGenerator

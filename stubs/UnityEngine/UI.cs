@@ -101,7 +101,7 @@ namespace UnityEngine.UI
         public virtual void SetNativeSize() { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
     }
-    public abstract partial class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; public bool isMaskingGraphic { get; set; } }
+    public abstract partial class MaskableGraphic : Graphic { }
 
     /// <summary>Text whose size comes from the font size: ASCII glyphs are half as wide as the font size, others as wide.</summary>
     public partial class Text : MaskableGraphic
@@ -161,13 +161,6 @@ namespace UnityEngine.UI
     }
 
 
-    [Serializable]
-    public partial struct Navigation
-    {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
-        public Mode mode { get; set; }
-    }
-
     public partial class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler, INeedsRectTransform
     {
         static readonly List<Selectable> s_All = new List<Selectable>();
@@ -208,7 +201,7 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
-        float m_Value, m_Size = 0.2f;
+        float m_Value;
         public void SetValueWithoutNotify(float v) => m_Value = Mathf.Clamp01(v);
     }
 
@@ -300,7 +293,6 @@ namespace UnityEngine.UI
     public partial class InputField : Selectable, ISubmitHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum InputType { Standard, AutoCorrect, Password }
         [Serializable] public partial class SubmitEvent : UnityEvent<string> { }
         [Serializable] public partial class OnChangeEvent : UnityEvent<string> { }
         string m_Text = "";
@@ -314,9 +306,7 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) { onSubmit.Invoke(m_Text); }
     }
 
-    public partial class RectMask2D : UIBehaviour, INeedsRectTransform { public Vector4 padding { get; set; } public Vector2Int softness { get; set; } public RectTransform rectTransform => transform as RectTransform; }
-    public partial class Shadow : UIBehaviour { public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance { get; set; } = new Vector2(1, -1); public bool useGraphicAlpha { get; set; } = true; }
-    public partial class Outline : Shadow { }
+    public partial class RectMask2D : UIBehaviour, INeedsRectTransform { public RectTransform rectTransform => transform as RectTransform; }
 
     public partial class CanvasScaler : UIBehaviour
     {
