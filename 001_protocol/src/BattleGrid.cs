@@ -151,21 +151,4 @@ public static class BattleGrid
 		HashSet<object> set;
 		if (cells[type].TryGetValue(key, out set)) set.Remove(id);
 	}
-
-	/// <summary>
-	/// The ids of the given kind recorded in the cells within radius of (x, y); callers measure
-	/// the exact distance themselves.
-	/// </summary>
-	public static List<object> near(grid_type type, int x, int y, int radius)
-	{
-		var found = new List<object>();
-		Dictionary<int, HashSet<object>> map;
-		if (width_ <= 0 || !cells.TryGetValue(type, out map)) return found;
-		for (int cy = Cell((long)y - radius, height_); cy <= Cell((long)y + radius, height_); cy++)
-			for (int cx = Cell((long)x - radius, width_); cx <= Cell((long)x + radius, width_); cx++) {
-				HashSet<object> set;
-				if (map.TryGetValue(cy * width_ + cx, out set)) found.AddRange(set);
-			}
-		return found;
-	}
 }

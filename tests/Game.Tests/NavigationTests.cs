@@ -65,7 +65,7 @@ public class NavigationTests
 	}
 
 	[Fact]
-	public void GridAnswersWalkabilityAtTheEdgesBushesAndOccupancy()
+	public void GridAnswersWalkabilityAtTheEdgesAndBushes()
 	{
 		LoadField();
 		Assert.Equal(25, BattleGrid.width_);
@@ -78,15 +78,6 @@ public class NavigationTests
 		Assert.False(BattleGrid.can_effect_move(240000, 240000));
 		Assert.Equal(1, BattleGrid.get_cao(90000, 380000));
 		Assert.Equal(0, BattleGrid.get_cao(90000, 330000));
-
-		BattleGrid.add(grid_type.et_player, "a", 10000, 10000);
-		BattleGrid.add(grid_type.et_item, 7, 10000, 10000);
-		BattleGrid.add(grid_type.et_player, "a", 300000, 300000);
-		Assert.Empty(BattleGrid.near(grid_type.et_player, 10000, 10000, 5000));
-		Assert.Equal(new object[] { 7 }, BattleGrid.near(grid_type.et_item, 10000, 10000, 5000));
-		Assert.Equal(new object[] { "a" }, BattleGrid.near(grid_type.et_player, 300000, 300000, 5000));
-		BattleGrid.del(grid_type.et_player, "a");
-		Assert.Empty(BattleGrid.near(grid_type.et_player, 300000, 300000, 5000));
 
 		NavUtil.Clear();
 		Assert.False(BattleGrid.can_move(10000, 10000));
