@@ -403,9 +403,6 @@ public partial class EventDelegate
         if (list == null) return;
         foreach (var d in list.ToArray()) { if (d == null) continue; var prev = current; current = d; try { d.Execute(); } catch (Exception e) { Debug.LogException(e); } current = prev; if (d.oneShot) list.Remove(d); }
     }
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback) => Add(list, callback, false);
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot) { var d = new EventDelegate(callback) { oneShot = oneShot }; list.Add(d); return d; }
-    public static bool Remove(List<EventDelegate> list, Callback callback) => list.RemoveAll(d => d.mCached == callback) > 0;
 }
 
 /// <summary>An NGUI text field; no keyboard here, so value only changes when code sets it.</summary>

@@ -23,7 +23,7 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
-    public partial class AbstractEventData { protected bool m_Used; public virtual void Use() { m_Used = true; } public virtual void Reset() { m_Used = false; } }
+    public partial class AbstractEventData { }
     public partial class BaseEventData : AbstractEventData
     {
         readonly EventSystem m_EventSystem;

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_Calls = new List<Delegate>();
         protected void Add(Delegate d) { if (d != null) m_Calls.Add(d); }
-        protected void Remove(Delegate d) { var i = m_Calls.LastIndexOf(d); if (i >= 0) m_Calls.RemoveAt(i); }
         /// <summary>Runs the listeners in the order added; one listener's exception is logged and the rest still run.</summary>
         protected void Run(Action<Delegate> call)
         {
