@@ -60,6 +60,7 @@ namespace UnityEngine
         }
 
         public static T FindFirstObjectByType<T>() where T : Object => (T)PlayerLoop.Live(typeof(T), false).FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => PlayerLoop.Live(typeof(T), includeInactive).Cast<T>().ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Sorted(PlayerLoop.Live(typeof(T), false).Cast<T>(), sortMode);
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => Sorted(PlayerLoop.Live(typeof(T), inactive == FindObjectsInactive.Include).Cast<T>(), sortMode);
