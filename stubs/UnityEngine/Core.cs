@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's runtime services: Debug (log to the console), Time (real time), Application
-// (paths, Quit(code) after wantsToQuit), Screen, SystemInfo, QualitySettings, Cursor and Input (no input device).
+// (paths, Quit(code) after wantsToQuit), Screen, SystemInfo, QualitySettings and Input (no input device).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,22 +26,15 @@ namespace UnityEngine
         }
         static string S(object o) => o == null ? "Null" : o.ToString();
         public static void Log(object message) => Write(LogType.Log, S(message), null);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, S(message), null);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, S(message), null);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception)
         {
             Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
         }
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message), null); }
-        public static void Break() { }
     }
-
 
     public static partial class Time
     {
@@ -72,7 +65,6 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian = 18, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
 
     public static partial class Application
     {
@@ -87,15 +79,12 @@ namespace UnityEngine
         static string GameDir => Path.GetDirectoryName(typeof(Application).Assembly.Location);
         public static string productName { get; internal set; } = "IcePcTest";
         public static string companyName { get; internal set; } = "DefaultCompany";
-        public static string identifier => "com." + companyName + "." + productName;
-        public static string version => "1.0";
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isFocused { get; internal set; } = true;
         public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string dataPath => Path.Combine(GameDir, productName + "_Data").Replace('\\', '/');
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets").Replace('\\', '/');
         /// <summary>$UNITY_PERSISTENT_DATA_PATH when set (tests isolate with it), else $HOME/.local/share/company/product.</summary>
@@ -139,7 +128,6 @@ namespace UnityEngine
     }
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public partial struct Resolution
     {
@@ -148,7 +136,7 @@ namespace UnityEngine
         public int refreshRate { get; set; }
         public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
-    public partial struct RefreshRate { public uint numerator; public uint denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
+    public partial struct RefreshRate { public uint numerator; public uint denominator; }
     public partial struct DisplayInfo
     {
         public int width, height; public RefreshRate refreshRate; public string name; public RectInt workArea;
@@ -161,12 +149,9 @@ namespace UnityEngine
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { width = 1920, height = 1080, name = "Display", refreshRate = new RefreshRate { numerator = 60, denominator = 1 }, workArea = new RectInt(0, 0, 1920, 1040) };
-        public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = Math.Max(1, w); height = Math.Max(1, h); fullScreenMode = mode; }
-        public static void SetResolution(int w, int h, FullScreenMode mode, RefreshRate rate) => SetResolution(w, h, mode);
     }
 
     public static partial class SystemInfo
@@ -187,7 +172,6 @@ namespace UnityEngine
         public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         static int s_Level = 3;
         public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = Mathf.Clamp(index, 0, names.Length - 1); }
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
@@ -207,8 +191,4 @@ namespace UnityEngine
         public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
     }
 
-    public static partial class Cursor
-    {
-        public static bool visible { get; set; } = true;
-    }
 }

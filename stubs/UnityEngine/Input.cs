@@ -18,17 +18,12 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
         RightApple = 309, LeftApple = 310
     }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public partial struct Touch { public int fingerId { get; set; } public Vector2 position { get; set; } public Vector2 deltaPosition { get; set; } public TouchPhase phase { get; set; } public int tapCount { get; set; } }
 
     public static partial class Input
     {
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKey(string name) => false;
-        public static bool GetKeyDown(string name) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static Vector3 mousePosition => Vector3.zero;
-        public static Touch[] touches => new Touch[0];
     }
 }
