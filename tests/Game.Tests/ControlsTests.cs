@@ -68,7 +68,7 @@ public class ControlsTests
 			var eye = new GameObject("BattleCamera") { tag = "MainCamera" };
 			eye.AddComponent<Camera>();
 			eye.transform.position = Me + new Vector3(0f, 18f, -9f);
-			eye.transform.LookAt(Me);
+			eye.transform.rotation = Quaternion.LookRotation(Me - eye.transform.position);
 			Vector3 clicked = NearGoal();
 			Vector3 screen = Camera.main.WorldToScreenPoint(clicked);
 			Assert.True(IcePcControls.TryHandleScreenClick(new Vector2(screen.x, screen.y), 1));
