@@ -58,8 +58,6 @@ public abstract partial class UIRect : MonoBehaviour
         public Transform target;
         public float relative;
         public int absolute;
-        public UIRect rect;
-        public Camera targetCam;
         public AnchorPoint() { }
         public AnchorPoint(float relative) { this.relative = relative; }
         public void Set(float relative, float absolute) { this.relative = relative; this.absolute = Mathf.FloorToInt(absolute + 0.5f); }
@@ -576,7 +574,7 @@ public partial class UIFont : MonoBehaviour
         return best;
     }
 }
-[Serializable] public partial class BMSymbol { public string sequence; public string spriteName; }
+[Serializable] public partial class BMSymbol { public string sequence; }
 
 public partial class UILabel
 {

@@ -1,5 +1,5 @@
 // Stand-in for the Unity player's loop: [RuntimeInitializeOnLoadMethod] by load type, the first scene's load,
-// MonoBehaviour messages in Unity's order (with [DefaultExecutionOrder]), coroutines, Invoke, deferred Destroy,
+// MonoBehaviour messages in Unity's order (with [DefaultExecutionOrder]), coroutines, deferred Destroy,
 // and Application.Quit(code) ending the run after Application.wantsToQuit. A fixed ~60 fps real-time loop;
 // UNITY_PLAYER_FAST=1 runs frames back to back (for tests).
 using System;
@@ -57,8 +57,6 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
-        sealed class Invocation { public MonoBehaviour Target; public string Method; public float At, Repeat; }
-        static readonly List<Invocation> s_Invokes = new List<Invocation>();
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
         static readonly Dictionary<Type, int> s_Orders = new Dictionary<Type, int>();
         static bool s_Running;
@@ -159,7 +157,6 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void CancelInvoke(MonoBehaviour mb, string method) => s_Invokes.RemoveAll(i => i.Target == (object)mb && (method == null || i.Method == method));
 
         internal static void ScheduleDestroy(Object obj, float delay)
         {
@@ -205,7 +202,7 @@ namespace UnityEngine
         static void Forget(Component c)
         {
             c.m_Destroyed = true;
-            if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); s_Behaviours.Remove(mb); CancelInvoke(mb, null); }
+            if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); s_Behaviours.Remove(mb); }
         }
 
         static IEnumerable<MonoBehaviour> Running() => s_Behaviours.ToArray().Where(b => b.isActiveAndEnabled);
@@ -256,7 +253,7 @@ namespace UnityEngine
             return code;
         }
 
-        /// <summary>One frame: Start, FixedUpdate, Update, Invoke/coroutines, LateUpdate, OnGUI, end-of-frame coroutines, deferred Destroy.</summary>
+        /// <summary>One frame: Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, deferred Destroy.</summary>
         internal static void Frame()
         {
             Time.NextFrame();
@@ -269,12 +266,6 @@ namespace UnityEngine
                 foreach (var mb in Running()) if (mb.m_Started && mb.isActiveAndEnabled) Send(mb, "FixedUpdate", null);
             }
             foreach (var mb in Running()) if (mb.m_Started && mb.isActiveAndEnabled) Send(mb, "Update", null);
-            foreach (var inv in s_Invokes.ToArray())
-            {
-                if (inv.At > Time.time || !s_Invokes.Contains(inv)) continue;
-                if (inv.Repeat > 0) inv.At += inv.Repeat; else s_Invokes.Remove(inv);
-                if (inv.Target) Send(inv.Target, inv.Method, null); else s_Invokes.Remove(inv);
-            }
             StepCoroutines(false);
             foreach (var mb in Running()) if (mb.m_Started && mb.isActiveAndEnabled) Send(mb, "LateUpdate", null);
             Event.s_Current = new Event { type = EventType.Layout };
