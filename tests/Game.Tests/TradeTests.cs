@@ -1,4 +1,4 @@
-// G7: the trade panel the lobby opens (IcePcGame adds it), driven through its own buttons against
+// G7: the trade panel the lobby's trade button opens (IcePcGame adds it, BindLobby makes the button), driven through its own buttons against
 // stubs/IceService's market and identity endpoints; then the identity/level gates and gift limits
 // IceTradePanel checks, and the independent-gift texts (IceManualGiftText).
 using System;
@@ -83,6 +83,8 @@ public class TradeTests : IDisposable
 		if (panel != null && IceTradePanel.IsOpen) { Click("CloseMarket"); Frames(1); }
 		IcePcAccountStore.Execute("session_reset", "{}");
 		Frames(1);
+		// The shell goes back to Login, where a fresh start finds it (other shell tests begin there).
+		IcePcGame.BeginSessionRevoked(""); IcePcGame.EndSessionRevoked();
 		if (savedUrl == null) { PlayerPrefs.DeleteKey("IceAccountServerUrl"); PlayerPrefs.DeleteKey("IceAccountServerFingerprint"); PlayerPrefs.Save(); }
 		else IcePcAccountStore.ConfigureService(savedUrl, savedPin, out string _);
 		service?.Dispose();
@@ -96,7 +98,8 @@ public class TradeTests : IDisposable
 
 	object Field(string name) => typeof(IceTradePanel).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
 	IceTradePanel.State State => (IceTradePanel.State)Field("state");
-	string Notice => (string)Field("notice");
+	/// <summary>The diamond balance the panel shows and checks prices against.</summary>
+	long Diamonds => (long)typeof(IceTradePanel).GetProperty("Diamonds", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
 
 	/// <summary>Frames until the panel has no market or identity request in flight.</summary>
 	void Settle()
@@ -119,7 +122,7 @@ public class TradeTests : IDisposable
 	static void Type(string field, string text) => GameObject.Find(field).GetComponent<InputField>().onValueChanged.Invoke(text);
 
 	/// <summary>Signs in through the account store's asynchronous route, as the login screen does.</summary>
-	void SignIn(string name)
+	void SignIn(string name, Action open = null)
 	{
 		string begin = IcePcAccountStore.Execute("async_begin", JsonUtility.ToJson(new Begin { operation = "account",
 			payload = JsonUtility.ToJson(new Login { action = "login", identifier = name, password = Password }) }));
@@ -133,8 +136,24 @@ public class TradeTests : IDisposable
 		}
 		Assert.Equal(name, IcePcAccountStore.CurrentUsername);
 		Frames(2);
-		panel.Open();
+		(open ?? panel.Open)();
 		Settle();
+		Assert.True(IceTradePanel.IsOpen);
+	}
+
+	/// <summary>The lobby's entry: BindLobby copies the hall's friend button (NGUI content, stood in by a bare hierarchy) into a trade button.</summary>
+	static void LobbyTradeButton(GameObject hall)
+	{
+		var friend = new GameObject("friend_btn");
+		friend.transform.SetParent(new GameObject("left_panel").transform, false);
+		friend.transform.parent.SetParent(new GameObject("Anchor_left").transform, false);
+		friend.transform.parent.parent.SetParent(hall.transform, false);
+		IceTradePanel.BindLobby(hall.transform);
+		IceTradePanel.BindLobby(hall.transform);
+		var panel = hall.transform.Find("Anchor_left/left_panel");
+		Assert.Equal(2, panel.childCount);
+		var trade = panel.Find("pc_trade_btn").gameObject;
+		UIEventListener.Get(trade).onClick(trade);
 	}
 
 	/// <summary>The identity gate the first trade opens, passed through the panel's verification button and the provider's page.</summary>
@@ -155,7 +174,9 @@ public class TradeTests : IDisposable
 	{
 		Start("--account qatradea:" + Password + " --account qatradeb:" + Password + " --account-level 20");
 		// A lists 500 of its 1000 gold for 20 diamonds.
-		SignIn("qatradea");
+		var hall = new GameObject("HallPanel");
+		SignIn("qatradea", () => LobbyTradeButton(hall));
+		UnityEngine.Object.Destroy(hall);
 		VerifyIdentity();
 		int sellerId = State.playerId;
 		Click("MarketTab1"); Type("SellGold", "500"); Click("ListOrder"); Click("CommitTrade"); Settle();
@@ -176,7 +197,7 @@ public class TradeTests : IDisposable
 		SignIn("qatradeb");
 		Click("BuyOrder"); Click("CommitTrade"); Settle();
 		Assert.Equal(1500, State.gold);
-		Assert.Equal(80, State.wallet.diamonds);
+		Assert.Equal(80, Diamonds);
 		Click("MarketTab2"); Click("GiftFriend" + sellerId); Click("CommitTrade"); Settle();
 		Assert.Equal(1450, State.gold);
 		Assert.Equal(50, State.giftSentToday);
@@ -186,7 +207,7 @@ public class TradeTests : IDisposable
 		// A sees the sale (price less the 5% fee) and the gift.
 		SignIn("qatradea");
 		Assert.Equal(550, State.gold);
-		Assert.Equal(119, State.wallet.diamonds);
+		Assert.Equal(119, Diamonds);
 		Assert.Equal(new[] { "gift_received", "sold", "list" }, State.history.Select(h => h.kind));
 	}
 
