@@ -244,7 +244,10 @@ public static class IcePcGame
         Battle.isPause = false;
         Battle.turnTime = SelectedMinutes;
         BattlePlayers.battle_guid = "local:" + Guid.NewGuid().ToString("N");
-        BattlePlayers.seed = Environment.TickCount & int.MaxValue;
+        // The local test roster is one fixed battle: equal seeds give equal battles, so its spawns
+        // and bots are the same on every run; a configured ticket brings its own seed below.
+        BattlePlayers.seed = IceBotRules.StableSeed(MapName);
+        BattlePlayers.seed_add = 0;
         IceLocalModes.ApplyBattleConfiguration();
         // The open field: its scene root, and its navigation mesh and walk grid.
         MapManager map = AppFacade.StartUp().MapManager;

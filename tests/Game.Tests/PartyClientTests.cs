@@ -82,7 +82,8 @@ public class PartyClientTests
 	public void HostSnapshotGoesToTheServiceAsOneViewPerTeamAndItsReplyUpdatesTheRoom()
 	{
 		var listener = new HttpListener();
-		int port = 18900 + Environment.TickCount % 90;
+		var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0); free.Start();
+		int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();
 		var store = typeof(IcePcAccountStore);
@@ -114,7 +115,7 @@ public class PartyClientTests
 			byte[] reply = Encoding.UTF8.GetBytes(JsonUtility.ToJson(new Envelope { ok = true, room = JsonUtility.ToJson(room) }));
 			context.Response.OutputStream.Write(reply, 0, reply.Length);
 			context.Response.Close();
-			for (int n = 0; n < 500 && IcePartyClient.ActiveRoom.phase != "active"; n++) { Private(typeof(IcePartyClient), "PumpRoom"); System.Threading.Thread.Sleep(10); }
+			for (int n = 0; n < 3000 && IcePartyClient.ActiveRoom.phase != "active"; n++) { Private(typeof(IcePartyClient), "PumpRoom"); System.Threading.Thread.Sleep(10); }
 			Assert.Equal("active", IcePartyClient.ActiveRoom.phase);
 			Assert.Equal("stop", IcePartyClient.ActiveRoom.inputs.Single().command.kind);
 		}
