@@ -167,6 +167,9 @@ return tolua
 		public LuaState()
 		{
 			lua = new Lua(true);
+			// The VM is closed by Dispose only: KeraLua's finalizer would close it on the finalizer
+			// thread at shutdown, running __gc callbacks into managed code that is being torn down.
+			GC.SuppressFinalize(lua);
 			lua.Encoding = System.Text.Encoding.UTF8;
 			L = lua.Handle;
 			lock (states) states[L] = this;
@@ -246,17 +249,6 @@ return tolua
 			finally { lua.SetTop(top); }
 		}
 
-		public T DoString<T>(string chunk, string chunkName = "LuaState.cs")
-		{
-			int top = lua.GetTop();
-			try
-			{
-				Load(lua.LoadString(chunk, chunkName));
-				PCallTop(0, 1);
-				return ToLua.ChangeType<T>(ToLua.ToVarObject(L, -1));
-			}
-			finally { lua.SetTop(top); }
-		}
 
 		public void DoFile(string fileName)
 		{
@@ -267,17 +259,6 @@ return tolua
 			finally { lua.SetTop(top); }
 		}
 
-		public void Require(string fileName)
-		{
-			int top = lua.GetTop();
-			try
-			{
-				lua.GetGlobal("require");
-				lua.PushString(fileName.EndsWith(".lua") ? fileName.Substring(0, fileName.Length - 4) : fileName);
-				PCallTop(1, 0);
-			}
-			finally { lua.SetTop(top); }
-		}
 
 		string FindFile(string name)
 		{

@@ -17,64 +17,34 @@ namespace UnityEngine.EventSystems
     public partial interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public partial interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public partial interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public partial interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public partial interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public partial interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
     public abstract partial class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
-    public partial class AbstractEventData { protected bool m_Used; public virtual bool used => m_Used; public virtual void Use() { m_Used = true; } public virtual void Reset() { m_Used = false; } }
+    public partial class AbstractEventData { }
     public partial class BaseEventData : AbstractEventData
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule => m_EventSystem?.currentInputModule;
-        public GameObject selectedObject { get => m_EventSystem?.currentSelectedGameObject; set => m_EventSystem?.SetSelectedGameObject(value); }
     }
     public partial class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public int pointerId { get; set; } = -1;
-        public bool eligibleForClick { get; set; }
-        public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered = new List<GameObject>();
-        public Camera enterEventCamera => pointerCurrentRaycast.module?.eventCamera;
-        public Camera pressEventCamera => pointerPressRaycast.module?.eventCamera;
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0;
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0;
     }
 
     public partial struct RaycastResult
     {
         public GameObject gameObject { get; set; }
         public BaseRaycaster module;
-        public float distance, index;
-        public int depth, sortingLayer, sortingOrder;
-        public Vector3 worldPosition, worldNormal;
+        public float index;
+        public int depth;
         public Vector2 screenPosition;
-        public bool isValid => module != null && gameObject != null;
-        public void Clear() => this = default;
     }
 
     public abstract partial class BaseRaycaster : UIBehaviour
@@ -82,15 +52,10 @@ namespace UnityEngine.EventSystems
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
     }
-    public abstract partial class BaseInputModule : UIBehaviour { public virtual bool IsPointerOverGameObject(int pointerId) => false; public virtual void Process() { } }
+    public abstract partial class BaseInputModule : UIBehaviour { }
     public partial class PointerInputModule : BaseInputModule { }
     public partial class StandaloneInputModule : PointerInputModule
     {
-        public string horizontalAxis { get; set; } = "Horizontal";
-        public string verticalAxis { get; set; } = "Vertical";
-        public string submitButton { get; set; } = "Submit";
-        public string cancelButton { get; set; } = "Cancel";
-        public bool forceModuleActive { get; set; }
     }
 
     public partial class EventSystem : UIBehaviour
@@ -98,13 +63,7 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         public static EventSystem current { get => s_Systems.FirstOrDefault(s => s && s.isActiveAndEnabled); set { if (value != null) { s_Systems.Remove(value); s_Systems.Insert(0, value); } } }
         GameObject m_Selected;
-        public bool sendNavigationEvents { get; set; } = true;
-        public int pixelDragThreshold { get; set; } = 10;
-        public GameObject firstSelectedGameObject { get; set; }
-        public GameObject currentSelectedGameObject => m_Selected;
         public bool alreadySelecting { get; private set; }
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
-        public bool isFocused => true;
         protected virtual void OnEnable() { if (!s_Systems.Contains(this)) s_Systems.Add(this); }
         protected virtual void OnDisable() { s_Systems.Remove(this); }
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
@@ -119,13 +78,6 @@ namespace UnityEngine.EventSystems
         }
         /// <summary>No pointer device: the pointer is never over a UI object.</summary>
         public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            foreach (var r in FindObjectsOfType<BaseRaycaster>()) if (r.isActiveAndEnabled) r.Raycast(eventData, raycastResults);
-            raycastResults.Sort((a, b) => b.depth.CompareTo(a.depth));
-        }
     }
 
     public static partial class ExecuteEvents
@@ -134,11 +86,6 @@ namespace UnityEngine.EventSystems
         static T Validate<T>(BaseEventData data) where T : class => data as T ?? throw new ArgumentException("Invalid type: " + data?.GetType() + " passed to event expecting " + typeof(T));
         public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(Validate<PointerEventData>(d));
         public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(Validate<PointerEventData>(d));
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(Validate<PointerEventData>(d));
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(Validate<PointerEventData>(d));
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(Validate<PointerEventData>(d));
-        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(Validate<PointerEventData>(d));
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
 
@@ -152,17 +99,6 @@ namespace UnityEngine.EventSystems
                 try { functor(h, eventData); } catch (Exception e) { Debug.LogException(e); }
             }
             return handlers.Length > 0;
-        }
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            for (var t = root?.transform; t != null; t = t.parent) if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            return null;
-        }
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler => go != null && go.GetComponents<Component>().Any(c => c is T);
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (var t = root?.transform; t != null; t = t.parent) if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-            return null;
         }
     }
 

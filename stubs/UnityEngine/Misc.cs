@@ -9,24 +9,11 @@ namespace UnityEngine
     public partial class ParticleSystem : Component
     {
         bool m_Playing;
-        public bool isPlaying => m_Playing;
-        public bool isStopped => !m_Playing;
-        public bool isPaused => false;
-        public bool isEmitting => m_Playing;
         /// <summary>No particle simulation runs here, so there are never live particles.</summary>
         public int particleCount => 0;
-        public float time { get; set; }
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_Playing = true; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) p.m_Playing = true; }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren) { m_Playing = false; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) p.m_Playing = false; }
-        public void Pause() => m_Playing = false;
         public void Clear() { }
-        public void Clear(bool withChildren) { }
-        public void Simulate(float t) { }
-        public void Emit(int count) { }
-        public bool IsAlive() => m_Playing;
-        public bool IsAlive(bool withChildren) => m_Playing;
     }
 
     /// <summary>The old download helper: this stand-in fetches nothing (texture null, error set) unless the URL is a file.</summary>
@@ -43,24 +30,18 @@ namespace UnityEngine
             catch (Exception e) { error = e.Message; }
         }
         public string url { get; }
-        public bool isDone => true;
-        public float progress => 1;
         public string error { get; }
         public byte[] bytes { get; } = new byte[0];
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public Texture2D texture { get { if (bytes.Length == 0) return null; var t = new Texture2D(2, 2); return t.LoadImage(bytes) ? t : null; } }
         public void Dispose() { }
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 }
 
 namespace UnityEngine.Networking
 {
+    // IceTradePanel names this namespace in a using; nothing in it is called.
     public partial class UnityWebRequest
     {
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 }
 
@@ -84,11 +65,7 @@ namespace Unity.Profiling
     {
         readonly string m_Name;
         ProfilerCategory(string name) { m_Name = name; }
-        public string Name => m_Name;
         public static ProfilerCategory Memory => new ProfilerCategory("Memory");
-        public static ProfilerCategory Render => new ProfilerCategory("Render");
-        public static ProfilerCategory Scripts => new ProfilerCategory("Scripts");
-        public static ProfilerCategory Internal => new ProfilerCategory("Internal");
     }
     [Flags] public enum ProfilerRecorderOptions { None = 0, StartImmediately = 1, KeepAliveDuringDomainReload = 2, CollectOnlyOnCurrentThread = 4, WrapAroundWhenCapacityReached = 8, SumAllSamplesInFrame = 16, GpuRecorder = 64, Default = 24 }
 
@@ -97,12 +74,8 @@ namespace Unity.Profiling
     {
         public static ProfilerRecorder StartNew(ProfilerCategory category, string statName, int capacity = 1, ProfilerRecorderOptions options = ProfilerRecorderOptions.Default) => new ProfilerRecorder();
         public bool Valid => false;
-        public bool IsRunning => false;
         public long LastValue => 0;
-        public long CurrentValue => 0;
-        public int Count => 0;
         public void Start() { }
-        public void Stop() { }
         public void Dispose() { }
     }
 }
@@ -117,23 +90,14 @@ namespace UnityEngine
         {
             internal ParticleSystem m_Owner;
             public ParticleSystemStopAction stopAction { get => m_Owner.m_StopAction; set => m_Owner.m_StopAction = value; }
-            public bool loop { get => m_Owner.m_Loop; set => m_Owner.m_Loop = value; }
-            public float duration { get => m_Owner.m_Duration; set => m_Owner.m_Duration = value; }
-            public bool playOnAwake { get => m_Owner.m_PlayOnAwake; set => m_Owner.m_PlayOnAwake = value; }
-            public float simulationSpeed { get => m_Owner.m_Speed; set => m_Owner.m_Speed = value; }
         }
-        internal ParticleSystemStopAction m_StopAction; internal bool m_Loop = true, m_PlayOnAwake = true; internal float m_Duration = 5, m_Speed = 1;
+        internal ParticleSystemStopAction m_StopAction;
         public MainModule main => new MainModule { m_Owner = this };
     }
 
     public partial class TrailRenderer : Renderer
     {
-        public float time { get; set; } = 5;
-        public float startWidth { get; set; } = 1;
-        public float endWidth { get; set; } = 1;
-        public bool emitting { get; set; } = true;
         public int positionCount => 0;
-        public void Clear() { }
     }
 
     public partial class LineRenderer { public bool loop { get; set; } }
@@ -154,20 +118,14 @@ namespace UnityEngine
     public static partial class AudioListener
     {
         public static float volume { get; set; } = 1;
-        public static bool pause { get; set; }
     }
 
     /// <summary>The one display: 1920x1080 (the window renders at Screen's size).</summary>
     public partial class Display
     {
         public static Display main { get; } = new Display();
-        public static Display[] displays { get; } = { main };
         public int systemWidth => Screen.currentResolution.width;
         public int systemHeight => Screen.currentResolution.height;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
-        public bool active => true;
-        public void Activate() { }
     }
 
     /// <summary>Frustum planes from a camera's projection and AABB tests against them.</summary>
@@ -224,30 +182,14 @@ namespace UnityEngine
     /// <summary>A sound clip loaded from Resources (its length is unknown here: 0).</summary>
     public partial class AudioClip : Object
     {
-        public float length => 0f;
-        public int samples => 0;
-        public int channels => 1;
-        public int frequency => 44100;
     }
 
     /// <summary>No audio device: sources keep their settings and play state; nothing is heard.</summary>
     public partial class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1;
-        public float pitch { get; set; } = 1;
-        public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float time { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
-        public void Play(ulong delay) => Play();
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = clip != null; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 }
@@ -261,7 +203,6 @@ namespace UnityEngine
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
     /// <summary>A curve of keys evaluated with cubic Hermite segments (Unity's tangents), clamped outside its keys.</summary>
     [Serializable]
@@ -269,13 +210,6 @@ namespace UnityEngine
     {
         readonly System.Collections.Generic.List<Keyframe> m_Keys = new System.Collections.Generic.List<Keyframe>();
         public AnimationCurve(params Keyframe[] keys) { if (keys != null) { m_Keys.AddRange(keys); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
-        public Keyframe[] keys { get => m_Keys.ToArray(); set { m_Keys.Clear(); if (value != null) m_Keys.AddRange(value); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); } }
-        public int length => m_Keys.Count;
-        public Keyframe this[int index] => m_Keys[index];
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key) { int i = 0; while (i < m_Keys.Count && m_Keys[i].time < key.time) i++; if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1; m_Keys.Insert(i, key); return i; }
         public float Evaluate(float time)
         {
             if (m_Keys.Count == 0) return 0;
@@ -287,25 +221,11 @@ namespace UnityEngine
             float dt = b.time - a.time, t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
             return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
         }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float s = timeEnd == timeStart ? 0 : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, s), new Keyframe(timeEnd, valueEnd, s, 0));
-        }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
     }
 
     /// <summary>No asset bundles ship with the stand-in player: loading one gives null.</summary>
     public partial class AssetBundle : Object
     {
-        public static AssetBundle LoadFromFile(string path) => null;
-        public static AssetBundle LoadFromMemory(byte[] binary) => null;
-        public T LoadAsset<T>(string name) where T : Object => null;
-        public Object LoadAsset(string name) => null;
-        public Object LoadAsset(string name, Type type) => null;
-        public string[] GetAllAssetNames() => new string[0];
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 }
 
@@ -315,9 +235,6 @@ namespace UnityEngine
     public partial class AnimationClip : Object
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 30;
-        public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; } = true;
     }
 
     public partial class AnimationState
@@ -329,28 +246,15 @@ namespace UnityEngine
         public float weight { get; set; }
         public float speed { get; set; } = 1;
         public float time { get; set; }
-        public float normalizedTime { get => length > 0 ? time / length : 0; set => time = value * length; }
         public float length => clip != null ? clip.length : 0;
         public int layer { get; set; }
-        public WrapMode wrapMode { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
     }
 
     /// <summary>The legacy animation player: keeps clips by name and which one plays; nothing is posed.</summary>
     public partial class Animation : Behaviour, IEnumerable
     {
         readonly System.Collections.Generic.List<AnimationState> m_States = new System.Collections.Generic.List<AnimationState>();
-        public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
-        public bool isPlaying => m_States.Exists(s => s.enabled);
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
-        public int GetClipCount() => m_States.Count;
-        public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); m_States.Add(new AnimationState(clip, newName)); }
-        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
-        public AnimationClip GetClip(string name) => this[name]?.clip;
-        public bool IsPlaying(string name) => this[name]?.enabled ?? false;
-        public bool Play() => clip != null && Play(clip.name);
         public bool Play(string animation)
         {
             var st = this[animation];
@@ -360,10 +264,6 @@ namespace UnityEngine
             return true;
         }
         public void CrossFade(string animation) => Play(animation);
-        public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public void Stop() { foreach (var s in m_States) { s.enabled = false; s.time = 0; } }
-        public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
-        public void Sample() { }
         public IEnumerator GetEnumerator() => m_States.ToList().GetEnumerator();
     }
 }

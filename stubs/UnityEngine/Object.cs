@@ -7,7 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
 
@@ -19,7 +18,6 @@ namespace UnityEngine
         string m_Name;
 
         public virtual string name { get => m_Name ?? ""; set => m_Name = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_InstanceId;
         public override int GetHashCode() => m_InstanceId;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !Alive(this);
@@ -39,7 +37,6 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) { if (Alive(obj)) PlayerLoop.ScheduleDestroy(obj, t); }
         public static void DestroyImmediate(Object obj) { if (Alive(obj)) PlayerLoop.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
         public static void DontDestroyOnLoad(Object target) { var g = target as GameObject ?? (target as Component)?.gameObject; if (g != null) PlayerLoop.Persistent.Add(g.transform.root.gameObject); }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
@@ -49,20 +46,6 @@ namespace UnityEngine
             var copy = Instantiate(original);
             var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
             if (t != null) t.SetParent(parent, worldPositionStays);
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = Instantiate(original);
-            var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return copy;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var copy = Instantiate(original, parent);
-            var t = copy is GameObject g ? g.transform : (copy as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
             return copy;
         }
         public static Object Instantiate(Object original)
@@ -76,15 +59,9 @@ namespace UnityEngine
             return copy;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)PlayerLoop.Live(typeof(T), includeInactive).FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => PlayerLoop.Live(type, false).FirstOrDefault();
         public static T FindFirstObjectByType<T>() where T : Object => (T)PlayerLoop.Live(typeof(T), false).FirstOrDefault();
-        public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => (T)PlayerLoop.Live(typeof(T), inactive == FindObjectsInactive.Include).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T[] FindObjectsOfType<T>() where T : Object => PlayerLoop.Live(typeof(T), false).Cast<T>().ToArray();
+        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => PlayerLoop.Live(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => PlayerLoop.Live(type, false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Sorted(PlayerLoop.Live(typeof(T), false).Cast<T>(), sortMode);
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => Sorted(PlayerLoop.Live(typeof(T), inactive == FindObjectsInactive.Include).Cast<T>(), sortMode);
         static T[] Sorted<T>(IEnumerable<T> items, FindObjectsSortMode mode) where T : Object => mode == FindObjectsSortMode.InstanceID ? items.OrderBy(o => o.GetInstanceID()).ToArray() : items.ToArray();
@@ -98,7 +75,6 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public GameObject gameObject => this;
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
@@ -142,10 +118,7 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
-        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
@@ -162,15 +135,6 @@ namespace UnityEngine
             bool received = false;
             foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour mb && !mb.m_Destroyed && PlayerLoop.Find(mb.GetType(), methodName) != null) { received = true; PlayerLoop.Send(mb, methodName, value); }
             if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object value) => BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (var t in transform.Walk().ToArray()) foreach (var c in t.gameObject.m_Components.ToArray()) if (c is MonoBehaviour mb && !mb.m_Destroyed && PlayerLoop.Find(mb.GetType(), methodName) != null) { received = true; PlayerLoop.Send(mb, methodName, value); }
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
         public static GameObject Find(string name)
@@ -190,9 +154,6 @@ namespace UnityEngine
             return PlayerLoop.Objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
         public static GameObject FindWithTag(string tag) => PlayerLoop.Objects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => PlayerLoop.Objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
-        public static GameObject CreatePrimitive(PrimitiveType type) { var g = new GameObject(type.ToString()); g.AddComponent<MeshFilter>(); g.AddComponent<MeshRenderer>(); return g; }
 
         internal GameObject Clone(Transform parent, string newName)
         {
@@ -213,7 +174,6 @@ namespace UnityEngine
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public partial class Component : Object
     {
@@ -221,14 +181,9 @@ namespace UnityEngine
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
         public override string name { get => m_GameObject?.name ?? base.name; set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         internal virtual void ResetForClone(GameObject owner) { m_GameObject = owner; m_Destroyed = false; }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
@@ -240,10 +195,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
         public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName) => m_GameObject.BroadcastMessage(methodName);
-        public void BroadcastMessage(string methodName, object value) => m_GameObject.BroadcastMessage(methodName, value);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, options);
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, value, options);
     }
 
     public partial class Behaviour : Component
@@ -268,18 +219,9 @@ namespace UnityEngine
             m_Awoken = m_Started = m_OnEnabled = false;
             typeof(MonoBehaviour).GetField(nameof(m_Coroutines), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(this, new List<Coroutine>());
         }
-        public bool useGUILayout { get; set; } = true;
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)PlayerLoop.Find(GetType(), methodName)?.Invoke(this, null));
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in m_Coroutines.ToArray()) if (c.Root == routine) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) c.Stop(); }
-        public void Invoke(string methodName, float time) => PlayerLoop.Invoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoop.Invoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => PlayerLoop.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public partial class ScriptableObject : Object
@@ -295,5 +237,4 @@ namespace UnityEngine
     }
 
     public partial class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
-    public partial class UnityException : Exception { public UnityException(string message) : base(message) { } }
 }
