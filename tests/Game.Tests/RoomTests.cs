@@ -13,7 +13,10 @@ using Xunit;
 // G6: a party room with a host and a guest, each a built game process, against the built service,
 // from the party to every member's settlement and the closed room; then the rules the room rests on:
 // snapshots that never go back and that do not decode, and the ledger's caps and 409 refusals.
-[Collection("battle world")]
+// Without the game's Lua (OfflineBootstrap, content) the matched round cannot be configured: each
+// member reports the load failure, its raid settles as load_failure and the room closes.
+// The game processes run beside the shell's other process tests, not in parallel with them.
+[Collection("IcePcShell")]
 public class RoomTests
 {
 	static string Find(params string[] path)
@@ -46,7 +49,7 @@ public class RoomTests
 				string log = "";
 				service.OutputDataReceived += (s, e) => { lock (this) log += e.Data + "\n"; };
 				service.BeginOutputReadLine();
-				string common = "--ice-party-smoke --ice-account-service http://127.0.0.1:" + port + " --ice-online-password Password123 --ice-online-report-dir \"" + reports + "\" --ice-online-account ";
+				string common = "--ice-party-smoke --ice-loot-mode-v13 --ice-account-service http://127.0.0.1:" + port + " --ice-online-password Password123 --ice-online-report-dir \"" + reports + "\" --ice-online-account ";
 				using (var host = Start(game, common + "qaonlinehost"))
 				using (var guest = Start(game, common + "qaonlineguest"))
 				{
@@ -68,6 +71,9 @@ public class RoomTests
 				string guestReport = File.ReadAllText(Path.Combine(reports, "party-guest.json"));
 				Assert.Contains("\"lastPhase\": \"closed\"", guestReport);
 				Assert.True(File.Exists(Path.Combine(reports, "party-host.json")));
+				// The room harness under its flag reports what stopped it (IceRoomQaStart).
+				Assert.Contains("\"name\": \"loot-mode-v13\"", File.ReadAllText(Path.Combine(reports, "guest-room-qa.json")));
+				Assert.Contains("absent content", File.ReadAllText(Path.Combine(reports, "host-room-qa.json")));
 			}
 			finally
 			{
@@ -77,6 +83,11 @@ public class RoomTests
 		}
 	}
 
+}
+
+[Collection("battle world")]
+public class RoomRuleTests
+{
 	[Serializable] class Envelope { public bool ok; public string room, match; }
 	[Serializable] class Reply { public bool ok; public int code; public string message; }
 
