@@ -370,9 +370,10 @@ public sealed partial class IceExtractionGame : MonoBehaviour
             Debug.Log("ICE_SETTLEMENT_RECOVERED outcome=" + confirmed.history.First(v => v.id == settlementReadRaid).outcome);
             return;
         }
-        // A new read is issued only when none is pending, the backoff time has passed, the
-        // connection is up, a raid id is known and a closed-prepared read is allowed.
-        if (settlementRead != null || Time.unscaledTime < settlementReadAt || IcePcSecurity.WaitingForConnection || string.IsNullOrEmpty(IceSettlementPresentation.RaidId) || !closedReadAllowed) return;
+        // A new read is issued only when none is pending, no finish request is in flight (its own
+        // reply settles the raid), the backoff time has passed, the connection is up, a raid id is
+        // known and a closed-prepared read is allowed.
+        if (settlementRead != null || finishing || Time.unscaledTime < settlementReadAt || IcePcSecurity.WaitingForConnection || string.IsNullOrEmpty(IceSettlementPresentation.RaidId) || !closedReadAllowed) return;
         settlementReadGeneration = IcePcAccountStore.SessionGeneration;
         settlementReadUser = IcePcAccountStore.CurrentUsername;
         settlementReadRaid = IceSettlementPresentation.RaidId;
