@@ -1,10 +1,13 @@
+using System;
 using System.IO;
+using System.Security.Cryptography;
 using LuaInterface;
 using UnityEngine;
 
 /// <summary>
 /// Owns the game's Lua state: every wrap is bound before any script runs, then the game's Main.lua
-/// starts when the local Lua folders hold it (the game's scripts are content and may be absent).
+/// starts. Every chunk (Main.lua and what it requires) is read from the protected package; without
+/// the package the package's message is logged and no script runs.
 /// </summary>
 public class LuaManager : MonoBehaviour
 {
@@ -17,21 +20,28 @@ public class LuaManager : MonoBehaviour
 		if (lua != null)
 			return;
 		lua = new LuaState();
-		AddSearchPath(IceLocalTest.ToLuaPath);
-		AddSearchPath(IceLocalTest.GameLuaPath);
+		LuaFileUtils.Instance = new ProtectedLoader();
 		lua.Start();
 		LuaBinder.Bind(lua);
-		if (File.Exists(Path.Combine(IceLocalTest.GameLuaPath, "Main.lua")))
+		try
 		{
-			lua.DoFile("Main.lua");
-			CallFunction("Main");
+			IceProtectedLua.Initialize();
 		}
+		catch (Exception e) when (e is InvalidDataException || e is CryptographicException)
+		{
+			Debug.LogError(e.Message);
+			return;
+		}
+		lua.DoFile("Main.lua");
+		CallFunction("Main");
 	}
 
-	private void AddSearchPath(string path)
+	private sealed class ProtectedLoader : LuaFileUtils
 	{
-		if (Directory.Exists(path))
-			lua.AddSearchPath(path);
+		public override byte[] ReadFile(string fileName)
+		{
+			return IceProtectedLua.Read(fileName);
+		}
 	}
 
 	/// <summary>

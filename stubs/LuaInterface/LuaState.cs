@@ -106,12 +106,14 @@ function tolua.setpath(name, v)
 	end
 	t[last] = v
 end
-function tolua.findfile(name)
-	return package.searchpath((name:gsub('%.lua$', '')), package.path)
-end
-function tolua.addpath(dir)
-	if not dir:find('?', 1, true) then dir = dir:gsub('[/\\]$', '') .. '/?.lua' end
-	package.path = dir .. ';' .. package.path
+function tolua.loader(read)
+	local searchers = package.searchers
+	for i = #searchers, 2, -1 do searchers[i] = nil end
+	searchers[2] = function(name)
+		local chunk = read((name:gsub('%.', '/')))
+		if not chunk then return '\n\tno module ' .. name .. ' in the game scripts' end
+		return assert(load(chunk, '@' .. name)), name
+	end
 end
 function tolua.traceback(msg)
 	if type(msg) ~= 'string' then msg = tostring(msg) end
@@ -124,7 +126,7 @@ return tolua
 
 		internal Lua lua;
 		internal IntPtr L;
-		internal int errRef, uboxRef, eboxRef, wrapRef, classRef, bindRef, getPathRef, setPathRef, findRef, addPathRef, tracebackRef;
+		internal int errRef, uboxRef, eboxRef, wrapRef, classRef, bindRef, getPathRef, setPathRef, tracebackRef;
 		// The delegates Lua holds must stay reachable, or the GC would collect them under Lua's feet.
 		readonly List<object> alive = new List<object>();
 		readonly Dictionary<LuaCSFunction, int> wrapped = new Dictionary<LuaCSFunction, int>();
@@ -190,9 +192,11 @@ return tolua
 			bindRef = FieldRef("bindthis");
 			getPathRef = FieldRef("getpath");
 			setPathRef = FieldRef("setpath");
-			findRef = FieldRef("findfile");
-			addPathRef = FieldRef("addpath");
 			tracebackRef = FieldRef("traceback");
+			// require, like DoFile, reads every module through LuaFileUtils.Instance.
+			lua.GetField(-1, "loader");
+			PushFunction(ReadModule);
+			PCallTop(1, 0);
 			lua.Pop(1);
 		}
 
@@ -234,13 +238,6 @@ return tolua
 		// stand-in has no such library, so the state is ready as soon as it is built and Start adds nothing.
 		public void Start() { }
 
-		public void AddSearchPath(string fullPath)
-		{
-			PushRef(addPathRef);
-			lua.PushString(fullPath);
-			PCallTop(1, 0);
-		}
-
 		// --- running code ---
 		public void DoString(string chunk, string chunkName = "LuaState.cs")
 		{
@@ -252,25 +249,25 @@ return tolua
 
 		public void DoFile(string fileName)
 		{
-			string path = File.Exists(fileName) ? fileName : FindFile(fileName);
-			if (path == null) throw new LuaException("cannot open " + fileName);
+			LuaFileUtils loader = LuaFileUtils.Instance;
+			byte[] chunk = loader == null ? null : loader.ReadFile(fileName);
+			if (chunk == null) throw new LuaException("cannot open " + fileName);
 			int top = lua.GetTop();
-			try { Load(lua.LoadFile(path)); PCallTop(0, 0); }
+			try { Load(lua.LoadBuffer(chunk, "@" + fileName)); PCallTop(0, 0); }
 			finally { lua.SetTop(top); }
 		}
 
-
-		string FindFile(string name)
+		static int ReadModule(IntPtr L)
 		{
-			int top = lua.GetTop();
+			Lua l = LuaOf(L);
 			try
 			{
-				PushRef(findRef);
-				lua.PushString(name);
-				PCallTop(1, 1);
-				return lua.IsString(-1) ? lua.ToString(-1, false) : null;
+				LuaFileUtils loader = LuaFileUtils.Instance;
+				byte[] chunk = loader == null ? null : loader.ReadFile(l.ToString(1, false));
+				if (chunk == null) l.PushNil(); else l.PushBuffer(chunk);
+				return 1;
 			}
-			finally { lua.SetTop(top); }
+			catch (Exception e) { return LuaDLL.toluaL_exception(L, e); }
 		}
 
 		void Load(LuaStatus status)

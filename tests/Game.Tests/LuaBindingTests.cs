@@ -92,4 +92,29 @@ public class LuaBindingTests
 		Assert.Null(Util.CallMethod("OfflineBootstrap", "GetSelectedRole"));
 		Assert.Contains("boom", Assert.Throws<LuaException>(() => Util.CallMethod("G17Calls", "Fail")).Message);
 	}
+
+	[Fact]
+	public void PlainLuaFilesAreNotRunOutsideTheProtectedPackage()
+	{
+		string dir = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, "IceLocalLua", "Game");
+		System.IO.Directory.CreateDirectory(dir);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "Main.lua"), "PlainMainRan = true");
+		var logged = new List<string>();
+		UnityEngine.Application.LogCallback log = (text, trace, type) => logged.Add(text);
+		UnityEngine.Application.logMessageReceived += log;
+		var go = new UnityEngine.GameObject("PlainLua");
+		try
+		{
+			LuaManager manager = go.AddComponent<LuaManager>();
+			manager.InitStart();
+			Assert.Null(manager.LuaState["PlainMainRan"]);
+			Assert.Contains("Protected game scripts are missing or damaged. Repair the game installation.", logged);
+		}
+		finally
+		{
+			UnityEngine.Application.logMessageReceived -= log;
+			UnityEngine.Object.DestroyImmediate(go);
+			System.IO.Directory.Delete(System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, "IceLocalLua"), true);
+		}
+	}
 }
