@@ -1,9 +1,9 @@
 // G2–G5 against the game service stand-in (stubs/IceService), started by the tests on a free
-// loopback port: the built player signs in with a QA account, reaches the lobby, keeps its
-// heartbeat, resumes its remembered session in a second start and is revoked by a password reset
-// (G2); the online smoke run buys, confirms, queues, launches, raids, evacuates and settles
-// (G3–G5); then a 503 retried as the same operation and an operation id reused for another body.
-// (Register, wrong password, insufficient gold and an expired plan: ServiceContractTests.)
+// loopback port: the online smoke run of the built player signs in with a QA account, buys,
+// confirms, queues, launches, raids, evacuates and settles (G3–G5); then a 503 retried as the same
+// operation and an operation id reused for another body.
+// (G2 sign-in, register, heartbeat, revocation, wrong password, insufficient gold and an expired plan:
+// ServiceContractTests; the remembered session and sign-out: the accounts smoke in HarnessTests.)
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -124,50 +124,6 @@ static class Store
     }
 }
 
-[Collection("IcePcShell")]
-public class OnlineAccountTests : IClassFixture<OnlineServiceFixture>
-{
-    readonly OnlineServiceFixture service;
-    public OnlineAccountTests(OnlineServiceFixture fixture) { service = fixture; }
-
-    [Fact]
-    public void PlayerSignsInKeepsItsHeartbeatAndIsRevokedByAReset()
-    {
-        // The first start signs in with the password; the second resumes the remembered session.
-        string home = Path.Combine(service.Data, "player");
-        var first = new List<string>();
-        using (var player = service.Player("--ice-online-account qaonline --ice-online-password qa-password-1", first, null, home))
-        {
-            bool beat = OnlineServiceFixture.WaitFor(first, "ICE_ONLINE_HEARTBEAT ok", 30000);
-            player.Kill(); player.WaitForExit();
-            Assert.True(beat, string.Join("\n", first));
-        }
-        Assert.Contains(first, v => v.Contains("ICE_ONLINE_SIGNED_IN user=qaonline via=login"));
-        Assert.Contains(first, v => v.Contains("ICE_ONLINE_LOBBY account=qaonline"));
-        var output = new List<string>();
-        using (var player = service.Player("--ice-online-account qaonline", output, null, home))
-        {
-            try
-            {
-                Assert.True(OnlineServiceFixture.WaitFor(output, "ICE_ONLINE_HEARTBEAT ok", 30000), string.Join("\n", output));
-                Assert.Contains(output, v => v.Contains("ICE_ONLINE_SIGNED_IN user=qaonline via=refresh"));
-
-                Store.Use(service.Url);
-                // A password reset of the player's account revokes its session: the next heartbeat returns it to sign-in.
-                var reset = Store.Account("request_reset", email: "qaonline@qa.local");
-                string code = service.Code("qaonline@qa.local", "reset");
-                Assert.True(Store.Account("finish_reset", email: "qaonline@qa.local", password: "qa-password-2", code: code, challengeId: reset.challengeId).ok);
-                Assert.True(OnlineServiceFixture.WaitFor(output, "ICE_PC_NOTICE 登录已失效", 15000), string.Join("\n", output));
-            }
-            finally
-            {
-                IcePcAccountStore.Execute("session_reset", "{}");
-                if (!player.HasExited) player.Kill();
-            }
-        }
-    }
-}
-
 /// <summary>One online smoke run of the built player, with the service's clock behind until the raid is ready.</summary>
 public sealed class OnlineSmokeRun : IDisposable
 {
@@ -215,7 +171,8 @@ public class OnlineSmokeTests : IClassFixture<OnlineSmokeRun>
     public void MatchTicketIsQueuedReadiedAndLaunched()
     {
         foreach (string status in new[] { "waiting", "ready", "started" }) Assert.Matches("ICE_ONLINE_TICKET [0-9a-f]{32} " + status, run.Text);
-        // The matched round stops at the absent Lua bootstrap; its reserved raid settles as a load failure.
+        // The matched round stops at the absent protected Lua package; its reserved raid settles as a load failure.
+        Assert.Contains("ICE_ONLINE_CHECK ABSENT_CONTENT Launched ticket starts the matched round (the protected Lua package", run.Text);
         Assert.Contains("ICE_EXTRACTION_SETTLED load_failure", run.Text);
         Assert.Contains(run.Service.State("qaonline").history, v => v.outcome == "load_failure");
     }

@@ -13,8 +13,9 @@ using Xunit;
 // G6: a party room with a host and a guest, each a built game process, against the built service,
 // from the party to every member's settlement and the closed room; then the rules the room rests on:
 // snapshots that never go back and that do not decode, and the ledger's caps and 409 refusals.
-// Without the game's Lua (OfflineBootstrap, content) the matched round cannot be configured: each
-// member reports the load failure, its raid settles as load_failure and the room closes.
+// Without the protected Lua package (OfflineBootstrap, content) the matched round cannot be configured:
+// each member reports the load failure, its raid settles as load_failure, the room closes, and each
+// member's run fails, naming what stopped the room's battle.
 // The game processes run beside the shell's other process tests, not in parallel with them.
 [Collection("IcePcShell")]
 public class RoomTests
@@ -55,21 +56,26 @@ public class RoomTests
 				{
 					var hostOut = host.StandardOutput.ReadToEndAsync(); string guestOut = guest.StandardOutput.ReadToEnd();
 					Assert.True(host.WaitForExit(60000) && guest.WaitForExit(60000));
-					Assert.True(guest.ExitCode == 0, guestOut);
-					Assert.True(host.ExitCode == 0, hostOut.Result);
-					Assert.Contains("ICE_PARTY_SMOKE_PASS side=guest", guestOut);
-					Assert.Contains("ICE_PARTY_SMOKE_PASS side=host", hostOut.Result);
+					Assert.True(guest.ExitCode == 1, guestOut);
+					Assert.True(host.ExitCode == 1, hostOut.Result);
 					Assert.Contains("ICE_PARTY_SMOKE_MATCH_STARTED", guestOut);
+					foreach (string output in new[] { guestOut, hostOut.Result })
+					{
+						Assert.Contains("ICE_PARTY_CHECK FAIL Room battle is shown with the host's world (stopped by absent content: the protected Lua package", output);
+						Assert.Contains("ICE_PARTY_CHECK PASS Every member of the room is settled", output);
+						Assert.Contains("ICE_PARTY_SMOKE_FAIL", output);
+					}
 				}
 				lock (this)
 				{
-					// Both members' reserved raids settle, and the room closes.
-					Assert.Contains("qaonlinehost settled raid", log);
-					Assert.Contains("qaonlineguest settled raid", log);
+					// Both members' reserved raids settle as load failures, and the room closes.
+					Assert.Matches("qaonlinehost settled raid \\S+ outcome load_failure", log);
+					Assert.Matches("qaonlineguest settled raid \\S+ outcome load_failure", log);
 					Assert.Contains(" closed (", log);
 				}
 				string guestReport = File.ReadAllText(Path.Combine(reports, "party-guest.json"));
 				Assert.Contains("\"lastPhase\": \"closed\"", guestReport);
+				Assert.Contains("\"stoppedBy\": \"absent content: the protected Lua package", guestReport);
 				Assert.True(File.Exists(Path.Combine(reports, "party-host.json")));
 				// The room harness under its flag reports what stopped it (IceRoomQaStart).
 				Assert.Contains("\"name\": \"loot-mode-v13\"", File.ReadAllText(Path.Combine(reports, "guest-room-qa.json")));
