@@ -344,9 +344,9 @@ public static class IcePcGame
             if (sessionRevoked || AppFacade._instance == null || AppFacade._instance.LuaManager == null) return;
             IceAccountForms.Attach();
             // The original start panel carries the sign-in forms; without it (the local test
-            // build) or once signed in, the lobby opens.
+            // build) or once signed in, the lobby opens; a server worker waits for its profile first.
             bool loginScreen = Resources.FindObjectsOfTypeAll<LuaUIBehaviour>().Any(v => v.name == "StartPanel" && v.gameObject.scene.IsValid());
-            if (IcePcAccountStore.IsAuthenticated || !loginScreen)
+            if ((IcePcAccountStore.IsAuthenticated || !loginScreen) && (!IceServerWorker.Active || IceServerWorker.ProfileReady))
             {
                 Mode = PcMode.Lobby;
                 Debug.Log("ICE_PC_LOBBY " + (IcePcAccountStore.IsAuthenticated ? "account" : "local-test"));

@@ -16,7 +16,7 @@ using UnityEngine;
     [Serializable] private sealed class Configuration { public string roomId, workerToken, serviceUrl; }
     [Serializable] private sealed class Envelope { public string roomId, workerToken, payload, operationId; }
     [Serializable] private sealed class Bootstrap { public bool ok; public int code; public string profile; }
-    private Task<string> request; private string reply; private bool initialized;
+    private Task<string> request; private string reply; public static bool ProfileReady { get; private set; }
     private bool joined; private float deadline, retryAt;
 
     public static void MarkContact()
@@ -157,14 +157,14 @@ using UnityEngine;
         }
         // The profile is applied only once, and only after the game has reached Login mode. Until
         // then the reply is held.
-        if (IcePcGame.Mode == IcePcGame.PcMode.Login && !initialized)
+        if (IcePcGame.Mode == IcePcGame.PcMode.Login && !ProfileReady)
         {
             Bootstrap status = UnityEngine.JsonUtility.FromJson<Bootstrap>(reply);
             object[] arguments = Util.CallMethod("OfflineBootstrap", "StartServerWorker", new object[] { status.profile });
-            initialized = arguments != null && arguments.Length > 0 && arguments[0] is bool && (bool)arguments[0];
-            if (initialized) UnityEngine.Debug.Log("ICE_WORKER_PROFILE_READY");
+            ProfileReady = arguments != null && arguments.Length > 0 && arguments[0] is bool && (bool)arguments[0];
+            if (ProfileReady) UnityEngine.Debug.Log("ICE_WORKER_PROFILE_READY");
         }
-        if (initialized && IcePcGame.Mode == IcePcGame.PcMode.Lobby && IcePartyClient.Instance != null)
+        if (ProfileReady && IcePcGame.Mode == IcePcGame.PcMode.Lobby && IcePartyClient.Instance != null)
         {
             IcePartyClient.AcceptMatchReply(reply);
             joined = IcePartyClient.ActiveRoom != null;
