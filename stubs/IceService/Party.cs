@@ -107,13 +107,13 @@ namespace IceService {
                     parties.Add(p); break;
                 }
                 case "invite": {
+                    Need(a.Market.Friends.ContainsKey(r.targetId), "只能邀请好友。", 409, "FRIEND_REQUIRED");
                     if (party == null) {
                         Need(new[] { "extraction", "team" }.Contains(r.modeId), "模式配置无效。", 400);
                         party = new Party { id = "p" + nextParty++, leaderId = a.PublicId, modeId = r.modeId, queueKind = "squad", capacity = 3 };
                         party.members.Add(MemberOf(a)); parties.Add(party);
                     }
                     Need(party.leaderId == a.PublicId && party.status == "forming", "只有队长可以邀请。");
-                    Need(a.Market.Friends.ContainsKey(r.targetId), "只能邀请好友。", 409, "FRIEND_REQUIRED");
                     Need(party.members.Count < party.capacity, "小队已满。");
                     var inv = new Invitation { id = nextInvite++, playerId = a.PublicId, name = a.DisplayName, modeId = party.modeId };
                     invitations.Add(inv); inviteTargets[inv.id] = r.targetId; invitePartyIds[inv.id] = party.id; break;
