@@ -410,7 +410,7 @@ public static class IcePcGame
             settings = Panel("ComputerSettings", 450, 200, 700, 560);
             settings.SetActive(true);
             Label(settings.transform, "SettingsHeader", IceLocalization.T("电脑设置"), 0, 20, 700, 60, 32);
-            Button(settings.transform, "WindowMode", IcePcWindow.DisplayLabel, 175, 120, 350, 60, () => { IcePcWindow.ToggleFullscreen(); })
+            Button(settings.transform, "WindowMode", IcePcWindow.DisplayLabel, 175, 120, 350, 60, () => { IcePcWindow.ToggleFullscreen(); settings.transform.Find("WindowMode/Label").GetComponent<Text>().text = IcePcWindow.DisplayLabel; })
                 .AddComponent<IcePcTooltip>().Message = IceLocalization.T("在窗口与全屏之间切换。");
             Button(settings.transform, "LanguageSettings", IceLocalization.T("语言与地区"), 175, 210, 350, 60, IceLanguageSettings.Open);
             Button(settings.transform, "CloseSettings", IceLocalization.T("关闭"), 175, 460, 350, 60, CloseSettings);
