@@ -153,6 +153,15 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
+    public void I5_TheGuardRefusesWhileALauncherRunsFromTheTargetFolder() {
+        string root = Install("RalriZo"), exe = Path.Combine(root, "RalriZoLauncher.exe");
+        Process.Start(exe, "--show-error running").Dispose();
+        using (var launcher = Started(exe))
+            try { Assert.Equal(DesktopLocale.T("请先退出游戏并关闭更新窗口，再安装或卸载。"), Assert.ThrowsAny<Exception>(() => Setup.Install(root, false, null)).Message); }
+            finally { launcher.Kill(); }
+    }
+
+    [Fact]
     public void I6_LanguageFlagsSwitchTheWindow() {
         var catalog = new JavaScriptSerializer().Deserialize<Dictionary<string, string[]>>(new StreamReader(typeof(Setup).Assembly.GetManifestResourceStream("DesktopLocales"), Encoding.UTF8).ReadToEnd());
         foreach (var run in new[] { Tuple.Create("/LANG=fr", 2), Tuple.Create("--language=ko", 4) }) {

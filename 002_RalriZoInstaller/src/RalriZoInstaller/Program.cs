@@ -76,9 +76,11 @@ namespace RalriZoInstaller {
    // The launcher's physical folder is compared as well, so a game started through a different
    // path spelling to the same files still counts as running.
    var current=Path.Combine(root,"RalriZoLauncher.exe"); string launcherDir=File.Exists(current)?Path.GetDirectoryName(PhysicalFilePath(current)):root;
-   foreach(var process in Process.GetProcessesByName("RalriZoLauncher").Concat(Process.GetProcessesByName("IcePcTest"))) using(process) {
+   // Under Mono each is a mono process: the exe it runs is read from its command line.
+   bool mono=Path.DirectorySeparatorChar=='/'; var names=new[]{"RalriZoLauncher","IcePcTest"};
+   foreach(var process in (mono?new[]{"mono","mono-sgen"}:names).SelectMany(name=>Process.GetProcessesByName(name))) using(process) {
     // Processes whose module path cannot be read are skipped.
-    string path=null; try { path=process.MainModule.FileName; } catch(Win32Exception) { } catch(InvalidOperationException) { }
+    string path=null; try { path=mono?File.ReadAllText("/proc/"+process.Id+"/cmdline").Split('\0').FirstOrDefault(a=>names.Any(n=>Path.GetFileName(a)==n+".exe")):process.MainModule.FileName; } catch(Win32Exception) { } catch(InvalidOperationException) { } catch(IOException) { }
     if(path!=null && (path.StartsWith(root+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase)||path.StartsWith(launcherDir+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase))) throw new InvalidOperationException(DesktopLocale.T("请先退出游戏并关闭更新窗口，再安装或卸载。"));
    }
   }
