@@ -269,7 +269,6 @@ public partial class UILabel : UIWidget
         }
     }
     public Vector2 printedSize => NGUIText.PrintedSize(processedText, finalFontSize, spacingY);
-    public override Vector2 localSizeOverride => localSize;
     public void ProcessText() { if (overflowMethod == Overflow.ResizeFreely) { var s = printedSize; SetDimensions(Mathf.CeilToInt(s.x), Mathf.CeilToInt(s.y)); } else if (overflowMethod == Overflow.ResizeHeight) height = Mathf.CeilToInt(printedSize.y); }
     public override void MarkAsChanged()
     {
@@ -306,11 +305,6 @@ public partial class UILabel : UIWidget
     }
     public override void MakePixelPerfect() => ProcessText();
     public override Material material { get => mFont?.material; set { } }
-}
-
-public partial class UIWidget
-{
-    public virtual Vector2 localSizeOverride => localSize;
 }
 
 public partial class UIPanel : UIRect
@@ -350,32 +344,14 @@ public partial class UICamera : MonoBehaviour
     protected virtual void OnDestroy() { list.Remove(this); }
 }
 
-/// <summary>Turns NGUI's event messages (OnClick, OnPress, ...) on its object into delegate calls.</summary>
+/// <summary>Turns NGUI's event messages (OnSubmit, OnClick, OnDoubleClick) on its object into delegate calls.</summary>
 public partial class UIEventListener : MonoBehaviour
 {
     public delegate void VoidDelegate(GameObject go);
-    public delegate void BoolDelegate(GameObject go, bool state);
-    public delegate void FloatDelegate(GameObject go, float delta);
-    public delegate void VectorDelegate(GameObject go, Vector2 delta);
-    public delegate void ObjectDelegate(GameObject go, GameObject obj);
-    public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
     public VoidDelegate onSubmit, onClick, onDoubleClick;
-    public BoolDelegate onHover, onPress, onSelect, onTooltip;
-    public FloatDelegate onScroll;
-    public VectorDelegate onDrag;
-    public ObjectDelegate onDrop;
-    public KeyCodeDelegate onKey;
     void OnSubmit() { onSubmit?.Invoke(gameObject); }
     void OnClick() { onClick?.Invoke(gameObject); }
     void OnDoubleClick() { onDoubleClick?.Invoke(gameObject); }
-    void OnHover(bool isOver) { onHover?.Invoke(gameObject, isOver); }
-    void OnPress(bool isPressed) { onPress?.Invoke(gameObject, isPressed); }
-    void OnSelect(bool selected) { onSelect?.Invoke(gameObject, selected); }
-    void OnScroll(float delta) { onScroll?.Invoke(gameObject, delta); }
-    void OnDrag(Vector2 delta) { onDrag?.Invoke(gameObject, delta); }
-    void OnDrop(GameObject go) { onDrop?.Invoke(gameObject, go); }
-    void OnKey(KeyCode key) { onKey?.Invoke(gameObject, key); }
-    void OnTooltip(bool show) { onTooltip?.Invoke(gameObject, show); }
     public static UIEventListener Get(GameObject go) => go.GetComponent<UIEventListener>() ?? go.AddComponent<UIEventListener>();
 }
 
