@@ -242,17 +242,6 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public partial class RectOffset
-    {
-        public int left { get; set; }
-        public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-    }
-
-    [Serializable]
     public partial struct Bounds
     {
         public Vector3 center, extents;

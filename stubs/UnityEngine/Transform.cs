@@ -76,7 +76,6 @@ namespace UnityEngine
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
-        public void LookAt(Vector3 worldPosition) { var d = worldPosition - position; if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, Vector3.up); }
         public Vector3 TransformPoint(Vector3 p) { var w = rotation * Vector3.Scale(p, lossyScale) + Vector3.zero; return position + w; }
         public Vector3 InverseTransformPoint(Vector3 p)
         {

@@ -98,7 +98,6 @@ namespace UnityEngine.UI
         public virtual Texture mainTexture => Texture2D.whiteTexture;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public virtual void SetNativeSize() { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
     }
     public abstract partial class MaskableGraphic : Graphic { }
@@ -139,7 +138,6 @@ namespace UnityEngine.UI
         };
         TextGenerator m_Generator;
         public TextGenerator cachedTextGenerator { get { var g = m_Generator ?? (m_Generator = new TextGenerator()); g.Populate(m_Text, GetGenerationSettings(rectTransform.rect.size)); return g; } }
-        public override void SetNativeSize() { }
     }
 
     public partial class Image : MaskableGraphic
@@ -151,13 +149,11 @@ namespace UnityEngine.UI
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
         public override Texture mainTexture => overrideSprite?.texture ?? Texture2D.whiteTexture;
-        public override void SetNativeSize() { var s = overrideSprite; if (s != null && rectTransform != null) rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height); }
     }
     public partial class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
         public override Texture mainTexture => texture ?? Texture2D.whiteTexture;
-        public override void SetNativeSize() { if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height); }
     }
 
 
