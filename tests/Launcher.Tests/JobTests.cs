@@ -9,11 +9,11 @@ using RalriZo;
 using Xunit;
 
 namespace Launcher.Tests {
-    /// <summary>One test per launcher job (PLAN.md L1-L7), each from the program's own start.</summary>
+    /// <summary>One test per launcher job, each from the program's own start.</summary>
     public class JobTests {
         const string SignatureRefused = "更新签名校验失败，已保留当前版本。";
 
-        [Fact] // L1
+        [Fact] // headless update
         public void HeadlessUpdate_RefusesManifestNotSignedByPublisher() {
             using (var site = new Site()) {
                 Assert.Equal(1, Program.Main(new[] { "--headless-update", "--root", site.Root, "--report", site.ReportPath }));
@@ -24,7 +24,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L2
+        [Fact] // headless inspect
         public void Inspect_NamesEachMissingPiece() {
             using (var site = new Site()) {
                 Assert.Equal(1, Program.Main(new[] { "--inspect", "--root", site.Root, "--report", site.ReportPath }));
@@ -38,7 +38,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L7
+        [Fact] // network failures classified, retried and reported
         public void HeadlessUpdate_ReportsServiceOutageInChosenLanguage() {
             using (var site = new Site()) {
                 site.Service.Unavailable = 100; site.Service.RetryAfterSeconds = 1;
@@ -48,7 +48,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L3: error title and help by kind, Retry runs again, Escape closes
+        [Fact] // window: error title and help by kind, Retry runs again, Escape closes
         public void Window_ShowsErrorKind_RetriesAndClosesOnEscape() {
             using (var site = new Site()) {
                 var main = Run.Main("--root", site.Root, "--report", site.ReportPath);
@@ -69,7 +69,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L3: closing while the update waits on the network cancels it and ends the program
+        [Fact] // window: closing while the update waits on the network cancels it and ends the program
         public void Window_CloseDuringUpdate_CancelsSafely() {
             using (var site = new Site()) {
                 site.Service.Unavailable = 100; site.Service.RetryAfterSeconds = 10;
@@ -85,7 +85,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L4 and L5 (--language): message window, capped text, every shown string in French
+        [Fact] // message window and language (--language): capped text, every shown string in French
         public void ShowError_ShowsMessageInChosenLanguageAndExitCloses() {
             using (var site = new Site()) {
                 string text = new string('x', 1300);
@@ -101,7 +101,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L5: /LANG= and the registry value (Mono keeps HKCU in files under $HOME/.mono/registry)
+        [Fact] // language: /LANG= and the registry value (Mono keeps HKCU in files under $HOME/.mono/registry)
         public void Language_FromLangFlagAndRegistry() {
             using (var site = new Site()) {
                 Assert.Equal(1, Program.Main(new[] { "--inspect", "--root", site.Root, "--report", site.ReportPath, "/LANG=ja" }));
@@ -118,7 +118,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L6
+        [Fact] // argument checks
         public void Arguments_RefuseOtherInstanceCountsAndMissingValues() {
             using (var site = new Site()) {
                 Assert.Equal(1, Program.Main(new[] { "--headless-update", "--root", site.Root, "--instances", "2", "--report", site.ReportPath }));
@@ -128,7 +128,7 @@ namespace Launcher.Tests {
             }
         }
 
-        [Fact] // L3 launch, reached through the public ready/readyDirectory (no release can be verified here)
+        [Fact] // window: launch, reached through the public ready/readyDirectory (no release can be verified here)
         public void Launch_StartsGameWithServiceUrlAndNetworkRoute() {
             using (var site = new Site()) {
                 string game = Path.Combine(site.Root, "versions", "1.0.0-test", "Game");
