@@ -344,9 +344,9 @@ public static class IcePcGame
             if (sessionRevoked || AppFacade._instance == null || AppFacade._instance.LuaManager == null) return;
             IceAccountForms.Attach();
             // The original start panel carries the sign-in forms; without it (the local test
-            // build) or once signed in, the lobby opens.
+            // build) or once signed in, the lobby opens; a server worker waits for its profile first.
             bool loginScreen = Resources.FindObjectsOfTypeAll<LuaUIBehaviour>().Any(v => v.name == "StartPanel" && v.gameObject.scene.IsValid());
-            if (IcePcAccountStore.IsAuthenticated || !loginScreen)
+            if ((IcePcAccountStore.IsAuthenticated || !loginScreen) && (!IceServerWorker.Active || IceServerWorker.ProfileReady))
             {
                 Mode = PcMode.Lobby;
                 Debug.Log("ICE_PC_LOBBY " + (IcePcAccountStore.IsAuthenticated ? "account" : "local-test"));
@@ -410,7 +410,7 @@ public static class IcePcGame
             settings = Panel("ComputerSettings", 450, 200, 700, 560);
             settings.SetActive(true);
             Label(settings.transform, "SettingsHeader", IceLocalization.T("电脑设置"), 0, 20, 700, 60, 32);
-            Button(settings.transform, "WindowMode", IcePcWindow.DisplayLabel, 175, 120, 350, 60, () => { IcePcWindow.ToggleFullscreen(); })
+            Button(settings.transform, "WindowMode", IcePcWindow.DisplayLabel, 175, 120, 350, 60, () => { IcePcWindow.ToggleFullscreen(); settings.transform.Find("WindowMode/Label").GetComponent<Text>().text = IcePcWindow.DisplayLabel; })
                 .AddComponent<IcePcTooltip>().Message = IceLocalization.T("在窗口与全屏之间切换。");
             Button(settings.transform, "LanguageSettings", IceLocalization.T("语言与地区"), 175, 210, 350, 60, IceLanguageSettings.Open);
             Button(settings.transform, "CloseSettings", IceLocalization.T("关闭"), 175, 460, 350, 60, CloseSettings);
