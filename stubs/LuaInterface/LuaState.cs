@@ -249,8 +249,7 @@ return tolua
 
 		public void DoFile(string fileName)
 		{
-			LuaFileUtils loader = LuaFileUtils.Instance;
-			byte[] chunk = loader == null ? null : loader.ReadFile(fileName);
+			byte[] chunk = LuaFileUtils.Instance.ReadFile(fileName);
 			if (chunk == null) throw new LuaException("cannot open " + fileName);
 			int top = lua.GetTop();
 			try { Load(lua.LoadBuffer(chunk, "@" + fileName)); PCallTop(0, 0); }
@@ -262,8 +261,7 @@ return tolua
 			Lua l = LuaOf(L);
 			try
 			{
-				LuaFileUtils loader = LuaFileUtils.Instance;
-				byte[] chunk = loader == null ? null : loader.ReadFile(l.ToString(1, false));
+				byte[] chunk = LuaFileUtils.Instance.ReadFile(l.ToString(1, false));
 				if (chunk == null) l.PushNil(); else l.PushBuffer(chunk);
 				return 1;
 			}
