@@ -140,6 +140,7 @@ public static class IcePcGame
         BattleMenuVisible = false;
         if (Mode != PcMode.Login) Mode = PcMode.Lobby;
         SetOriginalUiInput(true);
+        IcePcGraphics.ApplyWindowDisplay(true);
         if (host != null) host.Refresh();
         Debug.Log("ICE_PC_LOBBY");
     }
@@ -285,6 +286,7 @@ public static class IcePcGame
         Mode = PcMode.Battle;
         BattlePlayers.start = true;
         SetOriginalUiInput(true);
+        IcePcGraphics.ApplyBattleDisplay();
         Debug.Log("ICE_MATCH_BATTLE players=" + BattlePlayers.players_list.Count + " tick=" + BattlePlayers.zhen);
         if (host != null) host.Refresh();
     }
@@ -309,7 +311,7 @@ public static class IcePcGame
         bool iconsReady;
         float nextIconCheck;
 
-        void Start() { AppFacade.StartUp(); font = IceLocalization.UiFont; Rebuild(); }
+        void Start() { AppFacade.StartUp(); IcePcGraphics.ApplyWindowDisplay(); font = IceLocalization.UiFont; Rebuild(); }
 
         void Update()
         {

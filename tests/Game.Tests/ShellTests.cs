@@ -125,4 +125,32 @@ public class ShellTests
         Frames(2);
         Assert.Equal(IcePcGame.PcMode.Lobby, IcePcGame.Mode);
     }
+
+    [Fact]
+    public void SavedFullscreenComesBackAtStartAndBattleAndLobbyApplyTheirDisplays()
+    {
+        var mode = typeof(IcePcWindow).GetField("explicitMode", BindingFlags.Static | BindingFlags.NonPublic);
+        PlayerPrefs.SetInt("IcePc.Window.Mode", 1); mode.SetValue(null, -2);
+        try
+        {
+            typeof(IcePcGame).GetMethod("Install", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Frames(3);
+            // The shell's start (run again here when another test started it already) applies the saved mode.
+            var host = GameObject.Find("IcePcGame").GetComponent(typeof(IcePcGame).GetNestedType("Host", BindingFlags.NonPublic));
+            host.GetType().GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(host, null);
+            Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+            IcePcGame.OpenComputerSettings();
+            Assert.Equal(IceLocalization.T("Fullscreen"), GameObject.Find("ComputerSettings").transform.Find("WindowMode/Label").GetComponent<UnityEngine.UI.Text>().text);
+            host.GetType().GetMethod("CloseSettings").Invoke(host, null);
+            // The lobby restores the window; a battle outside automation is shown fullscreen.
+            IcePcGame.ReturnToLobby();
+            Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+            Assert.True(IcePcGame.StartMatch());
+            Frames(4);
+            Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+            IcePcGame.ReturnToLobby();
+            Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        }
+        finally { PlayerPrefs.DeleteKey("IcePc.Window.Mode"); PlayerPrefs.Save(); mode.SetValue(null, -2); }
+    }
 }

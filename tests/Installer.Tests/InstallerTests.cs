@@ -155,10 +155,13 @@ public sealed class InstallerTests : IDisposable {
     [Fact]
     public void I5_TheGuardRefusesWhileALauncherRunsFromTheTargetFolder() {
         string root = Install("RalriZo"), exe = Path.Combine(root, "RalriZoLauncher.exe");
-        Process.Start(exe, "--show-error running").Dispose();
-        using (var launcher = Started(exe))
-            try { Assert.Equal(DesktopLocale.T("请先退出游戏并关闭更新窗口，再安装或卸载。"), Assert.ThrowsAny<Exception>(() => Setup.Install(root, false, null)).Message); }
-            finally { launcher.Kill(); }
+        // Started by its full path (as Play does) and by its relative name from the install folder.
+        foreach (var start in new[] { new ProcessStartInfo(exe, "--show-error running"), new ProcessStartInfo("mono", "RalriZoLauncher.exe --show-error running") { WorkingDirectory = root, UseShellExecute = false } }) {
+            Process.Start(start).Dispose();
+            using (var launcher = Started(start.FileName == exe ? exe : "RalriZoLauncher.exe"))
+                try { Assert.Equal(DesktopLocale.T("请先退出游戏并关闭更新窗口，再安装或卸载。"), Assert.ThrowsAny<Exception>(() => Setup.Install(root, false, null)).Message); }
+                finally { launcher.Kill(); launcher.WaitForExit(); }
+        }
     }
 
     [Fact]

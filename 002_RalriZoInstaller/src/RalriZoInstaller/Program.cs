@@ -79,8 +79,9 @@ namespace RalriZoInstaller {
    // Under Mono each is a mono process: the exe it runs is read from its command line.
    bool mono=Path.DirectorySeparatorChar=='/'; var names=new[]{"RalriZoLauncher","IcePcTest"};
    foreach(var process in (mono?new[]{"mono","mono-sgen"}:names).SelectMany(name=>Process.GetProcessesByName(name))) using(process) {
-    // Processes whose module path cannot be read are skipped.
-    string path=null; try { path=mono?File.ReadAllText("/proc/"+process.Id+"/cmdline").Split('\0').FirstOrDefault(a=>names.Any(n=>Path.GetFileName(a)==n+".exe")):process.MainModule.FileName; } catch(Win32Exception) { } catch(InvalidOperationException) { } catch(IOException) { }
+    // Processes whose module path cannot be read are skipped. Under Mono the exe is resolved as the
+    // process sees it, against its working folder, so a launcher started by a relative name counts.
+    string path=null; try { path=mono?File.ReadAllText("/proc/"+process.Id+"/cmdline").Split('\0').FirstOrDefault(a=>names.Any(n=>Path.GetFileName(a)==n+".exe")):process.MainModule.FileName; if(mono && path!=null) path=PhysicalFilePath(Path.Combine("/proc/"+process.Id+"/cwd",path)); } catch(Win32Exception) { } catch(InvalidOperationException) { } catch(IOException) { } catch(UnauthorizedAccessException) { }
     if(path!=null && (path.StartsWith(root+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase)||path.StartsWith(launcherDir+Path.DirectorySeparatorChar,StringComparison.OrdinalIgnoreCase))) throw new InvalidOperationException(DesktopLocale.T("请先退出游戏并关闭更新窗口，再安装或卸载。"));
    }
   }
