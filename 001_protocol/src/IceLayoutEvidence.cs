@@ -164,7 +164,7 @@ public static class IceLayoutEvidence
             var corners = new Vector3[4]; label.rectTransform.GetWorldCorners(corners);
             var gen = label.cachedTextGenerator;
             var row = new Label { path = PathOf(label.transform), surface = Surface(label.transform), text = label.text, processed = label.text,
-                font = label.font == null ? "" : label.font.name, requestedSize = label.fontSize, actualSize = label.resizeTextForBestFit ? gen.fontSizeUsedForBestFit : label.fontSize,
+                font = label.font == null ? "" : label.font.name, requestedSize = label.fontSize, actualSize = label.resizeTextForBestFit ? Mathf.RoundToInt(gen.fontSizeUsedForBestFit / label.pixelsPerUnit) : label.fontSize,
                 alpha = alpha, allocated = WorldBox(corners, camera), clipRect = screen, clipped = gen.characterCountVisible < Plain(label.text).Length };
             Button button = label.GetComponentInParent<Button>();
             if (button != null && button.transform != label.transform)
