@@ -116,7 +116,7 @@ public static class IceLocalRaidLedger
 		if (room == null || room.simulationOwner != "client" || room.selfPlayerId != room.hostPlayerId) return;
 		if (roomId == room.id) return;
 		Reset();
-		roomId = room.id; hostPlayerId = room.hostPlayerId;
+		hostPlayerId = room.hostPlayerId;
 		foreach (var m in room.members ?? Array.Empty<IcePartyClient.Member>()) guids[m.playerId] = m.guid;
 		foreach (var l in room.loadouts ?? Array.Empty<IcePartyClient.Loadout>())
 			if (!string.IsNullOrEmpty(l.extraction)) states[l.playerId] = JsonUtility.FromJson<IceExtractionGame.State>(l.extraction);
@@ -130,6 +130,7 @@ public static class IceLocalRaidLedger
 		foreach (var s in states.Values) if (s.raid != null) s.raid.lootPlan = null;
 		foreach (var box in baseline.raid.containers ?? Array.Empty<IceExtractionGame.Container>()) containers.Add(Copy(box));
 		bots = (baseline.raid.bots ?? Array.Empty<IceExtractionGame.BotState>()).Select(Copy).ToArray();
+		roomId = room.id;
 		Activate(room.readyAt);
 	}
 

@@ -155,6 +155,9 @@ public class RoomRuleTests
 		try
 		{
 			IcePartyClient.AcceptMatchReply(JsonUtility.ToJson(new Envelope { ok = true, room = JsonUtility.ToJson(room) }));
+			// Called before the host state is ready, the ledger stays off, so the next call builds it.
+			Assert.Throws<InvalidOperationException>(() => IceLocalRaidLedger.Initialize(IcePartyClient.ActiveRoom, null));
+			Assert.False(IceLocalRaidLedger.Active);
 			IceLocalRaidLedger.Initialize(IcePartyClient.ActiveRoom, new IceExtractionGame.State {
 				catalog = new[] { new IceExtractionGame.Definition { id = "ammo", price = 2, stack = 100 }, new IceExtractionGame.Definition { id = "med", price = 30, stack = 5 } },
 				raid = new IceExtractionGame.Raid { id = "raid1", modeId = "extraction", capacity = 1, localBudgetGold = 100, lootPlan = new IceLocalRaidLedger.LootPlan(),
