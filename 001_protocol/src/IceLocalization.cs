@@ -273,6 +273,7 @@ public sealed class IceLocalizedLabel : MonoBehaviour
     {
         label = target; table = tableName; key = id; original = fallback;
         last = IceLocalization.Get(table, key, original);
+        label.text = last;
         label.trueTypeFont = IceLocalization.FontFor(label.text);
         label.keepCrispWhenShrunk = UILabel.Crispness.Always;
     }

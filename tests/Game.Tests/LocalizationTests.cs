@@ -113,14 +113,21 @@ public class LocalizationTests : IDisposable
         var edited = new GameObject("Edited").AddComponent<UnityEngine.UI.Text>();
         IceLocalization.Bind(bound, "开始行动");
         IceLocalization.Bind(edited, "开始行动");
+        // An NGUI label bound while it still shows its original text takes the catalog entry.
+        var label = new GameObject("Label").AddComponent<UILabel>();
+        label.text = "维修";
+        IceLocalization.Bind(label, "ui", "Preparation_Repair", "维修");
         Assert.Equal("Start Operation", bound.text);
+        Assert.Equal("Repair Gear", label.text);
         IceLocalization.SetLocale("es", false);
         Assert.Equal("Iniciar misión", bound.text);
+        Assert.Equal("Reparar equipo", label.text);
         edited.text = "Ready?";
         IceLocalization.SetLocale("ja", false);
         Assert.Equal("行動開始", bound.text);
         Assert.Equal("Ready?", edited.text);
         UnityEngine.Object.DestroyImmediate(bound.gameObject);
         UnityEngine.Object.DestroyImmediate(edited.gameObject);
+        UnityEngine.Object.DestroyImmediate(label.gameObject);
     }
 }
