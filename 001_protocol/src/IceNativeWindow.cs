@@ -37,6 +37,7 @@ public sealed class IceNativeWindow : IDisposable
     public enum Action { Minimize, Maximize, Close, Fullscreen }
     IntPtr window, previous, callbackAddress;
     Procedure callback;
+    static readonly List<Procedure> retained=new List<Procedure>();
     long initialStyle;
     bool disposed, tracking, dwmPolicyCaptured, compositorChanged;
     int hovered, initialDwmPolicy;
@@ -402,6 +403,7 @@ public sealed class IceNativeWindow : IDisposable
             if(dwmPolicyCaptured)DwmSetWindowAttribute(window,DwmNcRenderingPolicy,ref initialDwmPolicy,4);
             SetWindowPos(window,IntPtr.Zero,0,0,0,0,FrameChanged|NoMove|NoSize|NoZOrder|NoActivate);
         }
+        else if(Valid&&callback!=null)lock(retained)retained.Add(callback); // Still reachable through the later subclass's chain.
         ClearArt(); if(fontResource!=IntPtr.Zero)RemoveFontMemResourceEx(fontResource); window=IntPtr.Zero;callback=null;
     }
     /// <summary>
