@@ -585,7 +585,7 @@ public static class IcePartyWorld {
         // The UTF-8 size cap keeps host output under the 512000-character limit that
         // DecodeTransport and Apply enforce. An oversized frame returns an empty string and sets
         // LastError.
-        if (Encoding.UTF8.GetByteCount(result) > 480000) { LastError = "战场快照超出同步上限。"; return ""; }
+        if (encoded.Length > 460000 || Encoding.UTF8.GetByteCount(result) > 480000) { LastError = "战场快照超出同步上限。"; return ""; }
         return result;
     }
 
