@@ -870,7 +870,7 @@ public sealed class IceTradePanel : MonoBehaviour
     public static void PresentIndependentGift(IceManualGiftState gift, string encodedMarket)
     {
         if (instance == null || IcePcGame.Mode != IcePcGame.PcMode.Lobby) return;
-        if (instance.task != null && !instance.backgroundRead) return;
+        if ((instance.task != null || instance.pendingPayload != null) && !instance.backgroundRead) return;
         instance.task = null; instance.pendingPayload = null; instance.pendingKey = null;
         instance.backgroundRead = false; instance.nextPoll = Time.unscaledTime + 10f;
         try { instance.state = JsonUtility.FromJson<State>(encodedMarket); }
