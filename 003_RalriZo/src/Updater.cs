@@ -466,9 +466,9 @@ namespace RalriZo
             // Checking local files takes the 0 to 12 percent band.
             foreach (var f in head.files) { token.ThrowIfCancellationRequested(); if (!ValidFile(Under(target + "/" + f.path), f)) complete = false; Say(DesktopLocale.T("正在检查本地版本"), ++i * 12 / head.files.Length); }
             if (!complete) {
-                long required = head.files.Sum(f => f.size), drive = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(root)).AvailableFreeSpace;
-                // Requires the full release size plus 512 MiB free, even when many files will be
-                // reused.
+                long required = head.files.Sum(f => f.size), drive = root.StartsWith(@"\\", StringComparison.Ordinal) ? long.MaxValue : new System.IO.DriveInfo(System.IO.Path.GetPathRoot(root)).AvailableFreeSpace;
+                // On a local drive, requires the full release size plus 512 MiB free, even when
+                // many files will be reused. A network share root is not checked here.
                 if (drive < required + 512L*1024*1024) throw new IOException(DesktopLocale.T("磁盘空间不足，请至少预留 ") + ((required + 512L*1024*1024)/1024/1024) + " MB。");
                 string staging = "versions/.staging-" + head.version + "-" + headHash.Substring(0,12), root2 = Under(staging); Directory.CreateDirectory(root2); long completed = 0;
                 foreach (var f in head.files) {
