@@ -141,9 +141,10 @@ namespace RalriZoInstaller {
       // Full target paths are capped at 235 characters, which leaves room below the classic 260
       // limit for the staging and backup prefixes.
       if(index.files.Any(f=>SafePath(root,f.path).Length>235)) throw new InvalidOperationException(DesktopLocale.T("安装目录层级过深，请选择更短的位置，例如 D:\\Games\\RalriZo。"));
-      // Twice the payload size plus 128 MB is required, because staging and backups can hold a
-      // second copy. For example, a 1,000 MB payload needs 2,128 MB free.
-      long required=index.files.Sum(f=>f.size); var drive=new DriveInfo(Path.GetPathRoot(root)); if(drive.AvailableFreeSpace < required*2+128L*1024*1024) throw new IOException(DesktopLocale.T("磁盘空间不足，请至少保留 ")+((required*2+128L*1024*1024)/1048576)+DesktopLocale.T(" MB 可用空间。"));
+      // On a local drive, twice the payload size plus 128 MB is required, because staging and
+      // backups can hold a second copy. For example, a 1,000 MB payload needs 2,128 MB free. A
+      // network share root is not checked here.
+      long required=index.files.Sum(f=>f.size); long free=root.StartsWith(@"\\",StringComparison.Ordinal)?long.MaxValue:new DriveInfo(Path.GetPathRoot(root)).AvailableFreeSpace; if(free < required*2+128L*1024*1024) throw new IOException(DesktopLocale.T("磁盘空间不足，请至少保留 ")+((required*2+128L*1024*1024)/1048576)+DesktopLocale.T(" MB 可用空间。"));
       long done=0; var seen=new HashSet<string>(StringComparer.OrdinalIgnoreCase); foreach(var file in index.files) {
        if(!seen.Add(file.path)) throw new InvalidDataException(DesktopLocale.T("安装包包含重复文件。"));
        // The archive entry must exist and match the indexed size before extraction. The SHA-256
