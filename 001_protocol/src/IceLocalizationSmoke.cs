@@ -337,7 +337,7 @@ public sealed class IceLocalizationSmoke : MonoBehaviour {
 			generator.Populate(t.text,settings);
 			evidence.Add(new LabelEvidence{
 				page=IceLocalization.Locale+"/"+page,path=PathOf(t.transform),text=t.text,processed="",
-				font=t.font==null?"":t.font.name,size=t.fontSize,finalSize=generator.fontSizeUsedForBestFit,
+				font=t.font==null?"":t.font.name,size=t.fontSize,finalSize=Mathf.RoundToInt(generator.fontSizeUsedForBestFit/t.pixelsPerUnit),
 				width=(int)t.rectTransform.rect.width,height=(int)t.rectTransform.rect.height,
 				clipped=generator.characterCountVisible<Plain(t.text).Length});
 		}
