@@ -84,6 +84,11 @@ namespace LuaInterface
 			finally { EndPCall(); }
 		}
 
+		internal object CallAs(object[] args, Type result)
+		{
+			object[] r = LazyCall(args);
+			return result == typeof(void) ? null : ToLua.ChangeType(r.Length > 0 ? r[0] : null, result);
+		}
 
 		public void Call() { LazyCall(); }
 		public void Call<T1>(T1 arg1) { LazyCall(arg1); }

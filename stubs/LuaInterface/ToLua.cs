@@ -213,6 +213,14 @@ namespace LuaInterface
 			PushObject(L, o);
 		}
 
-
+		internal static object ChangeType(object o, Type t)
+		{
+			if (o == null) return t.IsValueType ? Activator.CreateInstance(t) : null;
+			if (t.IsInstanceOfType(o)) return o;
+			Type u = Nullable.GetUnderlyingType(t) ?? t;
+			if (u.IsEnum) return Enum.ToObject(u, Convert.ToInt64(o, CultureInfo.InvariantCulture));
+			if (o is IConvertible && typeof(IConvertible).IsAssignableFrom(u)) return Convert.ChangeType(o, u, CultureInfo.InvariantCulture);
+			throw new InvalidCastException("cannot convert " + o.GetType().Name + " to " + t.Name);
+		}
 	}
 }

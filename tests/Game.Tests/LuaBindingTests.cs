@@ -46,6 +46,7 @@ public class LuaBindingTests
 			local copy = System.Collections.Generic.List_landaren_role_t.New()
 			copy:Add(G17.roles[0])
 			G17.copied = copy.Count
+			G17.found = copy:Exists(function(r) return r == G17.roles[0] end)
 			G17.map:load_nmi('field')
 			G17.open = G17.map:can_move(100000, 100000)
 			G17.wall = G17.map:can_move(240000, 240000)
@@ -60,6 +61,7 @@ public class LuaBindingTests
 		Assert.Equal(2L, System.Convert.ToInt64(L["G17.count"]));
 		Assert.Equal(true, L["G17.same"]);
 		Assert.Equal(1L, System.Convert.ToInt64(L["G17.copied"]));
+		Assert.Equal(true, L["G17.found"]);
 		Assert.Equal(true, L["G17.open"]);
 		Assert.Equal(false, L["G17.wall"]);
 		Assert.Equal(UnityEngine.AnimationBlendMode.Additive, L["G17.blend"]);
