@@ -120,7 +120,7 @@ namespace RalriZo {
     if(updater==null) updater=new Updater(root); updater.progress=progress=>Interlocked.Exchange(ref pendingProgress,progress);
     // The token is checked again after Update returns. A cancel that arrives just as the update
     // finishes still stops the run before any game window opens.
-    Release release=await Task.Run(()=>updater.Update(cancellation.Token)); cancellation.Token.ThrowIfCancellationRequested();
+    await Task.Run(()=>updater.Update(cancellation.Token)); cancellation.Token.ThrowIfCancellationRequested();
     latest.message=DesktopLocale.T("正在进入游戏"); Invalidate();
     while(launchedInstances<requestedInstances){
      // The process handle is disposed right away; the game keeps running on its own.

@@ -25,7 +25,7 @@ namespace RalriZo {
             AppContext.SetSwitch("Switch.System.IO.BlockLongPaths", false);
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.DefaultConnectionLimit = 6;
-            string game = AppDomain.CurrentDomain.BaseDirectory;
+            string installRoot = AppDomain.CurrentDomain.BaseDirectory;
             string report = null, message = null;
             int instances = 1;
             bool headless = args.Contains("--headless-update") || args.Contains("--inspect");
@@ -34,7 +34,7 @@ namespace RalriZo {
                 // value is consumed by incrementing the loop index.
                 if ((args[a] == "--root" || args[a] == "--report" || args[a] == "--show-error" || args[a] == "--instances") && a + 1 < args.Length) {
                     string key = args[a], value = args[++a];
-                    if (key == "--root") game = value; else if (key == "--report") report = value; else if (key == "--show-error") message = value;
+                    if (key == "--root") installRoot = value; else if (key == "--report") report = value; else if (key == "--show-error") message = value;
                     else if (!int.TryParse(value, out instances) || instances != 1) { instances = 1; message = DesktopLocale.T("Multi-instance access requires an authorized tool."); }
                 } else if (args[a] == "--root" || args[a] == "--report" || args[a] == "--show-error" || args[a] == "--instances")
                     message = DesktopLocale.T("启动参数不完整，请使用桌面游戏图标重新启动。");
@@ -49,7 +49,7 @@ namespace RalriZo {
                     // In headless mode, a parsing error becomes a failed result, so the report
                     // file is still written.
                     if (message != null) throw new InvalidDataException(message);
-                    using (var updater = new Updater(game)) {
+                    using (var updater = new Updater(installRoot)) {
                         // Failures here keep whatever partial result the updater has collected and
                         // only mark it failed. The outer catch covers construction and disposal
                         // failures.
@@ -64,7 +64,7 @@ namespace RalriZo {
                 return result.ok ? 0 : 1;
             }
             Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false);
-            using (var launcher = new LauncherWindow(game, report, instances, message)) {
+            using (var launcher = new LauncherWindow(installRoot, report, instances, message)) {
                 using (var context = new ApplicationContext()) {
                     // The message loop runs on a separate context, so closing the launcher window
                     // is what ends the process.

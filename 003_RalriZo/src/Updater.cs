@@ -470,7 +470,7 @@ namespace RalriZo
                 // On a local drive, requires the full release size plus 512 MiB free, even when
                 // many files will be reused. A network share root is not checked here.
                 if (drive < required + 512L*1024*1024) throw new IOException(DesktopLocale.T("磁盘空间不足，请至少预留 ") + ((required + 512L*1024*1024)/1024/1024) + " MB。");
-                string staging = "versions/.staging-" + head.version + "-" + headHash.Substring(0,12), root2 = Under(staging); Directory.CreateDirectory(root2); long completed = 0;
+                string staging = "versions/.staging-" + head.version + "-" + headHash.Substring(0,12), stagingRoot = Under(staging); Directory.CreateDirectory(stagingRoot); long completed = 0;
                 foreach (var f in head.files) {
                     token.ThrowIfCancellationRequested(); string staged = Under(staging + "/" + f.path); Directory.CreateDirectory(Path.GetDirectoryName(staged));
                     if (!ValidFile(staged, f)) {
@@ -487,7 +487,7 @@ namespace RalriZo
                 Say(DesktopLocale.T("正在完成文件校验"), 95); foreach (var f in head.files) { token.ThrowIfCancellationRequested(); if (!ValidFile(Under(staging + "/" + f.path), f)) throw new InvalidDataException(DesktopLocale.T("最终文件校验失败。")); }
                 // If the target already exists, a tick suffix keeps the move from colliding. A
                 // move within one volume is a rename, so the new version appears all at once.
-                File.WriteAllBytes(Under(staging + "/release.json"), rawHead); token.ThrowIfCancellationRequested(); if (Directory.Exists(Under(target))) target += "-" + DateTime.UtcNow.Ticks; Directory.Move(root2, Under(target));
+                File.WriteAllBytes(Under(staging + "/release.json"), rawHead); token.ThrowIfCancellationRequested(); if (Directory.Exists(Under(target))) target += "-" + DateTime.UtcNow.Ticks; Directory.Move(stagingRoot, Under(target));
             }
             token.ThrowIfCancellationRequested(); string releasePath = Under(target + "/release.json"); if (!File.Exists(releasePath)) File.WriteAllBytes(releasePath, rawHead);
             var next = new Current { version = head.version, directory = target, sequence = head.sequence, manifestSha256 = headHash };
