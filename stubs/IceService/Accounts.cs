@@ -129,7 +129,7 @@ namespace IceService {
                     double now = Clock();
                     // Five wrong passwords within five minutes hold further tries for a minute.
                     if (failures.TryGetValue(identifier, out recent) && recent.Count(t => now - t < 300) >= 5 && now - recent.Last() < 60) {
-                        var held = new Refusal(429, "尝试次数过多，请稍后再试。", "LOGIN_RATE_LIMIT"); throw held;
+                        throw new Refusal(429, "尝试次数过多，请稍后再试。", "LOGIN_RATE_LIMIT");
                     }
                     var account = identifier.Contains("@") ? ByEmail(identifier) : FindAccount(identifier);
                     // Unknown account and wrong password give the same answer.

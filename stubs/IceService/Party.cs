@@ -103,7 +103,7 @@ namespace IceService {
                     Need(party == null, "已在小队中。");
                     Need(new[] { "extraction", "team" }.Contains(r.modeId), "模式配置无效。", 400);
                     var p = new Party { id = "p" + nextParty++, leaderId = a.PublicId, modeId = r.modeId, queueKind = r.queueKind == "solo" ? "solo" : "squad", fillTeam = r.fillTeam && r.queueKind != "solo" };
-                    p.capacity = p.queueKind == "solo" ? 1 : 3; var me = MemberOf(a); p.members.Add(me);
+                    p.capacity = p.queueKind == "solo" ? 1 : 3; p.members.Add(MemberOf(a));
                     parties.Add(p); break;
                 }
                 case "invite": {

@@ -116,8 +116,7 @@ namespace UnityEngine
             {
                 j.TryGetValue(Name(f), out var tok);
                 var cur = f.GetValue(target);
-                var v = Convert(tok, f.FieldType, cur, depth + 1);
-                f.SetValue(target, v);
+                f.SetValue(target, Convert(tok, f.FieldType, cur, depth + 1));
             }
         }
 

@@ -25,8 +25,8 @@ namespace UnityEngine
                 s_LoadedFrom = path;
                 try
                 {
-                    if (File.Exists(path) && JObject.Parse(File.ReadAllText(path)) is JObject o)
-                        foreach (var p in o.Properties()) if (p.Value is JValue v) s_Values[p.Name] = v;
+                    if (File.Exists(path))
+                        foreach (var p in JObject.Parse(File.ReadAllText(path)).Properties()) if (p.Value is JValue v) s_Values[p.Name] = v;
                 }
                 catch (Exception e) { Debug.LogWarning("PlayerPrefs: unreadable " + path + ": " + e.Message); }
                 return s_Values;
