@@ -88,13 +88,13 @@ public class BattleRulesTests
 		BattleAnimalPlayer ally = Join("12", 0, p[0] + 15000, p[1]);
 		BattleAnimalPlayer enemy = Join("13", 1, p[0] + 30000, p[1]);
 		int full = enemy.attr.max_hp();
-		t_skill_effect snowball = Config.get_t_skill_effect(Config.get_t_skill(100101, 1, 0).effects[0]);
+		t_skill_effect snowball = Config.get_t_skill_effect(Config.get_t_skill(IcePcSkillKit.BasicSkillId, 1, 0).effects[0]);
 
 		BattlePlayers.PreRelease1(shooter, 0);
-		BattlePlayers.Release1(shooter, 100101, enemy.animal.x, enemy.animal.y, 0);
+		BattlePlayers.Release1(shooter, IcePcSkillKit.BasicSkillId, enemy.animal.x, enemy.animal.y, 0);
 		int release = shooter.animal.re_tid;
 		Assert.True(release > 0);
-		Assert.Equal(100101, shooter.animal.re_id);
+		Assert.Equal(IcePcSkillKit.BasicSkillId, shooter.animal.re_id);
 		battle_effect flying = Assert.Single(BattlePlayers.effects.Values);
 		Assert.Equal(shooter, flying.re_bp);
 
@@ -107,13 +107,13 @@ public class BattleRulesTests
 		Assert.Contains(flying.effect.tid, enemy.animal.bhit_tids);
 
 		// The 500 ms cooldown has run out after 22 ticks; a second shot at once is refused.
-		BattlePlayers.Release1(shooter, 100101, enemy.animal.x, enemy.animal.y, 0);
+		BattlePlayers.Release1(shooter, IcePcSkillKit.BasicSkillId, enemy.animal.x, enemy.animal.y, 0);
 		int second = shooter.animal.re_tid;
 		Assert.NotEqual(release, second);
 		Ticks(5);
-		BattlePlayers.Release1(shooter, 100101, enemy.animal.x, enemy.animal.y, 0);
+		BattlePlayers.Release1(shooter, IcePcSkillKit.BasicSkillId, enemy.animal.x, enemy.animal.y, 0);
 		Assert.Equal(second, shooter.animal.re_tid);
-		Assert.True(BattlePlayerAI.IsCd(shooter, Config.get_t_skill(100101, 1, 0)));
+		Assert.True(BattlePlayerAI.IsCd(shooter, Config.get_t_skill(IcePcSkillKit.BasicSkillId, 1, 0)));
 	}
 
 	[Fact]
@@ -126,7 +126,7 @@ public class BattleRulesTests
 		enemy.set_hp(30, true);
 		BattlePlayers.Move1(enemy, 90);
 
-		BattlePlayers.Release1(shooter, 100101, enemy.animal.x, enemy.animal.y, 0);
+		BattlePlayers.Release1(shooter, IcePcSkillKit.BasicSkillId, enemy.animal.x, enemy.animal.y, 0);
 		for (int n = 0; n < 20 && !enemy.is_die; n++) BattlePlayers.Tick();
 		Assert.True(enemy.is_die);
 		Assert.Equal(0, enemy.animal.hp);
@@ -137,7 +137,7 @@ public class BattleRulesTests
 		Assert.False(enemy.can_do());
 
 		// The dead neither act nor come back before RespawnTicks.
-		BattlePlayers.Release1(enemy, 100101, p[0], p[1], 180);
+		BattlePlayers.Release1(enemy, IcePcSkillKit.BasicSkillId, p[0], p[1], 180);
 		Assert.Equal(0, enemy.animal.re_tid);
 		Ticks(BattlePlayers.RespawnTicks - 1);
 		Assert.True(enemy.is_die);
@@ -188,7 +188,7 @@ public class BattleRulesTests
 		BattlePlayers.addboss(new battle_boss { guid = "90001", x = p[0] + 20000, y = p[1] + 30000 }, true);
 		BattlePlayers.add_item2(new battle_item_base { tid = 700, id = 1, x = p[0] + 1, y = p[1] + 40000, birth_pos = 2 });
 		BattlePlayers.add_item2(new battle_item_base { tid = 701, id = 2, x = p[0] + 2, y = p[1] + 40000, zhen = 5 });
-		BattlePlayers.Release1(BattlePlayers.me, 100101, enemy.animal.x, enemy.animal.y, 0);
+		BattlePlayers.Release1(BattlePlayers.me, IcePcSkillKit.BasicSkillId, enemy.animal.x, enemy.animal.y, 0);
 		Ticks(2);
 		battle_player sent = BattlePlayers.me.player;
 		sent.sha = 4; sent.fashion.AddRange(new[] { 0, 0, 3 }); sent.talent_id.Add(200701); sent.talent_level.Add(2);

@@ -1,4 +1,4 @@
-// G9: the PC controls in the shell's local battle (IcePcGame's round over Resources/nmi/field). There
+// The PC controls in the shell's local battle (IcePcGame's round over Resources/nmi/field). There
 // is no input device, so the calls the mouse and S key lead to are made: TryHandleScreenClick, MoveToWorld
 // (right click), AttackTarget (left click on an enemy), StopMovement (S); then the same calls as a
 // room guest, which only send commands, and the path planner's edge cases.
@@ -153,7 +153,7 @@ public class ControlsTests
 			Assert.False(IcePcControls.TryHandleScreenClick(new Vector2(10f, 10f), 2));
 			// A dead player takes no orders.
 			BattlePlayers.me.is_die = true;
-			Assert.False(IcePcControls.MoveToWorld(NearGoalOrMe()));
+			Assert.False(IcePcControls.MoveToWorld(BesideMe()));
 			BattlePlayers.me.is_die = false;
 		}
 		finally { IcePcGame.ReturnToLobby(); Frames(1); }
@@ -163,5 +163,5 @@ public class ControlsTests
 		Leave();
 	}
 
-	static Vector3 NearGoalOrMe() => Me + Vector3.right;
+	static Vector3 BesideMe() => Me + Vector3.right;
 }

@@ -1,4 +1,4 @@
-// G13 and the desktop calls the game scripts make through stubs/win32: the clipboard copy, the protected
+// The desktop calls the game scripts make through stubs/win32: the clipboard copy, the protected
 // credential files (DPAPI for this user), and the custom window frame's rules, which stay in force while
 // no Unity window exists (IceNativeWindow finds none, so IcePcWindow keeps its own mode handling).
 using System;
@@ -9,7 +9,7 @@ using Xunit;
 
 public class DesktopInteropTests
 {
-    [Fact] // G13
+    [Fact]
     public void ClipboardCopyWritesTextThatReadsBackAndRefusesEmbeddedNul()
     {
         // Copy reads the clipboard back and throws "Clipboard verification failed." on a mismatch.
@@ -45,7 +45,7 @@ public class DesktopInteropTests
         Assert.Equal(DeviceIdentity.Id, DeviceIdentity.MutexName.Substring("Global\\IceClash.Game.".Length));
     }
 
-    [Fact] // G10: no Unity window here, so nothing is attached; the frame's hit rules
+    [Fact] // No Unity window here, so nothing is attached; the frame's hit rules
     public void NativeFrameAttachesToNoWindowAndKeepsItsHitRules()
     {
         Assert.Equal(IntPtr.Zero, IceNativeWindow.FindCurrentUnityWindow());

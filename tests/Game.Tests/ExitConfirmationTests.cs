@@ -1,4 +1,4 @@
-// G10: the exit confirmation the PC window opens on a quit outside a raid: "Keep playing" closes it and gives
+// The exit confirmation the PC window opens on a quit outside a raid: "Keep playing" closes it and gives
 // NGUI its input back; only "Exit game" runs the quit; one dialog at a time.
 using UnityEngine;
 using Xunit;

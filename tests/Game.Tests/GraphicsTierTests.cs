@@ -1,4 +1,4 @@
-// G11: the graphics tier: Low/Medium/High applied to the quality settings and saved, and kept by the
+// The graphics tier: Low/Medium/High applied to the quality settings and saved, and kept by the
 // watchdog (four polls a second) when something else changes them or writes the preference.
 using System.Reflection;
 using UnityEngine;

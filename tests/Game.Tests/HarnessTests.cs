@@ -1,4 +1,4 @@
-// G19 (issue 9): the QA harnesses, each started from the built player with its flag against the
+// The QA harnesses, each started from the built player with its flag against the
 // service stand-in on loopback; each runs until absent Lua/NGUI content stops it and leaves its
 // report or log lines. Then the harnesses' own refusals.
 using System;

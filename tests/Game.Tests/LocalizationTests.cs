@@ -1,4 +1,4 @@
-// G12: IceLocalization over the shipped catalog (Resources/localization): the locale switch, saved for the
+// IceLocalization over the shipped catalog (Resources/localization): the locale switch, saved for the
 // game (PlayerPrefs) and in HKCU\Software\IceClash\UiLanguage for the launcher and installer; pattern
 // translation with captures; fallbacks; labels bound with IceLocalization.Bind follow the switch.
 // HOME points at a temporary folder meanwhile (Mono's registry files and the player's prefs live under it).
@@ -41,7 +41,7 @@ public class LocalizationTests : IDisposable
         throw new DirectoryNotFoundException("Program.sln");
     }
 
-    [Fact] // G12: a locale chosen in the game is the one the launcher then shows
+    [Fact] // A locale chosen in the game is the one the launcher then shows
     public void SetLocaleSwitchesSavesRaisesChangedAndTheLauncherFollows()
     {
         string target = original == "ja" ? "ko" : "ja";

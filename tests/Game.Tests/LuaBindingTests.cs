@@ -3,7 +3,7 @@ using LuaInterface;
 using Xunit;
 
 /// <summary>
-/// G17: the Lua state the game starts (AppFacade → LuaManager → LuaBinder) reaches the wrapped
+/// The Lua state the game starts (AppFacade → LuaManager → LuaBinder) reaches the wrapped
 /// classes; then the word filter and the Lua call rules the panels rest on.
 /// They run with the shell's tests, apart from the player-loop run whose quit destroys every object.
 /// </summary>
@@ -21,50 +21,50 @@ public class LuaBindingTests
 		LuaState L = Lua();
 		var player = new landaren.player_t { name = "ann", gold = 5 };
 		var roles = new List<landaren.role_t> { new landaren.role_t(), new landaren.role_t() };
-		L.DoString("G17 = {}", "G17");
-		L["G17.player"] = player;
-		L["G17.roles"] = roles;
-		L["G17.map"] = LuaHelper.GetMapManager();
+		L.DoString("Probe = {}", "Probe");
+		L["Probe.player"] = player;
+		L["Probe.roles"] = roles;
+		L["Probe.map"] = LuaHelper.GetMapManager();
 		DFA.m_instance = new DFA();
 		DFA.m_instance.init(new[] { "bad" });
 		L.DoString(@"
-			G17.missing = ''
+			Probe.missing = ''
 			for _, name in ipairs({ 'DFA', 'LuaUIBehaviour', 'MapManager', 'MessageManager', 'NavUtil', 'NetworkManager',
 					'PanelManager', 'Particle2D', 'UnityAdsHelper' }) do
-				if _G[name] == nil then G17.missing = G17.missing .. name .. ' ' end
+				if _G[name] == nil then Probe.missing = Probe.missing .. name .. ' ' end
 			end
-			local p = G17.player
-			G17.masked = DFA._instance:search('not bad')
-			G17.gold = p.gold
+			local p = Probe.player
+			Probe.masked = DFA._instance:search('not bad')
+			Probe.gold = p.gold
 			p.gold = p.gold + 10
 			p.name = 'bob'
 			local fresh = landaren.player_t.New()
 			fresh.level = 3
-			G17.level = fresh.level
-			G17.count = G17.roles.Count
-			G17.same = G17.roles[1] == G17.roles:get_Item(1)
+			Probe.level = fresh.level
+			Probe.count = Probe.roles.Count
+			Probe.same = Probe.roles[1] == Probe.roles:get_Item(1)
 			local copy = System.Collections.Generic.List_landaren_role_t.New()
-			copy:Add(G17.roles[0])
-			G17.copied = copy.Count
-			G17.found = copy:Exists(function(r) return r == G17.roles[0] end)
-			G17.map:load_nmi('field')
-			G17.open = G17.map:can_move(100000, 100000)
-			G17.wall = G17.map:can_move(240000, 240000)
-			G17.blend = UnityEngine.AnimationBlendMode.Additive
-		", "G17");
-		Assert.Equal("", L["G17.missing"]);
-		Assert.Equal("not ***", L["G17.masked"]);
-		Assert.Equal(5L, System.Convert.ToInt64(L["G17.gold"]));
+			copy:Add(Probe.roles[0])
+			Probe.copied = copy.Count
+			Probe.found = copy:Exists(function(r) return r == Probe.roles[0] end)
+			Probe.map:load_nmi('field')
+			Probe.open = Probe.map:can_move(100000, 100000)
+			Probe.wall = Probe.map:can_move(240000, 240000)
+			Probe.blend = UnityEngine.AnimationBlendMode.Additive
+		", "Probe");
+		Assert.Equal("", L["Probe.missing"]);
+		Assert.Equal("not ***", L["Probe.masked"]);
+		Assert.Equal(5L, System.Convert.ToInt64(L["Probe.gold"]));
 		Assert.Equal(15, player.gold);
 		Assert.Equal("bob", player.name);
-		Assert.Equal(3L, System.Convert.ToInt64(L["G17.level"]));
-		Assert.Equal(2L, System.Convert.ToInt64(L["G17.count"]));
-		Assert.Equal(true, L["G17.same"]);
-		Assert.Equal(1L, System.Convert.ToInt64(L["G17.copied"]));
-		Assert.Equal(true, L["G17.found"]);
-		Assert.Equal(true, L["G17.open"]);
-		Assert.Equal(false, L["G17.wall"]);
-		Assert.Equal(UnityEngine.AnimationBlendMode.Additive, L["G17.blend"]);
+		Assert.Equal(3L, System.Convert.ToInt64(L["Probe.level"]));
+		Assert.Equal(2L, System.Convert.ToInt64(L["Probe.count"]));
+		Assert.Equal(true, L["Probe.same"]);
+		Assert.Equal(1L, System.Convert.ToInt64(L["Probe.copied"]));
+		Assert.Equal(true, L["Probe.found"]);
+		Assert.Equal(true, L["Probe.open"]);
+		Assert.Equal(false, L["Probe.wall"]);
+		Assert.Equal(UnityEngine.AnimationBlendMode.Additive, L["Probe.blend"]);
 	}
 
 	[Fact]
@@ -86,13 +86,13 @@ public class LuaBindingTests
 	public void CallMethodReachesDefinedLuaFunctionsOnlyAndLuaErrorsSurface()
 	{
 		Lua();
-		using (AppFacade._instance.LuaManager.GetLuaTable("G17Calls = {} function G17Calls.Add(a, b) return a + b, 'ok' end function G17Calls.Fail() error('boom') end", "G17Calls")) { }
-		object[] sum = Util.CallMethod("G17Calls", "Add", 2, 3);
+		using (AppFacade._instance.LuaManager.GetLuaTable("ProbeCalls = {} function ProbeCalls.Add(a, b) return a + b, 'ok' end function ProbeCalls.Fail() error('boom') end", "ProbeCalls")) { }
+		object[] sum = Util.CallMethod("ProbeCalls", "Add", 2, 3);
 		Assert.Equal(5L, System.Convert.ToInt64(sum[0]));
 		Assert.Equal("ok", sum[1]);
-		Assert.Null(Util.CallMethod("G17Calls", "Missing"));
+		Assert.Null(Util.CallMethod("ProbeCalls", "Missing"));
 		Assert.Null(Util.CallMethod("OfflineBootstrap", "GetSelectedRole"));
-		Assert.Contains("boom", Assert.Throws<LuaException>(() => Util.CallMethod("G17Calls", "Fail")).Message);
+		Assert.Contains("boom", Assert.Throws<LuaException>(() => Util.CallMethod("ProbeCalls", "Fail")).Message);
 	}
 
 	[Fact]

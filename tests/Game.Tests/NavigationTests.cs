@@ -155,11 +155,11 @@ public class NavigationTests
 		Assert.True(IceBotTactics.CanPerceive(Player("inside", 1, 110000, 400000), hidden));
 
 		var bag = new IceBotRules.Budget(0) { Ammo = 3, Medicines = 1 };
-		bag.Configure(100101, 1, 2);
-		Assert.True(bag.Spend(100101, 1, 0, true));
-		Assert.True(bag.Spend(100101, 1, 0, true));
+		bag.Configure(IcePcSkillKit.BasicSkillId, 1, 2);
+		Assert.True(bag.Spend(IcePcSkillKit.BasicSkillId, 1, 0, true));
+		Assert.True(bag.Spend(IcePcSkillKit.BasicSkillId, 1, 0, true));
 		// Two uses wear the weapon's last point: it can no longer fire in extraction mode.
-		Assert.False(bag.CanSpend(100101, 1, 0, true));
+		Assert.False(bag.CanSpend(IcePcSkillKit.BasicSkillId, 1, 0, true));
 		Assert.Equal(new[] { 1, 2, 2 }, new[] { bag.Ammo, bag.Shots, bag.AmmoSpent });
 		bag.RecordDamage(10);
 		bag.RecordDamage(25);

@@ -1,8 +1,8 @@
-// G2–G5 against the game service stand-in (stubs/IceService), started by the tests on a free
+// The game service stand-in (stubs/IceService), started by the tests on a free
 // loopback port: the online smoke run of the built player signs in with a QA account, buys,
-// confirms, queues, launches, raids, evacuates and settles (G3–G5); then a 503 retried as the same
+// confirms, queues, launches, raids, evacuates and settles; then a 503 retried as the same
 // operation and an operation id reused for another body.
-// (G2 sign-in, register, heartbeat, revocation, wrong password, insufficient gold and an expired plan:
+// (Sign-in, register, heartbeat, revocation, wrong password, insufficient gold and an expired plan:
 // ServiceContractTests; the remembered session and sign-out: the accounts smoke in HarnessTests.)
 using System;
 using System.Collections.Generic;

@@ -243,7 +243,7 @@ public class PartyClientTests
 	}
 }
 
-// G6 entry: the party panel the lobby opens, over the shell run in process.
+// The party panel the lobby opens, over the shell run in process.
 [Collection("IcePcShell")]
 public class PartyPanelTests
 {

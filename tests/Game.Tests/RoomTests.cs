@@ -10,7 +10,7 @@ using protocol.game;
 using UnityEngine;
 using Xunit;
 
-// G6: a party room with a host and a guest, each a built game process, against the built service,
+// A party room with a host and a guest, each a built game process, against the built service,
 // from the party to every member's settlement and the closed room; then the rules the room rests on:
 // snapshots that never go back and that do not decode, and the ledger's caps and 409 refusals.
 // Without the protected Lua package (OfflineBootstrap, content) the matched round cannot be configured:

@@ -1,4 +1,4 @@
-// G2/G3/G4/G5 against the game service: the game's own IcePcAccountStore (as IceAccountForms,
+// The game service: the game's own IcePcAccountStore (as IceAccountForms,
 // IcePcSecurity, IceExtractionGame and IceMatchmaking call it) talks to the built stand-in
 // stubs/IceService/.../IceService.exe, then the error paths those jobs rest on: a wrong password,
 // a reused code, a revoked session, insufficient gold, a stale revision (409), a retried request,

@@ -1,4 +1,4 @@
-// G1/G4/G10: the PC shell. The built player reaches the local-test battle and passes its smoke run;
+// The PC shell. The built player reaches the local-test battle and passes its smoke run;
 // then the shell's rules in process: the components it creates, the mode transitions, the battle
 // menu, notices and session revocation.
 using System;

@@ -1,4 +1,4 @@
-// G7: the trade panel the lobby's trade button opens (IcePcGame adds it, BindLobby makes the button), driven through its own buttons against
+// The trade panel the lobby's trade button opens (IcePcGame adds it, BindLobby makes the button), driven through its own buttons against
 // stubs/IceService's market and identity endpoints; then the identity/level gates and gift limits
 // IceTradePanel checks, and the independent-gift texts (IceManualGiftText).
 using System;

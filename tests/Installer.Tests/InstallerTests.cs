@@ -19,7 +19,7 @@ using Xunit;
 namespace Installer.Tests {
 /// <summary>
 /// Every install goes into a temp folder in test mode (/INSTALLTEST=1: its own ".QA" registry key,
-/// no shortcuts). The jobs I1-I6 come first, then the rules they rest on.
+/// no shortcuts). The whole-program runs come first, then the rules they rest on.
 /// </summary>
 public sealed class InstallerTests : IDisposable {
     readonly string temp = Path.Combine(Path.GetTempPath(), "rz-installer-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -67,7 +67,7 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
-    public void I1_InstallFromTheWindowThenPlayStartsTheInstalledLauncher() {
+    public void InstallFromTheWindowThenPlayStartsTheInstalledLauncher() {
         string root = Path.Combine(temp, "RalriZo"), button = null, status = null; int clicks = 0, percent = -1;
         int result = RunWindow(new[] { "/INSTALLTEST=1", "/DIR=" + root, "/LOG=" + Log }, form => {
             var action = Field<Button>(form, "action");
@@ -92,7 +92,7 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
-    public void I2_RepairKeepsTheUpdaterOwnedFilesAndRestoresTheRest() {
+    public void RepairKeepsTheUpdaterOwnedFilesAndRestoresTheRest() {
         string root = Install("RalriZo");
         var owned = new Dictionary<string, string> { { "launcher-config.json", "{\"feedUrl\":\"https://download.game.example/updates/next.json\",\"websiteUrl\":\"https://game.example\"}" }, { "current.json", "{\"version\":\"1.4.0\"}" }, { "installed-manifest.json", "{\"files\":[]}" } };
         foreach (var item in owned) File.WriteAllText(Path.Combine(root, item.Key), item.Value);
@@ -103,7 +103,7 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
-    public void I3_ALeftoverTransactionIsRolledBackBeforeTheNextInstall() {
+    public void ALeftoverTransactionIsRolledBackBeforeTheNextInstall() {
         string root = Install("RalriZo"), config = Path.Combine(root, "launcher-config.json"), state = File.ReadAllText(Path.Combine(root, Setup.StateName));
         // What an install killed mid-move leaves: the record, the staging folder with a displaced
         // original, a half-written file over it and a new file that had no original.
@@ -121,7 +121,7 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
-    public void I4_SilentUninstallRunsTheWorkerCopyAndKeepsPlayerFiles() {
+    public void SilentUninstallRunsTheWorkerCopyAndKeepsPlayerFiles() {
         string root = Install("RalriZo"), workers = Path.Combine(temp, "workers"), log = Path.Combine(temp, "uninstall.log");
         Directory.CreateDirectory(Path.Combine(root, "player")); File.WriteAllText(Path.Combine(root, "player", "save.dat"), "mine");
         var files = Setup.Json.Deserialize<InstallState>(File.ReadAllText(Path.Combine(root, Setup.StateName))).files;
@@ -138,7 +138,7 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
-    public void I5_EachGuardGivesItsMessage() {
+    public void EachGuardGivesItsMessage() {
         Func<string, string> refused = target => Assert.ThrowsAny<Exception>(() => Setup.Install(target, false, null)).Message;
         string foreign = Path.Combine(temp, "foreign"), file = Path.Combine(temp, "file.txt");
         Directory.CreateDirectory(foreign); File.WriteAllText(Path.Combine(foreign, "notes.txt"), "mine"); File.WriteAllText(file, "mine");
@@ -153,7 +153,7 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
-    public void I5_TheGuardRefusesWhileALauncherRunsFromTheTargetFolder() {
+    public void TheGuardRefusesWhileALauncherRunsFromTheTargetFolder() {
         string root = Install("RalriZo"), exe = Path.Combine(root, "RalriZoLauncher.exe");
         // Started by its full path (as Play does) and by its relative name from the install folder.
         foreach (var start in new[] { new ProcessStartInfo(exe, "--show-error running"), new ProcessStartInfo("mono", "RalriZoLauncher.exe --show-error running") { WorkingDirectory = root, UseShellExecute = false } }) {
@@ -165,7 +165,7 @@ public sealed class InstallerTests : IDisposable {
     }
 
     [Fact]
-    public void I6_LanguageFlagsSwitchTheWindow() {
+    public void LanguageFlagsSwitchTheWindow() {
         var catalog = new JavaScriptSerializer().Deserialize<Dictionary<string, string[]>>(new StreamReader(typeof(Setup).Assembly.GetManifestResourceStream("DesktopLocales"), Encoding.UTF8).ReadToEnd());
         foreach (var run in new[] { Tuple.Create("/LANG=fr", 2), Tuple.Create("--language=ko", 4) }) {
             string title = null, button = null;
