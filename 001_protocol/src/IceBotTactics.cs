@@ -705,7 +705,7 @@ public static class IceBotTactics
         }
         double hpRatio = actor.animal.hp / Math.Max(1d, actor.attr.max_hp());
         bool ammoNeeded = IceExtractionGame.ModeActive && b.Bag.Ammo < 8;
-        bool lowHealth = b.Retreating = IceBotRules.KeepRetreating(b.Retreating, hpRatio, b.Bag.Ammo,
+        bool retreating = b.Retreating = IceBotRules.KeepRetreating(b.Retreating, hpRatio, b.Bag.Ammo,
             IceExtractionGame.ModeActive, b.Profile);
         // A bot heals itself only below 70% hp, after 35 quiet ticks, and when no target is within
         // 50000 grid units (2500000000 squared).
@@ -730,7 +730,7 @@ public static class IceBotTactics
         {
             int angle = BattleOperation.get_r(actor.animal.x, actor.animal.y, target.animal.x, target.animal.y);
             long distance = Distance(actor.animal.x, actor.animal.y, target.animal.x, target.animal.y);
-            if (lowHealth)
+            if (retreating)
             {
                 b.PendingSkill = -1; b.Behavior = "退守";
                 if (CanCast(b, 1)) Cast(b, 1, actor.animal.x, actor.animal.y, angle);
@@ -795,7 +795,7 @@ public static class IceBotTactics
         }
         if (target != null) { b.Behavior = "观察"; return true; }
         if (TrySharedLoot(b)) return true;
-        if (lowHealth && ammoNeeded) { b.Behavior = "返回补给"; MoveTo(b, actor.player.birth_x, actor.player.birth_y); return true; }
+        if (retreating && ammoNeeded) { b.Behavior = "返回补给"; MoveTo(b, actor.player.birth_x, actor.player.birth_y); return true; }
         if (b.Target != "" && now <= b.SeenUntil) { b.Behavior = "搜索最后位置"; MoveTo(b, b.SeenX, b.SeenY); return true; }
         if (FollowTeam(b)) return true;
         if (FindPickup(b)) return true;

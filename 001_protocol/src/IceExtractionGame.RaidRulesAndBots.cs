@@ -478,8 +478,8 @@ public sealed partial class IceExtractionGame : MonoBehaviour
         Vector3 from = BotPoint(actor);
         if ((drop.point - from).sqrMagnitude > 8f * 8f) return false;
         int dropX = Mathf.RoundToInt(drop.point.x * 10000f), dropY = Mathf.RoundToInt(drop.point.z * 10000f);
-        int drupal = BattleGrid.get_cao(dropX, dropY);
-        if (drupal > 0 && drupal != actor.cao) return false;
+        int dropCao = BattleGrid.get_cao(dropX, dropY);
+        if (dropCao > 0 && dropCao != actor.cao) return false;
         int steps = Math.Max(1, Mathf.CeilToInt(Vector3.Distance(from, drop.point) * 2f));
         for (int i = 1; i < steps; i++) if (!BattleGrid.can_effect_move(
             actor.animal.x + (dropX - actor.animal.x) * i / steps,

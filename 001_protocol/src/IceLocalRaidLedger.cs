@@ -339,17 +339,17 @@ public static class IceLocalRaidLedger
 		// The victim must start with its kind and a colon, which is what lets Substring(7) below
 		// take the guid after "player:". The ledger stops at 64 victims.
 		Need(request.victim != null && request.kind != null && request.victim.StartsWith(request.kind + ":", StringComparison.Ordinal) && victims.Count < 64, "掉落来源无效或已达上限");
-		IceExtractionGame.Item[] items; IceExtractionGame.BotState falleng = null;
+		IceExtractionGame.Item[] items; IceExtractionGame.BotState fallenBot = null;
 		// In extraction mode a player victim is a roster bot. Its own gear, worn down by its usage
 		// counters, becomes the loot instead of a plan row, and the bot is marked dead.
 		if (request.kind == "player" && raid.modeId == "extraction")
 		{
-			falleng = Bot(request.victim.Substring(7)); Need(falleng.status == "active", "该角色已经离场");
+			fallenBot = Bot(request.victim.Substring(7)); Need(fallenBot.status == "active", "该角色已经离场");
 			var gear = new List<IceExtractionGame.Item>();
-			foreach (var entry in (falleng.equipment ?? Array.Empty<IceExtractionGame.Item>()).Concat(falleng.bag ?? Array.Empty<IceExtractionGame.Item>()))
+			foreach (var entry in (fallenBot.equipment ?? Array.Empty<IceExtractionGame.Item>()).Concat(fallenBot.bag ?? Array.Empty<IceExtractionGame.Item>()))
 			{
 				var item = CopyItem(entry);
-				if (!string.IsNullOrEmpty(item.slot)) item.durability = Math.Max(0, item.durability - Wear(item, new IceExtractionGame.Raid { hits = falleng.hits }, BotUse(falleng, item.slot)));
+				if (!string.IsNullOrEmpty(item.slot)) item.durability = Math.Max(0, item.durability - Wear(item, new IceExtractionGame.Raid { hits = fallenBot.hits }, BotUse(fallenBot, item.slot)));
 				item.slot = null; item.source = "loot"; gear.Add(item);
 			}
 			items = gear.ToArray();
@@ -361,11 +361,11 @@ public static class IceLocalRaidLedger
 		if (point.HasValue) { container.x = point.Value.x; container.z = point.Value.z; }
 		containers.Add(container);
 		victims.Add(request.victim);
-		if (falleng != null) { falleng.equipment = Array.Empty<IceExtractionGame.Item>(); falleng.bag = Array.Empty<IceExtractionGame.Item>(); falleng.status = "dead"; }
+		if (fallenBot != null) { fallenBot.equipment = Array.Empty<IceExtractionGame.Item>(); fallenBot.bag = Array.Empty<IceExtractionGame.Item>(); fallenBot.status = "dead"; }
 		else MarkPlan(request.kind);
 		// Kills count for non-box victims, except bots in camp 0. Only the first member whose guid
 		// matches the killer is credited.
-		if (request.kind != "box" && (falleng == null || falleng.camp != 0))
+		if (request.kind != "box" && (fallenBot == null || fallenBot.camp != 0))
 			foreach (var pair in guids)
 				if (pair.Value == request.killerGuid)
 				{
@@ -573,11 +573,11 @@ public static class IceLocalRaidLedger
 					Need((request.itemId == "ammo" || request.itemId == "med") && request.count > 0 && request.count <= 1000, "补给数量无效");
 					// checked makes an overflowing price times count throw, not wrap. The count is
 					// capped at 1000.
-					var item = Definition(request.itemId); var cost = checked(item.price * request.count);
+					var definition = Definition(request.itemId); var cost = checked(definition.price * request.count);
 					Need(cost <= raid.localBudgetGold - raid.localBudgetSpent, "本局金币预算不足");
 					// Bought goods can be traded only while the whole budget is tradable.
-					var qty = new IceExtractionGame.Item { uid = NewId(), id = request.itemId, qty = request.count, durability = item.durability > 0 ? item.durability : 100, maxDurability = item.durability > 0 ? item.durability : 100, source = "owned", tradeTrusted = raid.localBudgetTradable == raid.localBudgetGold };
-					var nextBag = Add(raid.bag, qty);
+					var bought = new IceExtractionGame.Item { uid = NewId(), id = request.itemId, qty = request.count, durability = definition.durability > 0 ? definition.durability : 100, maxDurability = definition.durability > 0 ? definition.durability : 100, source = "owned", tradeTrusted = raid.localBudgetTradable == raid.localBudgetGold };
+					var nextBag = Add(raid.bag, bought);
 					Need(Cells(nextBag) <= raid.capacity, "背包已满"); raid.bag = nextBag; raid.localBudgetSpent += cost;
 					break;
 				}

@@ -129,8 +129,8 @@ public sealed class IceNativeWindow : IDisposable
         {
             // The prior non-client rendering state is read before it is forced off, so Dispose can
             // restore it; missing dwmapi leaves dwmPolicyCaptured false and restore is skipped.
-            int value2; dwmPolicyCaptured=DwmGetWindowAttribute(window,DwmNcRenderingEnabled,out value2,4)==0;
-            initialDwmPolicy=value2==0?NcRenderingDisabled:NcRenderingEnabled;
+            int renderingEnabled; dwmPolicyCaptured=DwmGetWindowAttribute(window,DwmNcRenderingEnabled,out renderingEnabled,4)==0;
+            initialDwmPolicy=renderingEnabled==0?NcRenderingDisabled:NcRenderingEnabled;
         }
         catch(DllNotFoundException) {}
         catch(EntryPointNotFoundException) {}

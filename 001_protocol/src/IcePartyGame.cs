@@ -168,11 +168,11 @@ void SpawnMembers(IcePartyClient.RoomState room){
   var extraction=loadout==null?null:JsonUtility.FromJson<IceExtractionGame.State>(loadout.extraction);
   remotes[resource.guid]=new Remote{playerId=resource.playerId,guid=resource.guid,raid=Clone(resource.raid),gold=extraction==null?0:extraction.gold};}
   // First throws if the roster has no entry for a resource guid.
-  var self=room.roster.First(v=>v.guid==resource.guid);
-  if(!BattlePlayers.players.ContainsKey(self.guid)){
-  var message=new protocol.game.msg_battle_op{guid=ulong.Parse(self.guid)};message.param_strings.Add(self.name);message.param_ints.AddRange(new[]{self.camp,self.roleId,Math.Max(1,self.roleLevel),Config.get_t_role(self.roleId).sex,1010000+self.roleId,self.cup,0,0,20000000+remotes.Count*100000,0,0,0});
+  var rosterEntry=room.roster.First(v=>v.guid==resource.guid);
+  if(!BattlePlayers.players.ContainsKey(rosterEntry.guid)){
+  var message=new protocol.game.msg_battle_op{guid=ulong.Parse(rosterEntry.guid)};message.param_strings.Add(rosterEntry.name);message.param_ints.AddRange(new[]{rosterEntry.camp,rosterEntry.roleId,Math.Max(1,rosterEntry.roleLevel),Config.get_t_role(rosterEntry.roleId).sex,1010000+rosterEntry.roleId,rosterEntry.cup,0,0,20000000+remotes.Count*100000,0,0,0});
   BattlePlayers.In(message);}
-  if(IcePartyClient.IsHost)IceBotTactics.RegisterHuman((BattleAnimalPlayer)BattlePlayers.players[self.guid]);
+  if(IcePartyClient.IsHost)IceBotTactics.RegisterHuman((BattleAnimalPlayer)BattlePlayers.players[rosterEntry.guid]);
  }
  Debug.Log("ICE_PARTY_MEMBERS_READY "+room.id+" humans="+(remotes.Count+(IceServerWorker.Active?0:1)));
 }

@@ -44,7 +44,7 @@ using UnityEngine;
     /// <summary>
     /// Returns the first atlas in list order that has the sprite, or null when none has it.
     /// </summary>
-    public static UIAtlas GetAltas(string icon)
+    public static UIAtlas GetAtlas(string icon)
     {
         for (int i = 0; i < atlasList.Count; i++)
         {
@@ -81,7 +81,7 @@ using UnityEngine;
         Transform star_res = cup_icon.transform.Find("star_res");
         UISprite cup_sp = cup_icon.transform.GetComponent<UISprite>();
         UILabel cup_name_ = cup_icon.transform.Find("name").GetComponent<UILabel>();
-        cup_sp.atlas = GetAltas(t_cup_.icon);
+        cup_sp.atlas = GetAtlas(t_cup_.icon);
         cup_sp.spriteName = t_cup_.icon;
         cup_name_.text = t_cup_.name;
         cup_icon.transform.Find("bg").GetComponent<UISprite>().spriteName = t_cup_.dai_icon;
@@ -147,8 +147,8 @@ using UnityEngine;
                 // The star lies on a circle of squared radius cup_r2 lifted by off_y; the small
                 // cup uses 6125 and the big cup 125 squared, and a horizontal offset whose square
                 // exceeds cup_r2 gives a NaN height.
-                float x = (Mathf.Sqrt(cup_r2 - Mathf.Pow(angle, 2))) + off_y;
-                star_icon.transform.localPosition = new Vector3(angle, x, 0);
+                float y = (Mathf.Sqrt(cup_r2 - Mathf.Pow(angle, 2))) + off_y;
+                star_icon.transform.localPosition = new Vector3(angle, y, 0);
                 // Stars above the current star count get the empty sprite unless is_show asks for
                 // every star lit.
                 if (t_cup_.star < i && !is_show)
@@ -280,7 +280,7 @@ using UnityEngine;
         {
             var icon_ = LuaHelper.Instantiate(icon_list_[icon_name]);
             UISprite icon_sp = icon_.transform.Find("icon").GetComponent<UISprite>();
-            icon_sp.atlas = GetAltas(icon_sprite);
+            icon_sp.atlas = GetAtlas(icon_sprite);
             icon_sp.spriteName = icon_sprite;
             if (num.HasValue)
             {
@@ -357,7 +357,7 @@ public static class AvaIconPanel
             var t_avatar = GetIcon(avatar_sp, avatar_, avatar_url);
             if (t_avatar != null)
             {
-                avatar_sp.atlas = IconPanel.GetAltas(t_avatar.icon);
+                avatar_sp.atlas = IconPanel.GetAtlas(t_avatar.icon);
                 avatar_sp.spriteName = t_avatar.icon;
             }
 
@@ -365,7 +365,7 @@ public static class AvaIconPanel
             if (frame.HasValue && t_frame != null)
             {
                 UISprite frame_sp = avatar_t.Find("frame").GetComponent<UISprite>();
-                frame_sp.atlas = IconPanel.GetAltas(t_frame.big_icon);
+                frame_sp.atlas = IconPanel.GetAtlas(t_frame.big_icon);
                 frame_sp.spriteName = t_frame.big_icon;
                 frame_sp.MakePixelPerfect();
             }
@@ -420,7 +420,7 @@ public static class AvaIconPanel
             var t_avatar = GetIcon(avatar_sp, avatar_id, avatar_url);
             if (t_avatar != null)
             {
-                avatar_sp.atlas = IconPanel.GetAltas(t_avatar.icon);
+                avatar_sp.atlas = IconPanel.GetAtlas(t_avatar.icon);
                 avatar_sp.spriteName = t_avatar.icon;
             }
 
@@ -438,7 +438,7 @@ public static class AvaIconPanel
             if (frame.HasValue && t_frame != null)
             {
                 UISprite frame_sp = avatar_.transform.Find("frame").GetComponent<UISprite>();
-                frame_sp.atlas = IconPanel.GetAltas(t_frame.big_icon);
+                frame_sp.atlas = IconPanel.GetAtlas(t_frame.big_icon);
                 frame_sp.spriteName = t_frame.big_icon;
                 // The social_res template keeps its authored frame size rather than the
                 // pixel-perfect one.
