@@ -24,12 +24,12 @@ public static partial class BattlePlayers
 	static partial void ReleaseCooldown(BattleAnimal actor, int id, ref int cd)
 	{
 		cd = IceBotTactics.Cooldown(actor, id, cd);
-		if (id == 100101) cd = Mathf.RoundToInt(cd * IceBotTactics.WeaponInterval(actor));
+		if (id == IcePcSkillKit.BasicSkillId) cd = Mathf.RoundToInt(cd * IceBotTactics.WeaponInterval(actor));
 	}
 
 	static partial void HitFactor(BattleAnimal owner, BattleAnimal victim, int skillId, ref float factor)
 	{
-		if (owner != null && skillId == 100101) factor *= IceBotTactics.WeaponDamage(owner);
+		if (owner != null && skillId == IcePcSkillKit.BasicSkillId) factor *= IceBotTactics.WeaponDamage(owner);
 		factor *= IceBotTactics.DamageFactor(victim) * IceExtractionGame.DamageFactor(victim);
 	}
 

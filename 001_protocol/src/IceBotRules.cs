@@ -201,7 +201,7 @@ public static class IceBotRules
 				Energy -= energy;
 			}
 			uses[skillId] = Uses(skillId) + 1;
-			if (skillId == 100101) Shots++;
+			if (skillId == IcePcSkillKit.BasicSkillId) Shots++;
 			else Casts++;
 			return true;
 		}

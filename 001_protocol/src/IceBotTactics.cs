@@ -179,7 +179,7 @@ public static class IceBotTactics
                     remoteBot == null ? null : remoteBot.equipment.FirstOrDefault(v => v.slot == "武器");
                 // 100101 is the basic-attack skill id, so weapon wear is tracked in the same
                 // budget as the kit skills.
-                b.Bag.Configure(100101, remote == null ? weapon.durability : remote.durability, weapon.wearEvery);
+                b.Bag.Configure(IcePcSkillKit.BasicSkillId, remote == null ? weapon.durability : remote.durability, weapon.wearEvery);
             }
             IceExtractionGame.Item armorItem = raid != null ? raid.equipment.FirstOrDefault(v => v.slot == "防具") :
                 remoteBot == null ? null : remoteBot.equipment.FirstOrDefault(v => v.slot == "防具");
@@ -485,7 +485,7 @@ public static class IceBotTactics
         if (IcePartyGame.InventoryBusy(actor.animal.guid)) return false;
         Brain b = Get((BattleAnimalPlayer)actor);
         // The basic attack always spends weapon ammo and interrupts healing if the shot succeeds.
-        if (id == 100101)
+        if (id == IcePcSkillKit.BasicSkillId)
         {
             bool ok = b.Bag.Spend(id, b.WeaponAmmo, 0, IceExtractionGame.ModeActive);
             if (ok) b.HealAt = 0;
@@ -768,13 +768,13 @@ public static class IceBotTactics
             // budget and enough cost.
             int preferred = Math.Max(20000, actor.attr.range());
             if (distance <= (long)preferred * preferred && now >= b.NextBasic &&
-                b.Bag.CanSpend(100101, b.WeaponAmmo, 0, IceExtractionGame.ModeActive) &&
-                actor.player.cost >= Config.get_t_skill(100101, 1, 0).cost * BattlePlayers.POWERUP)
+                b.Bag.CanSpend(IcePcSkillKit.BasicSkillId, b.WeaponAmmo, 0, IceExtractionGame.ModeActive) &&
+                actor.player.cost >= Config.get_t_skill(IcePcSkillKit.BasicSkillId, 1, 0).cost * BattlePlayers.POWERUP)
             {
                 int before = actor.animal.re_tid;
                 BattlePlayers.PreRelease1(actor, 0);
                 int aim = IceBotRules.AimDegrees(b.Tier);
-                BattlePlayers.Release1(actor, 100101, target.animal.x, target.animal.y,
+                BattlePlayers.Release1(actor, IcePcSkillKit.BasicSkillId, target.animal.x, target.animal.y,
                     BattleOperation.checkr(angle + b.Random.Next(-aim, aim + 1)));
                 // A shot counts only if re_tid changed, and only then is the next basic attack
                 // delayed.

@@ -308,8 +308,8 @@ public sealed partial class IceExtractionGame : UnityEngine.MonoBehaviour {
 		placementGridPoints.Add(startPoint);
 		// Grid bounds assume each grid cell spans 2 world units (20000 scaled). Without grid size,
 		// it falls back to 24 units past spawn.
-		float maxX = BattleGrid.width_ > 0 ? BattleGrid.width_ * 20000 / 10000f : startPoint.x + 24f;
-		float maxZ = BattleGrid.height_ > 0 ? BattleGrid.height_ * 20000 / 10000f : startPoint.z + 24f;
+		float maxX = BattleGrid.width_ > 0 ? BattleGrid.width_ * BattleGrid.cell_size / 10000f : startPoint.x + 24f;
+		float maxZ = BattleGrid.height_ > 0 ? BattleGrid.height_ * BattleGrid.cell_size / 10000f : startPoint.z + 24f;
 		int[] dx = { 1, -1, 0, 0 };
 		int[] dz = { 0, 0, 1, -1 };
 		while (open.Count > 0 && visited.Count < 120000) {

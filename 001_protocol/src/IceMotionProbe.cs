@@ -28,7 +28,7 @@ public static class IceMotionProbe {
 	}
 
 	[Serializable] private sealed class Report {
-		public int schema = 11, capacity = 8192, droppedSamples;
+		public int schema = 11, capacity = Capacity, droppedSamples;
 		public string scope, exclusions;
 		public Summary foreground, background;
 		public Sample[] samples;

@@ -84,10 +84,10 @@ public sealed class IceNativeWindow : IDisposable
         }
         if(y<header)
         {
-            if(x>=width-buttonWidth)return 20;
-            if(x>=width-buttonWidth*2)return 9;
-            if(x>=width-buttonWidth*3)return 8;
-            return 2; // caption.
+            if(x>=width-buttonWidth)return HitClose;
+            if(x>=width-buttonWidth*2)return HitMaximize;
+            if(x>=width-buttonWidth*3)return HitMinimize;
+            return HitCaption;
         }
         return 1; // Unity renders this area; do not let Windows treat it as a caption.
     }

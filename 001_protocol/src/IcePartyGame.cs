@@ -301,7 +301,7 @@ static void Basic(BattleAnimalPlayer actor,Vector3 point){
  // shot is still fired.
  Vector3 delta=point-Point(actor);float range=actor.attr.range()/10000f;if(delta.magnitude>range)point=Point(actor)+delta.normalized*range;
  int x=Mathf.RoundToInt(point.x*10000),y=Mathf.RoundToInt(point.z*10000);
- BattlePlayers.PreRelease1(actor,0);BattlePlayers.Release1(actor,100101,x,y,IcePcSkillKit.ProjectileAngle(actor,x,y));
+ BattlePlayers.PreRelease1(actor,0);BattlePlayers.Release1(actor,IcePcSkillKit.BasicSkillId,x,y,IcePcSkillKit.ProjectileAngle(actor,x,y));
 }
 void CancelEvac(Remote r){if(r.evacAt<=0)return;r.evacAt=0;r.evacSequence++;IcePartyClient.SendEquipment(r.playerId,JsonUtility.ToJson(new IceExtractionGame.Request{action="evac_cancel",raidId=r.raid.id}),null,0);}
 void Loot(Remote r,BattleAnimalPlayer actor,IcePartyClient.Command c,int inputId){

@@ -538,7 +538,7 @@ public static class IcePartyWorld {
                         role_level = Math.Max(1, player.player.role_level), level = Math.Max(1, player.player.level),
                         score = player.player.score, score_level = player.player.score_level, sha = player.player.sha,
                         die = player.player.die, avatar = player.player.avatar, cup = player.player.cup,
-                        skill_id = 100101, skill_level = 1
+                        skill_id = IcePcSkillKit.BasicSkillId, skill_level = 1
                     } : TypeTransform.toMsgBattlePlayer(player.player));
                     break;
                 case BattleAnimalMonster monster:
@@ -837,7 +837,7 @@ public static class IcePartyWorld {
         else if (actor is BattleAnimalMonster monster) monster.player = (battle_monster)next;
         else if (actor is BattleAnimalBoss boss) boss.player = (battle_boss)next;
         actor.attr_value.Clear(); actor.attr_value.AddRange(visual.attributes);
-        while (actor.attr_value.Count < 201) actor.attr_value.Add(0);
+        while (actor.attr_value.Count < BattleAttrType.Count) actor.attr_value.Add(0);
         // The cached speed is cleared so it is recomputed from the new attributes.
         actor.cattr.speed = null;
         actor.is_die = visual.dead; actor._lock = visual.locked;

@@ -241,7 +241,7 @@ public sealed class IcePatrolJourney
     {
         public string scope = "90-second ordinary solo patrol using only public navigation and authenticated visible actors. Three separated areas are partial coverage, never proof of the entire map.";
         public string finishReason;
-        public float requiredSeconds = 90f;
+        public float requiredSeconds = RequiredSeconds;
         public bool complete, coverageComplete;
         public float seconds, movedMetres, maxDisplacementMetres;
         public int distinctEnemyPlayers, distinctMonsters, positionDiscontinuities, unreachableTargets, expiredTargets;
