@@ -847,7 +847,7 @@ public static class IceBotTactics
                 if (linked != null) range = linked.get_range_param(effect.re_bp, effect.effect.pre_zhen);
             }
             // The danger radius adds the bot's own radius and is capped at 40000.
-            range = (int)Math.Min(40000, range + b.Actor.ur());
+            range = Math.Min(40000, range + b.Actor.ur());
             long squared = Distance(b.Actor.animal.x, b.Actor.animal.y, effect.effect.x, effect.effect.y);
             if (range <= 0 || squared > (long)range * range ||
                 !ClearLine(b.Actor.animal.x, b.Actor.animal.y, effect.effect.x, effect.effect.y)) continue;

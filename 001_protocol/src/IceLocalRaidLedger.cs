@@ -618,12 +618,11 @@ public static class IceLocalRaidLedger
 			var checkpoint = JsonUtility.FromJson<Reply>(checkpointEncoded);
 			Need(checkpoint.ok, checkpoint.message);
 		}
-		var batch = new Batch
+		return new Batch
 		{
 			events = journal.Select(Copy).ToArray(),
 			results = new[] { new Result { playerId = owner, outcome = outcome, metrics = Copy(metrics) ?? new IceMatchmaking.CombatStats() } }
 		};
-		return batch;
 	}
 
 	public static void CommitBatch(int owner, string encoded)

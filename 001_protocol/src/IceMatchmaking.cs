@@ -27,8 +27,8 @@ public sealed class IceMatchmaking : MonoBehaviour
     {
         // Ranks are clamped to at least 1. A missing actor reports rank 1 with zero stats.
         return new CombatStats {
-            rank = actor == null ? 1 : Math.Max(1, IceLocalModes.IsTeam ? IceLocalModes.GetTeamRank(actor.animal.camp) : IceLocalModes.GetPlayerRank(actor.animal.guid.ToString())),
-            placement = actor == null ? 1 : Math.Max(1, IceLocalModes.GetPlayerRank(actor.animal.guid.ToString())),
+            rank = actor == null ? 1 : Math.Max(1, IceLocalModes.IsTeam ? IceLocalModes.GetTeamRank(actor.animal.camp) : IceLocalModes.GetPlayerRank(actor.animal.guid)),
+            placement = actor == null ? 1 : Math.Max(1, IceLocalModes.GetPlayerRank(actor.animal.guid)),
             score = actor == null ? 0 : actor.player.score,
             kills = actor == null ? 0 : actor.player.sha,
             streak = actor == null ? 0 : actor.player.max_lsha,
@@ -474,15 +474,15 @@ public sealed class IceMatchmaking : MonoBehaviour
         finishPending = id; settlementContinuation = done; SettlementText = IceLocalization.T("正在结算…");
         if (outcome != "load_failure") IceSettlementPresentation.Waiting(outcome, () => FinishClassic(outcome, done));
         BattleAnimalPlayer me = BattlePlayers.me;
-        int rank = me == null ? 1 : (IceLocalModes.IsTeam ? IceLocalModes.GetTeamRank(me.animal.camp) : IceLocalModes.GetPlayerRank(me.animal.guid.ToString()));
+        int rank = me == null ? 1 : (IceLocalModes.IsTeam ? IceLocalModes.GetTeamRank(me.animal.camp) : IceLocalModes.GetPlayerRank(me.animal.guid));
         Send(new Request { action = "finish", ticketId = id, outcome = outcome, rank = rank, kills = me == null ? 0 : me.player.sha,
                            usage = IceExtractionGame.ActiveRaid
                                ? IceExtractionGame.Instance.CaptureUsage() : null }, reply =>
         {
             // Pump replaces Data from the reply before invoking this callback, so
             // Data.ticket.reward is the settled reward.
-            finishPending = ""; IceExtractionGame.Instance.EndMatchedGear(reply.extraction); Reward reward = Data.ticket.reward;
-            SettlementText = RewardText(reward); IcePcGame.RefreshMatchSettlement();
+            finishPending = ""; IceExtractionGame.Instance.EndMatchedGear(reply.extraction);
+            SettlementText = RewardText(Data.ticket.reward); IcePcGame.RefreshMatchSettlement();
             Action continued = settlementContinuation; settlementContinuation = null; if (continued != null) continued();
         });
         return true;

@@ -573,7 +573,7 @@ public static class IcePartyWorld {
             actors = actorsForWorld.Select(v => new ActorVisual {
                 guid = v.animal.guid, action = opaque.Contains(v.animal.guid) ? "" : v.action,
                 y = opaque.Contains(v.animal.guid) ? 0f : Height(v.posobjid),
-                speed = opaque.Contains(v.animal.guid) ? 1f : (float)v.action_speed,
+                speed = opaque.Contains(v.animal.guid) ? 1f : v.action_speed,
                 dead = opaque.Contains(v.animal.guid) || v.is_die,
                 locked = !opaque.Contains(v.animal.guid) && v._lock,
                 active = !opaque.Contains(v.animal.guid) && v.posobj != null && v.posobj.activeSelf,

@@ -85,7 +85,7 @@ public static class IceSettlementPresentation
         Hide();
         var src = Source(name);
         if (src == null) { Debug.LogError("ICE_SETTLEMENT_SOURCE_MISSING " + name); return null; }
-        panel = UnityEngine.Object.Instantiate(src.gameObject, src.parent, false) as GameObject;
+        panel = UnityEngine.Object.Instantiate(src.gameObject, src.parent, false);
         panel.name = "IceSettlement_" + name;
         // Handlers inherited from the original panel are stripped so the copy only does what Bind
         // wires up; otherwise clicks would also run the original battle panel logic.
@@ -159,7 +159,7 @@ public static class IceSettlementPresentation
         // The tip label of the detail panel is the template for every added label; anchors are
         // removed so the given position sticks.
         var source = Source("detail_panel/main_panel/tip").gameObject;
-        var clone = UnityEngine.Object.Instantiate(source, parent, false) as GameObject;
+        var clone = UnityEngine.Object.Instantiate(source, parent, false);
         clone.name = name;
         var label = clone.GetComponent<UILabel>();
         label.SetAnchor((Transform)null);
@@ -188,7 +188,7 @@ public static class IceSettlementPresentation
         AddLabel(result.transform, "SettlementStatus", string.IsNullOrEmpty(error) ? IceLocalization.T("正在确认本局奖励与物资，请稍候…") : IceLocalization.T("结算尚未确认\n") + error, new Vector3(0, -85, 0), 640, 90, 22);
         // The retry button is a copy of the detail panel's ok button placed under the status text,
         // because the end panel has no button of its own for this.
-        var retryButton = UnityEngine.Object.Instantiate(Source("detail_panel/main_panel/ok_btn").gameObject, result.transform, false) as GameObject;
+        var retryButton = UnityEngine.Object.Instantiate(Source("detail_panel/main_panel/ok_btn").gameObject, result.transform, false);
         retryButton.name = "retry"; retryButton.transform.localPosition = new Vector3(0, -190, 0);
         Bind(result.transform, "retry", "SettlementRetry", IceLocalization.T("重新确认"), Retry);
     }
@@ -225,7 +225,7 @@ public static class IceSettlementPresentation
         Bind(root, "main_panel/ok_btn", "SettlementRankings", IceLocalization.T("战绩"), ShowRankings);
         // The return button is a copy of ok_btn, which Bind has already turned into the rankings
         // button. It is registered under both ReturnLobby and ExtractionReturn.
-        var repeat = UnityEngine.Object.Instantiate(root.Find("main_panel/ok_btn").gameObject, root.Find("main_panel"), false) as GameObject; repeat.name = "return_btn"; repeat.transform.localPosition = new Vector3(170, -175, 0);
+        var repeat = UnityEngine.Object.Instantiate(root.Find("main_panel/ok_btn").gameObject, root.Find("main_panel"), false); repeat.name = "return_btn"; repeat.transform.localPosition = new Vector3(170, -175, 0);
         // When spectating a host in a room, the same button keeps spectating instead of returning
         // to the lobby.
         Bind(root, "main_panel/return_btn", "ReturnLobby", Spectating() ? IceLocalization.T("继续观战") : IceLocalization.T("返回大厅"), Return);
@@ -292,7 +292,7 @@ public static class IceSettlementPresentation
         var actors = IceLocalModes.GetRankedPlayers();
         for (var i = 0; i < actors.Length; ++i)
         {
-            var row = UnityEngine.Object.Instantiate(meTemplate.gameObject, view, false) as GameObject;
+            var row = UnityEngine.Object.Instantiate(meTemplate.gameObject, view, false);
             // Rows are spaced 105 units apart from y=90: the first at 90, the second at -15, the
             // third at -120.
             row.transform.localPosition = new Vector3(0, 90 - 105 * i, 0);
@@ -303,7 +303,7 @@ public static class IceSettlementPresentation
         // The fixed "me" row always shows the confirmed rank, whatever the list says.
         FillRank(meTemplate, BattlePlayers.me, receipt.History.stats.rank);
         Bind(root, "baseboard/return", "ReturnLobby", Spectating() ? IceLocalization.T("继续观战") : IceLocalization.T("返回大厅"), Return);
-        var extraButton = UnityEngine.Object.Instantiate(root.Find("baseboard/return").gameObject, root.Find("baseboard"), false) as GameObject; extraButton.name = "detail"; extraButton.transform.localPosition = new Vector3(-215, -234, 0);
+        var extraButton = UnityEngine.Object.Instantiate(root.Find("baseboard/return").gameObject, root.Find("baseboard"), false); extraButton.name = "detail"; extraButton.transform.localPosition = new Vector3(-215, -234, 0);
         Bind(root, "baseboard/detail", "SettlementDetail", IceLocalization.T("个人战果"), ShowDetail);
         var scroll = root.Find("baseboard/Panel").GetComponent<UIScrollView>(); if (scroll != null) { scroll.movement = UIScrollView.Movement.Vertical; scroll.ResetPosition(); }
     }

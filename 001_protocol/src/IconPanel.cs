@@ -381,9 +381,7 @@ public static class AvaIconPanel
 
     public static BattleDB.t_avatar GetIcon(UISprite avatar_t, int avatar, string avatar_url)
     {
-        var t_avatar = Config.get_t_avatar(avatar);
-
-        return t_avatar;
+        return Config.get_t_avatar(avatar);
     }
 
     /// <summary>
