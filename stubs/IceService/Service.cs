@@ -1,5 +1,5 @@
 // Stand-in for the game's servers: the account/game service, the update feed and the download host
-// that the launcher (003_RalriZo) and the game call. A plain in-memory HTTP service on 127.0.0.1
+// that the launcher (RalriZo) and the game call. A plain in-memory HTTP service on 127.0.0.1
 // (HttpListener); endpoints exactly as the callers use them:
 //   GET /api/auth/status        the service health the launcher checks before it starts the game
 //   GET /feed/<path>            files of the --feed folder: the launcher-config.json feedUrl

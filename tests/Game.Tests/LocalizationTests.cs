@@ -66,11 +66,11 @@ public class LocalizationTests : IDisposable
         // The launcher (its own process, same HOME) reads the value and reports in that language.
         string root = Root(), report = Path.Combine(home, "report.json"), game = Directory.CreateDirectory(Path.Combine(home, "game")).FullName;
         File.WriteAllText(Path.Combine(game, "launcher-config.json"), "{\"feedUrl\":\"http://127.0.0.1:9/feed/manifest.json\",\"websiteUrl\":\"http://127.0.0.1:9/\"}");
-        string launcher = Directory.GetFiles(Path.Combine(root, "003_RalriZo", "bin"), "RalriZoLauncher.exe", SearchOption.AllDirectories).First();
+        string launcher = Directory.GetFiles(Path.Combine(root, "RalriZo", "bin"), "RalriZoLauncher.exe", SearchOption.AllDirectories).First();
         var start = new ProcessStartInfo("mono", "\"" + launcher + "\" --inspect --root \"" + game + "\" --report \"" + report + "\"") { UseShellExecute = false };
         start.EnvironmentVariables["HOME"] = home;
         using (var child = Process.Start(start)) { Assert.True(child.WaitForExit(30000)); Assert.Equal(1, child.ExitCode); }
-        var catalog = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(root, "003_RalriZo", "DesktopLocales.json")));
+        var catalog = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(root, "RalriZo", "DesktopLocales.json")));
         string expected = (string)catalog["尚未安装游戏。"][Array.IndexOf(IceLocalization.Supported, target)];
         Assert.Equal(expected, (string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(report))["error"]);
     }
